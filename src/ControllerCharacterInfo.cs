@@ -1,0 +1,18 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+using UnityEngine.UI;
+using static PanelCharacter;
+using static UICharacterMini;
+
+public class ControllerCharacterInfo : PopupController
+{
+    public ViewCharacterInfo CharacterInventoryView => view.As<ViewCharacterInfo>();
+    /// <summary>
+    /// Passes the creature, open mode, owner and switch callback straight to the view.
+    /// </summary>
+    public void Initialize(CreatureMetadata meta, UICharacter.OpenType openType = UICharacter.OpenType.ViewWithOptions, UserMetadata user = null, bool switchable = false, System.Action<int> selectionChanged = null)
+    {
+        CharacterInventoryView.Initialize(meta, openType,user, switchable, selectionChanged);
+    }
+}

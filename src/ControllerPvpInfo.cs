@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Pop-up with no behaviour beyond the base controller.
+/// </summary>
+public class ControllerPvpInfo : PopupController
+{
+
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Pop-up with no behaviour beyond the base controller.
+/// </summary>
+public class ControllerSettings : PopupController
+{
+}

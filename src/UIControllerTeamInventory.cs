@@ -1,0 +1,214 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using GarderoContracts;
+
+/// <summary>
+/// Team list pop-up; create, delete, edit and activate go through the server.
+/// </summary>
+public class UIControllerTeamInventory : PopupController
+{
+    bool didRequestTeams;
+
+    public bool HasTeams { get; set; }
+
+
+    public UIViewTeamInventory View { get { return view as UIViewTeamInventory; } }
+
+
+    public override void OnOpen(PopupController previous = null, int layer = 0)
+    {
+        base.OnOpen(previous, layer);
+        Initialize();
+    }
+
+    public void Initialize()
+    {
+        if (!HasTeams)
+        {
+            GetTeams();
+            return;
+        }
+        else
+        {
+            View.Initialize();
+        }
+    }
+
+    /// <summary>
+    /// The request is sent only while no teams are loaded.
+    /// </summary>
+    public void GetTeams()
+    {
+        if (!didRequestTeams || HasTeams)
+        {
+            GarderoApi.Get("account/teams", null, OnGetTeams);
+        }
+    }
+
+    void OnCreateTeam(GarderoAPIResponse obj)
+    {
+        if (obj.Success)
+        {
+            HasTeams = true;
+            var data = JsonUtility.FromJson<TeamData>(obj.text);
+            GameManager.Data.teams.Add(data);
+            if (View != null)
+            {
+                View.CreateItem(data);
+            }
+        }
+        else
+        {
+            GameManager.AddSystemMessage(
+                obj.error,
+                SystemMessages.MessageType.error
+                );
+        }
+    }
+
+    /// <summary>
+    /// At most 10 teams; a new team copies the first team's creatures.
+    /// </summary>
+    public void CreateTeam()
+    {
+        if (GameManager.Data.teams.Count >= 10)
+        {
+            GameManager.AddSystemMessage(
+                GameManager.Localization.GetLocalizedValue("too_much_teams"), SystemMessages.MessageType.warning);
+            return;
+        }
+        var data = GameManager.Data.teams[0];
+        var requestData = new CreateNewTeamContract()
+        {
+            creatures = data.creatures
+        };
+        
+        GarderoApi.Post("account/teams", null, JsonUtility.ToJson(requestData), OnCreateTeam, false);
+    }
+    
+    void OnGetTeams(GarderoAPIResponse obj)
+    {
+        if (obj.Success)
+        {
+            HasTeams = true;
+            GameManager.Data.teams = JsonUtility.FromJson<TeamDataWrapper>(obj.text).items;
+            GameManager.Data.RefreshPrimaryTeam();
+            UIMain.Instance.team.Init(GameManager.Data.Team, true);
+        }
+        else
+        {
+            GameManager.AddSystemMessage(obj.error, SystemMessages.MessageType.error);
+        }
+
+    }
+
+    public bool locked;
+    string deleteId;
+
+    /// <summary>
+    /// Active teams cannot be deleted; the id is kept so the response knows what to remove.
+    /// </summary>
+    public void DeleteTeam(string id)
+    {
+        var team = GameManager.Data.teams.FirstOrDefault(@where => @where.id == id);
+        this.locked = true;
+        if (team != null && !team.isActive)
+        {
+            deleteId = id;
+            GarderoApi.Delete(string.Format("account/teams/{0}", id), null, OnDeleteTeam, false);
+        }
+        else
+        {
+            GameManager.AddSystemMessage("cant_delete_active_team", SystemMessages.MessageType.error);
+        }
+    }
+
+    void OnDeleteTeam(GarderoAPIResponse obj)
+    {
+        locked = false;
+        if (obj.Success)
+        {
+            GameManager.Data.teams.RemoveAll(team => team.id == deleteId);
+            View.RemoveItem(deleteId);
+        }
+        else
+        {
+            deleteId = "";
+            GameManager.AddSystemMessage(obj.error, SystemMessages.MessageType.error);
+        }
+    }
+
+    public void UpdateTeam(string teamId, string[] roster)
+    {
+        var data = new UpdateTeamContract() { id = teamId, creatures = roster };
+
+        this.locked = true;
+        GarderoApi.Put(
+            string.Format("account/teams/{0}", teamId),
+            null,
+            JsonUtility.ToJson(data),
+            OnUpdateTeam
+            );
+    }
+
+    /// <summary>
+    /// On failure teams are marked unloaded and fetched again so local data matches the server.
+    /// </summary>
+    void OnUpdateTeam(GarderoAPIResponse obj)
+    {
+        this.locked = false;
+        if (obj.Success)
+        {
+            GameManager.Data.RefreshPrimaryTeam();
+            UIMain.Instance.team.Init(GameManager.Data.Team, true);
+            var data = JsonUtility.FromJson<UpdateTeamContract>(obj.text);
+            // The lobby is told only when the edited team is the active one.
+            if (GameManager.Data.GetTeamData(data.id).isActive)
+            {
+                GameManager.Connection.Lobby.TeamDataUpdated(data.creatures);
+            }
+        }
+        else
+        {
+            HasTeams = false;
+            Initialize();
+        }
+    }
+
+    public void ActivateTeam(string teamId)
+    {
+        this.locked = true;
+        GarderoApi.Put(
+            string.Format("account/teams/{0}/active", teamId),
+            null,
+            "",
+            OnActivateTeam
+            );
+    }
+
+    /// <summary>
+    /// Runs without checking success; the response is parsed as given.
+    /// </summary>
+    void OnActivateTeam(GarderoAPIResponse obj)
+    {
+        this.locked = false;
+        var data = JsonUtility.FromJson<ActivateTeamContract>(obj.text);
+        GameManager.Data.SetPrimaryTeam(data.id);
+        UIMain.Instance.team.Init(GameManager.Data.Team, true);
+        if (View != null)
+        {
+            View.OnPrimaryTeamHasSet();            
+        }
+        GameManager.Connection.Lobby.TeamDataUpdated(
+            GameManager.Data.CurrentTeamCreatures.ToArray()
+            );
+    }
+}
+
+
+[System.Serializable]
+public class TeamDataWrapper
+{
+    public List<TeamData> items;
+}

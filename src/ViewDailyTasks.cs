@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using TMPro;
+using UnityEngine;
+using GarderoContracts;
+
+/// <summary>
+/// Lists the daily quests with a reset countdown and a completed/total count.
+/// </summary>
+public class ViewDailyTasks : PopupView
+{
+    // ------------------------------
+    // public variables
+    // ------------------------------
+    public SimpleUITimer resetsInTimer;
+    public TMP_Text completedTasks;
+    public DailyTaskItem task;
+    public Transform taskParent;
+
+    // ------------------------------
+    // private variables
+    // ------------------------------
+    private List<DailyTaskItem> _tasks = new List<DailyTaskItem>();
+
+    // ------------------------------
+    // Unity lifecycle methods
+    // ------------------------------
+    public override void OnOpen()
+    {
+        base.OnOpen();
+        
+        // Countdown runs 5 seconds past the reset time reported by the quests manager.
+        resetsInTimer.Initialize(GameManager.DailyQuestsManager.GetResetTime() + 5);
+
+        // Items are instantiated on every open and added to _tasks, which this method never
+        // clears.
+        foreach (var quest in GameManager.Data.dailyQuests.quests)
+        {
+            DailyTaskItem i = Instantiate(task, taskParent);
+            
+            i.Init(quest);
+            
+            _tasks.Add(i);
+        }
+
+        if (GameManager.Data.dailyQuests != null)
+        {
+            int totalTasks = _tasks.Count;
+            // A quest counts as done once progress reaches or passes its goal.
+            int completedTask = GameManager.DailyQuestsManager.Data.quests.FindAll((GarderoContracts.DailyQuest i) => i.progress >= i.goal).Count;
+            completedTasks.SetText($"{completedTask}/{totalTasks}");
+        }
+    }
+}

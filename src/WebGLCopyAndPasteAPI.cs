@@ -1,0 +1,6 @@
+/// <summary>
+/// Declares the type name only; it has no members.
+/// </summary>
+public class WebGLCopyAndPasteAPI
+{
+}
