@@ -168,7 +168,7 @@ public class AudioBackgroundLooper : MonoBehaviour
     /// <summary>
     /// Always restarts from silence and tweens up to the target volume over time seconds.
     /// </summary>
-    public void SetSourceVolumeFade(float volume, float time)
+    public void SetSourceVolumeFade(float volume = 1f, float time = 0.5f)
     {
         if (volumeFader != null)
         {

@@ -7,8 +7,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using ZeepkistNetworking;
-using ZeeverseContracts;
+using static ZeeverseContracts;
 using Object = UnityEngine.Object;
 
 public class BattleInstance : MonoBehaviour
@@ -72,7 +71,7 @@ public class BattleInstance : MonoBehaviour
             ClearOldRoom();
             // A leave with clean false ends the session without a consented close, so the server
             // may keep a seat for Reconnect. DisconnectForced uses clean true.
-            Current.Leave(clean:false);
+            Current.Leave(false);
             Current = null;
             _isConnected = false;
         }
@@ -86,7 +85,7 @@ public class BattleInstance : MonoBehaviour
         {
             ZeeLogger.LogEditor($"Performed Current.Leave for battle room!", true);
             ClearOldRoom();
-            Current.Leave(clean:true);
+            Current.Leave(true);
             Current = null;
             _isConnected = false;
         }
@@ -120,7 +119,7 @@ public class BattleInstance : MonoBehaviour
         ConnectToRoom();
     }
 
-    public void PlayDungeon(int bracket, int dungeon, float extraDelay, Action onSuccess, Action<ZeeverseAPIResponse> onFail)
+    public void PlayDungeon(int bracket, int dungeon, float extraDelay = 0f, Action onSuccess = null, Action<ZeeverseAPIResponse> onFail = null)
     {
         
         loadFromLoading = false;

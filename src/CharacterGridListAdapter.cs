@@ -3,10 +3,6 @@ using Com.TheFallenGames.OSA.CustomParams;
 using Com.TheFallenGames.OSA.DataHelpers;
 using System.Collections;
 using System.Collections.Generic;
-using Zee.Bridge;
-using Zee.Bridge.Contracts;
-using Zee.Game.Cosmetics;
-using Zee.Game.Trait;
 using UnityEngine;
 
 

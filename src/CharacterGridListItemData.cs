@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using Zee.Game.Trait;
-using Zee.Bridge.Contracts;
-using Zee.Game.Cosmetics;
-using Zee.Bridge;
 
 
 /// <summary>

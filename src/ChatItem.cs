@@ -90,13 +90,13 @@ public class ChatItem : MonoBehaviour, IPointerClickHandler
 	/// The reply may come after the item was destroyed or reused for another sender, so both are
 	/// checked before showing it.
 	/// </summary>
-	private void OnGetProfile(GarderoContracts.GarderoAPIResponse api)
+	private void OnGetProfile(ZeeverseContracts.ZeeverseAPIResponse api)
 	{
 		if(this == null || gameObject == null) return;
 
 		if(api.Success)
 		{
-			GarderoContracts.ProfileContract profile = JsonUtility.FromJson<GarderoContracts.ProfileContract>(api.text);
+			ZeeverseContracts.ProfileContract profile = JsonUtility.FromJson<ZeeverseContracts.ProfileContract>(api.text);
 
 			if(profile.item.id != _requestedSender) return;
 

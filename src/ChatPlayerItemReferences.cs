@@ -1,6 +1,6 @@
 using TMPro;
 using UnityEngine;
-using GarderoContracts;
+using static ZeeverseContracts;
 
 public class ChatPlayerItemReferences : MonoBehaviour
 {
@@ -30,7 +30,7 @@ public class ChatPlayerItemReferences : MonoBehaviour
         avatar.Load(user.avatar, AvatarAsyncLoader.AvatarSize.Small);
     }
 
-    private void OnGetProfile(GarderoAPIResponse api)
+    private void OnGetProfile(ZeeverseAPIResponse api)
     {
         // The row may have been destroyed while the request was pending. Unity's overloaded
         // equality makes `this == null` true in that case.

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using GarderoContracts;
 
 public class ChatUserListItem
 {

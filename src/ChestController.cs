@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
-using GarderoContracts;
 
 /// <summary>
 /// Receives the animation event from the chest animator and forwards it to the parent controller.

@@ -1,4 +1,3 @@
-using LucidSight.SaveData;
 using UnityEngine;
 using UnityEngine.InputSystem;
 

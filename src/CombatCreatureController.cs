@@ -106,7 +106,7 @@ public class CombatCreatureController : CreatureController
         StartCoroutine(CreateHitpointBar(data));
         SetExecutorParticleSize(data, executorIndicator);
 
-        if (GameData.Team == TeamType.Player)
+        if (GameData.Team == TeamType.TeamA)
         {
             // Player creatures get half the collider height, with the center raised so the box
             // still rests on the ground: height 4 gives size 2 and center y 1.
@@ -355,7 +355,7 @@ public class CombatCreatureController : CreatureController
                 controllers.Add(CombatManager.GetCharacterControllerById(item.target));
             }
             
-            var @params = new TorvonoVfxSystem.TorvonoVfxParams
+            var @params = new ZeeVfxSystem.ZeeVfxParams
             {
                 effectId = actionList.Key,
                 invoker = this,

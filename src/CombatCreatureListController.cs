@@ -229,7 +229,7 @@ public class CombatCreatureListController : MonoBehaviour
         else
         {
             combatCreaturesData = combatCreaturesData.Where(i =>
-            combatAction.TargetTeam == Team.Friendly ?
+            combatAction.TargetTeam == Team.Same ?
             i.GameData.Team == invoker.Team :
             i.GameData.Team != invoker.Team).ToList();
         }

@@ -5,7 +5,6 @@ using System.Linq;
 
 using Colyseus.Schema;
 
-using ControllersAndViews;
 
 using GameAnalyticsSDK;
 
@@ -725,7 +724,7 @@ public class CombatManager : MonoBehaviour
             var item = combatCreatureListController.CombatCreatures[i];
             if (item.GameData.ServerData.hp <= 0)
             {
-                item.Hide();
+                item.Hide(1f, 0f);
             }
         }
 

@@ -1,7 +1,5 @@
-using Architecture.UpdateService.Scripts.Services.Status;
 using Cysharp.Threading.Tasks;
 using Facebook.Unity;
-using GarderoContracts;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.UI;

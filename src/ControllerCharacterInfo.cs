@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using static PanelCharacter;
-using static UICharacterMini;
 
 public class ControllerCharacterInfo : PopupController
 {

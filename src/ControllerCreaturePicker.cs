@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Cysharp.Threading.Tasks;
 using Newtonsoft.Json;
-using GarderoContracts;
 using UnityEngine;
 using UnityEngine.UI;
 

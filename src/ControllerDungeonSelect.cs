@@ -65,7 +65,7 @@ public class ControllerDungeonSelect : PopupController
                 var item = Instantiate(ControllerPrefab);
                 item.transform.eulerAngles = new Vector3(0, -90, 0);
                 item.AddLoadedCallback(OnLoadedModel);
-                item.Init(meta, "");
+                item.Init(meta, "", 0);
                 item.transform.position = pos;
                 items.Add(item);
             }

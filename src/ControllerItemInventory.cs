@@ -1,8 +1,6 @@
-using Architecture.UpdateService.Scripts.Services.Status;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using GarderoContracts;
 
 /// <summary>
 /// Like the character inventory, but it keeps only the scroll position.

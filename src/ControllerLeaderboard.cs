@@ -1,6 +1,5 @@
-using Architecture.UpdateService.Scripts.Services.Status;
 using Newtonsoft.Json;
-using GarderoContracts;
+using static ZeeverseContracts;
 using UnityEngine;
 using TMPro;
 using Image = UnityEngine.UI.Image;
@@ -72,7 +71,7 @@ public class ControllerLeaderboard : PopupController
             {
                 View.ToggleLoader(true);
 
-                GarderoApi.Get("top/earners", null, OnReceivedLeaderboard);
+                ZeeverseApi.Get("top/earners", null, OnReceivedLeaderboard);
                 DidRequest = true;
             }
             else
@@ -108,7 +107,7 @@ public class ControllerLeaderboard : PopupController
     /// Ranks follow list order from 1. If the player isn't on the list, an entry is built from the
     /// profile with the server's position.
     /// </summary>
-    private void OnReceivedLeaderboard(GarderoAPIResponse obj)
+    private void OnReceivedLeaderboard(ZeeverseAPIResponse obj)
     {
         DidRequest = false;
 

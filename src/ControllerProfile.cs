@@ -1,8 +1,7 @@
-using CustomData;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using GarderoContracts;
+using static ZeeverseContracts;
 
 /// <summary>
 /// Profile pop-up: avatars, masks and the withdrawal history, each fetched once per game session
@@ -73,11 +72,11 @@ public class ControllerProfile : PopupController
 
         if (!AvatarsFetched)
         {
-            GarderoApi.Get("game/avatars", null, OnAvatarsResponse);
+            ZeeverseApi.Get("game/avatars", null, OnAvatarsResponse);
         }
         if (!MasksFetched)
         {
-            GarderoApi.Get("account/assets/masks", null, OnMasksFetched);
+            ZeeverseApi.Get("account/assets/masks", null, OnMasksFetched);
         }
 
         // With history already fetched, the list is redrawn from memory instead of asking the
@@ -86,7 +85,7 @@ public class ControllerProfile : PopupController
         {
             View.HideInfoContainer();
             View.loader.SetActive(true);
-            GameManager.Connection.Gardero.GetWithdrawals(OnReceivedWithdrawals);
+            GameManager.Connection.Zeeverse.GetWithdrawals(OnReceivedWithdrawals);
         }
         else
         {
@@ -116,7 +115,7 @@ public class ControllerProfile : PopupController
     /// The flag is set even when the request fails, so a failed fetch is not retried until the game
     /// restarts.
     /// </summary>
-    void OnReceivedWithdrawals(GarderoAPIResponse obj)
+    void OnReceivedWithdrawals(ZeeverseAPIResponse obj)
     {
         WithdrawalsFetched = true;
         if (obj.Success)
@@ -190,7 +189,7 @@ public class ControllerProfile : PopupController
             }
             else
             {
-                GameManager.Connection.Gardero.AddWithdrawal(amount, OnWithdrawalAdded);
+                GameManager.Connection.Zeeverse.AddWithdrawal(amount, OnWithdrawalAdded);
             }
         }
         else
@@ -203,7 +202,7 @@ public class ControllerProfile : PopupController
     /// The new request goes to index 0 of the view but to the end of the stored list, so the two
     /// orders differ until the list is rebuilt.
     /// </summary>
-    void OnWithdrawalAdded(GarderoAPIResponse obj)
+    void OnWithdrawalAdded(ZeeverseAPIResponse obj)
     {
         if (obj.Success)
         {
@@ -226,7 +225,7 @@ public class ControllerProfile : PopupController
     /// <summary>
     /// An empty mask list is not cached and does not refresh the view.
     /// </summary>
-    void OnMasksFetched(GarderoAPIResponse obj)
+    void OnMasksFetched(ZeeverseAPIResponse obj)
     {
         if (obj.Success)
         {
@@ -254,7 +253,7 @@ public class ControllerProfile : PopupController
     }
 
     //Method for the avatars
-    void OnAvatarsResponse(GarderoAPIResponse obj)
+    void OnAvatarsResponse(ZeeverseAPIResponse obj)
     {
         if (obj.Success)
         {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GarderoContracts;
+using static ZeeverseContracts;
 
 /// <summary>
 /// Shows another player's profile from session data, then fills in details from the server.
@@ -71,7 +71,7 @@ public class ControllerUserProfile : PopupController
     /// <summary>
     /// The server's creature list replaces the team worked out locally.
     /// </summary>
-    void OnGetProfile(GarderoAPIResponse api)
+    void OnGetProfile(ZeeverseAPIResponse api)
     {
         if (api.Success)
         {

@@ -1,6 +1,4 @@
 using System;
-using FileContracts;
-using ZeeverseContracts;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -124,7 +124,7 @@ public class CreatureController : MonoBehaviour
                 _onLoaded?.Invoke(Body.gameObject);
             }
 
-            if (CombatManager.Instance == null && MetaData.Body.isBoss && GameData.Team == TeamType.Player)
+            if (CombatManager.Instance == null && MetaData.Body.isBoss && GameData.Team == TeamType.TeamA)
             {
                 Body.transform.localScale = new Vector3(0.25f, 0.25f, 0.25f);
             }

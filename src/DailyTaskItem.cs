@@ -1,7 +1,7 @@
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
-using GarderoContracts;
+using static ZeeverseContracts;
 
 public class DailyTaskItem : MonoBehaviour
 {
@@ -75,10 +75,10 @@ public class DailyTaskItem : MonoBehaviour
         {
             questId = _questData.id
         };
-        GarderoApi.Post("account/quests/claim", null, JsonUtility.ToJson(claimContract), OnClaimedQuest, false);
+        ZeeverseApi.Post("account/quests/claim", null, JsonUtility.ToJson(claimContract), OnClaimedQuest, false);
     }
 
-    private void OnClaimedQuest(GarderoAPIResponse obj)
+    private void OnClaimedQuest(ZeeverseAPIResponse obj)
     {
         if (obj.Success)
         {

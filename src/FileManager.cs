@@ -1,4 +1,4 @@
-using FileContracts;
+using static FileContracts;
 using System;
 using System.Collections;
 using System.Collections.Generic;

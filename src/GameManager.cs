@@ -67,7 +67,7 @@ public class GameManager : MonoBehaviour
     {
     }
 
-    public void SetData(GarderoContracts.ProfileItem item)
+    public void SetData(ZeeverseContracts.ProfileItem item)
     {
         loadedData = new SaveData
         {

@@ -111,7 +111,7 @@ public static class GameTextUtility
         return GetStringInColor(text, htmlStringColor);
     }
 
-    public static string GetStringInColor(string text, string color)
+    public static string GetStringInColor(this string text, string color)
     {
         return "<color=#" + color + ">" + text + "</color>";
     }

@@ -1,4 +1,3 @@
-using GarderoContracts;
 
 /// <summary>
 /// Purpose: This class wraps an incoming chat message and is necessary because otherwise

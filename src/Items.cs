@@ -53,7 +53,7 @@ public class ItemData
         get
         {
             ItemType current = itemType;
-            return current == ItemType.Currency ||
+            return current == ItemType.PrimaryCurrency ||
                    current == ItemType.SecondaryCurrency ||
                    current == ItemType.TemporaryCurrency;
         }

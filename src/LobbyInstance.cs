@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Colyseus.Schema;
-using ZeeverseContracts;
+using static ZeeverseContracts;
 using Colyseus;
 
 /// <summary>
@@ -200,7 +200,7 @@ public class LobbyInstance : MonoBehaviour
     public void SetPosition(Vector3 position)
     {
         // Every Send here assumes Current is set; calling while disconnected throws.
-        Current.Send("ON_MOVE", new e<float, float, float>(position.x, position.y, position.z));
+        Current.Send("ON_MOVE", new ZeeverseInstance.PositionContractFloats { x = position.x, y = position.y, z = position.z });
     }
 
     public void EnterCart()

@@ -147,11 +147,11 @@ public class MainManager : MonoBehaviour
         GameManager.CommonUI.Popups.Get<UIControllerTeamInventory>().GetTeams();
     }
 
-    void OnDailyQuests(GarderoContracts.GarderoAPIResponse response)
+    void OnDailyQuests(ZeeverseContracts.ZeeverseAPIResponse response)
     {
         if (response.Success)
         {
-            var wr = JsonUtility.FromJson<GarderoContracts.DailyQuestsWrapper>(response.text);
+            var wr = JsonUtility.FromJson<ZeeverseContracts.DailyQuestsWrapper>(response.text);
             GameManager.DailyQuestsManager.OnReceivedInitQuests(wr.item);
         }
     }

@@ -566,7 +566,7 @@ public class NavigationController : MonoBehaviour
         }
         else
         {
-            ZeeLogger.LogEditor($"can't place on navmesh. position will be vector.zero", isError: true);
+            ZeeLogger.LogEditor($"can't place on navmesh. position will be vector.zero", positive: false);
             creature.navMeshBehaviour.InstantTeleport(new Vector3(1, 0, 5));
         }
 

@@ -1,7 +1,6 @@
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using GarderoContracts;
 
 /// <summary>
 /// Has no members at present.

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using CustomData;
 
 /// <summary>
 /// Finds pop-ups among its children, keeps an open-window count and a back stack.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using GameAnalyticsSDK;
-using GarderoContracts;
+using static ZeeverseContracts;
 using UnityEngine;
 
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using LucidSight.Zeenity.Core;
 using Newtonsoft.Json;
 #region UItems
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using GarderoContracts;
-using GarderoApi;
+using static ZeeverseContracts;
+using static ZeeverseApi;
 
 
 /// <summary>

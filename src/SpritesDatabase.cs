@@ -62,7 +62,7 @@ public class SpritesDatabase : ScriptableObject
         /// <summary>
         /// Both branches return the same entry, so isEnabled does not change the result.
         /// </summary>
-        public IdToTexture GetTextureById(string id, bool isEnabled)
+        public IdToTexture GetTextureById(string id, bool isEnabled = true)
         {
             if (Items == null || Items.Count == 0)
             {

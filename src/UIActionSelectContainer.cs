@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using I2.Loc;
-using LucidSight.Zeenity.Core;
 using UnityEngine.UI;
 
 /// <summary>

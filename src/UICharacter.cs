@@ -2,8 +2,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using Zee.Bridge;
-using Zee.Game.Trait;
 
 /// <summary>
 /// Card showing one creature's photo, level and type icon; the photo arrives asynchronously from

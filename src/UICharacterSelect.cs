@@ -1,7 +1,6 @@
 using System;
 using Com.TheFallenGames.OSA.Core;
 using UnityEngine;
-using Zee.Game.Trait;
 
 /// <summary>
 /// Creature picker entry; with a select callback it reports the id, otherwise it opens the info

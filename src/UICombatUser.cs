@@ -2,7 +2,7 @@ using Colyseus.Schema;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using GarderoContracts;
+using static ZeeverseContracts;
 /// <summary>
 // Purpose:  Represents an User Element in a Combat Room
 /// </summary>
@@ -117,7 +117,7 @@ public class UICombatUser : MonoBehaviour
         }
     }
   
-    private void OnGetProfile(GarderoAPIResponse api)
+    private void OnGetProfile(ZeeverseAPIResponse api)
     {
         if (api.Success)
         {

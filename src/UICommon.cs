@@ -1,3 +1,4 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -54,6 +55,8 @@ public class UICommon : UIManager
         // Get UITooltips
         Tooltips = GetComponentsInChildren<UITooltip>(true);
     }
+
+    public T GetTooltip<T>() where T : UITooltip => Tooltips.OfType<T>().FirstOrDefault();
 
     public void CloseAllTooltips()
     {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GarderoContracts;
+using static ZeeverseContracts;
 
 /// <summary>
 /// Team list pop-up; create, delete, edit and activate go through the server.
@@ -42,11 +42,11 @@ public class UIControllerTeamInventory : PopupController
     {
         if (!didRequestTeams || HasTeams)
         {
-            GarderoApi.Get("account/teams", null, OnGetTeams);
+            ZeeverseApi.Get("account/teams", null, OnGetTeams);
         }
     }
 
-    void OnCreateTeam(GarderoAPIResponse obj)
+    void OnCreateTeam(ZeeverseAPIResponse obj)
     {
         if (obj.Success)
         {
@@ -84,10 +84,10 @@ public class UIControllerTeamInventory : PopupController
             creatures = data.creatures
         };
         
-        GarderoApi.Post("account/teams", null, JsonUtility.ToJson(requestData), OnCreateTeam, false);
+        ZeeverseApi.Post("account/teams", null, JsonUtility.ToJson(requestData), OnCreateTeam, false);
     }
     
-    void OnGetTeams(GarderoAPIResponse obj)
+    void OnGetTeams(ZeeverseAPIResponse obj)
     {
         if (obj.Success)
         {
@@ -116,7 +116,7 @@ public class UIControllerTeamInventory : PopupController
         if (team != null && !team.isActive)
         {
             deleteId = id;
-            GarderoApi.Delete(string.Format("account/teams/{0}", id), null, OnDeleteTeam, false);
+            ZeeverseApi.Delete(string.Format("account/teams/{0}", id), null, OnDeleteTeam, false);
         }
         else
         {
@@ -124,7 +124,7 @@ public class UIControllerTeamInventory : PopupController
         }
     }
 
-    void OnDeleteTeam(GarderoAPIResponse obj)
+    void OnDeleteTeam(ZeeverseAPIResponse obj)
     {
         locked = false;
         if (obj.Success)
@@ -144,7 +144,7 @@ public class UIControllerTeamInventory : PopupController
         var data = new UpdateTeamContract() { id = teamId, creatures = roster };
 
         this.locked = true;
-        GarderoApi.Put(
+        ZeeverseApi.Put(
             string.Format("account/teams/{0}", teamId),
             null,
             JsonUtility.ToJson(data),
@@ -155,7 +155,7 @@ public class UIControllerTeamInventory : PopupController
     /// <summary>
     /// On failure teams are marked unloaded and fetched again so local data matches the server.
     /// </summary>
-    void OnUpdateTeam(GarderoAPIResponse obj)
+    void OnUpdateTeam(ZeeverseAPIResponse obj)
     {
         this.locked = false;
         if (obj.Success)
@@ -179,7 +179,7 @@ public class UIControllerTeamInventory : PopupController
     public void ActivateTeam(string teamId)
     {
         this.locked = true;
-        GarderoApi.Put(
+        ZeeverseApi.Put(
             string.Format("account/teams/{0}/active", teamId),
             null,
             "",
@@ -190,7 +190,7 @@ public class UIControllerTeamInventory : PopupController
     /// <summary>
     /// Runs without checking success; the response is parsed as given.
     /// </summary>
-    void OnActivateTeam(GarderoAPIResponse obj)
+    void OnActivateTeam(ZeeverseAPIResponse obj)
     {
         this.locked = false;
         var data = JsonUtility.FromJson<ActivateTeamContract>(obj.text);

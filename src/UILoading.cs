@@ -11,7 +11,7 @@ using UnityEngine.AI;
 using UnityEngine.SocialPlatforms;
 using TMPro;
 using Random = UnityEngine.Random;
-using GarderoContracts;
+using static ZeeverseContracts;
 
 /// <summary>
 /// Loading-scene controller. StartSequence is a chain of WaitUntil gates, each released by a flag
@@ -23,7 +23,7 @@ public class UILoading : UIManager
     public FileManager fileManager;
     public Slider loadingProgress;
     public TMP_Text loadingText;
-    public GarderoLogin ZeeverLogin;
+    public ZeeverseLogin ZeeverLogin;
     public GameObject serverSelection;
     public TMP_Text customServer;
     /// <summary>
@@ -142,7 +142,7 @@ public class UILoading : UIManager
     /// Connection callbacks can arrive after this scene object is destroyed. Unity's overloaded ==
     /// reports a destroyed object as null, so this guard skips the stale call.
     /// </summary>
-    private void OnFail(GarderoAPIResponse errorData)
+    private void OnFail(ZeeverseAPIResponse errorData)
     {
         if (this == null || this.gameObject == null) return;
         if(GameManager.Instance == null) return;
@@ -154,7 +154,7 @@ public class UILoading : UIManager
         ShowPopup(errorData);
     }
 
-    void ShowPopup(GarderoAPIResponse errorData)
+    void ShowPopup(ZeeverseAPIResponse errorData)
     {
         var popup = GameManager.PopupOpen<ControllerValidate>()
         .Initialize(
@@ -184,11 +184,11 @@ public class UILoading : UIManager
     /// Health response handler. Its outcomes are: the game is disabled, the client version is too
     /// old, the server is healthy, or a failure popup is shown.
     /// </summary>
-    void OnGameHealthResponse(GarderoAPIResponse resp)
+    void OnGameHealthResponse(ZeeverseAPIResponse resp)
     {
         if (resp != null)
         {
-            var contract = JsonUtility.FromJson<GarderoApi.GameSettingsContract>(resp.text);
+            var contract = JsonUtility.FromJson<ZeeverseApi.GameSettingsContract>(resp.text);
             if (contract != null)
             {
                 SessionData.gameSettings = contract;
@@ -227,7 +227,7 @@ public class UILoading : UIManager
                             },
                             () =>
                             {
-                                Application.OpenURL(GameManager.Instance.connectionProfile.GetWebsite(GarderoApi.TargetServer));
+                                Application.OpenURL(GameManager.Instance.connectionProfile.GetWebsite(ZeeverseApi.TargetServer));
                             }, true, true);
                     }
                     else
@@ -267,7 +267,7 @@ public class UILoading : UIManager
         hasAccessToken = false;       
         fileManager.Reset();
         targetServer = CombatServerEnum.NotSelected;
-        GarderoApi.TargetServer = CombatServerEnum.NotSelected;
+        ZeeverseApi.TargetServer = CombatServerEnum.NotSelected;
         GameManager.Connection.Terminate();
 
         GameManager.GameRestarted?.Invoke();
@@ -330,7 +330,7 @@ public class UILoading : UIManager
         targetServerIsSelected = false;
         // Cleared before selection so API calls made during selection do not target a server from
         // an earlier run.
-        GarderoApi.TargetServer = CombatServerEnum.NotSelected;
+        ZeeverseApi.TargetServer = CombatServerEnum.NotSelected;
 
         if (GameManager.Instance.connectionProfile.UseManualServerSelect == false)
         {
@@ -348,7 +348,7 @@ public class UILoading : UIManager
         yield return new WaitUntil(() => targetServerIsSelected);
         ZeeLogger.LogLoadingMessage($"Server Selected passed");
         // Set only after selection so the bucket and health calls below hit the chosen server.
-        GarderoApi.TargetServer = targetServer;
+        ZeeverseApi.TargetServer = targetServer;
 
         var bucket = GameManager.Instance.connectionProfile.GetBucketByServer(targetServer);
         fileManager.Init(bucket);
@@ -369,7 +369,7 @@ public class UILoading : UIManager
             // The timer is armed before the request, so a response that never arrives still
             // restarts loading after 10 s.
             StartTimeout(10);
-            GarderoApi.GetGameHealth(OnGameHealthResponse);
+            ZeeverseApi.GetGameHealth(OnGameHealthResponse);
             loadingText.Translate("checking_server_health");
 
             yield return new WaitUntil(() => serverIsHealthy);
@@ -378,7 +378,7 @@ public class UILoading : UIManager
         }
         else
         {
-            SessionData.gameSettings = new GarderoApi.GameSettingsContract();
+            SessionData.gameSettings = new ZeeverseApi.GameSettingsContract();
         }
 
         loadingText.Translate("waiting_for_user_to_log_in");
@@ -393,7 +393,7 @@ public class UILoading : UIManager
 
         // This wait has no timeout. If the connection never comes up without OnFail being called,
         // loading stays here.
-        yield return new WaitUntil(() => GameManager.Connection.Gardero.IsConnected);
+        yield return new WaitUntil(() => GameManager.Connection.Zeeverse.IsConnected);
         GameManager.Instance.RefreshVersion();
         
         ZeeLogger.LogLoadingMessage($"Connected to gardero");

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using ZeeverseContracts;
 
 /// <summary>
 /// Datatype that holds information about a in a game operating user.

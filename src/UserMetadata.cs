@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using ZeeverseContracts;
+using static ZeeverseContracts;
 
 /// <summary>
 /// Stores user information relative to the lobby/battle.

@@ -4,8 +4,6 @@ using SimpleWebBrowser;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
-using TrainerCore;
-using ZeeverseContracts;
 /// <summary>
 /// Popup that fills the three arcade link labels each time it opens, so edited profile URLs show on
 /// the next open.

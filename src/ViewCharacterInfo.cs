@@ -2,15 +2,15 @@ using DG.Tweening;
 using LucidSight.Runtime.ColyseusSDK.ChatRoomSpace;
 using NaughtyAttributes;
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
-using UnityEngine.UI;using Lucid;
-using TrainerCore;
-using ZeeverseContracts;
+using UnityEngine.UI;
+using static ZeeverseContracts;
 using UnityEngine.Playables;
 
 public class ViewCharacterInfo : PopupView

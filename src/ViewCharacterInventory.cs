@@ -7,7 +7,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;using Lucid;
+using UnityEngine.EventSystems;
 using static ViewCharacterInfo;
 
 public class ViewCharacterInventory : PopupView

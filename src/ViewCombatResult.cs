@@ -4,8 +4,6 @@ using GameAnalyticsSDK;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using GarderoCommon;
-using GarderoContracts;
 
 /// <summary>
 /// Popup that shows a match result, collects its rewards, syncs creature experience and sends

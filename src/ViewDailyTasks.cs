@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
-using GarderoContracts;
 
 /// <summary>
 /// Lists the daily quests with a reset countdown and a completed/total count.
@@ -46,7 +45,7 @@ public class ViewDailyTasks : PopupView
         {
             int totalTasks = _tasks.Count;
             // A quest counts as done once progress reaches or passes its goal.
-            int completedTask = GameManager.DailyQuestsManager.Data.quests.FindAll((GarderoContracts.DailyQuest i) => i.progress >= i.goal).Count;
+            int completedTask = GameManager.DailyQuestsManager.Data.quests.FindAll((ZeeverseContracts.DailyQuest i) => i.progress >= i.goal).Count;
             completedTasks.SetText($"{completedTask}/{totalTasks}");
         }
     }

@@ -3,8 +3,6 @@ using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using GarderoContracts;
-using GarderoData;
 
 /// <summary>
 /// Picks dungeon difficulty bracket and dungeon, shows cost, rewards and enemy levels, and starts

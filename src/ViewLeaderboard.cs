@@ -1,5 +1,5 @@
 using UnityEngine;
-using GarderoContracts;
+using static ZeeverseContracts;
 
 public class ViewLeaderboard : PopupView
 {

@@ -142,7 +142,7 @@ public class ViewSettings : PopupView
 
     public void LogOut()
     {
-        GarderoApi.Logout();
+        ZeeverseApi.Logout();
         GameManager.PopupCloseAll();
         GameManager.Instance.ForceLoadingScreen();
     }
@@ -234,19 +234,19 @@ public class ViewSettings : PopupView
     {
         if (entity == "avatars")
         {
-            GarderoAvatarLoader.ClearFiles();
+            ZeeverseAvatarLoader.ClearFiles();
         }
         else if (entity == "attributes")
         {
-            GarderoAttributeLoader.ClearFiles();
+            ZeeverseAttributeLoader.ClearFiles();
         }
         SetSizeText();
     }
 
     private void SetSizeText()
     {
-        avatarSize.SetText($"{(GarderoAvatarLoader.size / 1000f / 1000f).ToString("0.00")} {GameManager.Localization.GetLocalizedValue("abbr_mb")}");
-        attributeSize.SetText($"{(GarderoAttributeLoader.size / 1000f / 1000f).ToString("0.00")} {GameManager.Localization.GetLocalizedValue("abbr_mb")}");
+        avatarSize.SetText($"{(ZeeverseAvatarLoader.size / 1000f / 1000f).ToString("0.00")} {GameManager.Localization.GetLocalizedValue("abbr_mb")}");
+        attributeSize.SetText($"{(ZeeverseAttributeLoader.size / 1000f / 1000f).ToString("0.00")} {GameManager.Localization.GetLocalizedValue("abbr_mb")}");
     }
 
     public async void CalculateAvatarsCacheSize()
@@ -267,7 +267,7 @@ public class ViewSettings : PopupView
 
     async Task WaitForSize()
     {
-        GarderoAvatarLoader.CheckSize();
-        GarderoAttributeLoader.CheckSize();
+        ZeeverseAvatarLoader.CheckSize();
+        ZeeverseAttributeLoader.CheckSize();
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using TMPro;
 using UnityEngine.UI;
-using ZeeverseContracts;
+using static ZeeverseContracts;
 
 /// <summary>
 /// Details of one withdrawal, with cancellation allowed only while it is pending.

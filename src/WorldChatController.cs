@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using GarderoContracts;
 
 /// <summary>
 /// Keeps one chat balloon per user id in the lobby, attached under Parent, and moves each balloon

@@ -1,9 +1,7 @@
 using Colyseus.Schema;
-using ColyseusSchema;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
-using GarderoContracts;
 /// <summary>
 /// The World avatar is displayed on each patron's individual games or lobbies. When a patron moves around, every client in the game or lobby sees it. 
 /// The WorldCreatureController will fetch an array of the patron's current creatures, chose's the active one, and display's it based on the movements processes by the server.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using UnityEngine;
 using UnityEngine.Networking;
-using ZeeverseContracts;
+using static ZeeverseContracts;
 
 public static class ZeeverseApi
 {
