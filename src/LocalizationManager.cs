@@ -1,0 +1,169 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using UnityEngine;
+
+/// <summary>
+/// Holds the strings of the current language, read from the downloaded
+/// localization/&lt;iso&gt;.json files under FileManager.RootDirectory. Until a language is loaded,
+/// every key is shown as itself.
+/// </summary>
+public class LocalizationManager : MonoBehaviour
+{
+    public const string LocalizationDirectory = "localization";
+    public const string DefaultLanguage = "en";
+
+    /// <summary>
+    /// File layout: {"items":[{"key":"k","value":"v"}, ...]}.
+    /// </summary>
+    [Serializable]
+    public class LocalizationFile
+    {
+        public List<LocalizationItem> items;
+    }
+
+    [Serializable]
+    public class LocalizationItem
+    {
+        public string key;
+        public string value;
+    }
+
+    public static LocalizationManager Instance { get; set; }
+
+    /// <summary>
+    /// ISO code of the loaded language, e.g. "en"; also the target language for chat translation.
+    /// </summary>
+    public static string Language { get; private set; } = DefaultLanguage;
+
+    private readonly Dictionary<string, string> _values = new Dictionary<string, string>();
+
+    private void Awake()
+    {
+        if (Instance == null)
+        {
+            Instance = this;
+        }
+    }
+
+    /// <summary>
+    /// A key missing from the language gives the key itself. With arguments the value is used as a
+    /// format string, e.g. "level {0}" with 3 gives "level 3"; a malformed format is shown unformatted.
+    /// </summary>
+    public string GetLocalizedValue(string key, params object[] args)
+    {
+        if (string.IsNullOrEmpty(key))
+        {
+            return string.Empty;
+        }
+
+        string value;
+        if (!_values.TryGetValue(key, out value) || value == null)
+        {
+            value = key;
+        }
+
+        if (args == null || args.Length == 0)
+        {
+            return value;
+        }
+
+        try
+        {
+            return string.Format(value, args);
+        }
+        catch (FormatException)
+        {
+            return value;
+        }
+    }
+
+    /// <summary>
+    /// Loads the strings of the language and saves it as the user's choice. A language without a
+    /// file falls back to English; texts already on screen keep their old strings until set again.
+    /// </summary>
+    public void ChangeLanguage(string iso)
+    {
+        if (string.IsNullOrEmpty(iso))
+        {
+            iso = DefaultLanguage;
+        }
+
+        var path = GetLanguageFilePath(iso);
+        if (!File.Exists(path) && iso != DefaultLanguage)
+        {
+            Debug.LogWarning($"Localization file for '{iso}' not found, using '{DefaultLanguage}'");
+            ChangeLanguage(DefaultLanguage);
+            return;
+        }
+
+        _values.Clear();
+        if (File.Exists(path))
+        {
+            var file = JsonUtility.FromJson<LocalizationFile>(File.ReadAllText(path));
+            if (file != null && file.items != null)
+            {
+                // A repeated key keeps its last value.
+                for (int i = 0; i < file.items.Count; i++)
+                {
+                    if (file.items[i] != null && !string.IsNullOrEmpty(file.items[i].key))
+                    {
+                        _values[file.items[i].key] = file.items[i].value;
+                    }
+                }
+            }
+        }
+
+        Language = iso;
+
+        var settings = FileSaveManager.LoadSettings<SimpleUserSettingsClass>("SimpleUserSettings");
+        if (settings == null)
+        {
+            settings = new SimpleUserSettingsClass();
+        }
+
+        settings.language = iso;
+        settings.Save();
+    }
+
+    public static string GetLanguageFilePath(string iso)
+    {
+        return FileManager.RootDirectory + "/" + LocalizationDirectory + "/" + iso + ".json";
+    }
+
+    /// <summary>
+    /// The language's own name for itself, capitalised, e.g. "en" gives "English" and "de" gives
+    /// "Deutsch". An unknown code is returned as given.
+    /// </summary>
+    public static string ISOToLanguage(string iso)
+    {
+        if (string.IsNullOrEmpty(iso))
+        {
+            return string.Empty;
+        }
+
+        try
+        {
+            var culture = CultureInfo.GetCultureInfo(iso);
+            var name = culture.NativeName;
+            if (string.IsNullOrEmpty(name) || culture.Equals(CultureInfo.InvariantCulture) || name.StartsWith("Invariant", StringComparison.Ordinal))
+            {
+                return iso;
+            }
+
+            // Drop a region or script part, e.g. "English (United States)" gives "English".
+            int bracket = name.IndexOf(" (", StringComparison.Ordinal);
+            if (bracket > 0)
+            {
+                name = name.Substring(0, bracket);
+            }
+
+            return char.ToUpper(name[0], culture) + name.Substring(1);
+        }
+        catch (CultureNotFoundException)
+        {
+            return iso;
+        }
+    }
+}

@@ -1,0 +1,287 @@
+// Stand-in for the Unity engine's UnityEngine.SceneManagement (SceneManager, Scene, LoadSceneMode): a scene is
+// built by a builder registered by name (stand-in helper RegisterBuilder); loading a scene destroys the old
+// scene's objects except DontDestroyOnLoad ones, fills null serialized references (SceneFiller), then runs
+// Awake/OnEnable and raises sceneLoaded. LoadSceneAsync waits at progress 0.9 until allowSceneActivation.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single = 0, Additive = 1 }
+
+    public struct Scene : IEquatable<Scene>
+    {
+        readonly int m_Handle;
+
+        internal Scene(int handle) { m_Handle = handle; }
+
+        internal int handle { get { return m_Handle; } }
+
+        public string name { get { return SceneManager.NameOf(m_Handle); } }
+        public int buildIndex { get { return SceneManager.BuildIndexOf(m_Handle); } }
+        public bool isLoaded { get { return SceneManager.IsLoadedHandle(m_Handle); } }
+        public string path { get { return name == null ? "" : "Assets/Scenes/" + name + ".unity"; } }
+        public int rootCount { get { return GetRootGameObjects().Length; } }
+        public bool IsValid() { return m_Handle != 0 && SceneManager.NameOf(m_Handle) != null; }
+
+        public GameObject[] GetRootGameObjects()
+        {
+            var list = new List<GameObject>();
+            foreach (var go in GameObject.SceneObjects())
+                if (go.transform.parent == null && go.m_SceneHandle == m_Handle) list.Add(go);
+            return list.ToArray();
+        }
+
+        public void GetRootGameObjects(List<GameObject> rootGameObjects)
+        {
+            rootGameObjects.Clear();
+            rootGameObjects.AddRange(GetRootGameObjects());
+        }
+
+        public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
+        public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
+        public bool Equals(Scene other) { return m_Handle == other.m_Handle; }
+        public override bool Equals(object other) { return other is Scene s && Equals(s); }
+        public override int GetHashCode() { return m_Handle; }
+    }
+
+    public static class SceneManager
+    {
+        internal const int DontDestroyOnLoadHandle = -1;
+        const int DefaultSceneHandle = 1;
+
+        sealed class SceneInfo
+        {
+            public string Name;
+            public int BuildIndex;
+            public bool Loaded;
+        }
+
+        static readonly Dictionary<int, SceneInfo> s_Scenes = new Dictionary<int, SceneInfo>();
+        static readonly List<int> s_Loaded = new List<int>();
+        static readonly Dictionary<string, Action> s_Builders = new Dictionary<string, Action>();
+        static readonly List<string> s_BuildOrder = new List<string>();
+        static int s_NextHandle = 2;
+        static int s_Active = DefaultSceneHandle;
+        static int s_LoadingHandle; // scene under construction (new objects go there)
+
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static event Action<Scene> sceneUnloaded;
+        public static event Action<Scene, Scene> activeSceneChanged;
+
+        static SceneManager() { ResetState(); }
+
+        // EngineLoop.Reset: a fresh play session (listeners of destroyed objects are dropped too)
+        internal static void ResetAll()
+        {
+            sceneLoaded = null;
+            sceneUnloaded = null;
+            activeSceneChanged = null;
+            ResetState();
+        }
+
+        internal static void ResetState()
+        {
+            s_Scenes.Clear();
+            s_Loaded.Clear();
+            s_Scenes[DontDestroyOnLoadHandle] = new SceneInfo { Name = "DontDestroyOnLoad", BuildIndex = -1, Loaded = true };
+            s_Scenes[DefaultSceneHandle] = new SceneInfo { Name = "Untitled", BuildIndex = -1, Loaded = true };
+            s_Loaded.Add(DefaultSceneHandle);
+            s_Active = DefaultSceneHandle;
+            s_LoadingHandle = 0;
+            s_NextHandle = 2;
+        }
+
+        internal static int ActiveHandleForNewObjects { get { return s_LoadingHandle != 0 ? s_LoadingHandle : s_Active; } }
+
+        internal static string NameOf(int handle) { return s_Scenes.TryGetValue(handle, out var s) ? s.Name : null; }
+        internal static int BuildIndexOf(int handle) { return s_Scenes.TryGetValue(handle, out var s) ? s.BuildIndex : -1; }
+        internal static bool IsLoadedHandle(int handle) { return s_Scenes.TryGetValue(handle, out var s) && s.Loaded; }
+
+        // ---- stand-in helpers ----
+        /// <summary>Registers the builder of a scene (creates its root objects). The registration order gives
+        /// the build index. Re-registering replaces the builder.</summary>
+        public static void RegisterBuilder(string sceneName, Action build)
+        {
+            s_Builders[sceneName] = build;
+            if (!s_BuildOrder.Contains(sceneName)) s_BuildOrder.Add(sceneName);
+        }
+
+        /// <summary>Removes every registered builder (tests).</summary>
+        public static void ClearBuilders() { s_Builders.Clear(); s_BuildOrder.Clear(); }
+
+        // ---- engine API ----
+        public static int sceneCount { get { return s_Loaded.Count; } }
+        public static int sceneCountInBuildSettings { get { return s_BuildOrder.Count; } }
+
+        public static Scene GetActiveScene() { return new Scene(s_Active); }
+
+        public static bool SetActiveScene(Scene scene)
+        {
+            if (!scene.isLoaded) return false;
+            var old = GetActiveScene();
+            s_Active = scene.handle;
+            activeSceneChanged?.Invoke(old, scene);
+            return true;
+        }
+
+        public static Scene GetSceneAt(int index) { return new Scene(s_Loaded[index]); }
+
+        public static Scene GetSceneByName(string name)
+        {
+            foreach (var h in s_Loaded) if (s_Scenes[h].Name == name) return new Scene(h);
+            return new Scene(0);
+        }
+
+        public static Scene GetSceneByBuildIndex(int buildIndex)
+        {
+            foreach (var h in s_Loaded) if (s_Scenes[h].BuildIndex == buildIndex) return new Scene(h);
+            return new Scene(0);
+        }
+
+        static string NameFromIndex(int index)
+        {
+            if (index < 0 || index >= s_BuildOrder.Count) throw new ArgumentException("Scene with build index " + index + " is not registered");
+            return s_BuildOrder[index];
+        }
+
+        public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
+        public static void LoadScene(int sceneBuildIndex) { LoadScene(NameFromIndex(sceneBuildIndex), LoadSceneMode.Single); }
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(NameFromIndex(sceneBuildIndex), mode); }
+
+        // Like the engine, LoadScene completes in the next frame.
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            CheckKnown(sceneName);
+            EngineLoop.PostEarly(() => DoLoad(sceneName, mode));
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameFromIndex(sceneBuildIndex), LoadSceneMode.Single); }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return LoadSceneAsync(NameFromIndex(sceneBuildIndex), mode); }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            CheckKnown(sceneName);
+            var op = new SceneLoadOperation(sceneName, mode);
+            op.Begin();
+            return op;
+        }
+
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            return UnloadSceneAsync(GetSceneByName(sceneName));
+        }
+
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            var op = new SimpleOperation();
+            EngineLoop.PostEarly(() => { Unload(scene.handle); op.Finish(); });
+            return op;
+        }
+
+        static void CheckKnown(string sceneName)
+        {
+            if (!s_Builders.ContainsKey(sceneName))
+                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings (no builder registered)");
+        }
+
+        static void Unload(int handle)
+        {
+            if (!s_Loaded.Contains(handle)) return;
+            foreach (var go in new Scene(handle).GetRootGameObjects()) Lifecycle.DestroyNow(go);
+            s_Loaded.Remove(handle);
+            s_Scenes[handle].Loaded = false;
+            sceneUnloaded?.Invoke(new Scene(handle));
+            if (s_Active == handle)
+            {
+                if (s_Loaded.Count > 0) s_Active = s_Loaded[0];
+                else
+                {
+                    s_Scenes[DefaultSceneHandle].Loaded = true;
+                    s_Loaded.Add(DefaultSceneHandle);
+                    s_Active = DefaultSceneHandle;
+                }
+            }
+        }
+
+        internal static void DoLoad(string sceneName, LoadSceneMode mode)
+        {
+            if (!s_Builders.TryGetValue(sceneName, out var build)) return;
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (var h in s_Loaded.ToArray()) Unload(h);
+                // the placeholder scene added by Unload is not needed
+                s_Loaded.Remove(DefaultSceneHandle);
+                s_Scenes[DefaultSceneHandle].Loaded = false;
+                Time.levelLoadTime = Time.time;
+            }
+            int handle = s_NextHandle++;
+            s_Scenes[handle] = new SceneInfo { Name = sceneName, BuildIndex = s_BuildOrder.IndexOf(sceneName), Loaded = true };
+            s_Loaded.Add(handle);
+            var old = GetActiveScene();
+            if (mode == LoadSceneMode.Single) s_Active = handle;
+            int prevLoading = s_LoadingHandle;
+            s_LoadingHandle = handle;
+            Lifecycle.BeginDefer();
+            try
+            {
+                try { build(); }
+                catch (Exception e) { Debug.LogException(e); }
+                foreach (var root in new Scene(handle).GetRootGameObjects()) SceneFiller.FillNoDefer(root);
+            }
+            finally
+            {
+                s_LoadingHandle = prevLoading;
+                Lifecycle.EndDefer();
+            }
+            if (mode == LoadSceneMode.Single && old.handle != handle) activeSceneChanged?.Invoke(old, new Scene(handle));
+            var loaded = sceneLoaded;
+            if (loaded != null)
+            {
+                foreach (Action<Scene, LoadSceneMode> h in loaded.GetInvocationList())
+                {
+                    try { h(new Scene(handle), mode); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
+            }
+        }
+
+        sealed class SimpleOperation : AsyncOperation
+        {
+            public void Finish() { MarkDone(); }
+        }
+
+        sealed class SceneLoadOperation : AsyncOperation
+        {
+            readonly string m_Name;
+            readonly LoadSceneMode m_Mode;
+            bool m_Allow = true;
+            bool m_Loading;
+
+            public SceneLoadOperation(string name, LoadSceneMode mode) { m_Name = name; m_Mode = mode; }
+
+            public override bool allowSceneActivation
+            {
+                get { return m_Allow; }
+                set { m_Allow = value; }
+            }
+
+            public void Begin()
+            {
+                // loading "takes" a frame; then the operation waits at 0.9 until activation is allowed
+                EngineLoop.PostEarly(Tick);
+            }
+
+            void Tick()
+            {
+                if (isDone || m_Loading) return;
+                SetProgress(0.9f);
+                if (!m_Allow) { EngineLoop.PostEarly(Tick); return; }
+                m_Loading = true;
+                DoLoad(m_Name, m_Mode);
+                MarkDone();
+            }
+        }
+    }
+}

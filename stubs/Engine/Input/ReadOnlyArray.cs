@@ -1,0 +1,53 @@
+// Stand-in for Unity's Input System UnityEngine.InputSystem.Utilities.ReadOnlyArray<T>: a read-only view over an array.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine.InputSystem.Utilities
+{
+    public struct ReadOnlyArray<TValue> : IReadOnlyList<TValue>
+    {
+        private readonly TValue[] m_Array;
+        private readonly int m_Length;
+
+        public ReadOnlyArray(TValue[] array)
+        {
+            m_Array = array;
+            m_Length = array != null ? array.Length : 0;
+        }
+
+        public ReadOnlyArray(TValue[] array, int length)
+        {
+            m_Array = array;
+            m_Length = array == null ? 0 : Math.Min(length, array.Length);
+        }
+
+        public int Count => m_Length;
+
+        public TValue this[int index]
+        {
+            get
+            {
+                if (index < 0 || index >= m_Length)
+                    throw new ArgumentOutOfRangeException(nameof(index));
+                return m_Array[index];
+            }
+        }
+
+        public TValue[] ToArray()
+        {
+            var result = new TValue[m_Length];
+            if (m_Length > 0)
+                Array.Copy(m_Array, result, m_Length);
+            return result;
+        }
+
+        public IEnumerator<TValue> GetEnumerator()
+        {
+            for (var i = 0; i < m_Length; i++)
+                yield return m_Array[i];
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}

@@ -1,0 +1,186 @@
+// Stand-in for the Unity engine's device API: UnityEngine.Screen (1920x1080 landscape by default; size,
+// orientation and safe area kept as values), Cursor (the cursor set is recorded), SystemInfo (from the host
+// machine) and the enums ScreenOrientation, CursorMode, CursorLockMode, FullScreenMode, DeviceType, SleepTimeout.
+using System;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace UnityEngine
+{
+    public enum ScreenOrientation
+    {
+        Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4, AutoRotation = 5
+    }
+
+    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
+
+    public enum CursorMode { Auto = 0, ForceSoftware = 1 }
+
+    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
+
+    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+
+    public sealed class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public struct Resolution
+    {
+        public int width { get; set; }
+        public int height { get; set; }
+        public int refreshRate { get; set; }
+
+        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
+    }
+
+    /// <summary>The screen: a size (default 1920x1080), orientation and safe area kept as values.</summary>
+    public static class Screen
+    {
+        private static int s_Width;
+        private static int s_Height;
+        private static Rect? s_SafeArea;
+        private static ScreenOrientation s_Orientation;
+
+        static Screen() { ResetState(); }
+
+        internal static void ResetState()
+        {
+            s_Width = 1920;
+            s_Height = 1080;
+            s_SafeArea = null;
+            s_Orientation = ScreenOrientation.LandscapeLeft;
+            dpi = 96f;
+            fullScreen = true;
+            fullScreenMode = FullScreenMode.FullScreenWindow;
+            sleepTimeout = SleepTimeout.SystemSetting;
+            autorotateToPortrait = true;
+            autorotateToPortraitUpsideDown = true;
+            autorotateToLandscapeLeft = true;
+            autorotateToLandscapeRight = true;
+        }
+
+        public static int width { get { return s_Width; } }
+        public static int height { get { return s_Height; } }
+        public static float dpi { get; set; }
+        public static bool fullScreen { get; set; }
+        public static FullScreenMode fullScreenMode { get; set; }
+        public static int sleepTimeout { get; set; }
+        public static bool autorotateToPortrait { get; set; }
+        public static bool autorotateToPortraitUpsideDown { get; set; }
+        public static bool autorotateToLandscapeLeft { get; set; }
+        public static bool autorotateToLandscapeRight { get; set; }
+
+        /// <summary>Current orientation; setting AutoRotation keeps the current physical one.</summary>
+        public static ScreenOrientation orientation
+        {
+            get { return s_Orientation; }
+            set { if (value != ScreenOrientation.AutoRotation) s_Orientation = value; }
+        }
+
+        /// <summary>The full screen unless a safe area was set (stand-in setter, e.g. to mimic a notch).</summary>
+        public static Rect safeArea
+        {
+            get { return s_SafeArea ?? new Rect(0f, 0f, s_Width, s_Height); }
+            set { s_SafeArea = value; }
+        }
+
+        public static Resolution currentResolution
+        {
+            get { return new Resolution { width = s_Width, height = s_Height, refreshRate = 60 }; }
+        }
+
+        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
+
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
+        }
+
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+        {
+            SetResolution(width, height, fullscreen);
+        }
+
+        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
+        {
+            s_Width = Math.Max(1, width);
+            s_Height = Math.Max(1, height);
+            fullScreenMode = fullscreenMode;
+            fullScreen = fullscreenMode != FullScreenMode.Windowed;
+        }
+    }
+
+    /// <summary>The mouse cursor: the texture, hotspot and mode last set are kept.</summary>
+    public static class Cursor
+    {
+        static Cursor() { ResetState(); }
+
+        internal static void ResetState()
+        {
+            visible = true;
+            lockState = CursorLockMode.None;
+            currentTexture = null;
+            currentHotspot = Vector2.zero;
+            currentMode = CursorMode.Auto;
+        }
+
+        public static bool visible { get; set; }
+        public static CursorLockMode lockState { get; set; }
+
+        /// <summary>Texture of the last SetCursor (null = the system cursor). Stand-in record.</summary>
+        public static Texture2D currentTexture { get; private set; }
+
+        /// <summary>Hotspot of the last SetCursor. Stand-in record.</summary>
+        public static Vector2 currentHotspot { get; private set; }
+
+        /// <summary>Mode of the last SetCursor. Stand-in record.</summary>
+        public static CursorMode currentMode { get; private set; }
+
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
+        {
+            currentTexture = texture;
+            currentHotspot = hotspot;
+            currentMode = cursorMode;
+        }
+    }
+
+    /// <summary>Facts about the host machine.</summary>
+    public static class SystemInfo
+    {
+        private static string s_Id;
+
+        public const string unsupportedIdentifier = "n/a";
+
+        /// <summary>Stable per machine and user: SHA-1 hex of the machine and user names.</summary>
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                if (s_Id == null)
+                {
+                    using (var sha = SHA1.Create())
+                    {
+                        var bytes = sha.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
+                        var sb = new StringBuilder();
+                        foreach (var b in bytes) sb.Append(b.ToString("x2"));
+                        s_Id = sb.ToString();
+                    }
+                }
+                return s_Id;
+            }
+        }
+
+        public static string deviceName { get { return Environment.MachineName; } }
+        public static string deviceModel { get { return "PC"; } }
+        public static DeviceType deviceType { get { return DeviceType.Desktop; } }
+        public static string operatingSystem { get { return System.Runtime.InteropServices.RuntimeInformation.OSDescription; } }
+        public static int processorCount { get { return Environment.ProcessorCount; } }
+        public static string processorType { get { return System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString(); } }
+        public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
+        public static string graphicsDeviceName { get { return "Null Device"; } }
+        public static int graphicsMemorySize { get { return 0; } }
+        public static bool supportsVibration { get { return false; } }
+    }
+}
