@@ -70,6 +70,7 @@ public class DailyQuestsManager : MonoBehaviour
         // longer treats it as claimable. GetQuest returns null for an unknown id.
         quest.claimedAt = TimeUtility.GetCurrentTimestamp();
         NotificationRegistry.Instance.RemoveFromSequence("daily_quest_completed", 1, 1, id);
+        launchedNotifications[id] = false;
 
         for (int i = 0; i < rewards.Count; i++)
         {

@@ -1,0 +1,127 @@
+// The start: loads the data assets (ScriptableObjects) from the JSON files in src/Data through
+// JsonUtility.FromJsonOverwrite, as the engine reads an asset file. Art is blank (the scene filler's blanks).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+
+public static class Assets
+{
+    public static string DataDir = Path.Combine(AppContext.BaseDirectory, "Data");
+
+    public static ConnectionProfile Profile;
+    public static Database Database;
+    public static GamePoolingData Pooling;
+    public static List<WorldTileSettings> TileSettings = new List<WorldTileSettings>();
+
+    /// <summary>Loads every data asset; fields that hold art get blanks; the body models are registered with Addressables.</summary>
+    public static void LoadAll()
+    {
+        Profile = Load<ConnectionProfile>("ConnectionProfile.json");
+        Database = Load<Database>("Database.json");
+        Pooling = Load<GamePoolingData>("GamePoolingData.json");
+        TileSettings = LoadList<WorldTileSettings>("WorldTileSettings.json");
+
+        foreach (var so in new ScriptableObject[] { Database.characterDatabase, Database.audioDatabase, Database.spritesDatabase,
+                     Database.colorDatabase, Database.prefabDatabase, Database.dungeonsDatabase, Database.materialsDatabase,
+                     Database.itemsDatabase, Database.configDatabase, Pooling })
+            SceneFiller.Fill(so);
+        foreach (var t in TileSettings) SceneFiller.Fill(t);
+        foreach (var a in Database.characterDatabase.Abilities) SceneFiller.Fill(a);
+        foreach (var c in Database.characterDatabase.characters) SceneFiller.Fill(c);
+        foreach (var c in Database.characterDatabase.characterTypes) SceneFiller.Fill(c);
+
+        RegisterModels();
+    }
+
+    public static T Load<T>(string file) where T : ScriptableObject
+    {
+        var json = JObject.Parse(File.ReadAllText(Path.Combine(DataDir, file)));
+        return (T)FromJson(typeof(T), json, Path.GetFileNameWithoutExtension(file));
+    }
+
+    /// <summary>A file holding {"items":[...]} with one asset per entry.</summary>
+    public static List<T> LoadList<T>(string file) where T : ScriptableObject
+    {
+        var json = JObject.Parse(File.ReadAllText(Path.Combine(DataDir, file)));
+        var list = new List<T>();
+        foreach (var item in (JArray)json["items"]) list.Add((T)FromJson(typeof(T), (JObject)item, typeof(T).Name));
+        return list;
+    }
+
+    /// <summary>
+    /// Creates the asset and overwrites it from the JSON. A field that holds other ScriptableObjects (one, a list or
+    /// an array) can't be read by JsonUtility (it keeps instance ids): its JSON objects become new assets here.
+    /// </summary>
+    static ScriptableObject FromJson(Type type, JObject json, string name)
+    {
+        var so = ScriptableObject.CreateInstance(type);
+        so.name = (string)json["name"] ?? name;
+        const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+        for (var t = type; t != null && t != typeof(ScriptableObject); t = t.BaseType)
+            foreach (var f in t.GetFields(flags))
+            {
+                var prop = json.Property(f.Name);
+                if (prop == null) continue;
+                var ft = f.FieldType;
+                if (typeof(ScriptableObject).IsAssignableFrom(ft))
+                {
+                    if (prop.Value is JObject o) f.SetValue(so, FromJson(ft, o, f.Name));
+                    prop.Remove();
+                    continue;
+                }
+                var elem = ft.IsArray ? ft.GetElementType() : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                if (elem == null || !typeof(ScriptableObject).IsAssignableFrom(elem)) continue;
+                var items = new List<object>();
+                foreach (var item in (JArray)prop.Value) items.Add(FromJson(elem, (JObject)item, elem.Name));
+                IList list = ft.IsArray ? (IList)Array.CreateInstance(elem, items.Count) : (IList)Activator.CreateInstance(ft);
+                for (int i = 0; i < items.Count; i++)
+                {
+                    if (ft.IsArray) list[i] = items[i];
+                    else list.Add(items[i]);
+                }
+                f.SetValue(so, list);
+                prop.Remove();
+            }
+        JsonUtility.FromJsonOverwrite(json.ToString(), so);
+        return so;
+    }
+
+    /// <summary>
+    /// The creature bodies and world avatars are addressable prefabs in the game: each AssetReference key named in
+    /// the database gets a blank model (a template with a BodyBehaviour) that loads give back.
+    /// </summary>
+    static void RegisterModels()
+    {
+        foreach (var zee in Database.characterDatabase.characters)
+        {
+            if (zee.bodyAssets == null) zee.bodyAssets = new List<AssetReference>();
+            if (zee.bodyAssets.Count == 0) zee.bodyAssets.Add(new AssetReference("body_" + zee.id));
+            foreach (var r in zee.bodyAssets)
+            {
+                var body = ScriptableObject.CreateInstance<Body>();
+                body.name = r.AssetGUID;
+                body.prefab = Model(r.AssetGUID);
+                for (int i = 0; i < body.attributes.Length; i++)
+                    body.attributes[i] = new Body.AttributeType { items = new List<Body.Attribute>() };
+                Addressables.Register(r.AssetGUID, body);
+            }
+        }
+        foreach (var avatar in Database.characterDatabase.worldAvatars)
+        {
+            if (avatar.asset == null || string.IsNullOrEmpty(avatar.asset.AssetGUID)) avatar.asset = new AssetReference("avatar_" + avatar.id);
+            Addressables.Register(avatar.asset.AssetGUID, Model(avatar.asset.AssetGUID));
+        }
+    }
+
+    static GameObject Model(string name)
+    {
+        var tpl = SceneFiller.NewTemplate(name, typeof(BodyBehaviour));
+        SceneFiller.Fill(tpl);
+        return tpl;
+    }
+}
