@@ -36,6 +36,30 @@ public static class Assets
         foreach (var c in Database.characterDatabase.characterTypes) SceneFiller.Fill(c);
 
         RegisterModels();
+        MakePoolPrefabs();
+    }
+
+    /// <summary>Pool entries name their prefab by id: "tile_X" is a world tile using the tile settings named X.</summary>
+    static void MakePoolPrefabs()
+    {
+        for (int i = 0; i < Pooling.Objects.Length; i++)
+        {
+            var entry = Pooling.Objects[i];
+            if (entry.Prefab != null) continue;
+            if (entry.genericId.StartsWith("tile_"))
+            {
+                var tpl = SceneFiller.NewTemplate(entry.genericId, typeof(WorldTile));
+                var tile = tpl.GetComponent<WorldTile>();
+                tile.settings = TileSettings.Find(t => t.name == entry.genericId.Substring(5));
+                SceneFiller.Fill(tpl);
+                entry.Prefab = tpl;
+            }
+            else
+            {
+                entry.Prefab = SceneFiller.NewTemplate(entry.genericId);
+            }
+            Pooling.Objects[i] = entry;
+        }
     }
 
     public static T Load<T>(string file) where T : ScriptableObject

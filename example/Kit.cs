@@ -43,13 +43,14 @@ public class ClickWire : MonoBehaviour
     public void Call()
     {
         if (target == null) return;
-        var m = Kit.FindMethod(target.GetType(), method, argument != null);
+        bool hasArg = !string.IsNullOrEmpty(argument);
+        var m = Kit.FindMethod(target.GetType(), method, hasArg);
         if (m == null) { Debug.LogError("ClickWire: " + target.GetType().Name + "." + method + " not found"); return; }
         var ps = m.GetParameters();
         var args = new object[ps.Length];
         for (int i = 0; i < ps.Length; i++)
         {
-            if (i == 0 && argument != null) args[0] = Convert.ChangeType(argument, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
+            if (i == 0 && hasArg) args[0] = Convert.ChangeType(argument, ps[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture);
             else args[i] = ps[i].HasDefaultValue ? ps[i].DefaultValue : (ps[i].ParameterType.IsValueType ? Activator.CreateInstance(ps[i].ParameterType) : null);
         }
         m.Invoke(target, args);
@@ -169,5 +170,33 @@ public static class Kit
     public static GameObject Template(string name, params Type[] components)
     {
         return SceneFiller.NewTemplate(name, components);
+    }
+}
+
+/// <summary>
+/// Runs a builder's fix-up in Awake, after the scene filler and before the other objects wake (it is made first):
+/// e.g. clears a reference the scene file leaves empty (set later by the game) that the filler has filled.
+/// </summary>
+public class SceneHook : MonoBehaviour
+{
+    public System.Action onAwake;
+
+    void Awake()
+    {
+        var a = onAwake;
+        onAwake = null;
+        a?.Invoke();
+    }
+}
+
+/// <summary>
+/// A click on a world object (ground, portal, cart) from the console goes to the game's input: the pointer moves to
+/// the object's screen point and the mouse button is pressed there, as a person clicking the 3D view.
+/// </summary>
+public class WorldClick : MonoBehaviour, UnityEngine.EventSystems.IPointerClickHandler
+{
+    public void OnPointerClick(UnityEngine.EventSystems.PointerEventData eventData)
+    {
+        UnityEngine.InputSystem.InputSimulator.Click(eventData.position);
     }
 }

@@ -29,7 +29,7 @@ public class ConnectionProfile : ScriptableObject
     public string mainUrlStage = "https://api.stage.example/";
     public string websiteStage = "https://web.stage.example/";
 
-    public string prodFileBucket = "https://files.example";
+    public string prodFileBucket = "https://files.example/";
     public string recoverPasswordPageProd;
     public string registerPageProd;
     public string gameServerProd;

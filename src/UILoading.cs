@@ -186,7 +186,7 @@ public class UILoading : UIManager
     /// </summary>
     void OnGameHealthResponse(ZeeverseAPIResponse resp)
     {
-        if (resp != null)
+        if (resp != null && resp.Success)
         {
             var contract = JsonUtility.FromJson<ZeeverseApi.GameSettingsContract>(resp.text);
             if (contract != null)
@@ -243,7 +243,8 @@ public class UILoading : UIManager
         }
 
         // A null response, or a successful one that could not be parsed, sets no flag and shows no
-        // popup. The health wait then ends only through the 10 s timeout restart.
+        // popup. The health wait then ends only through the 10 s timeout restart. A failed one is
+        // not parsed and shows the failure popup.
         if (resp is { Success: false })
         {
             if (loadingRoutine != null)

@@ -170,10 +170,13 @@ public static class ZeeverseApi
             var  response = new ZeeverseAPIResponse() { text = webRequest.downloadHandler.text, error = webRequest.downloadHandler.error, status = webRequest.result.ToString() };
             if (!response.Success && string.IsNullOrEmpty(response.error)) 
             {
-                // JsonUtility (not Newtonsoft) parses the body; if it is empty or not JSON, json
-                // may be null or throw, and the callback is then never called.
-                var json = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text);
-                response.error = json.message;
+                // JsonUtility (not Newtonsoft) parses the body; an empty or non-JSON body leaves
+                // the error empty and the callback is still called.
+                try
+                {
+                    response.error = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text)?.message;
+                }
+                catch (ArgumentException) { }
             }
             LogIncoming(webRequest);
             callback?.Invoke(response);
@@ -185,6 +188,7 @@ public static class ZeeverseApi
     {
         using (var webRequest = UnityWebRequest.Delete(GetUrl(api)))
         {
+            webRequest.downloadHandler = new DownloadHandlerBuffer();
             AddHeaders(webRequest, "", headers);
             LogOutgoing(api, "", secureLogs);
             await webRequest.SendWebRequest();

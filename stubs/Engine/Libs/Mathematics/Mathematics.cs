@@ -2,6 +2,8 @@
 // passed where a UnityEngine.Quaternion is expected (src/ZeeVfxSystem.cs).
 using System;
 
+#pragma warning disable CS8981 // lower-case type names, as the library names them
+
 namespace Unity.Mathematics
 {
     [Serializable]

@@ -64,7 +64,8 @@ namespace Com.TheFallenGames.OSA.Core
         where TParams : BaseParams
         where TItemViewsHolder : BaseItemViewsHolder
     {
-        [SerializeField] protected TParams _Params;
+        /// <summary>Never null, like any serialized plain class field.</summary>
+        [SerializeField] protected TParams _Params = (TParams)Activator.CreateInstance(typeof(TParams));
 
         /// <summary>Views holders in item order (here every item has one).</summary>
         protected List<TItemViewsHolder> _VisibleItems = new List<TItemViewsHolder>();

@@ -1,0 +1,129 @@
+// The start: the Main scene (the lobby): camera, ground, cart, portals, the navigation controller and the HUD.
+using UnityEngine;
+using UnityEngine.AI;
+using UnityEngine.UI;
+using PathCreation.Examples;
+
+public static partial class Scenes
+{
+    public static void MainScene()
+    {
+        var hook = Kit.Add<SceneHook>("SceneSetup");
+
+        // ---- world ----
+        var rig = Kit.Obj("CameraRig");
+        var cameraController = rig.AddComponent<MainViewCameraController>();
+        var camGo = Kit.Obj("MainCamera", rig.transform, typeof(Camera), typeof(AudioListener));
+        camGo.tag = "MainCamera";
+        camGo.transform.localPosition = new Vector3(0f, 12f, -12f);
+        camGo.transform.localEulerAngles = new Vector3(45f, 0f, 0f);
+        var cam = camGo.GetComponent<Camera>();
+        Kit.Set(cameraController, "audioListener", camGo.GetComponent<AudioListener>());
+
+        var dungeonCam = Kit.Obj("DungeonCamera", null, typeof(Camera));
+        dungeonCam.GetComponent<Camera>().enabled = false;
+
+        var ground = Kit.Obj("Ground", null, typeof(BoxCollider), typeof(WorldClick));
+        var box = ground.GetComponent<BoxCollider>();
+        box.size = new Vector3(200f, 1f, 200f);
+        box.center = new Vector3(0f, -0.5f, 0f);
+
+        var nav = Kit.Obj("NavigationController", null, typeof(HoveringController)).AddComponent<NavigationController>();
+        nav.cameraController = cameraController;
+        nav.cam = cam;
+        // set by the game when the player's avatar spawns (SelectActiveZee)
+        hook.onAwake += () => { Kit.Set(nav, "CreatureController", null); Kit.Set(nav, "Agent", null); };
+
+        var cart = Kit.Obj("Cart", null, typeof(BoxCollider), typeof(WorldClick)).AddComponent<Cart>();
+        cart.transform.position = new Vector3(-8f, 0f, 6f);
+        var path = Kit.Add<PathFollower>("CartPath");
+        Kit.Set(cart, "pathFollower", path);
+
+        var dungeonPortal = Portal("DungeonPortal", "dungeon", new Vector3(6f, 0f, 8f));
+        Portal("MultiplayerPortal", "multiplayer", new Vector3(-6f, 0f, 8f));
+
+        var mm = Kit.Add<MainManager>("MainManager");
+        mm.cartObj = cart;
+        mm.pathFollower = path;
+        mm.MainCamera = cam;
+        mm.DungeonCamera = dungeonCam.GetComponent<Camera>();
+        mm.DungeonView = Kit.Obj("DungeonView");
+        mm.DungeonView.SetActive(false);
+        mm.navigationManager = nav;
+        mm.dungeonsPortal = dungeonPortal;
+        mm.dungeonPositions = new[] { Kit.Obj("DungeonPosition1").transform, Kit.Obj("DungeonPosition2").transform, Kit.Obj("DungeonPosition3").transform };
+
+        // ---- HUD ----
+        var canvas = Kit.Canvas("UIMain");
+        var ui = canvas.AddComponent<UIMain>();
+        var ct = canvas.transform;
+        ui.Content = Kit.Ui("Content", ct);
+        ui.username = Kit.Text("username", ct);
+        ui.ZeeCoins = ResourceBox("ZeeCoins", ct, ItemType.PrimaryCurrency);
+        ui.Gold = ResourceBox("Gold", ct, ItemType.SecondaryCurrency);
+        ui.TemporaryCurrency = ResourceBox("TemporaryCurrency", ct, ItemType.TemporaryCurrency);
+        ui.Tears = ResourceBox("Tears", ct, ItemType.Energy);
+
+        ui.team = Kit.Ui<UITeam>("Team", ct);
+        ui.team.itemParent = Kit.Ui("TeamItems", ui.team.transform).transform;
+
+        var chat = Kit.Ui("Chat", ct, typeof(Canvas));
+        ui.Chat = chat.AddComponent<WorldChatController>();
+        ui.Chat.Parent = Kit.Ui("ChatRooms", chat.transform).transform;
+
+        var chatInput = Kit.Ui<UIChatInputItem>("ChatInputContainer", ct);
+        chatInput.Content = Kit.Ui("Content", chatInput.transform);
+        Kit.Set(chatInput, "_inputField", Kit.Input("ChatInput", chatInput.Content.transform));
+        Kit.Button("ChatSend", chatInput.Content.transform, ui, "OnChatBtnPressed", "Send");
+        ui.ChatInputContainer = chatInput;
+
+        ui.inventory = HudButton("Inventory", ct, ui, "OpenItemInventoryWindow");
+        ui.worldButton = HudButton("World", ct, null, null);
+        HudButton("Collection", ct, ui, "OpenCollectionWindow");
+        HudButton("Settings", ct, ui, "OpenSettingsWindow");
+        HudButton("Profile", ct, ui, "OpenProfileView");
+        HudButton("DailyTasks", ct, ui, "DailyTasks");
+        HudButton("Leaderboard", ct, ui, "OnLeaderboardPressed");
+        HudButton("Emoji", ct, ui, "ToggleEmojiTab").buttonId = "MainUI/Emoji";
+    }
+
+    static Portal Portal(string name, string target, Vector3 position)
+    {
+        var go = Kit.Obj(name, null, typeof(BoxCollider), typeof(WorldClick));
+        go.transform.position = position;
+        go.GetComponent<BoxCollider>().size = new Vector3(3f, 4f, 1f);
+        var portal = go.AddComponent<Portal>();
+        portal.portalTarget = target;
+        portal.PointLightPortal = Kit.Obj("PointLight", go.transform, typeof(Light)).GetComponent<Light>();
+        return portal;
+    }
+
+    static UIResourceBox ResourceBox(string name, Transform parent, ItemType type)
+    {
+        var b = Kit.Ui<UIResourceBox>(name, parent);
+        b.Current = type;
+        b.listenForGlobalEvents = true;
+        b.icon = Kit.Ui<Image>("icon", b.transform);
+        b.fillbarBg = Kit.Ui<Image>("fillbarBg", b.transform);
+        b.ValueAmount = Kit.Text(name + "Amount", b.transform);
+        return b;
+    }
+
+    static UIButton HudButton(string name, Transform parent, Component target, string method)
+    {
+        var go = Kit.Ui(name, parent, typeof(Image));
+        var b = go.AddComponent<UIButton>();
+        b.buttonId = "MainUI/" + name;
+        Kit.Text("Label", go.transform, name);
+        if (target != null) Kit.Wire(go, target, method);
+        return b;
+    }
+
+    /// <summary>The lobby avatar prefab: agent on the root, the filler adds the movement behaviour child.</summary>
+    static WorldCreatureController WorldCreaturePrefab()
+    {
+        var tpl = Kit.Template("WorldCreature", typeof(NavMeshAgent), typeof(CapsuleCollider), typeof(WorldCreatureController));
+        SceneFiller.Fill(tpl);
+        return tpl.GetComponent<WorldCreatureController>();
+    }
+}
