@@ -37,6 +37,11 @@ public static class Assets
 
         RegisterModels();
         MakePoolPrefabs();
+
+        // effect prefabs listed by key only: blank effects
+        var spin = Database.prefabDatabase.DungeonSpinFxes;
+        foreach (var key in new List<string>(spin.Keys))
+            if (spin[key] == null) spin[key] = SceneFiller.NewTemplate("SpinFx_" + key);
     }
 
     /// <summary>Pool entries name their prefab by id: "tile_X" is a world tile using the tile settings named X.</summary>
@@ -130,8 +135,18 @@ public static class Assets
                 var body = ScriptableObject.CreateInstance<Body>();
                 body.name = r.AssetGUID;
                 body.prefab = Model(r.AssetGUID);
+                // per attribute slot one visual per stat, each with a blank mesh per rarity
                 for (int i = 0; i < body.attributes.Length; i++)
+                {
                     body.attributes[i] = new Body.AttributeType { items = new List<Body.Attribute>() };
+                    foreach (var stat in Database.characterDatabase.availableStats)
+                    {
+                        var attribute = new Body.Attribute { id = stat };
+                        for (int rarity = 0; rarity < attribute.mesh.Length; rarity++)
+                            attribute.mesh[rarity] = new Mesh { name = stat + "_" + rarity };
+                        body.attributes[i].items.Add(attribute);
+                    }
+                }
                 Addressables.Register(r.AssetGUID, body);
             }
         }
@@ -142,9 +157,19 @@ public static class Assets
         }
     }
 
+    /// <summary>A blank model: BodyBehaviour with its four attribute renderers, the rest from the scene filler.</summary>
     static GameObject Model(string name)
     {
         var tpl = SceneFiller.NewTemplate(name, typeof(BodyBehaviour));
+        var body = tpl.GetComponent<BodyBehaviour>();
+        for (int i = 0; i < body.attributes.Length; i++)
+        {
+            var part = new GameObject("attribute" + i, typeof(SkinnedMeshRenderer));
+            part.transform.SetParent(tpl.transform, false);
+            body.attributes[i] = part.GetComponent<SkinnedMeshRenderer>();
+        }
+        body.mainMesh = new GameObject("mainMesh", typeof(SkinnedMeshRenderer)).GetComponent<SkinnedMeshRenderer>();
+        body.mainMesh.transform.SetParent(tpl.transform, false);
         SceneFiller.Fill(tpl);
         return tpl;
     }

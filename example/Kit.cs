@@ -123,6 +123,13 @@ public static class Kit
         return Ui(name, parent).AddComponent<T>();
     }
 
+    /// <summary>The input objects each scene file holds: the EventSystem and the game's InputHandler (neither outlives its scene).</summary>
+    public static void SceneInput()
+    {
+        Obj("EventSystem", null, typeof(UnityEngine.EventSystems.EventSystem), typeof(UnityEngine.InputSystem.UI.InputSystemUIInputModule));
+        Add<InputHandler>("InputHandler");
+    }
+
     /// <summary>A root canvas (Canvas + GraphicRaycaster) that the UI of a manager lives under.</summary>
     public static GameObject Canvas(string name, int sortingOrder = 0)
     {

@@ -13,7 +13,7 @@ public static partial class Scenes
 {
     public static void LoadingScene()
     {
-        Kit.Obj("EventSystem", null, typeof(EventSystem), typeof(InputSystemUIInputModule));
+        Kit.SceneInput();
         // made first: GameManager.Awake writes the version text through UICommon.Instance
         UICommon();
 
@@ -41,7 +41,6 @@ public static partial class Scenes
 
         Kit.Add<DatabaseInstance>("DatabaseInstance").data = Assets.Database;
         Kit.Add<GameElementPool>("GameElementPool")._database = Assets.Pooling;
-        Kit.Add<InputHandler>("InputHandler");
 
         // ---- UILoading ----
         var canvas = Kit.Canvas("UILoading");
@@ -61,6 +60,11 @@ public static partial class Scenes
         ui.customServer = Kit.Text("customServer", custom.transform, "Custom Server");
         servers.SetActive(false);
         ui.serverSelection = servers;
+
+        var studio = Kit.Add<PhotoStudio>("PhotoStudio");
+        var stage = Kit.Add<CreatureController>("Stage", studio.transform);
+        stage.gameObject.SetActive(false);
+        Kit.Set(studio, "stage", stage);
 
         // ---- intro video and the fade cover ----
         var intro = Kit.Add<IntroVideo>("IntroVideo");
@@ -135,6 +139,11 @@ public static partial class Scenes
 
         var messages = Kit.Ui<SystemMessages>("SystemMessages", ct);
         messages.messagesParent = Kit.Ui("messagesParent", messages.transform).transform;
+        var toast = Kit.Ui("SystemMessage", null, typeof(CanvasGroup));
+        SceneFiller.MakeTemplate(toast);
+        toast.AddComponent<SystemMessage>().cG = toast.GetComponent<CanvasGroup>();
+        SceneFiller.Fill(toast);
+        messages.SystemMessagePrefab = toast;
         Kit.Set(common, "SystemMessages", messages);
 
         var popups = Kit.Ui<Popups>("Popups", ct);
@@ -213,7 +222,23 @@ public static partial class Scenes
             v.negativeText = Kit.Text("Label", Kit.Button("Negative", root.transform).transform);
         }
 
+        if (viewType == typeof(ViewDungeonSelect))
+        {
+            // a row of the level path: its last three children are two lines and a dot
+            var row = Kit.Ui("horizontalItem", null, typeof(HorizontalLayoutGroup));
+            foreach (var part in new[] { "Line2", "Line1", "Dot" }) Kit.Ui(part, row.transform).SetActive(false);
+            SceneFiller.MakeTemplate(row);
+            ((ViewDungeonSelect)view).horizontalItemPrefab = row;
+        }
+
         SceneFiller.Fill(root);
+
+        if (viewType == typeof(ViewDungeonSelect))
+        {
+            var v = (ViewDungeonSelect)view;
+            v.Secondary.Current = ItemType.SecondaryCurrency;
+            v.Tears.Current = ItemType.Energy;
+        }
 
         string[] buttons;
         if (!ViewButtons.TryGetValue(viewType.Name, out buttons)) buttons = viewType == typeof(PopupView) ? new[] { "Back=Back" } : new string[0];

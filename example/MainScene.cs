@@ -9,6 +9,7 @@ public static partial class Scenes
     public static void MainScene()
     {
         var hook = Kit.Add<SceneHook>("SceneSetup");
+        Kit.SceneInput();
 
         // ---- world ----
         var rig = Kit.Obj("CameraRig");
@@ -85,6 +86,10 @@ public static partial class Scenes
         HudButton("DailyTasks", ct, ui, "DailyTasks");
         HudButton("Leaderboard", ct, ui, "OnLeaderboardPressed");
         HudButton("Emoji", ct, ui, "ToggleEmojiTab").buttonId = "MainUI/Emoji";
+        ui.emojiCtrl = Kit.Ui<EmojiController>("EmojiPanel", ct);
+        ui.emojiCtrl.togglingParent = Kit.Ui("EmojiTab", ui.emojiCtrl.transform);
+        ui.emojiCtrl.itemParent = ui.emojiCtrl.togglingParent.transform;
+        ui.emojiCtrl.togglingParent.SetActive(false);
     }
 
     static Portal Portal(string name, string target, Vector3 position)

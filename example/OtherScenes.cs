@@ -1,7 +1,94 @@
-// The start: builders of the scenes after loading.
+// The start: the Combat, Creator and VfxPreview scenes.
+using UnityEngine;
+using UnityEngine.UI;
+
 public static partial class Scenes
 {
-    public static void CombatScene() { }
-    public static void CreatorScene() { }
-    public static void VfxPreviewScene() { }
+    /// <summary>The battle: the combat manager with its tile, creature, action and input managers, the camera and the HUD.</summary>
+    public static void CombatScene()
+    {
+        Kit.SceneInput();
+        var camGo = Kit.Obj("GameCamera", null, typeof(Camera), typeof(AudioListener));
+        camGo.tag = "MainCamera";
+        var cam = camGo.GetComponent<Camera>();
+        var gameCamera = camGo.AddComponent<GameCamera>();
+        gameCamera.camera = cam;
+        var sun = Kit.Obj("Sun", null, typeof(Light)).GetComponent<Light>();
+        sun.type = LightType.Directional;
+
+        var cm = Kit.Add<CombatManager>("CombatManager");
+        var tiles = Kit.Add<WorldTileManager>("WorldTileManager", cm.transform);
+        tiles.TileReferences = new System.Collections.Generic.List<WorldTileManager.WorldTileReference>();
+        foreach (var entry in Assets.Pooling.Objects)
+            if (entry.genericId.StartsWith("tile_"))
+                tiles.TileReferences.Add(new WorldTileManager.WorldTileReference { tileId = entry.genericId.Substring(5), poolingId = entry.genericId });
+        tiles.positionCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+        tiles.movementCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
+        var creatures = Kit.Add<CombatCreatureListController>("CombatCreatureListController", cm.transform);
+        creatures.CombatCreatureParent = Kit.Obj("Creatures", creatures.transform).transform;
+        var actions = Kit.Add<CombatActionManager>("CombatActionManager", cm.transform);
+        var input = Kit.Add<CombatInputManager>("CombatInputManager", cm.transform);
+        input.camera = cam;
+        Kit.Set(cm, "combatActionManager", actions);
+        Kit.Set(cm, "combatCreatureListController", creatures);
+        Kit.Set(cm, "tileManager", tiles);
+        Kit.Set(cm, "combatInputManager", input);
+        Kit.Set(cm, "mainCamera", gameCamera);
+        Kit.Set(cm, "SunLight", sun);
+
+        var canvas = Kit.Canvas("UICombat");
+        var ui = canvas.AddComponent<UICombat>();
+        var ct = canvas.transform;
+        ui.ReadyButton = HudButton("ReadyButton", ct, cm, "Ready");
+        ui.autoplay = HudButton("Autoplay", ct, ui, "OnToggleAutoplay");
+        HudButton("LeaveMatch", ct, ui, "OnLeaveMatch");
+        HudButton("CombatSettings", ct, ui, "OnSettings");
+        ui.EmojiButton = HudButton("CombatEmoji", ct, ui, "ToggleEmojiTab").gameObject;
+        ui.emojiCtrl = Kit.Ui<EmojiController>("EmojiPanel", ct);
+        ui.emojiCtrl.togglingParent = Kit.Ui("EmojiTab", ui.emojiCtrl.transform);
+        ui.emojiCtrl.itemParent = ui.emojiCtrl.togglingParent.transform;
+        ui.emojiCtrl.togglingParent.SetActive(false);
+        ui.rewardCurrency = ResourceBox("RewardCurrency", ct, ItemType.SecondaryCurrency);
+        ui.user1 = Kit.Ui<UICombatUser>("User1", ct);
+        ui.user2 = Kit.Ui<UICombatUser>("User2", ct);
+    }
+
+    /// <summary>The creature creator: the manager with its preview creature and the creator UI.</summary>
+    public static void CreatorScene()
+    {
+        Kit.SceneInput();
+        Kit.Obj("CreatorCamera", null, typeof(Camera), typeof(AudioListener)).tag = "MainCamera";
+        var manager = Kit.Add<CreatorManager>("CreatorManager");
+        manager.creature = Kit.Add<CreatureController>("Creature", manager.transform);
+        var canvas = Kit.Canvas("UICreator");
+        var ui = canvas.AddComponent<UICreator>();
+        ui.input = Kit.Input("NameInput", canvas.transform);
+        Kit.Button("Create", canvas.transform, manager, "Create", "Create");
+        Kit.Button("Home", canvas.transform, ui, "ReturnHome", "Home");
+    }
+
+    /// <summary>The effects preview: the launcher and its playing field (a test bench scene of the game).</summary>
+    public static void VfxPreviewScene()
+    {
+        Kit.SceneInput();
+        var camGo = Kit.Obj("GameCamera", null, typeof(Camera), typeof(AudioListener));
+        camGo.tag = "MainCamera";
+        var gameCamera = camGo.AddComponent<GameCamera>();
+        gameCamera.camera = camGo.GetComponent<Camera>();
+        var field = Kit.Add<ZeeVfxPlayingField>("ZeeVfxPlayingField");
+        field.cam = gameCamera.camera;
+        field.cameraGame = gameCamera;
+        field.light = Kit.Obj("Light", field.transform, typeof(Light)).GetComponent<Light>();
+        var tiles = Kit.Add<WorldTileManager>("WorldTileManager", field.transform);
+        tiles.TileReferences = new System.Collections.Generic.List<WorldTileManager.WorldTileReference>();
+        foreach (var entry in Assets.Pooling.Objects)
+            if (entry.genericId.StartsWith("tile_"))
+                tiles.TileReferences.Add(new WorldTileManager.WorldTileReference { tileId = entry.genericId.Substring(5), poolingId = entry.genericId });
+        field.mngr = tiles;
+        var canvas = Kit.Canvas("ZeeVfxLauncher");
+        var launcher = canvas.AddComponent<ZeeVfxLauncher>();
+        Kit.Button("Run", canvas.transform, launcher, "Run", "Run");
+        Kit.Button("SwitchToLeft", canvas.transform, launcher, "SwitchToLeft", "<");
+        Kit.Button("SwitchToRight", canvas.transform, launcher, "SwitchToRight", ">");
+    }
 }

@@ -110,8 +110,9 @@ namespace StandInServer
                 lock (Gate) Rooms.Reset();
                 try
                 {
-                    _app.StopAsync(TimeSpan.FromSeconds(3)).GetAwaiter().GetResult();
-                    _app.DisposeAsync().AsTask().GetAwaiter().GetResult();
+                    // Open sockets may keep the host from stopping: give each step 3 s at most.
+                    Task.WhenAny(_app.StopAsync(TimeSpan.FromSeconds(3)), Task.Delay(3000)).GetAwaiter().GetResult();
+                    Task.WhenAny(_app.DisposeAsync().AsTask(), Task.Delay(3000)).GetAwaiter().GetResult();
                 }
                 catch (Exception e) { Console.Error.WriteLine("[server] stop: " + e.Message); }
                 _app = null;

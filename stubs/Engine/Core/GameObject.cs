@@ -153,6 +153,8 @@ namespace UnityEngine
         // ---- components ----
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
+        private readonly HashSet<Type> m_Adding = new HashSet<Type>();
+
         public Component AddComponent(Type componentType)
         {
             if (componentType == null) throw new ArgumentNullException(nameof(componentType));
@@ -161,11 +163,17 @@ namespace UnityEngine
             if (componentType.IsAbstract) throw new ArgumentException("Cannot add abstract component " + componentType);
             if (Attribute.IsDefined(componentType, typeof(DisallowMultipleComponent), true) && GetComponent(componentType) != null)
                 return null;
-            foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+            // Two components may require each other: a type already being added is not added again.
+            m_Adding.Add(componentType);
+            try
             {
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) == null && !req.IsAbstract) AddComponent(req);
+                foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
+                {
+                    foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                        if (req != null && GetComponent(req) == null && !req.IsAbstract && !m_Adding.Contains(req)) AddComponent(req);
+                }
             }
+            finally { m_Adding.Remove(componentType); }
             var c = (Component)Activator.CreateInstance(componentType, true);
             c.m_GameObject = this;
             m_Components.Add(c);
