@@ -157,10 +157,10 @@ public static class Assets
         }
     }
 
-    /// <summary>A blank model: BodyBehaviour with its four attribute renderers, the rest from the scene filler.</summary>
+    /// <summary>A blank model: BodyBehaviour with its animator and four attribute renderers, the rest from the scene filler.</summary>
     static GameObject Model(string name)
     {
-        var tpl = SceneFiller.NewTemplate(name, typeof(BodyBehaviour));
+        var tpl = SceneFiller.NewTemplate(name, typeof(BodyBehaviour), typeof(Animator));
         var body = tpl.GetComponent<BodyBehaviour>();
         for (int i = 0; i < body.attributes.Length; i++)
         {

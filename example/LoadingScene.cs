@@ -192,16 +192,20 @@ public static partial class Scenes
         { "ViewValidate", new[] { "Positive=OnPositive", "Negative=OnNegative", "closeButton=OnNegative" } },
         { "ViewGameDisabled", new[] { "Discord=OpenDiscord", "Twitter=OpenTwitter" } },
         { "ViewSessionExpired", new[] { "Ok=OnClickButton" } },
-        { "ViewCharacterInfo", new[] { "leftBtn=OnLeft", "rightButton=OnRight", "LevelUp=OnLevelUp", "EvolveUp=OnEvolveUp", "Combat=OnButtonCombat", "SeeName=OnSeeNameClick", "Back=Back" } },
-        { "ViewCharacterInventory", new[] { "AssignButton=OnAssign", "Back=Back" } },
+        { "ViewCharacterInfo", new[] { "leftBtn=OnLeft", "rightButton=OnRight", "LevelUp=OnLevelUp", "EvolveUp=OnEvolveUp", "Combat=OnButtonCombat", "SeeName=OnSeeNameClick", "AttributeToggler=UIToggleAllAttributes", "Back=Back" } },
+        { "ViewCharacterInventory", new[] { "AssignButton=OnAssign", "ViewCreature=OnViewCreature", "Back=Back" } },
+        { "UIViewTeamInventory", new[] { "NewTeam=CreateNewTeam", "Back=Back" } },
+        { "ViewCreaturePicker", new[] { "Back=Back" } },
         { "ViewCombatResult", new[] { "returnButton=Back", "NextDungeon=OnPlayNext" } },
         { "ViewDungeonSelect", new[] { "playButton=OnPlay", "SwitchLeft=OnSwitchLeft", "SwitchRight=OnSwitchRight", "Back=Back" } },
         { "ViewItemInventory", new[] { "HatchEgg=OnHatchEgg", "Back=Back" } },
         { "ViewLeaderboard", new[] { "Info=OnInfoPressed", "Back=Back" } },
         { "ViewMultiplayer", new[] { "Play=PlayMultiplayer", "Back=Back" } },
-        { "ViewProfile", new[] { "UsernameButton=OnUsernamePressed", "ToggleViews=OnToggleViews", "Withdraw=Withdraw", "Back=Back" } },
+        { "ViewProfile", new[] { "UsernameButton=OnUsernamePressed", "ToggleViews=OnToggleViews", "Withdraw=Withdraw", "worldAvatarToggle=ToggleWorldAvatarUsageState", "Back=Back" } },
+        { "ViewWithdrawalInfo", new[] { "removeBtn=OnCancel", "Back=Back" } },
+        { "ViewDailyTasks", new[] { "Back=Back" } },
         { "ViewSettings", new[] { "Logout=LogOut", "QuitGame=OnQuitGame", "changeUsernameButton=ChangeName", "ClearCache=ClearCache", "Unstuck=Unstuck", "Back=Back" } },
-        { "ViewUserProfile", new[] { "CombatButton=OnInviteToDuel", "ViewButton=Back", "Back=Back" } },
+        { "ViewUserProfile", new[] { "CombatButton=OnInviteToDuel", "ViewButton=OnViewCreature", "Back=Back" } },
     };
 
     /// <summary>A popup view prefab: root with Canvas + CanvasGroup, a Content child, the filler's blanks, and its buttons.</summary>
@@ -231,7 +235,9 @@ public static partial class Scenes
             ((ViewDungeonSelect)view).horizontalItemPrefab = row;
         }
 
+        InventoryParts(view);
         SceneFiller.Fill(root);
+        ProfileParts(view);
 
         if (viewType == typeof(ViewDungeonSelect))
         {

@@ -27,7 +27,9 @@ public static partial class Scenes
         var ground = Kit.Obj("Ground", null, typeof(BoxCollider), typeof(WorldClick));
         var box = ground.GetComponent<BoxCollider>();
         box.size = new Vector3(200f, 1f, 200f);
-        box.center = new Vector3(0f, -0.5f, 0f);
+        // pivot 5 units ahead of the spawn point: `click Ground` walks the avatar there
+        ground.transform.position = new Vector3(0f, 0f, 5f);
+        box.center = new Vector3(0f, -0.5f, -5f);
 
         var nav = Kit.Obj("NavigationController", null, typeof(HoveringController)).AddComponent<NavigationController>();
         nav.cameraController = cameraController;
@@ -85,6 +87,7 @@ public static partial class Scenes
         HudButton("Profile", ct, ui, "OpenProfileView");
         HudButton("DailyTasks", ct, ui, "DailyTasks");
         HudButton("Leaderboard", ct, ui, "OnLeaderboardPressed");
+        HudButton("Teams", ct, ui.team.gameObject.AddComponent<TeamsButton>(), "Open");
         HudButton("Emoji", ct, ui, "ToggleEmojiTab").buttonId = "MainUI/Emoji";
         ui.emojiCtrl = Kit.Ui<EmojiController>("EmojiPanel", ct);
         ui.emojiCtrl.togglingParent = Kit.Ui("EmojiTab", ui.emojiCtrl.transform);

@@ -85,10 +85,41 @@ public static partial class Scenes
             if (entry.genericId.StartsWith("tile_"))
                 tiles.TileReferences.Add(new WorldTileManager.WorldTileReference { tileId = entry.genericId.Substring(5), poolingId = entry.genericId });
         field.mngr = tiles;
+        field.locale = LocalizationManager.Instance;
+        var creature = Kit.Template("CombatCreature", typeof(BoxCollider), typeof(CombatCreatureController));
+        SceneFiller.Fill(creature);
+        field.CombatCreaturePrefab = creature.GetComponent<CombatCreatureController>();
+        field.tiles = new System.Collections.Generic.List<WorldTile>();
+        foreach (var entry in Assets.Pooling.Objects)
+            if (entry.genericId.StartsWith("tile_")) field.tiles.Add(entry.Prefab.GetComponent<WorldTile>());
+        // the abilities' effects are art: each ability without one gets a blank effect for its first effect id
+        // (the basic attack a run-in, the others a spark on the targets lasting 1 s)
+        var spark = Kit.Template("Spark", typeof(ParticleSystem));
+        foreach (var a in Assets.Database.characterDatabase.Abilities)
+        {
+            if (a.abilityEffects == null) a.abilityEffects = new SerializableDictionary<string, ZeeVfxSystem>();
+            if (a.abilityEffects.Count > 0) continue;
+            var fx = Kit.Template("Fx_" + a.name, typeof(ZeeVfxSystem)).GetComponent<ZeeVfxSystem>();
+            fx.FxList = new System.Collections.Generic.List<ZeeVfxSystem.ZeeVfxSequenceItem> { new ZeeVfxSystem.ZeeVfxSequenceItem
+            {
+                vfxType = a.name == "direct_attack" ? ZeeVfxSystem.ZeeVfxType.Move : ZeeVfxSystem.ZeeVfxType.Effect,
+                effectPrefab = spark, hasOnHitAnimation = true, continuationType = ZeeVfxSystem.ZeeVfxContinuationType.staticTime, timeOffset = 1f,
+            } };
+            a.abilityEffects[a.Effects != null && a.Effects.Count > 0 ? a.Effects[0].effectId : "damage"] = fx;
+        }
         var canvas = Kit.Canvas("ZeeVfxLauncher");
         var launcher = canvas.AddComponent<ZeeVfxLauncher>();
-        Kit.Button("Run", canvas.transform, launcher, "Run", "Run");
-        Kit.Button("SwitchToLeft", canvas.transform, launcher, "SwitchToLeft", "<");
-        Kit.Button("SwitchToRight", canvas.transform, launcher, "SwitchToRight", ">");
+        var ct = canvas.transform;
+        foreach (var b in new[] { "Run", "Basic", "SwitchToLeft", "SwitchToRight", "ChangeEnvironmentBack", "ChangeEnvironmentForward", "AgienstBoss", "StopAll", "OnStopRecord" })
+            Kit.Button(b, ct, launcher, b, b);
+        launcher.lowHpAbilityButton = HudButton("LowHpAbility", ct, launcher, "LowHpAbility");
+        foreach (var name in new[] { "friendlySizeDd", "enemySizeDd" })
+        {
+            var dd = Kit.Ui<TMPro.TMP_Dropdown>(name, ct);
+            foreach (var n in new[] { "1", "2", "3" }) dd.options.Add(new TMPro.TMP_Dropdown.OptionData(n));
+            dd.SetValueWithoutNotify(2);
+            dd.onValueChanged.AddListener(v => launcher.OnTeamAmountValueChanged());
+            Kit.Set(launcher, name, dd);
+        }
     }
 }

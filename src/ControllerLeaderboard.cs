@@ -139,6 +139,7 @@ public class ControllerLeaderboard : PopupController
                     {
                         avatar = GameManager.Data.profile.avatar,
                         id = GameManager.Data.profile.id,
+                        username = GameManager.Data.profile.username,
                         earnings = GameManager.Data.profile.earnings,
                         localRank = Data.position,
                         localScore = GameTextUtility.ToNumberWithWhiteSpaces(GameManager.Data.profile.earnings),

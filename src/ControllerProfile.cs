@@ -241,7 +241,7 @@ public class ControllerProfile : PopupController
 
                 if (view != null)
                 {
-                    ((view as ViewProfile)).ParseAvatars(AvailableAvatars, true);
+                    ((view as ViewProfile)).ParseAvatars(container, true);
                 }
             }
         }        

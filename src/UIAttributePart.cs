@@ -46,8 +46,9 @@ public class UIAttributePart : MonoBehaviour
         if (string.IsNullOrEmpty(_attribute.stat) == false)
         {
             statName.SetText(displayName);
-            // Amount is a fraction shown as percent rounded up; e.g. 0.125 shows "+13%".
-            statValue.text = "+" + Mathf.CeilToInt(_attribute.Amount * 100).ToString() + "%";
+            // Amount is a fraction shown as percent rounded up; e.g. 0.125 shows "+13%". The epsilon keeps float
+            // error (0.15f * 100 = 15.000001) from showing "+16%".
+            statValue.text = "+" + Mathf.CeilToInt(_attribute.Amount * 100 - 0.001f).ToString() + "%";
             statName.color = rarityColor;
 
             // Clears the icon only on first open, so live refreshes keep an icon that already

@@ -22,6 +22,7 @@ public class UIProfileViewAvatarItem : MonoBehaviour
     {
         _owner = owner;
         _item = item;
+        gameObject.name = "Avatar/" + item.id;
 
         ToggleSelection(false);
         avatarLoader.Load(AvatarLink, AvatarAsyncLoader.AvatarSize.Small);

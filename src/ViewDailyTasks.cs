@@ -26,9 +26,10 @@ public class ViewDailyTasks : PopupView
     public override void OnOpen()
     {
         base.OnOpen();
+        if (GameManager.Data.dailyQuests == null) return;
         
         // Countdown runs 5 seconds past the reset time reported by the quests manager.
-        resetsInTimer.Initialize(GameManager.DailyQuestsManager.GetResetTime() + 5);
+        resetsInTimer.Initialize(GameManager.DailyQuestsManager.GetResetTime() + 5000);
 
         // Items are instantiated on every open and added to _tasks, which this method never
         // clears.

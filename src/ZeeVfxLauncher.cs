@@ -247,8 +247,8 @@ public class ZeeVfxLauncher : MonoBehaviour
     }
 
     /// <summary>
-    /// Plays every effect of the action, cast by creature index 1 of the playing field on the
-    /// targets it picks, and starts the timer.
+    /// Plays every effect of the action, cast by creature index 1 of the playing field (index 0 in
+    /// a team of one) on the targets it picks, and starts the timer.
     /// </summary>
     public void RunFX(CombatAction combatAction)
     {
@@ -270,6 +270,7 @@ public class ZeeVfxLauncher : MonoBehaviour
         maxTime = combatAction.TotalTime;
         currentCombatAction = combatAction;
 
+        int invokerIndex = Mathf.Min(1, _playingField.fcombatCreatures.Count - 1);
         foreach (var ability in combatAction.abilityEffects)
         {
             var instance = Instantiate(ability.Value);
@@ -282,8 +283,8 @@ public class ZeeVfxLauncher : MonoBehaviour
             var launchData = new ZeeVfxSystem.ZeeVfxParams
             {
                 effectId = ability.Key,
-                invoker = vfxPlayingField.fcombatCreatures[1],
-                targets = vfxPlayingField.GetTargetsForAction(vfxPlayingField.fcombatCreatures[1].GameData.Id, action),
+                invoker = vfxPlayingField.fcombatCreatures[invokerIndex],
+                targets = vfxPlayingField.GetTargetsForAction(vfxPlayingField.fcombatCreatures[invokerIndex].GameData.Id, action),
                 actionPassData = actionData
             };
             instance.LaunchFx(launchData, _playingField.currentTile);

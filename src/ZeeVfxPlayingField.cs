@@ -193,13 +193,11 @@ public class ZeeVfxPlayingField : MonoBehaviour
         var friendlyRot = isFriendly ? Vector3.zero : new Vector3(0, 180, 0);
         var isOdd = creatures.Count % 2 != 0;
         // Formation maths: with 3 creatures the count is odd, so spawnCounter = 2 and gap =
-        // friendlyGap + 1 = 5. The row starts 5 units left of the spawn, giving x offsets of -5, 0
-        // and 5.
+        // friendlyGap = 4, giving x offsets of -4, 0 and 4.
         var spawnCounter = creatures.Count - 1 + (isOdd ? 0 : 1);
-        // With 4 creatures the count is even, so spawnCounter = 4 and gap = 4. The start is -8 + 2
-        // = -6, giving x offsets of -6, -2, 2 and 6. Either way the row is centred on the spawn
-        // point.
-        var gap = isOdd ? friendlyGap + 1 : friendlyGap;
+        // With 4 creatures the count is even, so spawnCounter = 4 and gap = 5, giving x offsets of
+        // -7.5, -2.5, 2.5 and 7.5. Either way the row is centred on the spawn point, as in combat.
+        var gap = isOdd ? friendlyGap : friendlyGap + 1;
         var countered = tilePosition
             - new Vector3(spawnCounter * gap / 2, 0, 0)
             + new Vector3(isOdd ? 0 : gap / 2, 0, 0);

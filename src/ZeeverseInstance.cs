@@ -65,7 +65,7 @@ public class ZeeverseInstance : MonoBehaviour
 
     /// <summary>
     /// A mask avatar is set by token through its own endpoint. Any other avatar is set by name on
-    /// the account. The callback argument is never used; results go to the empty OnResponse.
+    /// the account. The callback gets the result.
     /// </summary>
     public void SendUpdateAvatarProfile(string token, string av, bool isMask, Action<ZeeverseContracts.ZeeverseAPIResponse> callback)
     {
@@ -77,7 +77,7 @@ public class ZeeverseInstance : MonoBehaviour
             };
 
             string js = JsonUtility.ToJson(data);
-            ZeeverseApi.Post("account/avatar/mask", null, js, OnResponse, false);
+            ZeeverseApi.Post("account/avatar/mask", null, js, callback, false);
         }
         else
         {
@@ -87,7 +87,7 @@ public class ZeeverseInstance : MonoBehaviour
             };
 
             string js = JsonUtility.ToJson(data);
-            ZeeverseApi.Put("account", null, js, OnResponse);
+            ZeeverseApi.Put("account", null, js, callback);
         }
     }
 

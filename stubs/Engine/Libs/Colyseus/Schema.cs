@@ -225,9 +225,12 @@ namespace Colyseus.Schema
                     else
                     {
                         value = (T)SchemaDecoder.Create(typeof(T));
-                        SchemaDecoder.ApplySchema((Schema)(object)value, childJson, true, callbacks);
+                        // as the SDK: the new item's own first OnChange follows the map's OnAdd (handlers added there get it)
+                        var own = new List<Action>();
+                        SchemaDecoder.ApplySchema((Schema)(object)value, childJson, true, own);
                         T v = value;
                         events.Add(() => SchemaDecoder.Safe(() => OnAdd?.Invoke(key, v)));
+                        events.AddRange(own);
                     }
                 }
                 else

@@ -1,0 +1,37 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class VfxPreviewTests : EngineTest
+{
+    static int Playing() => Object.FindObjectsOfType<ZeeVfxSystem>().Length;
+
+    [Fact]
+    public void AbilityPlayedInThePreviewReachesItsEnd()
+    {
+        Boot();
+        WaitFor(() => Shown("Accept"));
+        Do("click Accept");
+        WaitFor(() => Shown("RegisterTabButton")); // data downloaded; nothing in the game loads the preview
+        SceneManager.LoadScene("VfxPreview");
+        EngineLoop.RunFrames(3);
+        var field = Object.FindObjectOfType<ZeeVfxPlayingField>();
+        Assert.Equal(4f, field.ecombatCreatures[1].transform.position.x - field.ecombatCreatures[0].transform.position.x);
+
+        Do("click SwitchToRight"); // the water creature, with a low-HP heal
+        Do("click ChangeEnvironmentForward");
+        Do("type friendlySizeDd 1"); // a team of one casts too
+        Assert.Equal("desert", ZeeVfxLauncher.Instance.mapName.text);
+        Assert.Single(field.fcombatCreatures);
+        Do("click RecordTime");
+        Do("click Run");
+        Assert.Equal(1, Playing());
+        EngineLoop.RunFrames(60);
+        Do("click OnStopRecord");
+        Assert.InRange(ZeeVfxLauncher.Instance.currentCombatAction.TotalTime, 950, 1050);
+        Do("click Basic");
+        Do("click LowHpAbility");
+        Assert.Equal(3, Playing());
+        WaitFor(() => Playing() == 0, 15f);
+    }
+}
