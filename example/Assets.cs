@@ -34,6 +34,8 @@ public static class Assets
         foreach (var a in Database.characterDatabase.Abilities) SceneFiller.Fill(a);
         foreach (var c in Database.characterDatabase.characters) SceneFiller.Fill(c);
         foreach (var c in Database.characterDatabase.characterTypes) SceneFiller.Fill(c);
+        BlankClips(Database.audioDatabase);
+        foreach (var t in TileSettings) BlankClips(t);
 
         RegisterModels();
         MakePoolPrefabs();
@@ -42,6 +44,22 @@ public static class Assets
         var spin = Database.prefabDatabase.DungeonSpinFxes;
         foreach (var key in new List<string>(spin.Keys))
             if (spin[key] == null) spin[key] = SceneFiller.NewTemplate("SpinFx_" + key);
+    }
+
+    /// <summary>Sounds are art: a sound asset without clips gets blank ones named after it (a loop one of 2 min, others
+    /// three of 1 s, so that a pick can skip the last one played). Its optional mixer override is its own group (the
+    /// scene filler would give it a blank one).</summary>
+    static void BlankClips(ScriptableObject so)
+    {
+        foreach (var f in so.GetType().GetFields())
+            if (f.GetValue(so) is AudioData a && (a.clips == null || a.clips.Count == 0))
+            {
+                var db = Database.audioDatabase;
+                a.customMixer = a.group == AudioGroup.Background ? db.BackgroundGroup : a.group == AudioGroup.Ambiance ? db.AmbianceGroup : db.EffectsGroup;
+                a.clips = new List<AudioClip>();
+                for (int i = 1; i <= (a.loop ? 1 : 3); i++)
+                    a.clips.Add(AudioClip.Create(a.loop ? a.name : a.name + "_" + i, 44100 * (a.loop ? 120 : 1), 1, 44100, false));
+            }
     }
 
     /// <summary>Pool entries name their prefab by id: "tile_X" is a world tile using the tile settings named X.</summary>

@@ -16,26 +16,27 @@ public class ClickWire : MonoBehaviour
     public Component target;
     public string method;
     public string argument;
+    public string eventName = "onClick";
 
     void Awake()
     {
         foreach (var c in GetComponents<Component>())
         {
             if (c == this || c == null) continue;
-            var ev = ReadEvent(c);
+            var ev = ReadEvent(c, eventName);
             if (ev == null) continue;
             ev.AddListener(Call);
             return;
         }
-        Debug.LogWarning("ClickWire on " + name + ": no onClick to listen to");
+        Debug.LogWarning("ClickWire on " + name + ": no " + eventName + " to listen to");
     }
 
-    static UnityEvent ReadEvent(Component c)
+    static UnityEvent ReadEvent(Component c, string name)
     {
         const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-        var f = c.GetType().GetField("onClick", flags);
+        var f = c.GetType().GetField(name, flags);
         if (f != null && typeof(UnityEvent).IsAssignableFrom(f.FieldType)) return (UnityEvent)f.GetValue(c);
-        var p = c.GetType().GetProperty("onClick", flags);
+        var p = c.GetType().GetProperty(name, flags);
         if (p != null && typeof(UnityEvent).IsAssignableFrom(p.PropertyType)) return (UnityEvent)p.GetValue(c);
         return null;
     }

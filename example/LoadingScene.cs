@@ -38,6 +38,7 @@ public static partial class Scenes
 
         var audio = Kit.Add<AudioManager>("AudioManager");
         audio._database = Assets.Database.audioDatabase;
+        audio.audioEventTemplate = Kit.Template("AudioEvent", typeof(AudioSource), typeof(AudioEvent)).GetComponent<AudioEvent>();
 
         Kit.Add<DatabaseInstance>("DatabaseInstance").data = Assets.Database;
         Kit.Add<GameElementPool>("GameElementPool")._database = Assets.Pooling;
@@ -163,7 +164,9 @@ public static partial class Scenes
         close.gameObject.SetActive(false);
         Kit.Set(common, "TooltipCloseButton", close);
 
-        Kit.Set(common, "VersionText", Kit.Text("VersionText", ct));
+        var version = Kit.Text("VersionText", ct);
+        ((RectTransform)version.transform).anchoredPosition = new Vector2(860f, -500f); // a corner, clear of the lobby's centre
+        Kit.Set(common, "VersionText", version);
         var disconnect = Kit.Ui<UIDisconnectContainer>("DisconnectContainer", ct);
         Kit.Set(common, "DisconnectContainer", disconnect);
     }
@@ -196,7 +199,7 @@ public static partial class Scenes
         { "ViewCharacterInventory", new[] { "AssignButton=OnAssign", "ViewCreature=OnViewCreature", "Back=Back" } },
         { "UIViewTeamInventory", new[] { "NewTeam=CreateNewTeam", "Back=Back" } },
         { "ViewCreaturePicker", new[] { "Back=Back" } },
-        { "ViewCombatResult", new[] { "returnButton=Back", "NextDungeon=OnPlayNext" } },
+        { "ViewCombatResult", new[] { "returnButton=OpenMain", "NextDungeon=OnPlayNext" } },
         { "ViewDungeonSelect", new[] { "playButton=OnPlay", "SwitchLeft=OnSwitchLeft", "SwitchRight=OnSwitchRight", "Back=Back" } },
         { "ViewItemInventory", new[] { "HatchEgg=OnHatchEgg", "Back=Back" } },
         { "ViewLeaderboard", new[] { "Info=OnInfoPressed", "Back=Back" } },
@@ -204,7 +207,7 @@ public static partial class Scenes
         { "ViewProfile", new[] { "UsernameButton=OnUsernamePressed", "ToggleViews=OnToggleViews", "Withdraw=Withdraw", "worldAvatarToggle=ToggleWorldAvatarUsageState", "Back=Back" } },
         { "ViewWithdrawalInfo", new[] { "removeBtn=OnCancel", "Back=Back" } },
         { "ViewDailyTasks", new[] { "Back=Back" } },
-        { "ViewSettings", new[] { "Logout=LogOut", "QuitGame=OnQuitGame", "changeUsernameButton=ChangeName", "ClearCache=ClearCache", "Unstuck=Unstuck", "Back=Back" } },
+        { "ViewSettings", new[] { "Logout=LogOut", "QuitGame=OnQuitGame", "changeUsernameButton=ChangeName", "Unstuck=Unstuck", "Back=Back" } },
         { "ViewUserProfile", new[] { "CombatButton=OnInviteToDuel", "ViewButton=OnViewCreature", "Back=Back" } },
     };
 
@@ -236,6 +239,7 @@ public static partial class Scenes
         }
 
         InventoryParts(view);
+        SettingsParts(view);
         SceneFiller.Fill(root);
         ProfileParts(view);
 
@@ -244,6 +248,10 @@ public static partial class Scenes
             var v = (ViewDungeonSelect)view;
             v.Secondary.Current = ItemType.SecondaryCurrency;
             v.Tears.Current = ItemType.Energy;
+            var level = v.dungeonsPrefab.gameObject;
+            level.AddComponent<Button>();
+            level.AddComponent<ItemName>();
+            Kit.Wire(level, v.dungeonsPrefab, "OnSelect");
         }
 
         string[] buttons;

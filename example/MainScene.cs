@@ -37,13 +37,32 @@ public static partial class Scenes
         // set by the game when the player's avatar spawns (SelectActiveZee)
         hook.onAwake += () => { Kit.Set(nav, "CreatureController", null); Kit.Set(nav, "Agent", null); };
 
+        // within interaction range (5) of the ground pivot
         var cart = Kit.Obj("Cart", null, typeof(BoxCollider), typeof(WorldClick)).AddComponent<Cart>();
-        cart.transform.position = new Vector3(-8f, 0f, 6f);
+        cart.transform.position = new Vector3(3f, 0f, 7f);
+        cart.creaturePosition = Kit.Obj("Seat", cart.transform).transform;
         var path = Kit.Add<PathFollower>("CartPath");
         Kit.Set(cart, "pathFollower", path);
 
         var dungeonPortal = Portal("DungeonPortal", "dungeon", new Vector3(6f, 0f, 8f));
         Portal("MultiplayerPortal", "multiplayer", new Vector3(-6f, 0f, 8f));
+        Thing<ArcadeMachine>("ArcadeMachine", new Vector3(-3f, 0f, 2f), false);
+
+        // walk-on objects: `click NAME` walks the avatar onto the trigger, standing still there activates it
+        var plate = Thing<PortalPlate>("PortalPlate", new Vector3(6f, 0f, 3f), true);
+        plate.portalTarget = "multiplayer";
+        plate.visual = Kit.Obj("Visual", plate.transform);
+        var teleportA = Thing<Teleport>("TeleportA", new Vector3(-6f, 0f, 0f), true);
+        var teleportB = Thing<Teleport>("TeleportB", new Vector3(-6f, 0f, -8f), true);
+        teleportA.otherSide = teleportB;
+        teleportB.otherSide = teleportA;
+        teleportA.spawnPoint = teleportA.gameObject;
+        teleportB.spawnPoint = teleportB.gameObject;
+        var pipe = Thing<Pipe>("Pipe", new Vector3(6f, 0f, -4f), true);
+        pipe.points = pipe.gameObject.AddComponent<LineRenderer>();
+        pipe.points.positionCount = 3;
+        pipe.points.SetPositions(new[] { Vector3.zero, new Vector3(0f, 3f, -3f), new Vector3(0f, 0f, -6f) });
+        Thing<GateOpener>("GateOpener", new Vector3(0f, 0f, -6f), true).Gate = Kit.Obj("Gate", null, typeof(Animator)).GetComponent<Animator>();
 
         var mm = Kit.Add<MainManager>("MainManager");
         mm.cartObj = cart;
@@ -52,6 +71,8 @@ public static partial class Scenes
         mm.DungeonCamera = dungeonCam.GetComponent<Camera>();
         mm.DungeonView = Kit.Obj("DungeonView");
         mm.DungeonView.SetActive(false);
+        mm.ObjectsToDisableOnLowQuality = new[] { Kit.Obj("Foliage"), Kit.Obj("WaterEffects") };
+        Kit.Obj("Ambience", null, typeof(AudioSource), typeof(AudioAmbienceEvent)).GetComponent<AudioAmbienceEvent>().Data = Assets.Database.audioDatabase.DesertAmbiance;
         mm.navigationManager = nav;
         mm.dungeonsPortal = dungeonPortal;
         mm.dungeonPositions = new[] { Kit.Obj("DungeonPosition1").transform, Kit.Obj("DungeonPosition2").transform, Kit.Obj("DungeonPosition3").transform };
@@ -62,6 +83,7 @@ public static partial class Scenes
         var ct = canvas.transform;
         ui.Content = Kit.Ui("Content", ct);
         ui.username = Kit.Text("username", ct);
+        Kit.Ui<WorldReadout>("World", ct).text = Kit.Text("avatars", ct);
         ui.ZeeCoins = ResourceBox("ZeeCoins", ct, ItemType.PrimaryCurrency);
         ui.Gold = ResourceBox("Gold", ct, ItemType.SecondaryCurrency);
         ui.TemporaryCurrency = ResourceBox("TemporaryCurrency", ct, ItemType.TemporaryCurrency);
@@ -79,6 +101,7 @@ public static partial class Scenes
         Kit.Set(chatInput, "_inputField", Kit.Input("ChatInput", chatInput.Content.transform));
         Kit.Button("ChatSend", chatInput.Content.transform, ui, "OnChatBtnPressed", "Send");
         ui.ChatInputContainer = chatInput;
+        ChatPanel(ct);
 
         ui.inventory = HudButton("Inventory", ct, ui, "OpenItemInventoryWindow");
         ui.worldButton = HudButton("World", ct, null, null);
@@ -93,6 +116,35 @@ public static partial class Scenes
         ui.emojiCtrl.togglingParent = Kit.Ui("EmojiTab", ui.emojiCtrl.transform);
         ui.emojiCtrl.itemParent = ui.emojiCtrl.togglingParent.transform;
         ui.emojiCtrl.togglingParent.SetActive(false);
+
+        // the HUD (with the filler's blanks) on the top and bottom edges: the avatar stands at the screen centre, where
+        // world clicks must reach the world
+        hook.onAwake += () =>
+        {
+            for (int i = 0; i < ct.childCount; i++)
+                ((RectTransform)ct.GetChild(i)).anchoredPosition = new Vector2(-880f + 160f * (i / 2 % 12), i % 2 == 0 ? 480f : -480f);
+        };
+    }
+
+    /// <summary>The chat panel: message rows "ChatItem N" (a click translates), player rows "ChatPlayer N" with a
+    /// viewButton, the tab buttons ChatMessagesTab / ChatPlayersTab and ChatResize.</summary>
+    static UIChatroom ChatPanel(Transform parent)
+    {
+        var room = Kit.Ui<UIChatroom>("Chatroom", parent);
+        room.chatListVisual = Kit.Ui("Messages", room.transform);
+        room.chatAdapter = Kit.Ui<ChatListAdapter>("ChatList", room.chatListVisual.transform);
+        var row = Kit.Template("ChatItem", typeof(RectTransform)).AddComponent<ChatItem>();
+        SceneFiller.Fill(row.gameObject);
+        room.chatAdapter.Parameters.ItemPrefab = (RectTransform)row.transform;
+        room.chatPlayersParent = Kit.Ui<ChatPlayersAdapter>("ChatPlayers", room.transform);
+        var player = Kit.Template("ChatPlayer", typeof(RectTransform)).AddComponent<ChatPlayerItemReferences>();
+        SceneFiller.Fill(player.gameObject);
+        Kit.Wire(player.viewButton.gameObject, player, "OnView");
+        room.chatPlayersParent.Parameters.ItemPrefab = (RectTransform)player.transform;
+        Kit.Button("ChatMessagesTab", room.transform, room, "OnToggleChat", "Messages");
+        Kit.Button("ChatPlayersTab", room.transform, room, "OnTogglePlayers", "Players");
+        room.ChatResizeBackground = Kit.Button("ChatResize", room.transform, room, "ToggleChatFromUI").GetComponent<Image>();
+        return room;
     }
 
     static Portal Portal(string name, string target, Vector3 position)
@@ -104,6 +156,17 @@ public static partial class Scenes
         portal.portalTarget = target;
         portal.PointLightPortal = Kit.Obj("PointLight", go.transform, typeof(Light)).GetComponent<Light>();
         return portal;
+    }
+
+    /// <summary>A clickable world object; a trigger plate (0.2 high) when walkOn.</summary>
+    static T Thing<T>(string name, Vector3 position, bool walkOn) where T : Component
+    {
+        var go = Kit.Obj(name, null, typeof(BoxCollider), typeof(WorldClick));
+        go.transform.position = position;
+        var box = go.GetComponent<BoxCollider>();
+        box.isTrigger = walkOn;
+        if (walkOn) box.size = new Vector3(2f, 0.2f, 2f);
+        return go.AddComponent<T>();
     }
 
     static UIResourceBox ResourceBox(string name, Transform parent, ItemType type)
@@ -130,8 +193,32 @@ public static partial class Scenes
     /// <summary>The lobby avatar prefab: agent on the root, the filler adds the movement behaviour child.</summary>
     static WorldCreatureController WorldCreaturePrefab()
     {
-        var tpl = Kit.Template("WorldCreature", typeof(NavMeshAgent), typeof(CapsuleCollider), typeof(WorldCreatureController));
+        var tpl = Kit.Template("WorldCreature", typeof(NavMeshAgent), typeof(CapsuleCollider), typeof(Rigidbody), typeof(WorldCreatureController));
+        tpl.GetComponent<Rigidbody>().isKinematic = true;
         SceneFiller.Fill(tpl);
         return tpl.GetComponent<WorldCreatureController>();
+    }
+}
+
+/// <summary>The start's window on the 3D world (no renderer): a text line with each lobby avatar's name, position and
+/// cart seat, and the cursor icon, for `screen`.</summary>
+public class WorldReadout : MonoBehaviour
+{
+    public TMPro.TMP_Text text;
+
+    void Update()
+    {
+        var tex = Cursor.currentTexture;
+        var icon = tex == null ? null : Database.Sprites.cursorTextures.Items.Find(x => x.texture == tex || x.alternative == tex);
+        var line = "cursor " + (icon == null ? "system" : icon.id + (icon.texture == tex ? "" : " (out of range)"));
+        foreach (var user in GameManager.LobbyRoomManager.UserReferences.Values)
+        {
+            var c = user.controller;
+            if (c == null) continue;
+            var p = c.transform.position;
+            line += string.Format(System.Globalization.CultureInfo.InvariantCulture, " | {0} ({1:0.0}, {2:0.0}, {3:0.0}){4}",
+                user.schema.username, p.x, p.y, p.z, c.AffectedBy is Cart ? " in cart" : "");
+        }
+        text.text = line;
     }
 }

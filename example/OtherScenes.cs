@@ -26,6 +26,17 @@ public static partial class Scenes
         tiles.movementCurve = AnimationCurve.EaseInOut(0f, 0f, 1f, 1f);
         var creatures = Kit.Add<CombatCreatureListController>("CombatCreatureListController", cm.transform);
         creatures.CombatCreatureParent = Kit.Obj("Creatures", creatures.transform).transform;
+        var body = Kit.Template("CombatCreature", typeof(BoxCollider), typeof(CombatCreatureController));
+        SceneFiller.Fill(body);
+        creatures.CombatCreaturePrefab = body.GetComponent<CombatCreatureController>();
+        var chest = Assets.Database.prefabDatabase.Chest;
+        if (chest.GetComponent<ChestController>() == null)
+        {
+            chest.AddComponent<ChestController>();
+            chest.AddComponent<ChestAnimatorEvents>();
+            chest.AddComponent<ChestClip>();
+            SceneFiller.Fill(chest);
+        }
         var actions = Kit.Add<CombatActionManager>("CombatActionManager", cm.transform);
         var input = Kit.Add<CombatInputManager>("CombatInputManager", cm.transform);
         input.camera = cam;
@@ -51,6 +62,20 @@ public static partial class Scenes
         ui.rewardCurrency = ResourceBox("RewardCurrency", ct, ItemType.SecondaryCurrency);
         ui.user1 = Kit.Ui<UICombatUser>("User1", ct);
         ui.user2 = Kit.Ui<UICombatUser>("User2", ct);
+        var bar = Kit.Template("StatusBar", typeof(RectTransform), typeof(Button), typeof(UICombatStatusBar), typeof(ItemName));
+        Kit.Wire(bar, ui.statusBar = bar.GetComponent<UICombatStatusBar>(), "OnClick");
+        var text = Kit.Template("DamageText", typeof(RectTransform), typeof(DamageText));
+        SceneFiller.Fill(text);
+        ui.statusBar.DamageTextPrefab = text;
+        var fade = ui.statusBar.fadeoutObj = Kit.Ui<CanvasGroup>("Visuals", bar.transform);
+        foreach (var d in new[] { "normalDesign", "bossDesign" })
+        {
+            // the experience bar sits in its own box, which the status bar hides for opponents
+            var design = Kit.Ui<CombatStatusBarDesign>(d, fade.transform);
+            design.XpFillbar = Kit.Ui<Image>("XpFillbar", Kit.Ui("Xp", design.transform).transform);
+            Kit.Set(ui.statusBar, d, design);
+        }
+        SceneFiller.Fill(bar);
     }
 
     /// <summary>The creature creator: the manager with its preview creature and the creator UI.</summary>
@@ -120,6 +145,35 @@ public static partial class Scenes
             dd.SetValueWithoutNotify(2);
             dd.onValueChanged.AddListener(v => launcher.OnTeamAmountValueChanged());
             Kit.Set(launcher, name, dd);
+        }
+    }
+}
+
+/// <summary>Names a listed item after what it shows, so the console can click one of them: a dungeon level
+/// "Level2", a combat status bar "Ally1"/"Enemy1" (the target).</summary>
+public class ItemName : MonoBehaviour
+{
+    void Update()
+    {
+        var level = GetComponent<DungeonSelectLevelItem>();
+        var bar = GetComponent<UICombatStatusBar>();
+        if (level != null) name = "Level" + level.title.text.TrimEnd('.');
+        else if (bar.GameData != null) name = (bar.GameData.Team == TeamType.TeamA ? "Ally" : "Enemy") + (bar.CreatureController.StatusBarIndex + 1);
+    }
+}
+
+/// <summary>Stands for the chest's "Open" animation clip: its event shows the rewards 1 s after the Open trigger.</summary>
+public class ChestClip : MonoBehaviour
+{
+    float _at = -1f;
+
+    void Update()
+    {
+        if (_at < 0f && GetComponent<ChestController>().animator.triggerLog.Contains("Open")) _at = Time.time + 1f;
+        if (_at > 0f && Time.time >= _at)
+        {
+            _at = 0f;
+            GetComponent<ChestAnimatorEvents>().OnShowReward();
         }
     }
 }

@@ -1,5 +1,6 @@
 // The start: the prefab parts of the quest, leaderboard and profile popups that the scene filler can't make: list rows
 // (with their editor On Click entries), item templates kept out of the view, and the five stat lines.
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -13,7 +14,7 @@ public static partial class Scenes
             SceneFiller.MakeTemplate(tasks.task.gameObject);
             Kit.Wire(tasks.task.claimButton.gameObject, tasks.task, "Claim");
             Kit.Text("Claimed", tasks.task.checkbox.transform, "claimed");
-            Kit.Text("Badge", tasks.task.notif.transform, "!");
+            Kit.Text("Badge", tasks.task.notif.Badge.transform, "!");
         }
         if (view is ViewLeaderboard board)
         {
@@ -37,6 +38,11 @@ public static partial class Scenes
             Kit.Wire(row.gameObject, row, "OnInfoClick");
             SceneFiller.Fill(row.gameObject);
             profile.transactionList.Parameters.ItemPrefab = (RectTransform)row.transform;
+            // the two pages the view switches between
+            foreach (var c in new Component[] { profile.transactionList, profile.infoContainer, profile.loader.transform, profile.tmpInputField })
+                c.transform.SetParent(profile.TransationsParent.transform, false);
+            foreach (var c in new Component[] { profile.AvatarParent, profile.worldAvatarToggle, profile.worldAvatarParent })
+                c.transform.SetParent(profile.AvatarsParent.transform, false);
         }
         if (view is ViewUserProfile user)
         {
@@ -44,6 +50,7 @@ public static partial class Scenes
             user.stats = Stats(view.transform);
             SceneFiller.Fill(view.gameObject);
         }
+        if (view is ViewSettings settings) settings.textNameEnter.gameObject.AddComponent<NameFieldWire>().view = settings;
     }
 
     static UIButton Choice(UIButton button, GameObject selection)
@@ -55,4 +62,12 @@ public static partial class Scenes
         SceneFiller.Fill(root);
         return b;
     }
+}
+
+/// <summary>The settings name field's editor-set On Value Changed entry.</summary>
+public class NameFieldWire : MonoBehaviour
+{
+    public ViewSettings view;
+
+    void Awake() { GetComponent<TMP_InputField>().onValueChanged.AddListener(_ => view.OnUsernameValueChanged()); }
 }

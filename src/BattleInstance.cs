@@ -16,6 +16,7 @@ public class BattleInstance : MonoBehaviour
     private bool _isConnected;
     private bool _stateUpdateReceived;
     private bool loadFromLoading;
+    private bool _softReconnect;
     
     private bool _isDungeon;
     private bool isFindingMatch;
@@ -321,6 +322,7 @@ public class BattleInstance : MonoBehaviour
         // the old saved data is still in place.
         onSuccess?.Invoke();
         
+        _softReconnect = soft; // mended: OnSuccess keeps the scene, music and energy
         AssignRoom();
         
         
@@ -402,7 +404,14 @@ public class BattleInstance : MonoBehaviour
 
     private void OnSuccess()
     {
-        
+        // Mended: a soft reconnect reloaded Combat, stopped the music and spent energy again.
+        bool soft = _softReconnect;
+        _softReconnect = false;
+        if (soft)
+        {
+            isFindingMatch = false;
+            return;
+        }
         if (_isDungeon)
         {
             // Energy is spent only when a dungeon match is found, and not for duels.
@@ -566,7 +575,7 @@ public class BattleInstance : MonoBehaviour
     {
         ZeeLogger.LogEditor("Reconnection successful", true);
         CombatManager.Instance.FullStateSync(this);
-        ConnectionManager.OnReachablilityGained.Invoke();
+        ConnectionManager.OnReachablilityGained?.Invoke(); // mended: `?.` (no subscriber threw before AssignRoom)
     }
 
     void CallbackNegative()

@@ -72,6 +72,8 @@ public class InputHandler : MonoBehaviour
         }
         else
         {
+            // Mended: OnDisable removed the handler, so it is added again here.
+            m_keyboardAction.performed += OnKeyboardPress;
             m_keyboardAction.Enable();
         }
 
@@ -106,6 +108,17 @@ public class InputHandler : MonoBehaviour
         if (zeeActions != null)
         {
             zeeActions.Disable();
+            // Mended: the handlers OnEnable adds are removed, so a re-enable does not double them.
+            var map = zeeActions.ZeeActionMap;
+            map.MouseMovement.performed -= OnMovementClick;
+            map.MouseMovement.canceled -= OnMovementClickCanceled;
+            map.KeyboardMovement.performed -= MouseMovementActionWASD;
+            map.KeyboardMovement.canceled -= MouseMovementActionWASDCanceled;
+            map.WorldClick.performed -= OnWorldClick;
+            map.MouseScrollAction.performed -= MouseScrollPerformed;
+            map.MouseScrollAction.canceled -= MouseScrollCancelPerformed;
+            map.SecondaryTouchContant.started -= OnSecondTouchStarted;
+            map.SecondaryTouchContant.canceled -= OnSecondTouchEnded;
         }
 
         if (m_keyboardAction != null)

@@ -61,6 +61,12 @@ public class TransactionListAdapter : Com.TheFallenGames.OSA.Core.OSA<Com.TheFal
 	}
 	public void SetItems(IList<TransactionDataContent> items)
 	{
+		// The list may arrive before Start, e.g. while the avatars page hides the list.
+		if (!didInit)
+		{
+			Data = new SimpleDataHelper<TransactionDataContent>(this);
+			didInit = true;
+		}
 		Data.ResetItems(items);
 	}
 

@@ -58,9 +58,15 @@ public class UIButton : MonoBehaviour, IPointerClickHandler, IPointerDownHandler
         // The global click notification is sent even when the button is not interactable.
         GameManager.AnyUIButtonClick?.Invoke(buttonId);
 
-        // A release that already fired the hold action suppresses the normal click, so one press
-        // never triggers both actions.
-        if (IsInteractable && !didHoldToAction)
+        // A release that already fired the hold action suppresses the normal click (and its error
+        // feedback), so one press never triggers both actions.
+        if (didHoldToAction)
+        {
+            didHoldToAction = false;
+            return;
+        }
+
+        if (IsInteractable)
         {
             if (useCustomButtonSound)
             {

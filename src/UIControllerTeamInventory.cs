@@ -36,12 +36,14 @@ public class UIControllerTeamInventory : PopupController
     }
 
     /// <summary>
-    /// The request is sent only while no teams are loaded.
+    /// One request at a time: the flag (never set before) is cleared by the answer. Not skipped while
+    /// teams are loaded: this popup outlives a logout, and each lobby entry reloads them.
     /// </summary>
     public void GetTeams()
     {
-        if (!didRequestTeams || HasTeams)
+        if (!didRequestTeams)
         {
+            didRequestTeams = true;
             ZeeverseApi.Get("account/teams", null, OnGetTeams);
         }
     }
@@ -89,12 +91,14 @@ public class UIControllerTeamInventory : PopupController
     
     void OnGetTeams(ZeeverseAPIResponse obj)
     {
+        didRequestTeams = false;
         if (obj.Success)
         {
             HasTeams = true;
             GameManager.Data.teams = JsonUtility.FromJson<TeamDataWrapper>(obj.text).items;
             GameManager.Data.RefreshPrimaryTeam();
             UIMain.Instance.team.Init(GameManager.Data.Team, true);
+            View?.Initialize(); // an open list (opened before the load, or the retry after a failed edit) was left empty
         }
         else
         {
@@ -120,7 +124,8 @@ public class UIControllerTeamInventory : PopupController
         }
         else
         {
-            GameManager.AddSystemMessage("cant_delete_active_team", SystemMessages.MessageType.error);
+            locked = false; // was left locked, and the key shown raw
+            GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("cant_delete_active_team"), SystemMessages.MessageType.error);
         }
     }
 

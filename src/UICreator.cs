@@ -56,15 +56,15 @@ public class UICreator : UIManager
     {
         if (_isNewCharacter)
         {
-            // A new creature cannot leave without a name; the creature is added only after this
-            // check passes.
+            // A new creature cannot leave without a name. CreatorManager.Create already added it: the
+            // second Add listed it twice.
             if (string.IsNullOrEmpty(input.text))
             {
                 GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("need_to_input_name"),
                     SystemMessages.MessageType.error);
                 return;
             }
-            GameManager.Data.Creatures.Add(_data);
+            if (!GameManager.Data.Creatures.Contains(_data)) GameManager.Data.Creatures.Add(_data);
         }
 
         GameManager.LoadScene("Main");

@@ -125,6 +125,11 @@ public class ViewDungeonSelect : PopupView
             }
         }
         
+        // Mended: an average between brackets, an empty team or a stale saved index left an index
+        // that threw below; the first bracket is taken then.
+        if (Controller.selectedBracket < 0 || Controller.selectedBracket > MaxBracketIndex)
+            Controller.selectedBracket = 0;
+
         // Order matters: the dungeon index is chosen before the list, labels and colours are built
         // from it.
         RefreshLastDungeonSelection();

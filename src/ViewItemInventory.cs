@@ -140,8 +140,9 @@ public class ViewItemInventory : PopupView
     {
         if (GameManager.Data.profile.SecondaryCurrency < Database.Dungeons.Settings.createPrice)
         {
-            string path = Database.Items.GetItemByType(ItemType.PrimaryCurrency).GetName();
-            GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("not_enough") + path, SystemMessages.MessageType.info);
+            // names the currency checked (was PrimaryCurrency, and no space)
+            string path = Database.Items.GetItemByType(ItemType.SecondaryCurrency).GetName();
+            GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("not_enough") + " " + path, SystemMessages.MessageType.info);
             return;
         }
         // The item is removed locally before the scene switch. Popups are closed first so none

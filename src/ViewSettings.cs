@@ -152,7 +152,7 @@ public class ViewSettings : PopupView
         var value = textNameEnter.text.Trim();
 
 
-        if (GameManager.Data.profile.username != textNameEnter.text && !String.IsNullOrEmpty(value) && value.Length >= 5 && value.Length <= 15)
+        if (GameManager.Data.profile.username != value && !String.IsNullOrEmpty(value) && value.Length >= 5 && value.Length <= 15)
         {
             changeUsernameButton.SetInteractionState(true);
         }
@@ -165,7 +165,7 @@ public class ViewSettings : PopupView
     public void OnUsernameValueChanged()
     {
         var value = textNameEnter.text.Trim();
-        if (GameManager.Data.profile.username != textNameEnter.text && !String.IsNullOrEmpty(value) && value.Length >= 5 && value.Length <= 15)
+        if (GameManager.Data.profile.username != value && !String.IsNullOrEmpty(value) && value.Length >= 5 && value.Length <= 15)
         {
             changeUsernameButton.SetInteractionState(true);
         }
@@ -178,7 +178,7 @@ public class ViewSettings : PopupView
     public void ChangeName()
     {
         var value = textNameEnter.text.Trim();
-        if (GameManager.Data.profile.username != textNameEnter.text && !String.IsNullOrEmpty(value) && value.Length >= 5 && value.Length <= 15)
+        if (GameManager.Data.profile.username != value && !String.IsNullOrEmpty(value) && value.Length >= 5 && value.Length <= 15)
         {
             GameManager.Connection.ChangeUsername(value);
         }

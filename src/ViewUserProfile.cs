@@ -56,9 +56,9 @@ public class ViewUserProfile : PopupView
 
         if (Controller.User == null)
         {
+            Refresh();
             username.SetText(GameTextUtility.GetCompactName(Controller.extendedProfile.username));
             usernameFull.SetText(Controller.extendedProfile.username);
-            Refresh();
         }
     }
 

@@ -6,6 +6,7 @@ using System.Text;
 using Colyseus;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>Lobby, chat and duel jobs: the game as alice, a raw client (REST + room) as bob.</summary>
@@ -30,7 +31,7 @@ public class LobbyTests : EngineTest
 
     static LobbyPlayer Player(ColyseusRoom<LobbyState> room, string id) => room.State.players.items.Values.FirstOrDefault(p => p.id == id);
 
-    WorldCreatureController Avatar(string id) => GameManager.LobbyRoomManager.GetUserById(id)?.controller;
+    static WorldCreatureController Avatar(string id) => GameManager.LobbyRoomManager.GetUserById(id)?.controller;
 
     [Fact]
     public void TwoPlayersSeeEachOtherAndMoves()
@@ -40,16 +41,20 @@ public class LobbyTests : EngineTest
         var aliceId = GameManager.Data.profile.id;
         WaitFor(() => Avatar(_bobId) != null && Player(bob, aliceId) != null);
         var own = Avatar(aliceId);
-        var start = own.transform.position;
         Assert.True(own.IsLocalCreature);
         Assert.False(Avatar(_bobId).IsLocalCreature);
 
-        Console.WriteLine("DBG " + Do("click Ground") + " mouse=" + GlobalInputManager.IsMouseMovement);
+        WaitFor(() => !Shown("Cover"));
+        Do("click Ground");
+        WaitFor(() => Player(bob, aliceId).z > 4f);
+        Do("click Cart");
+        WaitFor(() => Player(bob, aliceId).isInCart);
         EngineLoop.RunFrames(30);
-        Console.WriteLine("DBG pos " + own.transform.position + " start " + start + " wasd " + MainManager.Instance.navigationManager.isMovingWasd + " ctrl " + MainManager.Instance.navigationManager.Controller);
-        EngineLoop.RunUntil(() => false, 3);
-        Console.WriteLine("DBG bobview " + Player(bob, aliceId).z + " aliceview " + Player(GameManager.Connection.Lobby.Current, aliceId).z + " conn " + GameManager.Connection.Lobby.IsConnected);
-        WaitFor(() => Vector3.Distance(new Vector3(Player(bob, aliceId).x, 0, Player(bob, aliceId).z), start) > 0.5f);
+        var results = new List<RaycastResult>();
+        Console.WriteLine("DBG " + Do("click Cart"));
+        EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = GlobalInputManager.GetScreenPosition() }, results);
+        Console.WriteLine("DBG ui " + string.Join(",", results.Select(r => r.gameObject.name + "<" + r.gameObject.transform.parent?.name + "<" + r.gameObject.transform.parent?.parent?.name+ "<" + r.gameObject.transform.root.name)) + " at " + GlobalInputManager.GetScreenPosition());
+        WaitFor(() => !Player(bob, aliceId).isInCart);
 
         bob.Send("ON_MOVE", new { x = 4f, y = 0f, z = -3f });
         WaitFor(() => Vector3.Distance(Avatar(_bobId).transform.position, new Vector3(4f, 0f, -3f)) < 0.1f);

@@ -24,11 +24,10 @@ public class LoginTests : EngineTest
     {
         Do("type Email " + name + "@example.com");
         Do("type Password " + password);
-        if (ZeeverseLogin().RememberMe.State != remember) Do("click RememberMe");
+        if (UILoading.Instance.ZeeverLogin.RememberMe.State != remember) Do("click RememberMe");
         Do("click LoginButton");
     }
 
-    static ZeeverseLogin ZeeverseLogin() => UILoading.Instance.ZeeverLogin;
     static string SavedToken => PlayerPrefs.GetString(ZeeverseApi.ZEE_ACCESS_TOKEN_KEY, "");
 
     void Restart(string url)
@@ -97,7 +96,7 @@ public class LoginTests : EngineTest
     [Fact]
     public void LogoutFromSettingsShowsTheForm()
     {
-        var url = BootToForm("dave");
+        BootToForm("dave");
         LogIn("dave", "secret123", true);
         WaitForLobby();
         Do("click Settings");

@@ -20,6 +20,7 @@ public abstract class EngineTest : IDisposable
         PlayerPrefs.DeleteAll();
         DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Application.SetPersistentDataPath(DataPath);
+        ZeeverseApi.Logout();
     }
 
     public virtual void Dispose()

@@ -23,6 +23,7 @@ public class VfxPreviewTests : EngineTest
         Do("type friendlySizeDd 1"); // a team of one casts too
         Assert.Equal("desert", ZeeVfxLauncher.Instance.mapName.text);
         Assert.Single(field.fcombatCreatures);
+        EngineLoop.RunFrames(5); // the bodies load
         Do("click RecordTime");
         Do("click Run");
         Assert.Equal(1, Playing());

@@ -175,7 +175,7 @@ namespace StandInServer
             {
                 rules = new { turnTime = GameServer.TurnTimeSeconds, pvpMinStake = 0 },
                 round = _round % 256,
-                stage = Math.Clamp(_stage, 0, 255),
+                stage = Math.Clamp(_stage + 1, 0, 255), // the client counts stages from 1 (tile index = stage - 1)
                 currentTurn = Math.Clamp(_currentTurn, 0, 255),
                 currentTurnTime = Math.Clamp(_currentTurnTime, short.MinValue, short.MaxValue),
                 gameState = _gameState,

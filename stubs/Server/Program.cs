@@ -1,5 +1,6 @@
 // Stand-in for the game's servers: entry point for running it alone.
 // Usage: dotnet run --project stubs/Server -- [port]   (0 or nothing = a free port)
+// Env GAME_VERSION / GAME_DISABLED=1 set what game/settings answers (the client's health popups).
 using System;
 using System.Threading;
 
@@ -16,6 +17,8 @@ namespace StandInServer
                 return;
             }
 
+            GameServer.GameVersion = Environment.GetEnvironmentVariable("GAME_VERSION") ?? GameServer.GameVersion;
+            GameServer.GameDisabled = Environment.GetEnvironmentVariable("GAME_DISABLED") == "1";
             string url = GameServer.Start(port);
             Console.WriteLine(url);
             Console.WriteLine("REST " + GameServer.ApiUrl + "  files " + GameServer.FilesUrl + "  rooms " + GameServer.RoomsUrl);

@@ -1,0 +1,113 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+public class ProfileTests : EngineTest
+{
+    static JToken Account() => Api.Call("GET", "account", null, ZeeverseApi.SessionAccessToken)["item"];
+    static string Text(string name) => GameObject.Find(name).GetComponent<TMP_Text>().text;
+
+    [Fact]
+    public void AvatarChosenAndRefusedOneRolledBack()
+    {
+        BootAndRegister("amy");
+        // masks cached by an earlier session: one was given away since
+        FileSaveManager.SaveSettings("{\"userId\":\"" + GameManager.Data.profile.id + "\",\"items\":[{\"id\":\"gone\",\"tokenId\":7,\"image\":\"http://x/gone.png\"}]}", "Masks");
+        Do("click Profile");
+        Do("click ToggleViews");
+        WaitFor(() => Shown("Avatar/mask_1001") && Shown("Avatar/3"));   // the owned mask and the avatars
+        Assert.Contains("avatar/3.png", FileSaveManager.LoadSettings("Avatars"));
+        Assert.Contains("mask_1001", FileSaveManager.LoadSettings("Masks"));
+
+        Do("click Avatar/3");
+        var chosen = GameManager.Data.profile.avatar;
+        Assert.EndsWith("avatar/3.png", chosen);
+        WaitFor(() => (string)Account()["avatar"] == chosen);
+
+        Do("click Avatar/gone");
+        Assert.Equal("http://x/gone.png", GameManager.Data.profile.avatar);
+        WaitFor(() => GameManager.Data.profile.avatar == chosen);   // the server refused: rolled back
+
+        Do("click worldAvatarToggle");
+        Assert.Equal("meebit", GameManager.Data.profile.lobbyAvatar);
+        WaitFor(() => (string)Account()["lobbyAvatar"] == "meebit");
+    }
+
+    [Fact]
+    public void UsernameChangedInHudLobbyAndProfile()
+    {
+        BootAndRegister("amy");
+        Do("click Settings");
+        var settings = GameManager.CommonUI.Popups.Get<ControllerSettings>().view as ViewSettings;
+        Do("type textNameEnter abcd");   // under 5 characters
+        Assert.False(settings.changeUsernameButton.IsInteractable);
+        Do("type textNameEnter amelia");
+        Do("click changeUsernameButton");
+        settings.textNameEnter.text = "amelia ";   // the same name again
+        Assert.False(settings.changeUsernameButton.IsInteractable);
+        Do("click Back");
+        Do("click Profile");
+        Assert.Equal("amelia", (GameManager.CommonUI.Popups.Get<ControllerProfile>().view as ViewProfile).UsernameButton.Title.text);
+        Assert.Equal("amelia", Text("username"));
+        var id = GameManager.Data.profile.id;
+        WaitFor(() => (string)Account()["username"] == "amelia"
+            && GameManager.Connection.Lobby.Current.State.players.items.Values.Single(p => p.id == id).username == "amelia");
+    }
+
+    [Fact]
+    public void WithdrawalRefusedMadeAndCancelled()
+    {
+        BootAndRegister("wes");
+        Do("click Profile");
+        WaitFor(() => Shown("infoContainer"));
+        Do("type tmpInputField 10");
+        Do("click Withdraw");
+        Do("type tmpInputField 5000");
+        Do("click Withdraw");
+        EngineLoop.RunFrames(2);
+        var screen = Do("screen");
+        Assert.Contains("You can't withdraw less than 50", screen);
+        Assert.Contains("Not enough Tokens", screen);
+
+        Do("type tmpInputField 60");
+        Do("click Withdraw");
+        WaitFor(() => Shown("Withdrawal 0"));
+        Assert.Equal("140", Text("TemporaryCurrencyAmount"));
+        var row = GameObject.Find("Withdrawal 0").GetComponent<TransactionReferenceScript>();
+        Assert.Equal("60", row.amount.text);
+        Assert.Contains(TransactionReferenceScript.blue, row.status.text);   // pending
+
+        Do("click Withdrawal 0");
+        Do("click removeBtn");
+        WaitFor(() => !Shown("Withdrawal 0"));
+        Assert.Equal("200", Text("TemporaryCurrencyAmount"));
+        Assert.Empty(Api.Call("GET", "account/withdrawals", null, ZeeverseApi.SessionAccessToken)["data"]);
+    }
+
+    [Fact]
+    public void OtherPlayersProfileFromCache()
+    {
+        BootAndRegister("amy");
+        var ben = Api.Register("ben");
+        var popup = GameManager.PopupOpen<ControllerUserProfile>();
+        popup.Initialize((string)ben["id"]);
+        WaitFor(() => popup.extendedProfile != null);
+        Assert.Contains("usernameFull: ben", Do("screen"));
+        Assert.Equal(popup.team[0].Name, Text("creatureName"));
+        Assert.True(popup.CharacterInventoryView.stats.gameObject.activeSelf);
+        Assert.False(popup.CharacterInventoryView.CombatButton.gameObject.activeSelf);   // ben is not in the lobby
+        Do("click ViewButton");
+        Assert.True(GameManager.CommonUI.Popups.Get<ControllerCharacterInfo>().isOpen);
+        Do("click Back");
+        Do("click Back");
+
+        // ben renames himself; the profile opened again comes from the cache
+        Api.Call("PUT", "account", "{\"username\":\"benjamin\"}", (string)ben["access_token"]);
+        popup = GameManager.PopupOpen<ControllerUserProfile>();
+        popup.Initialize((string)ben["id"]);
+        Assert.Equal("ben", popup.extendedProfile.username);
+        Assert.Contains("usernameFull: ben", Do("screen"));
+    }
+}
