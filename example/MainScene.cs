@@ -72,7 +72,7 @@ public static partial class Scenes
         mm.DungeonView = Kit.Obj("DungeonView");
         mm.DungeonView.SetActive(false);
         mm.ObjectsToDisableOnLowQuality = new[] { Kit.Obj("Foliage"), Kit.Obj("WaterEffects") };
-        Kit.Obj("Ambience", null, typeof(AudioSource), typeof(AudioAmbienceEvent)).GetComponent<AudioAmbienceEvent>().Data = Assets.Database.audioDatabase.DesertAmbiance;
+        Kit.Obj("LobbyAmbience", null, typeof(AudioSource), typeof(AudioAmbienceEvent)).GetComponent<AudioAmbienceEvent>().Data = Assets.Database.audioDatabase.DesertAmbiance;
         mm.navigationManager = nav;
         mm.dungeonsPortal = dungeonPortal;
         mm.dungeonPositions = new[] { Kit.Obj("DungeonPosition1").transform, Kit.Obj("DungeonPosition2").transform, Kit.Obj("DungeonPosition3").transform };
@@ -95,6 +95,15 @@ public static partial class Scenes
         var chat = Kit.Ui("Chat", ct, typeof(Canvas));
         ui.Chat = chat.AddComponent<WorldChatController>();
         ui.Chat.Parent = Kit.Ui("ChatRooms", chat.transform).transform;
+        // a balloon over an avatar: "header" (name) and one reused "bubble" (the last line) under its first child
+        var balloon = Kit.Template("WorldChatRoom", typeof(RectTransform)).AddComponent<WorldChatRoomItem>();
+        var content = Kit.Ui("Content", balloon.transform).transform;
+        balloon.header = Kit.Text("header", content);
+        balloon.TemplateItem = Kit.Ui<WorldChatroomChatItem>("Bubble", content);
+        balloon.TemplateItem.chatText = Kit.Text("bubble", balloon.TemplateItem.transform);
+        balloon.TemplateItem.gameObject.SetActive(false);
+        SceneFiller.Fill(balloon.gameObject);
+        ui.Chat.roomItemPrefab = balloon;
 
         var chatInput = Kit.Ui<UIChatInputItem>("ChatInputContainer", ct);
         chatInput.Content = Kit.Ui("Content", chatInput.transform);
@@ -116,6 +125,10 @@ public static partial class Scenes
         ui.emojiCtrl.togglingParent = Kit.Ui("EmojiTab", ui.emojiCtrl.transform);
         ui.emojiCtrl.itemParent = ui.emojiCtrl.togglingParent.transform;
         ui.emojiCtrl.togglingParent.SetActive(false);
+        var emoji = Kit.Template("Emoji", typeof(RectTransform), typeof(Image)).AddComponent<UIEmojiItem>();
+        emoji.button = emoji.gameObject.AddComponent<UIButton>();
+        SceneFiller.Fill(emoji.gameObject);
+        ui.emojiCtrl.template = emoji;
 
         // the HUD (with the filler's blanks) on the top and bottom edges: the avatar stands at the screen centre, where
         // world clicks must reach the world
@@ -134,6 +147,10 @@ public static partial class Scenes
         room.chatListVisual = Kit.Ui("Messages", room.transform);
         room.chatAdapter = Kit.Ui<ChatListAdapter>("ChatList", room.chatListVisual.transform);
         var row = Kit.Template("ChatItem", typeof(RectTransform)).AddComponent<ChatItem>();
+        // a click on the line's text reaches the game's input, where TMP_LinkOpener looks for a link under the pointer
+        row.content = Kit.Text("content", row.transform);
+        row.content.gameObject.AddComponent<TMP_LinkOpener>();
+        row.content.gameObject.AddComponent<WorldClick>();
         SceneFiller.Fill(row.gameObject);
         room.chatAdapter.Parameters.ItemPrefab = (RectTransform)row.transform;
         room.chatPlayersParent = Kit.Ui<ChatPlayersAdapter>("ChatPlayers", room.transform);

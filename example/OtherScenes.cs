@@ -62,6 +62,10 @@ public static partial class Scenes
         ui.rewardCurrency = ResourceBox("RewardCurrency", ct, ItemType.SecondaryCurrency);
         ui.user1 = Kit.Ui<UICombatUser>("User1", ct);
         ui.user2 = Kit.Ui<UICombatUser>("User2", ct);
+        var bet = ui.pvpBetting = Kit.Ui<UICombatPvpBetting>("Betting", ct);
+        bet.increaseButton = HudButton("increaseButton", bet.transform, null, null);
+        bet.decreaseButton = HudButton("decreaseButton", bet.transform, null, null);
+        bet.lockInButton = HudButton("lockInButton", bet.transform, null, null);
         var bar = Kit.Template("StatusBar", typeof(RectTransform), typeof(Button), typeof(UICombatStatusBar), typeof(ItemName));
         Kit.Wire(bar, ui.statusBar = bar.GetComponent<UICombatStatusBar>(), "OnClick");
         var text = Kit.Template("DamageText", typeof(RectTransform), typeof(DamageText));

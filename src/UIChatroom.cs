@@ -177,7 +177,9 @@ public class UIChatroom : MonoBehaviour
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
 
-        yield return new WaitWhile(() => GameManager.Connection.Lobby.Current == null || GameManager.Connection.Lobby.Current.State == null);
+        // Mended: in combat it waited on the lobby room (null there); it waits on the battle room now.
+        var c = GameManager.Connection;
+        yield return new WaitWhile(() => GameManager.Instance.UserIsInLobby ? c.Lobby.Current?.State == null : c.Battle.Current?.State == null);
 
         
         // Build the history, since adding single items will trigger the scroll indicator.
@@ -249,6 +251,8 @@ public class UIChatroom : MonoBehaviour
         
         // Data is only created by AddItemsAt, so with empty history and no earlier rows this line
         // depends on Data existing.
+        // Mended: that threw and left Data null, so live lines were only buffered; an empty insert creates it.
+        if (chatAdapter.Data == null) chatAdapter.AddItemsAt(0, history);
         chatAdapter.SmoothScrollTo(chatAdapter.Data.Count - 1, 0.5f);
     }
     

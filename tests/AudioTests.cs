@@ -9,10 +9,19 @@ public class AudioTests : EngineTest
         .FirstOrDefault(s => s.isPlaying && s.volume == 1f && s.loop && s.outputAudioMixerGroup == AudioManager.Instance.GetGroupByType(group))?.clip.name;
 
     [Fact]
-    public void MusicChangesFromLobbyToDungeonSelectToCombat()
+    public void MusicFollowsLobbyDungeonSelectCombatAndResult()
     {
         BootAndRegister();
         WaitFor(() => Loop(AudioGroup.Background) == "MenuMusic");
+        var ambience = GameObject.Find("LobbyAmbience").GetComponent<AudioSource>(); // registered by the lobby
+        Assert.True(ambience.isPlaying && ambience.clip.name == "DesertAmbiance");
+        Do("click Settings");
+        Do("click audioTab");
+        Do("type AmbianceSlider 0");
+        Assert.Null(ambience.clip);
+        Do("type AmbianceSlider 1");
+        Assert.True(ambience.isPlaying && ambience.clip.name == "DesertAmbiance");
+        Do("click Back");
         Do("click DungeonPortal");
         WaitFor(() => Loop(AudioGroup.Background) == "DungeonViewBackground");
         Do("click Back");
@@ -21,6 +30,11 @@ public class AudioTests : EngineTest
         Do("click playButton");
         WaitFor(() => Loop(AudioGroup.Background) == "forest_music", 60f);
         Assert.Equal("forest_ambience", Loop(AudioGroup.Ambiance));
+        Do("click LeaveMatch");
+        Do("click Positive");
+        WaitFor(() => Shown("returnButton")); // the result of the aborted game: music muted, low-pass on
+        Assert.Equal(0f, AudioManager.Instance.GetComponentsInChildren<AudioSource>().Single(s => s.clip.name == "forest_music").volume);
+        Assert.Same(AudioManager.Instance.lowPassOn, AudioManager.Instance.lowPassOn.audioMixer.currentSnapshot);
     }
 
     [Fact]

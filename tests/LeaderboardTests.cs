@@ -16,11 +16,13 @@ public class LeaderboardTests : EngineTest
     public void RanksWithOwnRowPinnedOffListAndCaches()
     {
         BootAndRegister("zoe");
-        for (int i = 0; i < 55; i++) Api.Register("p" + i.ToString("00"));   // all earn 0: ranked by name, zoe last
+        for (int i = 0; i < 55; i++) Api.Register("p" + i.ToString("00"));   // ranked by earnings, then by name: zoe last
+        StandInServer.GameServer.Accounts.ByEmail("p00@example.com").Earnings = 1234567;
         Do("click Leaderboard");
         var rows = Rows();
         Assert.Equal(50, rows.Length);
         Assert.Equal("p00", rows[0].username.text);
+        Assert.Equal("1 234 567", rows[0].score.text);
         Assert.Equal("3", rows[2].rank.text);
         Assert.Equal(Database.Sprites.rank3, rows[2].specialRankImg.sprite);
         Assert.True(rows[2].specialRankImg.gameObject.activeSelf);
@@ -41,11 +43,11 @@ public class LeaderboardTests : EngineTest
         Api.Register("a00");
         Do("click Back");
         Do("click Leaderboard");
-        Assert.Equal("p00", Rows()[0].username.text);
+        Assert.Equal("p01", Rows()[1].username.text);
         typeof(ControllerLeaderboard).GetField("lastResultsTimestamp", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
             .SetValue(Board, TimeUtility.GetCurrentTimestamp() - 61000);
         Do("click Back");
         Do("click Leaderboard");
-        WaitFor(() => Rows()[0].username.text == "a00");
+        WaitFor(() => Rows()[1].username.text == "a00");
     }
 }

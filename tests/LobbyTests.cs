@@ -12,7 +12,7 @@ using Xunit;
 /// <summary>Lobby, chat and duel jobs: the game as alice, a raw client (REST + room) as bob.</summary>
 public class LobbyTests : EngineTest
 {
-    string _bobId;
+    string _bobId, _bobToken;
 
     /// <summary>A second player: registers and logs in over REST, then joins the lobby room.</summary>
     ColyseusRoom<LobbyState> JoinBob()
@@ -23,13 +23,16 @@ public class LobbyTests : EngineTest
         post("account/register", "{\"email\":\"bob@example.com\",\"password\":\"secret123\",\"username\":\"bob\"}");
         var item = post("account/login", "{\"email\":\"bob@example.com\",\"password\":\"secret123\"}")["item"];
         _bobId = (string)item["id"];
+        _bobToken = (string)item["access_token"];
         var join = new ColyseusClient("ws://" + new Uri(GameHost.ServerUrl).Authority)
-            .JoinOrCreate<LobbyState>("lobby", new Dictionary<string, object> { { "access_token", (string)item["access_token"] } });
+            .JoinOrCreate<LobbyState>("lobby", new Dictionary<string, object> { { "access_token", _bobToken } });
         WaitFor(() => join.IsCompleted);
         return join.Result;
     }
 
     static LobbyPlayer Player(ColyseusRoom<LobbyState> room, string id) => room.State.players.items.Values.FirstOrDefault(p => p.id == id);
+
+    static ChatItem Named(string name) => UnityEngine.Object.FindObjectsOfType<ChatItem>().First(c => c.name == name);
 
     static WorldCreatureController Avatar(string id) => GameManager.LobbyRoomManager.GetUserById(id)?.controller;
 
@@ -44,12 +47,17 @@ public class LobbyTests : EngineTest
         Assert.True(own.IsLocalCreature);
         Assert.False(Avatar(_bobId).IsLocalCreature);
 
+        bob.Send("CHAT_MESSAGE", "on my way");
+        WaitFor(() => Screen().Contains("bob: on my way"));
+
+        // click-to-move, then a cart ride (the cart is in reach of the ground's pivot)
         WaitFor(() => !Shown("Cover"));
         Do("click Ground");
         WaitFor(() => Player(bob, aliceId).z > 4f);
+        ReEnableInput();
         Do("click Cart");
         WaitFor(() => Player(bob, aliceId).isInCart);
-        EngineLoop.RunFrames(30);
+        Assert.True(own.AffectedBy is Cart);
         var results = new List<RaycastResult>();
         Console.WriteLine("DBG " + Do("click Cart"));
         EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = GlobalInputManager.GetScreenPosition() }, results);
@@ -58,5 +66,103 @@ public class LobbyTests : EngineTest
 
         bob.Send("ON_MOVE", new { x = 4f, y = 0f, z = -3f });
         WaitFor(() => Vector3.Distance(Avatar(_bobId).transform.position, new Vector3(4f, 0f, -3f)) < 0.1f);
+    }
+
+    /// <summary>The input handler disabled and enabled again (its callbacks must neither be lost nor doubled).</summary>
+    static void ReEnableInput()
+    {
+        var input = UnityEngine.Object.FindObjectOfType<InputHandler>();
+        input.enabled = false;
+        input.enabled = true;
+    }
+
+    static string Screen() => EngineConsole.Execute("screen");
+
+    [Fact]
+    public void ChatLineReachesOtherAndTranslates()
+    {
+        // bob speaks before alice arrives: the panel opens with the history
+        Boot();
+        var bob = JoinBob();
+        bob.Send("CHAT_MESSAGE", "early bird");
+        WaitFor(() => Shown("Accept"));
+        Do("click Accept");
+        WaitFor(() => Shown("RegisterTabButton"));
+        Do("click RegisterTabButton");
+        WaitFor(() => Shown("registerEmail"));
+        foreach (var f in new[] { "registerEmail a@example.com", "registerUsername alice", "registerPassword secret123", "registerRepeatPassword secret123" }) Do("type " + f);
+        Do("click RegisterButton");
+        WaitForLobby();
+        WaitFor(() => Screen().Contains("bob: early bird"));
+
+        ReEnableInput();
+        Do("type ChatInput hello bob");
+        Do("key Enter");
+        WaitFor(() => bob.State.chat.items.Values.Any(m => m.message == "hello bob"));
+        bob.Send("CHAT_MESSAGE", "hi alice");
+        WaitFor(() => Screen().Contains("bubble: hi alice") && Screen().Contains("bob: hi alice"));
+
+        // a click on the line translates it (the stand-in prefixes the target language), a second click shows the original
+        var row = Named("ChatItem 2");
+        Do("click \"ChatItem 2\"");
+        WaitFor(() => row.content.GetParsedText().EndsWith("bob: [en] hi alice"));
+        Do("click \"ChatItem 2\"");
+        Assert.EndsWith("bob: hi alice", row.content.GetParsedText());
+
+        // a link in a line: a click on it opens that player's profile
+        bob.Send("CHAT_MESSAGE", "<link=\"user_info:'" + _bobId + "'\">see my profile please</link>");
+        WaitFor(() => Shown("ChatItem 3"));
+        Do("click \"ChatItem 3/content\"");
+        WaitFor(() => Shown("CombatButton"));
+        Do("click Back");
+
+        string anim = null, emoji = null;
+        bob.OnMessage<LobbyRoomManager.ValueContract>("SHOW_EMOJI", v => emoji = v.value);
+        Do("click Emoji");
+        WaitFor(() => Shown("Emoji/wow"));
+        Do("click Emoji/wow");
+        WaitFor(() => emoji == "wow");
+        var balloon = UnityEngine.Object.FindObjectsOfType<WorldChatRoomItem>().First(b => b.userId == GameManager.Data.profile.id);
+        WaitFor(() => balloon.emojiVisualizer.emojiSprite.sprite == Database.Sprites.Emojis.GetSpriteById("wow"));
+        Assert.NotNull(balloon.emojiVisualizer.emojiSprite.sprite);
+
+        bob.OnMessage<LobbyRoomManager.ValueContract>("SHOW_ANIMATION", v => anim = v.value);
+        Do("type ChatInput /anim Jump");
+        Do("key Enter");
+        WaitFor(() => anim == "Jump");
+    }
+
+    [Fact]
+    public void DuelChallengeDeclinedThenAccepted()
+    {
+        BootAndRegister("alice");
+        var bob = JoinBob();
+        var aliceId = GameManager.Data.profile.id;
+        WaitFor(() => Avatar(_bobId) != null);
+        LobbyRoomManager.ChallengeContract invite = null;
+        LobbyRoomManager.ChallengeResponseContract answer = null;
+        bob.OnMessage<LobbyRoomManager.ChallengeContract>("CHALLENGE_INVITE", c => invite = c);
+        bob.OnMessage<LobbyRoomManager.ChallengeResponseContract>("CHALLENGE_RESPONSE", r => answer = r);
+
+        // alice challenges bob from his profile (players list -> view), bob declines: alice is told
+        Do("click ChatPlayersTab");
+        WaitFor(() => UnityEngine.Object.FindObjectsOfType<ChatPlayerItemReferences>().Any(r => r.username.text == "bob"));
+        Do("click \"" + UnityEngine.Object.FindObjectsOfType<ChatPlayerItemReferences>().First(r => r.username.text == "bob").name + "/viewButton\"");
+        WaitFor(() => Shown("CombatButton"));
+        Do("click CombatButton");
+        WaitFor(() => invite != null && invite.from == aliceId && invite.to == _bobId);
+        bob.Send("RESPOND_CHALLENGE", new { inviteId = invite.id, status = "decline" });
+        var declined = GameManager.Localization.GetLocalizedValue("duel_invitation_declined");
+        WaitFor(() => Screen().Contains(declined));
+        Assert.False(GameManager.Connection.Battle.IsConnected);
+
+        // bob challenges alice: she sees the invite and accepts; both join the duel room
+        bob.Send("CHALLENGE_PLAYER", aliceId);
+        WaitFor(() => GameManager.LobbyRoomManager.Challenges.Count == 1);
+        GameManager.Connection.RespondToChallenge(GameManager.LobbyRoomManager.Challenges.Peek().id, true);
+        WaitFor(() => answer != null && answer.Accepted);
+        var join = new ColyseusClient("ws://" + new Uri(GameHost.ServerUrl).Authority).JoinById<BattleState>(answer.roomId, new Dictionary<string, object> { { "access_token", _bobToken } });
+        WaitFor(() => join.IsCompleted && GameManager.Connection.Battle.Current?.Id == answer.roomId);
+        Assert.Equal(answer.roomId, join.Result.Id);
     }
 }

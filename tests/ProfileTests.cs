@@ -60,8 +60,16 @@ public class ProfileTests : EngineTest
     public void WithdrawalRefusedMadeAndCancelled()
     {
         BootAndRegister("wes");
+        // an earlier one, declined by the service
+        StandInServer.GameServer.Accounts.ByEmail("wes@example.com").Withdrawals.Add(new StandInServer.WithdrawalRow
+            { id = "w1", amount = 70, wallet = "0x12", status = "declined", created_at = "2025-01-01T00:00:00Z", unlocks_at = "2025-01-02T00:00:00Z" });
         Do("click Profile");
-        WaitFor(() => Shown("infoContainer"));
+        var list = (GameManager.CommonUI.Popups.Get<ControllerProfile>().view as ViewProfile).transactionList;
+        WaitFor(() => list.GetItemsCount() == 1);
+        var declined = list.GetItemViewsHolder(0).references;
+        Assert.Contains(TransactionReferenceScript.red, declined.status.text);
+        Assert.True(declined.iconNegative.gameObject.activeSelf);
+
         Do("type tmpInputField 10");
         Do("click Withdraw");
         Do("type tmpInputField 5000");
@@ -73,17 +81,17 @@ public class ProfileTests : EngineTest
 
         Do("type tmpInputField 60");
         Do("click Withdraw");
-        WaitFor(() => Shown("Withdrawal 0"));
+        WaitFor(() => list.GetItemsCount() == 2);
         Assert.Equal("140", Text("TemporaryCurrencyAmount"));
-        var row = GameObject.Find("Withdrawal 0").GetComponent<TransactionReferenceScript>();
+        var row = list.GetItemViewsHolder(0).references;
         Assert.Equal("60", row.amount.text);
         Assert.Contains(TransactionReferenceScript.blue, row.status.text);   // pending
 
-        Do("click Withdrawal 0");
+        Api.Click(row);
         Do("click removeBtn");
-        WaitFor(() => !Shown("Withdrawal 0"));
+        WaitFor(() => list.GetItemsCount() == 1);
         Assert.Equal("200", Text("TemporaryCurrencyAmount"));
-        Assert.Empty(Api.Call("GET", "account/withdrawals", null, ZeeverseApi.SessionAccessToken)["data"]);
+        Assert.Single(Api.Call("GET", "account/withdrawals", null, ZeeverseApi.SessionAccessToken)["data"]);
     }
 
     [Fact]

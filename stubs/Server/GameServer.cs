@@ -29,8 +29,9 @@ namespace StandInServer
         public static int WithdrawMinimum { get; set; } = 50;
         /// <summary>Delay before an enemy/autoplay turn is played (ms).</summary>
         public static int BotDelayMs { get; set; } = 1500;
-        /// <summary>Extra delay after a dungeon stage is cleared, while the client moves to the next tile (ms).</summary>
-        public static int StageDelayMs { get; set; } = 3000;
+        /// <summary>Extra delay after a dungeon stage is cleared, while the client plays the last hit (~1.5 s) and moves
+        /// to the next tile (4.5 s) (ms).</summary>
+        public static int StageDelayMs { get; set; } = 6000;
         /// <summary>Seconds a player has for a turn before the server plays it.</summary>
         public static int TurnTimeSeconds { get; set; } = 30;
         /// <summary>Seconds a dropped battle seat is kept for Reconnect (and a new seat waits for its socket).</summary>
