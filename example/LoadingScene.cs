@@ -243,6 +243,9 @@ public static partial class Scenes
         SceneFiller.Fill(root);
         ProfileParts(view);
 
+        if (view is ViewCombatResult result) // the big reward shows its icon and count
+            foreach (var part in new Component[] { result.BigRewardImage, result.BigRewardText }) part.transform.SetParent(result.BigRewardParent.transform, false);
+
         if (viewType == typeof(ViewDungeonSelect))
         {
             var v = (ViewDungeonSelect)view;

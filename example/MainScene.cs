@@ -31,7 +31,8 @@ public static partial class Scenes
         ground.transform.position = new Vector3(0f, 0f, 5f);
         box.center = new Vector3(0f, -0.5f, -5f);
 
-        var nav = Kit.Obj("NavigationController", null, typeof(HoveringController)).AddComponent<NavigationController>();
+        // HoveringController requires the NavigationController: one is added with it
+        var nav = Kit.Obj("NavigationController", null, typeof(HoveringController)).GetComponent<NavigationController>();
         nav.cameraController = cameraController;
         nav.cam = cam;
         // set by the game when the player's avatar spawns (SelectActiveZee)
@@ -105,12 +106,7 @@ public static partial class Scenes
         SceneFiller.Fill(balloon.gameObject);
         ui.Chat.roomItemPrefab = balloon;
 
-        var chatInput = Kit.Ui<UIChatInputItem>("ChatInputContainer", ct);
-        chatInput.Content = Kit.Ui("Content", chatInput.transform);
-        Kit.Set(chatInput, "_inputField", Kit.Input("ChatInput", chatInput.Content.transform));
-        Kit.Button("ChatSend", chatInput.Content.transform, ui, "OnChatBtnPressed", "Send");
-        ui.ChatInputContainer = chatInput;
-        ChatPanel(ct);
+        ui.ChatInputContainer = Chat(ct);
 
         ui.inventory = HudButton("Inventory", ct, ui, "OpenItemInventoryWindow");
         ui.worldButton = HudButton("World", ct, null, null);
@@ -125,10 +121,7 @@ public static partial class Scenes
         ui.emojiCtrl.togglingParent = Kit.Ui("EmojiTab", ui.emojiCtrl.transform);
         ui.emojiCtrl.itemParent = ui.emojiCtrl.togglingParent.transform;
         ui.emojiCtrl.togglingParent.SetActive(false);
-        var emoji = Kit.Template("Emoji", typeof(RectTransform), typeof(Image)).AddComponent<UIEmojiItem>();
-        emoji.button = emoji.gameObject.AddComponent<UIButton>();
-        SceneFiller.Fill(emoji.gameObject);
-        ui.emojiCtrl.template = emoji;
+        ui.emojiCtrl.template = EmojiTemplate();
 
         // the HUD (with the filler's blanks) on the top and bottom edges: the avatar stands at the screen centre, where
         // world clicks must reach the world
@@ -137,6 +130,27 @@ public static partial class Scenes
             for (int i = 0; i < ct.childCount; i++)
                 ((RectTransform)ct.GetChild(i)).anchoredPosition = new Vector2(-880f + 160f * (i / 2 % 12), i % 2 == 0 ? 480f : -480f);
         };
+    }
+
+    /// <summary>An emoji button "Emoji/ID" (the button on the item's root).</summary>
+    static UIEmojiItem EmojiTemplate()
+    {
+        var emoji = Kit.Template("Emoji", typeof(RectTransform), typeof(Image)).AddComponent<UIEmojiItem>();
+        emoji.button = emoji.gameObject.AddComponent<UIButton>();
+        SceneFiller.Fill(emoji.gameObject);
+        return emoji;
+    }
+
+    /// <summary>The chat line ("ChatInput", "ChatSend") and the chat panel, at the bottom left.</summary>
+    static UIChatInputItem Chat(Transform parent)
+    {
+        var input = Kit.Ui<UIChatInputItem>("ChatInputContainer", parent);
+        input.Content = Kit.Ui("Content", input.transform);
+        Kit.Set(input, "_inputField", Kit.Input("ChatInput", input.Content.transform));
+        Kit.Button("ChatSend", input.Content.transform, input, "OnEnterPressed", "Send");
+        ((RectTransform)input.transform).anchoredPosition = new Vector2(-700f, -480f);
+        ((RectTransform)ChatPanel(parent).transform).anchoredPosition = new Vector2(-700f, -300f);
+        return input;
     }
 
     /// <summary>The chat panel: message rows "ChatItem N" (a click translates), player rows "ChatPlayer N" with a
@@ -213,7 +227,10 @@ public static partial class Scenes
         var tpl = Kit.Template("WorldCreature", typeof(NavMeshAgent), typeof(CapsuleCollider), typeof(Rigidbody), typeof(WorldCreatureController));
         tpl.GetComponent<Rigidbody>().isKinematic = true;
         SceneFiller.Fill(tpl);
-        return tpl.GetComponent<WorldCreatureController>();
+        // what affects the avatar (cart, touched object) is set at run time: none in the prefab
+        var c = tpl.GetComponent<WorldCreatureController>();
+        foreach (var field in new[] { "affectedBy", "_object", "_ignore" }) Kit.Set(c, field, null);
+        return c;
     }
 }
 

@@ -59,6 +59,8 @@ public static partial class Scenes
         ui.emojiCtrl.togglingParent = Kit.Ui("EmojiTab", ui.emojiCtrl.transform);
         ui.emojiCtrl.itemParent = ui.emojiCtrl.togglingParent.transform;
         ui.emojiCtrl.togglingParent.SetActive(false);
+        ui.emojiCtrl.template = EmojiTemplate();
+        Chat(ct);
         ui.rewardCurrency = ResourceBox("RewardCurrency", ct, ItemType.SecondaryCurrency);
         ui.user1 = Kit.Ui<UICombatUser>("User1", ct);
         ui.user2 = Kit.Ui<UICombatUser>("User2", ct);

@@ -1,5 +1,5 @@
 // The start: the prefab parts of the quest, leaderboard and profile popups that the scene filler can't make: list rows
-// (with their editor On Click entries), item templates kept out of the view, and the five stat lines.
+// (with their editor On Click entries), item templates kept out of the view, the five stat lines and the settings name field's wire.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -71,8 +71,12 @@ public class CreatureController : MonoBehaviour
     
     public void Replace(CreatureMetadata data, string lobbyAvatar)
     {
+        // Mended: a world avatar is released as one (each unload ignores a reference it did not load).
         if(usedAddressables)
+        {
             AddressableAssets.UnloadCharacter(_bodyAssetReference);
+            AddressableAssets.UnloadWorldAvatar(_bodyAssetReference);
+        }
         
         MetaData = null;
         
@@ -171,6 +175,9 @@ public class CreatureController : MonoBehaviour
     void OnDestroy()
     {
         if(usedAddressables)
+        {
             AddressableAssets.UnloadCharacter(_bodyAssetReference);
+            AddressableAssets.UnloadWorldAvatar(_bodyAssetReference);
+        }
     }
 }

@@ -63,6 +63,7 @@ public class QuestTests : EngineTest
         join.Result.Leave().Wait();
 
         LogIn("dora");
+        WaitFor(() => GameManager.Data.dailyQuests != null);
         Do("click DailyTasks");
         WaitFor(() => Shown("completedTasks"));
         Assert.Equal("1/3", GameObject.Find("completedTasks").GetComponent<TMPro.TMP_Text>().text);

@@ -650,7 +650,8 @@ namespace StandInServer
                     creatures.Add(new { id = f.Id, expGained = f.ExpGained, experience = c != null ? c.experience : f.Experience + f.ExpGained, level = c != null ? c.level : f.Level, evolution = c != null ? c.evolution : f.Evolution });
                 }
 
-                var result = new { didWin = won && (!aborted || !IsDungeon), gameAborted = aborted, creatures = creatures, rewards = merged };
+                // a player who stays while the other leaves wins as usual (the game is aborted for the one who left)
+                var result = new { didWin = won, gameAborted = aborted && !won, creatures = creatures, rewards = merged };
                 foreach (var s in SessionsOf(p)) Send(s, "GAME_RESULT", result);
             }
             BroadcastState();

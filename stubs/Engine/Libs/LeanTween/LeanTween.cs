@@ -394,6 +394,7 @@ public class LeanTween
         if (_hooked) return;
         _hooked = true;
         EngineLoop.OnFrame += Update;
+        EngineLoop.OnReset += () => Active.Clear(); // a fresh engine has no tweens of the last one
     }
 
     private static void Update()

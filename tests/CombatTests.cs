@@ -1,0 +1,263 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Colyseus;
+using Newtonsoft.Json.Linq;
+using StandInServer;
+using UnityEngine;
+using Xunit;
+using Server = StandInServer.GameServer;
+
+/// <summary>Dungeon select, combat and result jobs: the game as alice against the stand-in server's dungeon keeper
+/// (or a raw client as bob in a duel).</summary>
+public class CombatTests : EngineTest
+{
+    static readonly List<string> Errors = new List<string>();
+
+    public CombatTests()
+    {
+        Server.BotDelayMs = 1000;
+        Server.StageDelayMs = 3000;
+        Debug.Logged += OnLog;
+    }
+
+    public override void Dispose()
+    {
+        Debug.Logged -= OnLog;
+        Server.BotDelayMs = 1500;
+        Server.StageDelayMs = 6000;
+        base.Dispose();
+    }
+
+    void OnLog(LogType type, string message)
+    {
+        if (type == LogType.Exception) Errors.Add(message);
+    }
+
+    static CombatManager Cm => CombatManager.Instance;
+    static bool InCombat(CombatManager old = null) => Cm != null && Cm != old && Cm.Room == Battle && Cm.ClientIsReady;
+    static string Scene => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name;
+    static BattleInstance Battle => GameManager.Connection.Battle;
+    static Account Acc(string id) => Server.Accounts.ById[id];
+    static BattleRoom Room => Rooms.All.Values.OfType<BattleRoom>().Last();
+    static int Coins => GameManager.Data.profile.GetCurrecy(ItemType.SecondaryCurrency);
+    static int Hp(string bar) => CombatManager.GetCreatureById(GameObject.Find(bar).GetComponent<UICombatStatusBar>().GameData.Id).LocalHitpoints;
+
+    /// <summary>Alice in the lobby; a strong team (level 10 on the server) wins the dungeon for sure.</summary>
+    void Begin(bool strong = false)
+    {
+        BootAndRegister("alice");
+        Until(() => GameManager.Data.Team != null); // the team loads after the lobby
+        if (strong)
+            lock (Server.Gate)
+                foreach (var c in Acc(GameManager.Data.profile.id).Creatures) c.level = 10;
+    }
+
+    void OpenSelect()
+    {
+        Errors.Clear(); // only the errors from here on count
+        Do("click DungeonPortal");
+        Shows("playButton");
+    }
+
+    void Play()
+    {
+        Do("click playButton");
+        Until(() => InCombat(), 60f);
+    }
+
+    static void MyTurn() => Until(() => Cm.IsInputTime && !Cm.IsDoingAnimations && Cm.ContextUserIsToAct, 60f);
+
+    static void Shows(string text) => Until(() => Do("screen").Contains(text), 10f);
+
+    /// <summary>A message shows, then goes (so that the next one is a new one).</summary>
+    static void Toast(string text)
+    {
+        Shows(text);
+        Until(() => !Do("screen").Contains(text));
+    }
+
+    /// <summary>WaitFor that tells what the screen shows and the errors logged when it times out.</summary>
+    static void Until(Func<bool> condition, float seconds = 30f)
+    {
+        if (!EngineLoop.RunUntil(condition, seconds)) Sees("(timed out)");
+    }
+
+    static void Result(string title)
+    {
+        Until(() => Do("screen").Contains("returnButton"), 900f); // simulated seconds: the server plays in real time
+        Sees("title: " + title);
+    }
+
+    static void Sees(string text)
+    {
+        var screen = Do("screen");
+        Assert.True(screen.Contains(text), text + " not in:\n" + screen + "\nerrors:\n" + string.Join("\n", Errors));
+    }
+
+    [Fact]
+    public void DungeonSelectBracketsLevelsAndEnergy()
+    {
+        Begin();
+        OpenSelect();
+        Sees("difficultyText: Lvl 1 - 5"); // the team's average level is 1.3
+        Sees("tearsUsage: 10");
+        Do("click SwitchRight");
+        Sees("difficultyText: Lvl 6 - 30");
+        Do("click playButton");
+        Toast("Level locked"); // the second bracket opens when the first is done
+        Do("click SwitchRight");
+        Sees("difficultyText: Lvl 1 - 5");
+        EngineLoop.RunFrames(2); // the new path's items take their names
+        Do("click Level2");
+        Sees("selectedTitle: Dungeon 2");
+        Do("click playButton");
+        Toast("Level locked"); // dungeon 2 waits for dungeon 1
+        Do("click Back");
+
+        // a saved bracket that no longer exists, or a team between brackets, falls back to the first bracket
+        PlayerPrefs.SetInt("lastDungeonSelection", 7);
+        GameManager.Data.profile.energy.energy = 5;
+        OpenSelect();
+        Sees("difficultyText: Lvl 1 - 5");
+        Do("click playButton");
+        Toast("Not enough energy");
+        Assert.Equal("Main", Scene);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void DungeonWonFromSelectToResultWithRewards()
+    {
+        Begin(strong: true);
+        int coins = Coins;
+        OpenSelect();
+        Play();
+        Assert.Equal(90, GameManager.Data.profile.energy.energy); // spent when the match was found
+        Assert.Equal(0, SessionData.playContext.dungeonIndex);
+        Battle.PlayDungeon(0, 0);
+        Toast("Already looking for a match");
+
+        Do("click Autoplay"); // the server plays alice's turns too
+        Shows("mainText: Autoplay | On");
+        Result("Victory");
+        Assert.Equal(3, Cm.Stage);
+        Assert.True(Coins > coins + 40); // kills and the dungeon's 40 coins
+        Assert.True(GameManager.Data.DungeonIsCompleted(0, 0));
+        Assert.Contains(GameManager.Data.Team, z => z.experience > 0 &&
+            NotificationRegistry.Instance.HasNotification(NotificationRegistry.Instance.GetAddress("upgrade_zee", z.id)));
+
+        var first = Cm;
+        Do("click NextDungeon");
+        Until(() => InCombat(first), 60f);
+        Assert.Equal(1, SessionData.playContext.dungeonIndex);
+        Assert.Equal(80, GameManager.Data.profile.energy.energy);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void TurnRefusesCooldownAndInvalidTargetThenAttacks()
+    {
+        Begin();
+        OpenSelect();
+        Play();
+        MyTurn();
+        Sees("stageNumber: 1");
+        Do("click ability");
+        Toast("This ability is recharging");
+        Do("click basic");
+        Do("click Ally2"); // not a target of an attack
+        Assert.True(Cm.IsInputTime);
+        int hp = Hp("Enemy1");
+        Do("click Enemy1"); // PERFORM_ATTACK
+        Assert.False(Cm.IsInputTime);
+        Until(() => Hp("Enemy1") < hp || Hp("Enemy1") == hp && Cm.Turn > 0); // a dodge leaves it whole
+        Do("click Autoplay");
+        Until(() => CombatManager.Creatures.Any(c => c.Team == TeamType.TeamA && c.LocalHitpoints < c.Metadata.GetHitpoints(null)), 60f);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void LeftBattleIsAbortedAndReturnsToLobby()
+    {
+        Begin();
+        int coins = Coins;
+        OpenSelect();
+        Play();
+        Do("click LeaveMatch");
+        Until(() => Shown("Positive"));
+        Do("click Positive"); // FORCE_LEAVE
+        Result("Game aborted");
+        Assert.Equal(coins, Coins);
+        Assert.False(GameManager.Data.DungeonIsCompleted(0, 0));
+        Do("click returnButton");
+        WaitForLobby();
+        Assert.Equal("Main", Scene);
+        Assert.Empty(Errors);
+    }
+
+    [Theory]
+    [InlineData(4700, "You were disconnected due to inactivity.")]
+    [InlineData(4100, "Your account logged in on another device.")]
+    public void DroppedConnectionReconnectsThenCloseCodeShowsPopup(int code, string text)
+    {
+        Begin();
+        OpenSelect();
+        Play();
+        var combat = Cm;
+        Action<int> close = c =>
+        {
+            lock (Server.Gate) foreach (var s in Room.Sessions.Values) s.Conn?.Close(c, "test");
+        };
+        var before = Battle.Current;
+        close(1001); // the network drops
+        Until(() => Battle.Current != before && Shown("Enemy1"));
+        Assert.Same(combat, Cm); // the same scene, the same energy
+        Assert.Equal(90, GameManager.Data.profile.energy.energy);
+        MyTurn();
+        Do("click Enemy1");
+        Assert.False(Cm.IsInputTime);
+
+        close(code);
+        Shows(text);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void DuelWithStakesBetweenTwoClients()
+    {
+        Begin();
+        var alice = Acc(GameManager.Data.profile.id);
+        Account bob;
+        BattleRoom room;
+        string token;
+        lock (Server.Gate)
+        {
+            bob = Server.Accounts.Create("bob@example.com", "secret123", "bob");
+            token = (string)JObject.FromObject(Server.Accounts.Issue(bob))["access_token"];
+            room = BattleRoom.CreateDuel(alice, bob);
+            Rooms.Add(room);
+        }
+        Battle.PlayDuel(room.Id); // as the accepted challenge does
+        var join = new ColyseusClient(Server.RoomsUrl).JoinById<BattleState>(room.Id, new Dictionary<string, object> { { "access_token", token } });
+        Until(() => join.IsCompleted);
+        var bobRoom = join.Result;
+        bobRoom.Send("IS_READY", "");
+        Shows("lockInButton");
+        Shows("title: bob");
+
+        Do("click increaseButton");
+        Do("click increaseButton");
+        bobRoom.Send("STAKE_AMOUNT", 30);
+        Shows("totalAmount: 50");
+        Do("click lockInButton");
+        bobRoom.Send("STAKE_LOCK_IN");
+        Until(() => !Shown("lockInButton"));
+
+        int stake = GameManager.Data.profile.GetCurrecy(ItemType.TemporaryCurrency);
+        bobRoom.Leave(true); // bob gives up: alice wins his stake
+        Result("Victory");
+        Assert.Equal(stake + 30, GameManager.Data.profile.GetCurrecy(ItemType.TemporaryCurrency));
+        Assert.Empty(Errors);
+    }
+}
