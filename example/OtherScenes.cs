@@ -62,6 +62,7 @@ public static partial class Scenes
         ui.emojiCtrl.template = EmojiTemplate();
         Chat(ct);
         ui.rewardCurrency = ResourceBox("RewardCurrency", ct, ItemType.SecondaryCurrency);
+        ui.rewardCurrency.listenForGlobalEvents = false; // the coins of this fight, not the balance
         ui.user1 = Kit.Ui<UICombatUser>("User1", ct);
         ui.user2 = Kit.Ui<UICombatUser>("User2", ct);
         var bet = ui.pvpBetting = Kit.Ui<UICombatPvpBetting>("Betting", ct);

@@ -63,9 +63,10 @@ public class CombatCreatureController : CreatureController
         CombatManager.AnimationPhaseStarted -= AnimationPhaseStarted;
     }
 
-    private void OnDestroy()
+    protected override void OnDestroy() // mended: hid the base one, so bodies were never released
     {
         if (_statusBar != null) Destroy(_statusBar.gameObject);
+        base.OnDestroy();
     }
 
     public void Select(CreatureGameData creatureGameData)
@@ -277,8 +278,8 @@ public class CombatCreatureController : CreatureController
             foreach (var abilityEffect in action.abilityEffects.Values)
             foreach (var torvonoVfxSequenceItem in abilityEffect.FxList)
             {
-                torvonoVfxSequenceItem.EffectSound?.UnloadAll();
-                torvonoVfxSequenceItem.OnHitSound?.UnloadAll();
+                torvonoVfxSequenceItem.EffectSound?.PreloadAll(); // mended: was UnloadAll
+                torvonoVfxSequenceItem.OnHitSound?.PreloadAll();
             }
     }
 
@@ -304,8 +305,8 @@ public class CombatCreatureController : CreatureController
         if (Math.Abs(lastSize - result) > 0.01f)
         {
             transform.localScale = new Vector3(result, result, result);
+            lastSize = result; // mended: was set every frame, so a slow drift never applied
         }
-        lastSize = result;
     }
 
     private IEnumerator CreateHitpointBar(CreatureMetadata data)
@@ -377,6 +378,7 @@ public class CombatCreatureController : CreatureController
                 foreach (var item in actionList.Value)
                 {
                     var tCharacter = CombatManager.GetCharacterControllerById(item.target);
+                    if (tCharacter == null) Debug.Log("DBGX missing " + item.target + " effect " + item.effectId + " invoker " + actionPassData.data.invoker + " ctrls " + string.Join(",", CombatManager.CreatureControllers.ConvertAll(c => c.GameData.Id + ":" + c.GameData.LocalHitpoints)) + " stage " + CombatManager.Instance.Stage + "/" + CombatManager.Instance.Room.Current.State.stage);
                     tCharacter.ProcessActionResult(item, actionPassData.data.invoker);
                 }
             }

@@ -172,7 +172,7 @@ public class CreatureController : MonoBehaviour
         ob.transform.localScale = new Vector3(size, size, size);
     }
 
-    void OnDestroy()
+    protected virtual void OnDestroy()
     {
         if(usedAddressables)
         {

@@ -16,8 +16,8 @@ public class CombatTests : EngineTest
 
     public CombatTests()
     {
-        Server.BotDelayMs = 1000;
-        Server.StageDelayMs = 3000;
+        Server.BotDelayMs = 1500;
+        Server.StageDelayMs = 6000;
         Debug.Logged += OnLog;
     }
 
@@ -259,5 +259,22 @@ public class CombatTests : EngineTest
         Result("Victory");
         Assert.Equal(stake + 30, GameManager.Data.profile.GetCurrecy(ItemType.TemporaryCurrency));
         Assert.Empty(Errors);
+    }
+}
+public class CombatDebugTests : EngineTest
+{
+    [Fact]
+    public void Dbg()
+    {
+        StandInServer.GameServer.BotDelayMs = 1500; StandInServer.GameServer.StageDelayMs = 6000;
+        BootAndRegister("alice");
+        WaitFor(() => GameManager.Data.Team != null);
+        Do("click DungeonPortal");
+        WaitFor(() => Do("screen").Contains("playButton"));
+        Do("click playButton");
+        WaitFor(() => CombatManager.Instance != null && CombatManager.Instance.Room == GameManager.Connection.Battle && CombatManager.Instance.ClientIsReady, 60f);
+        Do("click Autoplay");
+        EngineLoop.RunUntil(() => Do("screen").Contains("returnButton"), 1500f);
+        Console.WriteLine("DBGX end " + Do("screen"));
     }
 }

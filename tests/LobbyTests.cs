@@ -6,7 +6,6 @@ using System.Text;
 using Colyseus;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 /// <summary>Lobby, chat and duel jobs: the game as alice, a raw client (REST + room) as bob.</summary>
@@ -36,6 +35,21 @@ public class LobbyTests : EngineTest
 
     static WorldCreatureController Avatar(string id) => GameManager.LobbyRoomManager.GetUserById(id)?.controller;
 
+    public override void Dispose()
+    {
+        GlobalInputManager.IsMouseMovement = true;
+        base.Dispose();
+    }
+
+    static SpritesDatabase.IdToTexture Cursor(string id) => Database.Sprites.cursorTextures.GetTextureById(id);
+
+    static void Hover(GameObject go)
+    {
+        var p = Camera.main.WorldToScreenPoint(go.transform.position);
+        UnityEngine.InputSystem.InputSimulator.SetPointer(new Vector2(p.x, p.y));
+        EngineLoop.RunFrames(3);
+    }
+
     [Fact]
     public void TwoPlayersSeeEachOtherAndMoves()
     {
@@ -46,26 +60,51 @@ public class LobbyTests : EngineTest
         var own = Avatar(aliceId);
         Assert.True(own.IsLocalCreature);
         Assert.False(Avatar(_bobId).IsLocalCreature);
-
         bob.Send("CHAT_MESSAGE", "on my way");
         WaitFor(() => Screen().Contains("bob: on my way"));
+        Func<Vector3> seen = () => new Vector3(Player(bob, aliceId).x, Player(bob, aliceId).y, Player(bob, aliceId).z);
 
-        // click-to-move, then a cart ride (the cart is in reach of the ground's pivot)
+        // the cart's cursor: out of reach from the spawn point, in reach from the ground's pivot
         WaitFor(() => !Shown("Cover"));
+        var cart = GameObject.Find("Cart");
+        Hover(cart);
+        Assert.Same(Cursor("Enter").alternative, UnityEngine.Cursor.currentTexture);
         Do("click Ground");
-        WaitFor(() => Player(bob, aliceId).z > 4f);
+        WaitFor(() => seen().z > 4.9f);
+        Hover(cart);
+        Assert.Same(Cursor("Enter").texture, UnityEngine.Cursor.currentTexture);
+
+        // a cart ride, in and out
         ReEnableInput();
         Do("click Cart");
         WaitFor(() => Player(bob, aliceId).isInCart);
         Assert.True(own.AffectedBy is Cart);
-        var results = new List<RaycastResult>();
-        Console.WriteLine("DBG " + Do("click Cart"));
-        EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = GlobalInputManager.GetScreenPosition() }, results);
-        Console.WriteLine("DBG ui " + string.Join(",", results.Select(r => r.gameObject.name + "<" + r.gameObject.transform.parent?.name + "<" + r.gameObject.transform.parent?.parent?.name+ "<" + r.gameObject.transform.root.name)) + " at " + GlobalInputManager.GetScreenPosition());
+        Do("click Cart");
         WaitFor(() => !Player(bob, aliceId).isInCart);
 
+        // keyboard movement (the settings' keyboard choice), a walk-on plate, a teleport
+        GlobalInputManager.IsMouseMovement = false;
+        Do("key S");
+        WaitFor(() => seen().z < 6.5f);
+        GlobalInputManager.IsMouseMovement = true;
+        Do("click PortalPlate");
+        WaitFor(() => Screen().Contains("dungeonName: Multiplayer"));
+        Do("click Back");
+        Do("click TeleportA");
+        WaitFor(() => Vector3.Distance(seen(), new Vector3(-6f, 1f, -8f)) < 0.5f);
+
+        // the other player's moves and cart ride
         bob.Send("ON_MOVE", new { x = 4f, y = 0f, z = -3f });
         WaitFor(() => Vector3.Distance(Avatar(_bobId).transform.position, new Vector3(4f, 0f, -3f)) < 0.1f);
+        bob.Send("ON_ENTER_CART");
+        WaitFor(() => Avatar(_bobId).AffectedBy is Cart);
+
+        // his world avatar skin is loaded, and released when he leaves
+        var skin = Database.Characters.worldAvatars[0].asset;
+        bob.Send("UPDATE_LOBBY_AVATAR", "{\"lobbyAvatar\":\"" + Database.Characters.worldAvatars[0].id + "\"}");
+        WaitFor(() => skin.IsDone);
+        bob.Leave();
+        WaitFor(() => Avatar(_bobId) == null && !skin.IsValid());
     }
 
     /// <summary>The input handler disabled and enabled again (its callbacks must neither be lost nor doubled).</summary>
@@ -164,5 +203,13 @@ public class LobbyTests : EngineTest
         var join = new ColyseusClient("ws://" + new Uri(GameHost.ServerUrl).Authority).JoinById<BattleState>(answer.roomId, new Dictionary<string, object> { { "access_token", _bobToken } });
         WaitFor(() => join.IsCompleted && GameManager.Connection.Battle.Current?.Id == answer.roomId);
         Assert.Equal(answer.roomId, join.Result.Id);
+
+        // chat in the battle: both ways through the duel room
+        WaitFor(() => Shown("UICombat") && Shown("ChatInput"));
+        Do("type ChatInput good luck");
+        Do("key Enter");
+        WaitFor(() => join.Result.State.chat.items.Values.Any(m => m.message == "good luck"));
+        join.Result.Send("CHAT_MESSAGE", "you too");
+        WaitFor(() => Screen().Contains("bob: you too"));
     }
 }
