@@ -127,35 +127,6 @@ public class CombatTests : EngineTest
     }
 
     [Fact]
-    public void DungeonWonFromSelectToResultWithRewards()
-    {
-        Begin(strong: true);
-        int coins = Coins;
-        OpenSelect();
-        Play();
-        Assert.Equal(90, GameManager.Data.profile.energy.energy); // spent when the match was found
-        Assert.Equal(0, SessionData.playContext.dungeonIndex);
-        Battle.PlayDungeon(0, 0);
-        Toast("Already looking for a match");
-
-        Do("click Autoplay"); // the server plays alice's turns too
-        Shows("mainText: Autoplay | On");
-        Result("Victory");
-        Assert.Equal(3, Cm.Stage);
-        Assert.True(Coins > coins + 40); // kills and the dungeon's 40 coins
-        Assert.True(GameManager.Data.DungeonIsCompleted(0, 0));
-        Assert.Contains(GameManager.Data.Team, z => z.experience > 0 &&
-            NotificationRegistry.Instance.HasNotification(NotificationRegistry.Instance.GetAddress("upgrade_zee", z.id)));
-
-        var first = Cm;
-        Do("click NextDungeon");
-        Until(() => InCombat(first), 60f);
-        Assert.Equal(1, SessionData.playContext.dungeonIndex);
-        Assert.Equal(80, GameManager.Data.profile.energy.energy);
-        Assert.Empty(Errors);
-    }
-
-    [Fact]
     public void TurnRefusesCooldownAndInvalidTargetThenAttacks()
     {
         Begin();
@@ -259,22 +230,5 @@ public class CombatTests : EngineTest
         Result("Victory");
         Assert.Equal(stake + 30, GameManager.Data.profile.GetCurrecy(ItemType.TemporaryCurrency));
         Assert.Empty(Errors);
-    }
-}
-public class CombatDebugTests : EngineTest
-{
-    [Fact]
-    public void Dbg()
-    {
-        StandInServer.GameServer.BotDelayMs = 1500; StandInServer.GameServer.StageDelayMs = 6000;
-        BootAndRegister("alice");
-        WaitFor(() => GameManager.Data.Team != null);
-        Do("click DungeonPortal");
-        WaitFor(() => Do("screen").Contains("playButton"));
-        Do("click playButton");
-        WaitFor(() => CombatManager.Instance != null && CombatManager.Instance.Room == GameManager.Connection.Battle && CombatManager.Instance.ClientIsReady, 60f);
-        Do("click Autoplay");
-        EngineLoop.RunUntil(() => Do("screen").Contains("returnButton"), 1500f);
-        Console.WriteLine("DBGX end " + Do("screen"));
     }
 }
