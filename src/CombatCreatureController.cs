@@ -378,7 +378,6 @@ public class CombatCreatureController : CreatureController
                 foreach (var item in actionList.Value)
                 {
                     var tCharacter = CombatManager.GetCharacterControllerById(item.target);
-                    if (tCharacter == null) Debug.Log("DBGX missing " + item.target + " effect " + item.effectId + " invoker " + actionPassData.data.invoker + " ctrls " + string.Join(",", CombatManager.CreatureControllers.ConvertAll(c => c.GameData.Id + ":" + c.GameData.LocalHitpoints)) + " stage " + CombatManager.Instance.Stage + "/" + CombatManager.Instance.Room.Current.State.stage);
                     tCharacter.ProcessActionResult(item, actionPassData.data.invoker);
                 }
             }
