@@ -14,18 +14,21 @@ public class CombatTests : EngineTest
 {
     static readonly List<string> Errors = new List<string>();
 
+    readonly int _botDelay = Server.BotDelayMs, _stageDelay = Server.StageDelayMs;
+
     public CombatTests()
     {
-        Server.BotDelayMs = 1500;
-        Server.StageDelayMs = 6000;
+        // the server plays in real time, the engine runs up to 10 times faster
+        Server.BotDelayMs = 1000;
+        Server.StageDelayMs = 3000;
         Debug.Logged += OnLog;
     }
 
     public override void Dispose()
     {
         Debug.Logged -= OnLog;
-        Server.BotDelayMs = 1500;
-        Server.StageDelayMs = 6000;
+        Server.BotDelayMs = _botDelay;
+        Server.StageDelayMs = _stageDelay;
         base.Dispose();
     }
 
@@ -50,7 +53,11 @@ public class CombatTests : EngineTest
         Until(() => GameManager.Data.Team != null); // the team loads after the lobby
         if (strong)
             lock (Server.Gate)
-                foreach (var c in Acc(GameManager.Data.profile.id).Creatures) c.level = 10;
+                foreach (var c in Acc(GameManager.Data.profile.id).Creatures)
+                {
+                    c.level = 10;
+                    c.experience = 150; // the game counts levels 1 and 2 (100 and 200 to the next)
+                }
     }
 
     void OpenSelect()
@@ -123,6 +130,35 @@ public class CombatTests : EngineTest
         Do("click playButton");
         Toast("Not enough energy");
         Assert.Equal("Main", Scene);
+        Assert.Empty(Errors);
+    }
+
+    [Fact]
+    public void DungeonWonFromSelectToResultWithRewards()
+    {
+        Begin(strong: true); // the team wins for sure, about to level up
+        int coins = Coins;
+        OpenSelect();
+        Play();
+        Assert.Equal(90, GameManager.Data.profile.energy.energy); // spent when the match was found
+        Assert.Equal(0, SessionData.playContext.dungeonIndex);
+        Battle.PlayDungeon(0, 0);
+        Toast("Already looking for a match");
+
+        Do("click Autoplay"); // the server plays alice's turns too
+        Shows("mainText: Autoplay | On");
+        Result("Victory");
+        Assert.Equal(3, Cm.Stage);
+        Assert.True(Coins > coins + 40); // kills and the dungeon's 40 coins
+        Assert.True(GameManager.Data.DungeonIsCompleted(0, 0));
+        Assert.All(GameManager.Data.Team, z => Assert.True(z.EnoughExperienceToLevelUp &&
+            NotificationRegistry.Instance.HasNotification(NotificationRegistry.Instance.GetAddress("upgrade_zee", z.id))));
+
+        var first = Cm;
+        Do("click NextDungeon");
+        Until(() => InCombat(first), 60f);
+        Assert.Equal(1, SessionData.playContext.dungeonIndex);
+        Assert.Equal(80, GameManager.Data.profile.energy.energy);
         Assert.Empty(Errors);
     }
 

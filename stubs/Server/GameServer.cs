@@ -27,8 +27,8 @@ namespace StandInServer
         public static bool GameDisabled { get; set; }
         public static float DailyQuestMaskBonus { get; set; } = 1.5f;
         public static int WithdrawMinimum { get; set; } = 50;
-        /// <summary>Delay before an enemy/autoplay turn is played (ms).</summary>
-        public static int BotDelayMs { get; set; } = 1500;
+        /// <summary>Delay before an enemy/autoplay turn is played, while the client plays the last action (2.5 s + 0.33 s) (ms).</summary>
+        public static int BotDelayMs { get; set; } = 3000;
         /// <summary>Extra delay after a dungeon stage is cleared, while the client plays the last hit (~1.5 s) and moves
         /// to the next tile (4.5 s) (ms).</summary>
         public static int StageDelayMs { get; set; } = 6000;
