@@ -44,6 +44,21 @@ public static class Assets
         var spin = Database.prefabDatabase.DungeonSpinFxes;
         foreach (var key in new List<string>(spin.Keys))
             if (spin[key] == null) spin[key] = SceneFiller.NewTemplate("SpinFx_" + key);
+        // the abilities' effects are art: each ability without one gets a blank effect for its first effect id
+        // (the basic attack a run-in, the others a spark on the targets lasting 1 s)
+        var spark = SceneFiller.NewTemplate("Spark", typeof(ParticleSystem));
+        foreach (var a in Database.characterDatabase.Abilities)
+        {
+            if (a.abilityEffects == null) a.abilityEffects = new SerializableDictionary<string, ZeeVfxSystem>();
+            if (a.abilityEffects.Count > 0) continue;
+            var fx = SceneFiller.NewTemplate("Fx_" + a.name, typeof(ZeeVfxSystem)).GetComponent<ZeeVfxSystem>();
+            fx.FxList = new List<ZeeVfxSystem.ZeeVfxSequenceItem> { new ZeeVfxSystem.ZeeVfxSequenceItem
+            {
+                vfxType = a.name == "direct_attack" ? ZeeVfxSystem.ZeeVfxType.Move : ZeeVfxSystem.ZeeVfxType.Effect,
+                effectPrefab = spark, hasOnHitAnimation = true, continuationType = ZeeVfxSystem.ZeeVfxContinuationType.staticTime, timeOffset = 1f,
+            } };
+            a.abilityEffects[a.Effects != null && a.Effects.Count > 0 ? a.Effects[0].effectId : "damage"] = fx;
+        }
     }
 
     /// <summary>Sounds are art: a sound asset without clips gets blank ones named after it (a loop one of 2 min, others

@@ -124,21 +124,6 @@ public static partial class Scenes
         field.tiles = new System.Collections.Generic.List<WorldTile>();
         foreach (var entry in Assets.Pooling.Objects)
             if (entry.genericId.StartsWith("tile_")) field.tiles.Add(entry.Prefab.GetComponent<WorldTile>());
-        // the abilities' effects are art: each ability without one gets a blank effect for its first effect id
-        // (the basic attack a run-in, the others a spark on the targets lasting 1 s)
-        var spark = Kit.Template("Spark", typeof(ParticleSystem));
-        foreach (var a in Assets.Database.characterDatabase.Abilities)
-        {
-            if (a.abilityEffects == null) a.abilityEffects = new SerializableDictionary<string, ZeeVfxSystem>();
-            if (a.abilityEffects.Count > 0) continue;
-            var fx = Kit.Template("Fx_" + a.name, typeof(ZeeVfxSystem)).GetComponent<ZeeVfxSystem>();
-            fx.FxList = new System.Collections.Generic.List<ZeeVfxSystem.ZeeVfxSequenceItem> { new ZeeVfxSystem.ZeeVfxSequenceItem
-            {
-                vfxType = a.name == "direct_attack" ? ZeeVfxSystem.ZeeVfxType.Move : ZeeVfxSystem.ZeeVfxType.Effect,
-                effectPrefab = spark, hasOnHitAnimation = true, continuationType = ZeeVfxSystem.ZeeVfxContinuationType.staticTime, timeOffset = 1f,
-            } };
-            a.abilityEffects[a.Effects != null && a.Effects.Count > 0 ? a.Effects[0].effectId : "damage"] = fx;
-        }
         var canvas = Kit.Canvas("ZeeVfxLauncher");
         var launcher = canvas.AddComponent<ZeeVfxLauncher>();
         var ct = canvas.transform;

@@ -322,7 +322,7 @@ public class ZeeVfxSystem : MonoBehaviour
                     
                     if (fxSettings.ControlParticleDirection)
                     {
-                        vfx.gameObject.transform.LookAt(targetPosition);
+                        vfx.gameObject.transform.forward = targetPosition - parameters.invoker.Body.transform.position;
                     }
                     
                     if (fxSettings.ControlDirection)
@@ -566,7 +566,7 @@ public class ZeeVfxSystem : MonoBehaviour
                     currentTarget.Body.TriggerAnimation(fxSettings.onHitAnimation); // Play the animation at the end
                 }
 
-                fxSettings.OnHitSound?.Play(parameters.invoker.Body.transform);
+                fxSettings.OnHitSound?.Play(currentTarget.Body.transform);
                 
                 if (fxSettings.onHitPunchEffect)
                 {
@@ -580,7 +580,9 @@ public class ZeeVfxSystem : MonoBehaviour
                 
                 if (currentTarget != null && fxSettings.targetType == ZeeVfxTargetType.target)
                 {
-                    currentTarget.Body.TriggerAnimation(BodyBehaviour.AnimationType.Hurt);// Play the animation at the end
+                    // A dodge plays no Hurt, as in the effect branch.
+                    if (parameters.actionPassData?.data?.GetLogDataItemByTargetId(currentTarget.GameData?.Id)?.dodge != true)
+                        currentTarget.Body.TriggerAnimation(BodyBehaviour.AnimationType.Hurt);// Play the animation at the end
 
                     if (currentTarget.GameData != null)
                     {
