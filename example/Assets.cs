@@ -36,6 +36,7 @@ public static class Assets
         foreach (var c in Database.characterDatabase.characterTypes) SceneFiller.Fill(c);
         BlankClips(Database.audioDatabase);
         foreach (var t in TileSettings) BlankClips(t);
+        foreach (var c in Database.characterDatabase.characters) BlankClips(c);
 
         RegisterModels();
         MakePoolPrefabs();
