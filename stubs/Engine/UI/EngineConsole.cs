@@ -279,6 +279,7 @@ namespace UnityEngine
 
             if (pressed != null) ExecuteEvents.Execute(pressed, ped, ExecuteEvents.pointerUpHandler);
             bool clicked = false;
+            string state = InteractableState(clickHandler) == false ? " (not interactable)" : string.Empty; // before the click turns it off
             if (pressed != null && pressed == clickHandler)
                 clicked = ExecuteEvents.Execute(clickHandler, ped, ExecuteEvents.pointerClickHandler);
             ped.pointerPress = null;
@@ -287,7 +288,6 @@ namespace UnityEngine
             if (clicked)
             {
                 string via = clickHandler != go ? " (handled by " + clickHandler.name + ")" : string.Empty;
-                string state = InteractableState(clickHandler) == false ? " (not interactable)" : string.Empty;
                 return "clicked " + name + via + state;
             }
             if (pressed != null) return "pressed " + name + " (no click handler took it)";
