@@ -30,6 +30,22 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool Released => RefCount <= 0;
         public Task<object> Task => tcs.Task;
 
+        // Each wrapped handler, so that "-=" can find what "+=" added.
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, Action> wrappers =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, Action>();
+
+        public void AddHandler(Delegate handler, Action call)
+        {
+            wrappers.AddOrUpdate(handler, call);
+            AddCallback(call);
+        }
+
+        public void RemoveHandler(Delegate handler)
+        {
+            Action a;
+            if (wrappers.TryGetValue(handler, out a)) RemoveCallback(a);
+        }
+
         public void AddCallback(Action callback)
         {
             if (IsDone) EngineLoop.Post(callback); // deferred on a finished load, as the engine
@@ -61,15 +77,12 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     public struct AsyncOperationHandle
     {
         internal readonly AddressableOperation m_Op;
-        // Each wrapped delegate, so that "-=" can find what "+=" added.
-        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, Action> wrappers =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, Action>();
 
         internal AsyncOperationHandle(AddressableOperation op) { m_Op = op; }
 
         public bool IsValid() { return m_Op != null && !m_Op.Released; }
 
-        AddressableOperation Op
+        internal AddressableOperation Op
         {
             get
             {
@@ -87,74 +100,43 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public event Action<AsyncOperationHandle> Completed
         {
-            add
-            {
-                var self = this;
-                var h = value;
-                Action a = () => h(self);
-                wrappers.AddOrUpdate(value, a);
-                Op.AddCallback(a);
-            }
-            remove
-            {
-                Action a;
-                if (m_Op != null && wrappers.TryGetValue(value, out a)) m_Op.RemoveCallback(a);
-            }
+            add { var self = this; var h = value; Op.AddHandler(value, () => h(self)); }
+            remove { m_Op?.RemoveHandler(value); }
         }
 
         public AsyncOperationHandle<T> Convert<T>() { return new AsyncOperationHandle<T>(m_Op); }
     }
 
+    /// <summary>The typed handle: the plain one's members with the result cast.</summary>
     public struct AsyncOperationHandle<TObject>
     {
         internal readonly AddressableOperation m_Op;
-        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, Action> wrappers =
-            new System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, Action>();
 
         internal AsyncOperationHandle(AddressableOperation op) { m_Op = op; }
 
-        public bool IsValid() { return m_Op != null && !m_Op.Released; }
+        AsyncOperationHandle Plain => new AsyncOperationHandle(m_Op);
 
-        AddressableOperation Op
-        {
-            get
-            {
-                if (!IsValid()) throw new Exception("Attempting to use an invalid operation handle");
-                return m_Op;
-            }
-        }
-
-        public bool IsDone => IsValid() && m_Op.IsDone;
-        public AsyncOperationStatus Status => Op.Status;
-        public TObject Result => Op.Result is TObject t ? t : default(TObject);
-        public Exception OperationException => Op.OperationException;
-        public float PercentComplete => IsDone ? 1f : 0f;
+        public bool IsValid() { return Plain.IsValid(); }
+        public bool IsDone => Plain.IsDone;
+        public AsyncOperationStatus Status => Plain.Status;
+        public TObject Result => Plain.Result is TObject t ? t : default(TObject);
+        public Exception OperationException => Plain.OperationException;
+        public float PercentComplete => Plain.PercentComplete;
 
         public Task<TObject> Task
         {
-            get { return Op.Task.ContinueWith(t => t.Result is TObject r ? r : default(TObject), TaskContinuationOptions.ExecuteSynchronously); }
+            get { return Plain.Task.ContinueWith(t => t.Result is TObject r ? r : default(TObject), TaskContinuationOptions.ExecuteSynchronously); }
         }
 
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
-            add
-            {
-                var self = this;
-                var h = value;
-                Action a = () => h(self);
-                wrappers.AddOrUpdate(value, a);
-                Op.AddCallback(a);
-            }
-            remove
-            {
-                Action a;
-                if (m_Op != null && wrappers.TryGetValue(value, out a)) m_Op.RemoveCallback(a);
-            }
+            add { var self = this; var h = value; Plain.Op.AddHandler(value, () => h(self)); }
+            remove { m_Op?.RemoveHandler(value); }
         }
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle)
         {
-            return new AsyncOperationHandle(handle.m_Op);
+            return handle.Plain;
         }
     }
 }

@@ -82,80 +82,38 @@ namespace UnityEngine
             s.strings.Remove(key);
         }
 
-        public static void SetInt(string key, int value)
+        /// <summary>Keeps the value in the map of its type, and in no other.</summary>
+        static void Set<T>(Func<Store, Dictionary<string, T>> map, string key, T value)
         {
             lock (gate)
             {
                 var s = Current();
                 RemoveEverywhere(s, key);
-                s.ints[key] = value;
+                map(s)[key] = value;
                 dirty = true;
             }
         }
 
-        public static int GetInt(string key)
-        {
-            return GetInt(key, 0);
-        }
-
-        public static int GetInt(string key, int defaultValue)
+        static T Get<T>(Func<Store, Dictionary<string, T>> map, string key, T defaultValue)
         {
             lock (gate)
             {
-                int v;
-                return Current().ints.TryGetValue(key, out v) ? v : defaultValue;
+                T v;
+                return map(Current()).TryGetValue(key, out v) ? v : defaultValue;
             }
         }
 
-        public static void SetFloat(string key, float value)
-        {
-            lock (gate)
-            {
-                var s = Current();
-                RemoveEverywhere(s, key);
-                s.floats[key] = value;
-                dirty = true;
-            }
-        }
+        public static void SetInt(string key, int value) { Set(s => s.ints, key, value); }
+        public static int GetInt(string key) { return GetInt(key, 0); }
+        public static int GetInt(string key, int defaultValue) { return Get(s => s.ints, key, defaultValue); }
 
-        public static float GetFloat(string key)
-        {
-            return GetFloat(key, 0f);
-        }
+        public static void SetFloat(string key, float value) { Set(s => s.floats, key, value); }
+        public static float GetFloat(string key) { return GetFloat(key, 0f); }
+        public static float GetFloat(string key, float defaultValue) { return Get(s => s.floats, key, defaultValue); }
 
-        public static float GetFloat(string key, float defaultValue)
-        {
-            lock (gate)
-            {
-                float v;
-                return Current().floats.TryGetValue(key, out v) ? v : defaultValue;
-            }
-        }
-
-        public static void SetString(string key, string value)
-        {
-            lock (gate)
-            {
-                var s = Current();
-                RemoveEverywhere(s, key);
-                s.strings[key] = value ?? "";
-                dirty = true;
-            }
-        }
-
-        public static string GetString(string key)
-        {
-            return GetString(key, "");
-        }
-
-        public static string GetString(string key, string defaultValue)
-        {
-            lock (gate)
-            {
-                string v;
-                return Current().strings.TryGetValue(key, out v) ? v : defaultValue;
-            }
-        }
+        public static void SetString(string key, string value) { Set(s => s.strings, key, value ?? ""); }
+        public static string GetString(string key) { return GetString(key, ""); }
+        public static string GetString(string key, string defaultValue) { return Get(s => s.strings, key, defaultValue); }
 
         public static bool HasKey(string key)
         {

@@ -212,11 +212,7 @@ public class LeanTween
 
     public static LTDescr alphaCanvas(CanvasGroup canvasGroup, float to, float time)
     {
-        var d = Create(canvasGroup != null ? canvasGroup.gameObject : null, canvasGroup, time);
-        float from = 0f;
-        d.init = () => from = canvasGroup.alpha;
-        d.apply = e => canvasGroup.alpha = Mathf.LerpUnclamped(from, to, e);
-        return d;
+        return Tween(canvasGroup != null ? canvasGroup.gameObject : null, canvasGroup, time, () => canvasGroup.alpha, v => canvasGroup.alpha = v, to, Mathf.LerpUnclamped);
     }
 
     // ------------------------------------------------------------------ position
@@ -224,21 +220,13 @@ public class LeanTween
     /// <summary>World position.</summary>
     public static LTDescr move(GameObject gameObject, Vector3 to, float time)
     {
-        var d = Create(gameObject, gameObject, time);
-        Vector3 from = Vector3.zero;
-        d.init = () => from = gameObject.transform.position;
-        d.apply = e => gameObject.transform.position = Vector3.LerpUnclamped(from, to, e);
-        return d;
+        return Tween(gameObject, gameObject, time, () => gameObject.transform.position, v => gameObject.transform.position = v, to, Vector3.LerpUnclamped);
     }
 
     /// <summary>UI position (anchoredPosition3D).</summary>
     public static LTDescr move(RectTransform rect, Vector3 to, float time)
     {
-        var d = Create(rect != null ? rect.gameObject : null, rect, time);
-        Vector3 from = Vector3.zero;
-        d.init = () => from = rect.anchoredPosition3D;
-        d.apply = e => rect.anchoredPosition3D = Vector3.LerpUnclamped(from, to, e);
-        return d;
+        return Tween(rect != null ? rect.gameObject : null, rect, time, () => rect.anchoredPosition3D, v => rect.anchoredPosition3D = v, to, Vector3.LerpUnclamped);
     }
 
     /// <summary>World position along a Bezier path given in groups of four points (point, handle, handle, point).</summary>
@@ -261,70 +249,46 @@ public class LeanTween
 
     public static LTDescr moveLocal(GameObject gameObject, Vector3 to, float time)
     {
-        var d = Create(gameObject, gameObject, time);
-        Vector3 from = Vector3.zero;
-        d.init = () => from = gameObject.transform.localPosition;
-        d.apply = e => gameObject.transform.localPosition = Vector3.LerpUnclamped(from, to, e);
-        return d;
+        return Tween(gameObject, gameObject, time, () => gameObject.transform.localPosition, v => gameObject.transform.localPosition = v, to, Vector3.LerpUnclamped);
     }
 
     public static LTDescr moveLocalY(GameObject gameObject, float to, float time)
     {
-        var d = Create(gameObject, gameObject, time);
-        float from = 0f;
-        d.init = () => from = gameObject.transform.localPosition.y;
-        d.apply = e =>
+        return Tween(gameObject, gameObject, time, () => gameObject.transform.localPosition.y, v =>
         {
             var p = gameObject.transform.localPosition;
-            p.y = Mathf.LerpUnclamped(from, to, e);
+            p.y = v;
             gameObject.transform.localPosition = p;
-        };
-        return d;
+        }, to, Mathf.LerpUnclamped);
     }
 
     /// <summary>UI: anchoredPosition.y.</summary>
     public static LTDescr moveY(RectTransform rect, float to, float time)
     {
-        var d = Create(rect != null ? rect.gameObject : null, rect, time);
-        float from = 0f;
-        d.init = () => from = rect.anchoredPosition.y;
-        d.apply = e =>
+        return Tween(rect != null ? rect.gameObject : null, rect, time, () => rect.anchoredPosition.y, v =>
         {
             var p = rect.anchoredPosition;
-            p.y = Mathf.LerpUnclamped(from, to, e);
+            p.y = v;
             rect.anchoredPosition = p;
-        };
-        return d;
+        }, to, Mathf.LerpUnclamped);
     }
 
     // ------------------------------------------------------------------ scale
 
     public static LTDescr scale(GameObject gameObject, Vector3 to, float time)
     {
-        var d = Create(gameObject, gameObject, time);
-        Vector3 from = Vector3.one;
-        d.init = () => from = gameObject.transform.localScale;
-        d.apply = e => gameObject.transform.localScale = Vector3.LerpUnclamped(from, to, e);
-        return d;
+        return Tween(gameObject, gameObject, time, () => gameObject.transform.localScale, v => gameObject.transform.localScale = v, to, Vector3.LerpUnclamped);
     }
 
     public static LTDescr scale(RectTransform rect, Vector3 to, float time)
     {
-        var d = Create(rect != null ? rect.gameObject : null, rect, time);
-        Vector3 from = Vector3.one;
-        d.init = () => from = rect.localScale;
-        d.apply = e => rect.localScale = Vector3.LerpUnclamped(from, to, e);
-        return d;
+        return Tween(rect != null ? rect.gameObject : null, rect, time, () => rect.localScale, v => rect.localScale = v, to, Vector3.LerpUnclamped);
     }
 
     /// <summary>UI size (sizeDelta).</summary>
     public static LTDescr size(RectTransform rect, Vector2 to, float time)
     {
-        var d = Create(rect != null ? rect.gameObject : null, rect, time);
-        Vector2 from = Vector2.zero;
-        d.init = () => from = rect.sizeDelta;
-        d.apply = e => rect.sizeDelta = Vector2.LerpUnclamped(from, to, e);
-        return d;
+        return Tween(rect != null ? rect.gameObject : null, rect, time, () => rect.sizeDelta, v => rect.sizeDelta = v, to, Vector2.LerpUnclamped);
     }
 
     // ------------------------------------------------------------------ rotation
@@ -368,6 +332,16 @@ public class LeanTween
     }
 
     // ------------------------------------------------------------------ engine side
+
+    /// <summary>A tween of a value from what it is when the tween starts to `to`.</summary>
+    private static LTDescr Tween<T>(GameObject gameObject, UnityEngine.Object owner, float time, Func<T> read, Action<T> write, T to, Func<T, T, float, T> lerp)
+    {
+        var d = Create(gameObject, owner, time);
+        T from = default(T);
+        d.init = () => from = read();
+        d.apply = e => write(lerp(from, to, e));
+        return d;
+    }
 
     private static LTDescr Create(GameObject gameObject, UnityEngine.Object owner, float time)
     {
