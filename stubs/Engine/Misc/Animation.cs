@@ -1,15 +1,13 @@
 // Stand-in for the Unity engine's animation API (UnityEngine.Animator, AnimatorStateInfo, AnimatorClipInfo,
-// RuntimeAnimatorController, AnimationClip, AnimationEvent, AnimationCurve, Keyframe, Gradient and keys, WrapMode),
+// RuntimeAnimatorController, AnimationClip, AnimationEvent, AnimationCurve, Keyframe, WrapMode),
 // no skeleton or state machine: the Animator keeps the parameters and the state it is told to play and reports
-// that state's clip and time; curves and gradients really evaluate between their keys.
+// that state's clip and time; curves really evaluate between their keys.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
-
-    public enum GradientMode { Blend = 0, Fixed = 1 }
 
     /// <summary>One key of an AnimationCurve.</summary>
     [Serializable]
@@ -151,105 +149,6 @@ namespace UnityEngine
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
         {
             return new AnimationCurve(new Keyframe(timeStart, value, 0f, 0f), new Keyframe(timeEnd, value, 0f, 0f));
-        }
-    }
-
-    [Serializable]
-    public struct GradientColorKey
-    {
-        public Color color;
-        public float time;
-
-        public GradientColorKey(Color col, float time) { color = col; this.time = time; }
-    }
-
-    [Serializable]
-    public struct GradientAlphaKey
-    {
-        public float alpha;
-        public float time;
-
-        public GradientAlphaKey(float alpha, float time) { this.alpha = alpha; this.time = time; }
-    }
-
-    /// <summary>Colour and alpha keys over 0..1, blended linearly (or stepped in Fixed mode).</summary>
-    [Serializable]
-    public class Gradient
-    {
-        [SerializeField] private GradientColorKey[] m_ColorKeys =
-            { new GradientColorKey(new Color(1f, 1f, 1f, 1f), 0f), new GradientColorKey(new Color(1f, 1f, 1f, 1f), 1f) };
-        [SerializeField] private GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-        [SerializeField] private GradientMode m_Mode = GradientMode.Blend;
-
-        public Gradient() { }
-
-        public GradientColorKey[] colorKeys
-        {
-            get { return (GradientColorKey[])(m_ColorKeys ?? new GradientColorKey[0]).Clone(); }
-            set { m_ColorKeys = Sorted(value); }
-        }
-
-        public GradientAlphaKey[] alphaKeys
-        {
-            get { return (GradientAlphaKey[])(m_AlphaKeys ?? new GradientAlphaKey[0]).Clone(); }
-            set { m_AlphaKeys = Sorted(value); }
-        }
-
-        public GradientMode mode { get { return m_Mode; } set { m_Mode = value; } }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            m_ColorKeys = Sorted(colorKeys);
-            m_AlphaKeys = Sorted(alphaKeys);
-        }
-
-        private static GradientColorKey[] Sorted(GradientColorKey[] keys)
-        {
-            var a = keys == null ? new GradientColorKey[0] : (GradientColorKey[])keys.Clone();
-            Array.Sort(a, (x, y) => x.time.CompareTo(y.time));
-            return a;
-        }
-
-        private static GradientAlphaKey[] Sorted(GradientAlphaKey[] keys)
-        {
-            var a = keys == null ? new GradientAlphaKey[0] : (GradientAlphaKey[])keys.Clone();
-            Array.Sort(a, (x, y) => x.time.CompareTo(y.time));
-            return a;
-        }
-
-        public Color Evaluate(float time)
-        {
-            float r = 1f, g = 1f, b = 1f, a = 1f;
-            var ck = m_ColorKeys;
-            if (ck != null && ck.Length > 0)
-            {
-                int i0, i1; float f;
-                Find(ck.Length, i => ck[i].time, time, out i0, out i1, out f);
-                Color c0 = ck[i0].color, c1 = ck[i1].color;
-                if (m_Mode == GradientMode.Fixed) { c0 = f > 0f ? c1 : c0; f = 0f; }
-                r = c0.r + (c1.r - c0.r) * f; g = c0.g + (c1.g - c0.g) * f; b = c0.b + (c1.b - c0.b) * f;
-            }
-            var ak = m_AlphaKeys;
-            if (ak != null && ak.Length > 0)
-            {
-                int i0, i1; float f;
-                Find(ak.Length, i => ak[i].time, time, out i0, out i1, out f);
-                float a0 = ak[i0].alpha, a1 = ak[i1].alpha;
-                if (m_Mode == GradientMode.Fixed) { a0 = f > 0f ? a1 : a0; f = 0f; }
-                a = a0 + (a1 - a0) * f;
-            }
-            return new Color(r, g, b, a);
-        }
-
-        private static void Find(int count, Func<int, float> timeOf, float t, out int i0, out int i1, out float f)
-        {
-            if (t <= timeOf(0)) { i0 = i1 = 0; f = 0f; return; }
-            if (t >= timeOf(count - 1)) { i0 = i1 = count - 1; f = 0f; return; }
-            int i = 0;
-            while (i < count - 2 && t > timeOf(i + 1)) i++;
-            i0 = i; i1 = i + 1;
-            float span = timeOf(i1) - timeOf(i0);
-            f = span > 0f ? (t - timeOf(i0)) / span : 1f;
         }
     }
 

@@ -54,7 +54,7 @@ namespace UnityEngine
         public static void Ensure() { }
     }
 
-    /// <summary>Engine messages (OnTriggerEnter, OnParticleSystemStopped...) sent to a GameObject's scripts.</summary>
+    /// <summary>Engine messages (OnTriggerEnter, OnTriggerExit...) sent to a GameObject's scripts.</summary>
     internal static class MiscMessages
     {
         private static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> s_Cache = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's rendering API without a renderer: UnityEngine.Light, RenderSettings,
-// QualitySettings, Renderer/MeshRenderer/SkinnedMeshRenderer/SpriteRenderer/LineRenderer/ParticleSystemRenderer,
+// QualitySettings, Renderer/MeshRenderer/SkinnedMeshRenderer/SpriteRenderer/LineRenderer,
 // Mesh, MeshFilter, Material, Shader, MaterialPropertyBlock, Gizmos and UnityEngine.Rendering enums. Values set
 // are kept and given back; renderer bounds come from the mesh bounds and the transform.
 using System;
@@ -22,8 +22,6 @@ namespace UnityEngine
     public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
 
     public enum ShadowQuality { Disable = 0, HardOnly = 1, All = 2 }
-
-    public enum ParticleSystemRenderMode { Billboard = 0, Stretch = 1, HorizontalBillboard = 2, VerticalBillboard = 3, Mesh = 4, None = 5 }
 
     /// <summary>A light: its settings kept as values.</summary>
     public class Light : Behaviour
@@ -755,21 +753,6 @@ namespace UnityEngine
         public float widthMultiplier { get { return m_WidthMultiplier; } set { m_WidthMultiplier = value; } }
         public Color startColor { get { return m_StartColor; } set { m_StartColor = value; } }
         public Color endColor { get { return m_EndColor; } set { m_EndColor = value; } }
-    }
-
-    public class ParticleSystemRenderer : Renderer
-    {
-        [SerializeField] private ParticleSystemRenderMode m_RenderMode = ParticleSystemRenderMode.Billboard;
-        [SerializeField] private Mesh m_Mesh;
-        [SerializeField] private float m_MinParticleSize;
-        [SerializeField] private float m_MaxParticleSize = 0.5f;
-        [SerializeField] private Material m_TrailMaterial;
-
-        public ParticleSystemRenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
-        public Mesh mesh { get { return m_Mesh; } set { m_Mesh = value; } }
-        public float minParticleSize { get { return m_MinParticleSize; } set { m_MinParticleSize = value; } }
-        public float maxParticleSize { get { return m_MaxParticleSize; } set { m_MaxParticleSize = value; } }
-        public Material trailMaterial { get { return m_TrailMaterial; } set { m_TrailMaterial = value; } }
     }
 
     /// <summary>Editor gizmo drawing: no-ops (the colour and matrix are kept).</summary>
