@@ -129,11 +129,11 @@ namespace UnityEngine
             }
         }
 
-        public float volume { get { return m_Volume; } set { m_Volume = MiscMath.Clamp01(value); } }
+        public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
         public float pitch { get { return m_Pitch; } set { m_Pitch = Math.Max(-3f, Math.Min(3f, value)); } }
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
         public bool mute { get { return m_Mute; } set { m_Mute = value; } }
-        public float spatialBlend { get { return m_SpatialBlend; } set { m_SpatialBlend = MiscMath.Clamp01(value); } }
+        public float spatialBlend { get { return m_SpatialBlend; } set { m_SpatialBlend = Mathf.Clamp01(value); } }
         public AudioMixerGroup outputAudioMixerGroup { get { return m_OutputAudioMixerGroup; } set { m_OutputAudioMixerGroup = value; } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
         public AudioRolloffMode rolloffMode { get { return m_RolloffMode; } set { m_RolloffMode = value; } }
@@ -302,7 +302,7 @@ namespace UnityEngine
 
         internal static void ResetState() { s_Volume = 1f; pause = false; }
 
-        public static float volume { get { return s_Volume; } set { s_Volume = MiscMath.Clamp01(value); } }
+        public static float volume { get { return s_Volume; } set { s_Volume = Mathf.Clamp01(value); } }
 
         public static bool pause { get; set; }
     }

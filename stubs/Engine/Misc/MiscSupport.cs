@@ -98,62 +98,13 @@ namespace UnityEngine
 
     internal static class MiscMath
     {
-        public static Vector3 Rotate(Quaternion q, Vector3 v)
-        {
-            float x = q.x * 2f, y = q.y * 2f, z = q.z * 2f;
-            float xx = q.x * x, yy = q.y * y, zz = q.z * z;
-            float xy = q.x * y, xz = q.x * z, yz = q.y * z;
-            float wx = q.w * x, wy = q.w * y, wz = q.w * z;
-            return new Vector3(
-                (1f - (yy + zz)) * v.x + (xy - wz) * v.y + (xz + wy) * v.z,
-                (xy + wz) * v.x + (1f - (xx + zz)) * v.y + (yz - wx) * v.z,
-                (xz - wy) * v.x + (yz + wx) * v.y + (1f - (xx + yy)) * v.z);
-        }
-
-        public static Quaternion Inverse(Quaternion q)
-        {
-            float n = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
-            if (n <= 0f) return new Quaternion(0f, 0f, 0f, 1f);
-            return new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
-        }
-
-        public static Vector3 Add(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
-        public static Vector3 Sub(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-        public static Vector3 Mul(Vector3 a, float s) { return new Vector3(a.x * s, a.y * s, a.z * s); }
-        public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
-        public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
-        public static float Length(Vector3 a) { return (float)Math.Sqrt(Dot(a, a)); }
-
-        public static Vector3 Normalize(Vector3 a)
-        {
-            float l = Length(a);
-            return l > 1e-6f ? Mul(a, 1f / l) : new Vector3(0f, 0f, 0f);
-        }
-
-        /// <summary>World scale: the product of the local scales up the hierarchy (ignores skew).</summary>
-        public static Vector3 LossyScale(Transform t)
-        {
-            var s = new Vector3(1f, 1f, 1f);
-            while (t != null)
-            {
-                s = Scale(s, t.localScale);
-                t = t.parent;
-            }
-            return s;
-        }
-
-        /// <summary>Local point to world point using position, rotation and lossy scale.</summary>
-        public static Vector3 ToWorld(Transform t, Vector3 local)
-        {
-            return Add(t.position, Rotate(t.rotation, Scale(LossyScale(t), local)));
-        }
-
-        /// <summary>World-space axis-aligned box around a local box (center, size) of a transform: the 8 corners' AABB.</summary>
+        /// <summary>World-space axis-aligned box around a local box (center, size) of a transform: the 8 corners' AABB
+        /// through its position, rotation and lossy scale (skew ignored).</summary>
         public static void WorldBox(Transform t, Vector3 center, Vector3 size, out Vector3 min, out Vector3 max)
         {
             var pos = t.position;
             var rot = t.rotation;
-            var sc = LossyScale(t);
+            var sc = t.lossyScale;
             min = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
             max = new Vector3(float.MinValue, float.MinValue, float.MinValue);
             for (int i = 0; i < 8; i++)
@@ -162,17 +113,15 @@ namespace UnityEngine
                     center.x + size.x * ((i & 1) == 0 ? -0.5f : 0.5f),
                     center.y + size.y * ((i & 2) == 0 ? -0.5f : 0.5f),
                     center.z + size.z * ((i & 4) == 0 ? -0.5f : 0.5f));
-                var w = Add(pos, Rotate(rot, Scale(sc, c)));
-                min = new Vector3(Math.Min(min.x, w.x), Math.Min(min.y, w.y), Math.Min(min.z, w.z));
-                max = new Vector3(Math.Max(max.x, w.x), Math.Max(max.y, w.y), Math.Max(max.z, w.z));
+                var w = pos + rot * Vector3.Scale(sc, c);
+                min = Vector3.Min(min, w);
+                max = Vector3.Max(max, w);
             }
         }
 
         public static Bounds MakeBounds(Vector3 min, Vector3 max)
         {
-            return new Bounds(Mul(Add(min, max), 0.5f), Sub(max, min));
+            return new Bounds((min + max) * 0.5f, max - min);
         }
-
-        public static float Clamp01(float v) { return v < 0f ? 0f : (v > 1f ? 1f : v); }
     }
 }

@@ -183,14 +183,14 @@ namespace UnityEngine
         {
             get
             {
-                var s = MiscMath.LossyScale(transform);
+                var s = transform.lossyScale;
                 return m_Radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
             }
         }
 
         internal override void LocalBox(out Vector3 center, out Vector3 size)
         {
-            var s = MiscMath.LossyScale(transform);
+            var s = transform.lossyScale;
             float r = WorldRadius;
             center = m_Center;
             size = new Vector3(2f * r / NonZero(s.x), 2f * r / NonZero(s.y), 2f * r / NonZero(s.z));

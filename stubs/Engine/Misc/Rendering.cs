@@ -43,7 +43,7 @@ namespace UnityEngine
         public float range { get { return m_Range; } set { m_Range = value; } }
         public float spotAngle { get { return m_SpotAngle; } set { m_SpotAngle = value; } }
         public LightShadows shadows { get { return m_Shadows; } set { m_Shadows = value; } }
-        public float shadowStrength { get { return m_ShadowStrength; } set { m_ShadowStrength = MiscMath.Clamp01(value); } }
+        public float shadowStrength { get { return m_ShadowStrength; } set { m_ShadowStrength = Mathf.Clamp01(value); } }
         public float bounceIntensity { get { return m_BounceIntensity; } set { m_BounceIntensity = value; } }
         public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
         public float colorTemperature { get { return m_ColorTemperature; } set { m_ColorTemperature = value; } }

@@ -143,7 +143,7 @@ namespace UnityEngine.Video
 
         public void SetDirectAudioMute(ushort trackIndex, bool mute) { m_Mute[trackIndex] = mute; }
         public bool GetDirectAudioMute(ushort trackIndex) { bool m; return m_Mute.TryGetValue(trackIndex, out m) && m; }
-        public void SetDirectAudioVolume(ushort trackIndex, float volume) { m_Volume[trackIndex] = MiscMath.Clamp01(volume); }
+        public void SetDirectAudioVolume(ushort trackIndex, float volume) { m_Volume[trackIndex] = Mathf.Clamp01(volume); }
         public float GetDirectAudioVolume(ushort trackIndex) { float v; return m_Volume.TryGetValue(trackIndex, out v) ? v : 1f; }
         public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }
 
