@@ -72,7 +72,7 @@ public class BattleInstance : MonoBehaviour
             ClearOldRoom();
             // A leave with clean false ends the session without a consented close, so the server
             // may keep a seat for Reconnect. DisconnectForced uses clean true.
-            Current.Leave(false);
+            Current.Leave(clean:false);
             Current = null;
             _isConnected = false;
         }
@@ -86,7 +86,7 @@ public class BattleInstance : MonoBehaviour
         {
             ZeeLogger.LogEditor($"Performed Current.Leave for battle room!", true);
             ClearOldRoom();
-            Current.Leave(true);
+            Current.Leave(clean:true);
             Current = null;
             _isConnected = false;
         }
@@ -322,7 +322,7 @@ public class BattleInstance : MonoBehaviour
         // the old saved data is still in place.
         onSuccess?.Invoke();
         
-        _softReconnect = soft; // mended: OnSuccess keeps the scene, music and energy
+        _softReconnect = soft;
         AssignRoom();
         
         
@@ -404,7 +404,7 @@ public class BattleInstance : MonoBehaviour
 
     private void OnSuccess()
     {
-        // Mended: a soft reconnect reloaded Combat, stopped the music and spent energy again.
+        // A soft reconnect keeps the scene, the music and the energy already spent.
         bool soft = _softReconnect;
         _softReconnect = false;
         if (soft)
@@ -575,7 +575,7 @@ public class BattleInstance : MonoBehaviour
     {
         ZeeLogger.LogEditor("Reconnection successful", true);
         CombatManager.Instance.FullStateSync(this);
-        ConnectionManager.OnReachablilityGained?.Invoke(); // mended: `?.` (no subscriber threw before AssignRoom)
+        ConnectionManager.OnReachablilityGained?.Invoke();
     }
 
     void CallbackNegative()

@@ -63,7 +63,7 @@ public class CombatCreatureController : CreatureController
         CombatManager.AnimationPhaseStarted -= AnimationPhaseStarted;
     }
 
-    protected override void OnDestroy() // mended: hid the base one, so bodies were never released
+    protected override void OnDestroy()
     {
         if (_statusBar != null) Destroy(_statusBar.gameObject);
         base.OnDestroy();
@@ -278,7 +278,7 @@ public class CombatCreatureController : CreatureController
             foreach (var abilityEffect in action.abilityEffects.Values)
             foreach (var torvonoVfxSequenceItem in abilityEffect.FxList)
             {
-                torvonoVfxSequenceItem.EffectSound?.PreloadAll(); // mended: was UnloadAll
+                torvonoVfxSequenceItem.EffectSound?.PreloadAll();
                 torvonoVfxSequenceItem.OnHitSound?.PreloadAll();
             }
     }
@@ -305,7 +305,7 @@ public class CombatCreatureController : CreatureController
         if (Math.Abs(lastSize - result) > 0.01f)
         {
             transform.localScale = new Vector3(result, result, result);
-            lastSize = result; // mended: was set every frame, so a slow drift never applied
+            lastSize = result;
         }
     }
 

@@ -71,7 +71,6 @@ public class CreatureController : MonoBehaviour
     
     public void Replace(CreatureMetadata data, string lobbyAvatar)
     {
-        // Mended: a world avatar is released as one (each unload ignores a reference it did not load).
         if(usedAddressables)
         {
             AddressableAssets.UnloadCharacter(_bodyAssetReference);

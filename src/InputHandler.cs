@@ -72,7 +72,6 @@ public class InputHandler : MonoBehaviour
         }
         else
         {
-            // Mended: OnDisable removed the handler, so it is added again here.
             m_keyboardAction.performed += OnKeyboardPress;
             m_keyboardAction.Enable();
         }
@@ -108,7 +107,6 @@ public class InputHandler : MonoBehaviour
         if (zeeActions != null)
         {
             zeeActions.Disable();
-            // Mended: the handlers OnEnable adds are removed, so a re-enable does not double them.
             var map = zeeActions.ZeeActionMap;
             map.MouseMovement.performed -= OnMovementClick;
             map.MouseMovement.canceled -= OnMovementClickCanceled;

@@ -19,10 +19,7 @@ public class IntroVideo : MonoBehaviour
 
     private Action _onFinished;
 
-    /// <summary>
-    /// Also true when there is no intro clip: then Play finishes at once.
-    /// </summary>
-    public bool IsPrepared => player != null && (player.clip == null || player.isPrepared);
+    public bool IsPrepared => player.isPrepared;
 
     private void Awake()
     {
@@ -42,11 +39,6 @@ public class IntroVideo : MonoBehaviour
     /// </summary>
     public void Initialize()
     {
-        if (player == null)
-        {
-            player = gameObject.AddComponent<VideoPlayer>();
-        }
-
         player.playOnAwake = false;
         player.isLooping = false;
         player.clip = Database.Prefabs.introVideo;
@@ -61,34 +53,14 @@ public class IntroVideo : MonoBehaviour
     public void Play(Action onFinished)
     {
         _onFinished = onFinished;
-
-        if (player == null)
-        {
-            Initialize();
-        }
-
-        if (player.clip == null)
-        {
-            OnLoopPointReached(player);
-            return;
-        }
-
-        if (view != null)
-        {
-            view.SetActive(true);
-        }
-
+        view.SetActive(true);
         player.Play();
     }
 
     private void OnLoopPointReached(VideoPlayer source)
     {
         player.Stop();
-
-        if (view != null)
-        {
-            view.SetActive(false);
-        }
+        view.SetActive(false);
 
         var callback = _onFinished;
         _onFinished = null;

@@ -49,7 +49,7 @@ public class LeaderboardItemLocator : MonoBehaviour
         score.color = item.textColor;
 
         // top three ranks
-        if (data.localRank >= 1 && data.localRank <= 3)
+        if (data.localRank <= 3)
         {
             specialRankImg.gameObject.SetActive(true);
             switch (data.localRank)

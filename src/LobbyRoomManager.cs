@@ -182,7 +182,6 @@ public class LobbyRoomManager : MonoBehaviour
     {
         ZeeLogger.LogLobbyMessage("IN CHALLENGE_RESPONSE: " + JsonUtility.ToJson(obj));
 
-        // Mended: `?.`; with no subscriber every response threw before the cleanup and the duel.
         DuelResponse?.Invoke(obj);
 
         //clear the challenge no matter what
@@ -302,8 +301,7 @@ public class LobbyRoomManager : MonoBehaviour
     {
         ZeeLogger.LogLobbyMessage($"IN: Player changed  id:" + data.id + "  name:" + data.username + "!");
 
-        // Mended: TryGetValue; the indexer threw for ids never added (empty id, cleared map).
-        UserReferences.TryGetValue(data.id ?? "", out var userLobby);
+        UserReferences.TryGetValue(data.id, out var userLobby);
         var userMeta = SessionData.GetUserMetadataInformationById(data.id);
 
         if (userLobby != null)

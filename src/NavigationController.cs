@@ -538,7 +538,7 @@ public class NavigationController : MonoBehaviour
         GameManager.Data.selectedCreature = worldCreatureId;
         GameManager.Data.UserMeta.creature = GameManager.Data.Creatures.FirstOrDefault(find => find.id == worldCreatureId);
         UIMain.Instance.team.Refresh();
-        ActiveWorldCreatureChanged.Invoke(worldCreatureId); // was never raised: active marks went stale
+        ActiveWorldCreatureChanged.Invoke(worldCreatureId);
     }
 
     public void SelectActiveZee(WorldCreatureController worldCreature)

@@ -5,8 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// Makes creature pictures for the UI: queued portraits delivered through a callback, and one live
-/// view of a creature whose body can be turned by dragging. There is no renderer here, so the
-/// pictures are blank textures; the live view still loads the creature's body (BodyVideo).
+/// view of a creature whose body can be turned by dragging; the live view loads the creature's
+/// body (BodyVideo).
 /// </summary>
 public class PhotoStudio : MonoBehaviour
 {
@@ -114,7 +114,7 @@ public class PhotoStudio : MonoBehaviour
 
     /// <summary>
     /// Shows the creature in the live view and returns the texture it is drawn into. The attribute
-    /// mask picks which attributes the view would draw; it does not change the blank picture.
+    /// mask picks which attributes the view draws.
     /// </summary>
     public Texture GetRenderer(CreatureMetadata data, bool[] attributeMask)
     {

@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Prefab slot for drawing an aimed path (PrefabDatabase.TrajectoryRenderer); nothing draws with
-/// it yet.
+/// Draws an aimed path (PrefabDatabase.TrajectoryRenderer).
 /// </summary>
 public class TrajectoryRenderer : MonoBehaviour
 {

@@ -58,15 +58,9 @@ public class UIButton : MonoBehaviour, IPointerClickHandler, IPointerDownHandler
         // The global click notification is sent even when the button is not interactable.
         GameManager.AnyUIButtonClick?.Invoke(buttonId);
 
-        // A release that already fired the hold action suppresses the normal click (and its error
-        // feedback), so one press never triggers both actions.
-        if (didHoldToAction)
-        {
-            didHoldToAction = false;
-            return;
-        }
-
-        if (IsInteractable)
+        // A release that already fired the hold action suppresses the normal click, so one press
+        // never triggers both actions.
+        if (IsInteractable && !didHoldToAction)
         {
             if (useCustomButtonSound)
             {
@@ -89,7 +83,7 @@ public class UIButton : MonoBehaviour, IPointerClickHandler, IPointerDownHandler
             TapticManager.Impact(_hapticFeedback);
             onClick.Invoke();
         }
-        else
+        else if (!didHoldToAction)
         {
             TapticManager.Notification(NotificationFeedback.Error);
             if (!string.IsNullOrEmpty(_uninteractableMessage))

@@ -177,7 +177,6 @@ public class UIChatroom : MonoBehaviour
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
 
-        // Mended: in combat it waited on the lobby room (null there); it waits on the battle room now.
         var c = GameManager.Connection;
         yield return new WaitWhile(() => GameManager.Instance.UserIsInLobby ? c.Lobby.Current?.State == null : c.Battle.Current?.State == null);
 
@@ -249,9 +248,8 @@ public class UIChatroom : MonoBehaviour
             chatAdapter.AddItemsAt(index, history);
         }
         
-        // Data is only created by AddItemsAt, so with empty history and no earlier rows this line
-        // depends on Data existing.
-        // Mended: that threw and left Data null, so live lines were only buffered; an empty insert creates it.
+        // Data is only created by AddItemsAt, so with empty history and no earlier rows an empty
+        // insert creates it.
         if (chatAdapter.Data == null) chatAdapter.AddItemsAt(0, history);
         chatAdapter.SmoothScrollTo(chatAdapter.Data.Count - 1, 0.5f);
     }

@@ -36,8 +36,8 @@ public class UIControllerTeamInventory : PopupController
     }
 
     /// <summary>
-    /// One request at a time: the flag (never set before) is cleared by the answer. Not skipped while
-    /// teams are loaded: this popup outlives a logout, and each lobby entry reloads them.
+    /// One request at a time: the flag is cleared by the answer. Each lobby entry reloads the teams,
+    /// since this popup outlives a logout.
     /// </summary>
     public void GetTeams()
     {
@@ -98,7 +98,7 @@ public class UIControllerTeamInventory : PopupController
             GameManager.Data.teams = JsonUtility.FromJson<TeamDataWrapper>(obj.text).items;
             GameManager.Data.RefreshPrimaryTeam();
             UIMain.Instance.team.Init(GameManager.Data.Team, true);
-            View?.Initialize(); // an open list (opened before the load, or the retry after a failed edit) was left empty
+            View?.Initialize();
         }
         else
         {
@@ -124,7 +124,7 @@ public class UIControllerTeamInventory : PopupController
         }
         else
         {
-            locked = false; // was left locked, and the key shown raw
+            locked = false;
             GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("cant_delete_active_team"), SystemMessages.MessageType.error);
         }
     }

@@ -56,8 +56,7 @@ public class UICreator : UIManager
     {
         if (_isNewCharacter)
         {
-            // A new creature cannot leave without a name. CreatorManager.Create already added it: the
-            // second Add listed it twice.
+            // A new creature cannot leave without a name; it is added once.
             if (string.IsNullOrEmpty(input.text))
             {
                 GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("need_to_input_name"),

@@ -17,8 +17,6 @@ public class UIEffectVisualContainer : MonoBehaviour
 
     private readonly Dictionary<string, Image> _entries = new Dictionary<string, Image>();
 
-    public int Count => _entries.Count;
-
     /// <summary>
     /// Adding an effect that is already shown only updates it.
     /// </summary>

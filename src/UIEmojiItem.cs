@@ -14,12 +14,9 @@ public class UIEmojiItem : MonoBehaviour
 
     public string Id { get; private set; }
 
-    private EmojiController _owner;
-
     public void Initialize(string id, Sprite sprite, EmojiController owner)
     {
         Id = id;
-        _owner = owner;
         icon.sprite = sprite;
         gameObject.name = "Emoji/" + id;
 

@@ -17,11 +17,8 @@ public class UIReward : MonoBehaviour
     /// </summary>
     public GameObject Selection;
 
-    public Item Item { get; private set; }
-
     public void Initialize(Item item, bool isSelected = false)
     {
-        Item = item;
         ItemData data = item.Data;
 
         if (data != null)

@@ -61,7 +61,7 @@ public class UIViewTeamInventory : PopupView
             SelectedTeam = "";
         }
 
-        _teams?.ForEach(old => Destroy(old.gameObject)); // a rebuild (teams reloaded) would list each team twice
+        _teams?.ForEach(old => Destroy(old.gameObject));
         _teams = new List<UITeamInventoryItem>();
 
         foreach (var item in GameManager.Data.teams)

@@ -193,8 +193,7 @@ public class ViewCombatResult : PopupView
             
             // Fraction of tiles cleared: stages before the current one, plus the current one on a
             // win. Example: stage 3 of 5 won gives (2 + 1) / 5 = 0.6, sent as 60.
-            float progress = (float)(((CombatManager.Instance?.Stage ?? 1) - 1) + // mended: no combat left threw
-                 (result ? 1 : 0)) / Database.Dungeons.ActiveDungeon.config.dungeonsList[SessionData.playContext.dungeonIndex].TotalTiles;
+            float progress = (float)(((CombatManager.Instance?.Stage ?? 1) - 1) + (result ? 1 : 0)) / Database.Dungeons.ActiveDungeon.config.dungeonsList[SessionData.playContext.dungeonIndex].TotalTiles;
             // Bracket and dungeon indices are zero-based, so 1 is added for readable event names.
             string bracket = $"difficulty_{SessionData.playContext.bracketIndex + 1}";
             string dungeon = $"dungeon_{SessionData.playContext.dungeonIndex + 1}";
@@ -341,7 +340,7 @@ public class ViewCombatResult : PopupView
 
         if (CombatManager.Instance == null)
         {
-            NextDungeon.gameObject.SetActive(false); // mended: was shown exactly when OnPlayNext would throw
+            NextDungeon.gameObject.SetActive(false);
             yield break;
         }
         
@@ -397,7 +396,7 @@ public class ViewCombatResult : PopupView
         canPress = false;
         
         OnFinish();
-        CombatManager.Instance?.UnsetRoom(); // mended: `?.`
+        CombatManager.Instance.UnsetRoom();
 
         PlayContext context = SessionData.playContext;
         GameManager.Connection.Battle.PlayDungeon(context.bracketIndex, context.dungeonIndex + 1);

@@ -125,8 +125,7 @@ public class ViewDungeonSelect : PopupView
             }
         }
         
-        // Mended: an average between brackets, an empty team or a stale saved index left an index
-        // that threw below; the first bracket is taken then.
+        // An average between brackets, an empty team or a stale saved index takes the first bracket.
         if (Controller.selectedBracket < 0 || Controller.selectedBracket > MaxBracketIndex)
             Controller.selectedBracket = 0;
 

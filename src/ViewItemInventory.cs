@@ -140,7 +140,6 @@ public class ViewItemInventory : PopupView
     {
         if (GameManager.Data.profile.SecondaryCurrency < Database.Dungeons.Settings.createPrice)
         {
-            // names the currency checked (was PrimaryCurrency, and no space)
             string path = Database.Items.GetItemByType(ItemType.SecondaryCurrency).GetName();
             GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("not_enough") + " " + path, SystemMessages.MessageType.info);
             return;

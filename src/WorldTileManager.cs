@@ -191,7 +191,7 @@ public class WorldTileManager : MonoBehaviour
                 cam.fieldOfView = Mathf.Lerp(startFieldOfView, endFieldOfView, f);
                 sunlight.intensity = Mathf.Lerp(startSunlight, endSunlight, f);
                 sunlight.shadowStrength = Mathf.Lerp(startShadow, endShadow, f);
-                sunlight.transform.localRotation = Quaternion.Slerp(Quaternion.Euler(startRot), Quaternion.Euler(endRot), f); // mended: never tweened
+                sunlight.transform.localRotation = Quaternion.Slerp(Quaternion.Euler(startRot), Quaternion.Euler(endRot), f);
 
                 RenderSettings.ambientSkyColor = Color.Lerp(startColor1, tile.settings.SkyColorHdr, f);
                 RenderSettings.ambientEquatorColor = Color.Lerp(startColor2, tile.settings.EquatorColorHdr, f);

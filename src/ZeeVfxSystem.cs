@@ -580,8 +580,8 @@ public class ZeeVfxSystem : MonoBehaviour
                 
                 if (currentTarget != null && fxSettings.targetType == ZeeVfxTargetType.target)
                 {
-                    // A dodge plays no Hurt, as in the effect branch.
-                    if (parameters.actionPassData?.data?.GetLogDataItemByTargetId(currentTarget.GameData?.Id)?.dodge != true)
+                    // A dodge plays no Hurt.
+                    if (parameters.actionPassData.data?.GetLogDataItemByTargetId(currentTarget.GameData.Id)?.dodge != true)
                         currentTarget.Body.TriggerAnimation(BodyBehaviour.AnimationType.Hurt);// Play the animation at the end
 
                     if (currentTarget.GameData != null)

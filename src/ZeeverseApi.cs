@@ -170,13 +170,10 @@ public static class ZeeverseApi
             var  response = new ZeeverseAPIResponse() { text = webRequest.downloadHandler.text, error = webRequest.downloadHandler.error, status = webRequest.result.ToString() };
             if (!response.Success && string.IsNullOrEmpty(response.error)) 
             {
-                // JsonUtility (not Newtonsoft) parses the body; an empty or non-JSON body leaves
-                // the error empty and the callback is still called.
-                try
-                {
-                    response.error = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text)?.message;
-                }
-                catch (ArgumentException) { }
+                // JsonUtility (not Newtonsoft) parses the body; if it is empty or not JSON, json
+                // may be null or throw, and the callback is then never called.
+                var json = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text);
+                response.error = json.message;
             }
             LogIncoming(webRequest);
             callback?.Invoke(response);

@@ -1,5 +1,10 @@
-// Stand-in for the game's real-time server: matchmaking over HTTP and room sockets over WebSocket,
-// speaking the JSON protocol of /work/brief/PROTOCOL.md (state frames, messages, close codes).
+// Stand-in for the game's real-time server: matchmaking over HTTP and room sockets over WebSocket, in JSON.
+//   POST /matchmake/{joinOrCreate|join|create|joinById|reconnect}/{room name or id}, body: the join options
+//     -> {roomId, sessionId, name}; a refusal -> non-2xx {code, message}.
+//   WebSocket /rooms/{roomId}?sessionId=...: the client sends {type, data}; the server sends
+//     {kind:"state", state} (the whole room state, first on join and after each change),
+//     {kind:"message", type, data} and {kind:"error", code, message}.
+//   Close codes: 1000 left or room closed, 1001 server stopping, 4100 logged in elsewhere, 4212 session expired.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,6 @@
-// Stand-in support (not engine API) for the Unity engine subsystems in stubs/Engine/Misc: an engine-time
-// clock fed by the frame loop and small vector/rotation helpers the stand-ins share.
+// Stand-in support (not engine API) for the Unity engine subsystems in stubs/Engine/Misc: resets their static
+// settings, an engine-time clock fed by the frame loop, the engine messages (OnTriggerEnter...) sent to scripts,
+// and the world-space box of a collider or renderer.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

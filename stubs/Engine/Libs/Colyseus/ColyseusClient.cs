@@ -1,5 +1,5 @@
 // Stand-in for the Colyseus Unity SDK's ColyseusClient: HTTP matchmaking (joinOrCreate / joinById / reconnect) against
-// the stand-in server, then a WebSocket room (brief PROTOCOL.md). The returned task completes on the engine loop thread.
+// the stand-in server, then a WebSocket room (protocol in the header of stubs/Server/Rooms.cs). The returned task completes on the engine loop thread.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

@@ -1,5 +1,5 @@
 // Stand-in for the Colyseus Unity SDK's ColyseusRoom<T> / ColyseusConnection: one room over a WebSocket speaking the
-// JSON room protocol of the stand-in server (brief PROTOCOL.md). Every callback runs on the engine loop thread.
+// JSON room protocol of the stand-in server (its frames are in the header of stubs/Server/Rooms.cs). Every callback runs on the engine loop thread.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
