@@ -13,6 +13,7 @@ public class ProfileTests : EngineTest
     public void AvatarChosenAndRefusedOneRolledBack()
     {
         BootAndRegister("amy");
+        StandInServer.GameServer.Accounts.GiveMask("amy@example.com");
         // masks cached by an earlier session: one was given away since
         FileSaveManager.SaveSettings("{\"userId\":\"" + GameManager.Data.profile.id + "\",\"items\":[{\"id\":\"gone\",\"tokenId\":7,\"image\":\"http://x/gone.png\"}]}", "Masks");
         Do("click Profile");
@@ -51,6 +52,9 @@ public class ProfileTests : EngineTest
         Do("click Profile");
         Assert.Equal("amelia", (GameManager.CommonUI.Popups.Get<ControllerProfile>().view as ViewProfile).UsernameButton.Title.text);
         Assert.Equal("amelia", Text("username"));
+        Do("type tmpInputField 60");
+        Do("click Withdraw");   // no mask: refused before any frame, so not by a reply
+        Assert.Contains(GameManager.CommonUI.SystemMessages.tempMessages, m => m.message == "Only mask owners can withdraw");
         var id = GameManager.Data.profile.id;
         WaitFor(() => (string)Account()["username"] == "amelia"
             && GameManager.Connection.Lobby.Current.State.players.items.Values.Single(p => p.id == id).username == "amelia");
@@ -59,7 +63,10 @@ public class ProfileTests : EngineTest
     [Fact]
     public void WithdrawalRefusedMadeAndCancelled()
     {
-        BootAndRegister("wes");
+        Boot();
+        Api.Register("wes");
+        StandInServer.GameServer.Accounts.GiveMask("wes@example.com");
+        LogIn("wes");
         // an earlier one, declined by the service
         StandInServer.GameServer.Accounts.ByEmail("wes@example.com").Withdrawals.Add(new StandInServer.WithdrawalRow
             { id = "w1", amount = 70, wallet = "0x12", status = "declined", created_at = "2025-01-01T00:00:00Z", unlocks_at = "2025-01-02T00:00:00Z" });

@@ -37,18 +37,6 @@ static class Api
 
 public class QuestTests : EngineTest
 {
-    /// <summary>Consent, then the login form.</summary>
-    protected void LogIn(string name)
-    {
-        WaitFor(() => Shown("Accept"));
-        Do("click Accept");
-        WaitFor(() => Shown("Email"));
-        Do("type Email " + name + "@example.com");
-        Do("type Password secret123");
-        Do("click LoginButton");
-        WaitForLobby();
-    }
-
     [Fact]
     public void ClaimsFinishedQuestOnly()
     {
@@ -62,6 +50,7 @@ public class QuestTests : EngineTest
         WaitFor(() => (int)Api.Call("GET", "account/quests/daily", null, token)["item"]["quests"][2]["progress"] == 3);
         join.Result.Leave().Wait();
 
+        StandInServer.GameServer.Accounts.GiveMask("dora@example.com");
         LogIn("dora");
         WaitFor(() => GameManager.Data.dailyQuests != null);
         Do("click DailyTasks");

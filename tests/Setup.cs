@@ -73,6 +73,18 @@ public abstract class EngineTest : IDisposable
         WaitForLobby();
     }
 
+    /// <summary>Consent, then the login form.</summary>
+    protected void LogIn(string name)
+    {
+        WaitFor(() => Shown("Accept"));
+        Do("click Accept");
+        WaitFor(() => Shown("Email"));
+        Do("type Email " + name + "@example.com");
+        Do("type Password secret123");
+        Do("click LoginButton");
+        WaitForLobby();
+    }
+
     protected static void WaitForLobby()
     {
         WaitFor(() => UIMain.Instance != null && GameManager.LobbyRoomManager.ContextUserHasJoined, 60f);

@@ -122,7 +122,6 @@ namespace StandInServer
                 Email = email.Trim(),
                 Password = password,
                 Username = username.Trim(),
-                HaveMask = true,
                 Energy = new EnergyRow { energy = data.Config.MAX_ENERGY > 0 ? data.Config.MAX_ENERGY : 100, maxEnergy = data.Config.MAX_ENERGY > 0 ? data.Config.MAX_ENERGY : 100, regenerationRate = EnergyRegenSeconds },
             };
             a.Avatar = GameServer.ImagesUrl + "avatar/1.png";
@@ -137,12 +136,18 @@ namespace StandInServer
 
             a.Teams.Add(new TeamRow { id = "t_" + J.NewId(8), isActive = true, creatures = a.Creatures.Take(3).Select(c => c.id).ToList() });
 
-            int token = ++_maskCounter;
-            a.Masks.Add(new AvatarRow { id = "mask_" + token, tokenId = token, name = "Mask #" + token, image = GameServer.ImagesUrl + "avatar/mask_" + token + ".png", url = "" });
-
             ById[a.Id] = a;
             _byEmail[a.Email] = a;
             return a;
+        }
+
+        /// <summary>A new account owns no mask: a mask is bought. Tests give one with this.</summary>
+        public void GiveMask(string email)
+        {
+            var a = ByEmail(email);
+            int token = ++_maskCounter;
+            a.HaveMask = true;
+            a.Masks.Add(new AvatarRow { id = "mask_" + token, tokenId = token, name = "Mask #" + token, image = GameServer.ImagesUrl + "avatar/mask_" + token + ".png", url = "" });
         }
 
         public CreatureRow NewCreature(string zeeId, int level)
