@@ -12,7 +12,12 @@ public static partial class Scenes
     {
         var t = view.transform;
         if (view is ViewCharacterInventory) Grid(view, ListType.Inventory, 5);
-        if (view is ViewItemInventory) Grid(view, ListType.ItemInventory, 5);
+        if (view is ViewItemInventory items)
+        {
+            Grid(view, ListType.ItemInventory, 5);
+            items.HatchPriceContainer = Kit.Ui("HatchPriceContainer", t);
+            Kit.Set(view, "hatchPrice", Kit.Text("hatchPrice", items.HatchPriceContainer.transform));
+        }
         if (view is ViewCreaturePicker) Grid(view, ListType.CreaturePicker, 4);
         if (view is ViewCharacterInventory || view is ViewCharacterInfo) Kit.Set(view, "stats", Stats(t));
         if (view is ViewCharacterInfo)

@@ -92,6 +92,10 @@ public static partial class Scenes
 
         ui.team = Kit.Ui<UITeam>("Team", ct);
         ui.team.itemParent = Kit.Ui("TeamItems", ui.team.transform).transform;
+        // a card "Team/N": a click opens the creature's info
+        ui.team.itemTemplate = Kit.Template("TeamCard", typeof(RectTransform), typeof(Button)).AddComponent<UICharacterSelect>();
+        Kit.Wire(ui.team.itemTemplate.gameObject, ui.team.itemTemplate, "OnSelect");
+        SceneFiller.Fill(ui.team.itemTemplate.gameObject);
 
         var chat = Kit.Ui("Chat", ct, typeof(Canvas));
         ui.Chat = chat.AddComponent<WorldChatController>();
@@ -113,7 +117,10 @@ public static partial class Scenes
         HudButton("Collection", ct, ui, "OpenCollectionWindow");
         HudButton("Settings", ct, ui, "OpenSettingsWindow");
         HudButton("Profile", ct, ui, "OpenProfileView");
-        HudButton("DailyTasks", ct, ui, "DailyTasks");
+        // its badge "!" shows while a daily quest can be claimed
+        var quests = HudButton("DailyTasks", ct, ui, "DailyTasks").gameObject.AddComponent<NotificationTarget>();
+        quests.Id = "DailyQuest";
+        Kit.Set(quests, "badge", Kit.Text("Badge", quests.transform, "!").gameObject);
         HudButton("Leaderboard", ct, ui, "OnLeaderboardPressed");
         HudButton("Teams", ct, ui.team.gameObject.AddComponent<TeamsButton>(), "Open");
         HudButton("Emoji", ct, ui, "ToggleEmojiTab").buttonId = "MainUI/Emoji";

@@ -83,6 +83,7 @@ public class InventoryTests : EngineTest
         int owned = GameManager.Data.Creatures.Count;
         Click("Inventory");
         Assert.Equal("Gems", Text("creatureName"));  // currencies first
+        Assert.DoesNotContain("hatchPrice", Do("screen"));  // hatching is hidden in the alpha build
         Click("Row 0/Slot3");
         Assert.Equal("Egg", Text("creatureName"));
         var view = GameManager.CommonUI.Popups.Get<ControllerItemInventory>().ItemInventoryView;

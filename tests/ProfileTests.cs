@@ -82,6 +82,8 @@ public class ProfileTests : EngineTest
         Do("type tmpInputField 60");
         Do("click Withdraw");
         WaitFor(() => list.GetItemsCount() == 2);
+        Do("click \"Withdrawal 1\"");   // the older one
+        Assert.Equal("70", GameManager.CommonUI.Popups.Get<ControllerWithdrawalInfo>().View.amount.text);
         Assert.Equal("140", Text("TemporaryCurrencyAmount"));
         var row = list.GetItemViewsHolder(0).references;
         Assert.Equal("60", row.amount.text);

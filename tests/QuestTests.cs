@@ -64,6 +64,7 @@ public class QuestTests : EngineTest
 
         LogIn("dora");
         WaitFor(() => GameManager.Data.dailyQuests != null);
+        Assert.Contains("Badge: !", Do("screen"));   // on the DailyTasks button
         Do("click DailyTasks");
         WaitFor(() => Shown("completedTasks"));
         Assert.Equal("1/3", GameObject.Find("completedTasks").GetComponent<TMPro.TMP_Text>().text);
@@ -77,6 +78,7 @@ public class QuestTests : EngineTest
         Api.Click(chat.claimButton);
         WaitFor(() => chat.checkbox.activeSelf);
         Assert.False(chat.notif.Badge.activeSelf);
+        Assert.DoesNotContain("Badge: !", Do("screen"));
         Assert.Equal("17", GameObject.Find("ZeeCoinsAmount").GetComponent<TMPro.TMP_Text>().text);   // 10 + 5 x 1.5 (mask)
         var quests = Api.Call("GET", "account/quests/daily", null, token)["item"]["quests"];
         Assert.Equal(0L, (long)quests[0]["claimedAt"]);

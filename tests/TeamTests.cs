@@ -24,6 +24,9 @@ public class TeamTests : EngineTest
     {
         BootAndRegister();
         WaitFor(() => Teams != null && Teams.Count == 1);
+        Click("Team/2");              // a HUD strip card opens its creature's info
+        Assert.Contains("creatureName: " + GameManager.Data.Team[2].Name, Do("screen"));
+        Click("Back");
         var first = Teams[0];
         var zees = GameManager.Data.Creatures;
         Click("Teams");

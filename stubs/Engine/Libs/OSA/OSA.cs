@@ -295,7 +295,7 @@ namespace Com.TheFallenGames.OSA.Core
             if (vh.root != null) Destroy(vh.root.gameObject);
         }
 
-        /// <summary>Renumbers the items from `firstMoved` on, re-binds those whose index changed, re-lays out.</summary>
+        /// <summary>Renumbers (and renames) the items from `firstMoved` on, re-binds those whose index changed, re-lays out.</summary>
         private void AfterChange(int firstMoved)
         {
             for (int i = 0; i < _VisibleItems.Count; i++)
@@ -304,6 +304,7 @@ namespace Com.TheFallenGames.OSA.Core
                 if (vh.ItemIndex != i)
                 {
                     vh.ItemIndex = i;
+                    vh.root.name = vh.root.name.Substring(0, vh.root.name.LastIndexOf(' ') + 1) + i;
                     if (i >= firstMoved) UpdateViewsHolder(vh);
                 }
             }
