@@ -17,6 +17,7 @@ public static class Assets
     public static Database Database;
     public static GamePoolingData Pooling;
     public static List<WorldTileSettings> TileSettings = new List<WorldTileSettings>();
+    public static TextAsset DefaultLanguage;
 
     /// <summary>Loads every data asset; fields that hold art get blanks; the body models are registered with Addressables.</summary>
     public static void LoadAll()
@@ -25,6 +26,7 @@ public static class Assets
         Database = Load<Database>("Database.json");
         Pooling = Load<GamePoolingData>("GamePoolingData.json");
         TileSettings = LoadList<WorldTileSettings>("WorldTileSettings.json");
+        DefaultLanguage = new TextAsset(File.ReadAllText(Path.Combine(DataDir, "en.json")));
 
         foreach (var so in new ScriptableObject[] { Database.characterDatabase, Database.audioDatabase, Database.spritesDatabase,
                      Database.colorDatabase, Database.prefabDatabase, Database.dungeonsDatabase, Database.materialsDatabase,

@@ -22,6 +22,7 @@ public static partial class Scenes
         var t = gm.transform;
         gm.connectionProfile = Assets.Profile;
         Kit.Set(gm, "localization", Kit.Add<LocalizationManager>("LocalizationManager", t));
+        Kit.Set(gm.localization, "defaultLanguageFile", Assets.DefaultLanguage);
         Kit.Set(gm, "notificationRegistry", Kit.Add<NotificationRegistry>("NotificationRegistry", t));
         Kit.Set(gm, "sceneLoading", Kit.Add<SceneLoadingManager>("SceneLoadingManager", t));
         var connection = Kit.Add<ConnectionManager>("ConnectionManager", t);

@@ -6,8 +6,8 @@ using UnityEngine;
 
 /// <summary>
 /// Holds the strings of the current language, read from the downloaded
-/// localization/&lt;iso&gt;.json files under FileManager.RootDirectory. Until a language is loaded,
-/// every key is shown as itself.
+/// localization/&lt;iso&gt;.json files under FileManager.RootDirectory, or from the default language
+/// file shipped with the game while that language is not downloaded. A missing key is shown as itself.
 /// </summary>
 public class LocalizationManager : MonoBehaviour
 {
@@ -37,14 +37,25 @@ public class LocalizationManager : MonoBehaviour
     /// </summary>
     public static string Language { get; private set; } = DefaultLanguage;
 
+    /// <summary>
+    /// The default language's file as shipped with the game, for the texts shown before the download.
+    /// </summary>
+    [SerializeField] private TextAsset defaultLanguageFile;
+
     private readonly Dictionary<string, string> _values = new Dictionary<string, string>();
 
+    /// <summary>
+    /// Starts with the saved language, without saving the settings.
+    /// </summary>
     private void Awake()
     {
         if (Instance == null)
         {
             Instance = this;
         }
+
+        var settings = FileSaveManager.LoadSettings<SimpleUserSettingsClass>("SimpleUserSettings");
+        Load(settings == null ? DefaultLanguage : settings.language);
     }
 
     /// <summary>
@@ -90,32 +101,14 @@ public class LocalizationManager : MonoBehaviour
             iso = DefaultLanguage;
         }
 
-        var path = GetLanguageFilePath(iso);
-        if (!File.Exists(path) && iso != DefaultLanguage)
+        if (!File.Exists(GetLanguageFilePath(iso)) && iso != DefaultLanguage)
         {
             Debug.LogWarning($"Localization file for '{iso}' not found, using '{DefaultLanguage}'");
             ChangeLanguage(DefaultLanguage);
             return;
         }
 
-        _values.Clear();
-        if (File.Exists(path))
-        {
-            var file = JsonUtility.FromJson<LocalizationFile>(File.ReadAllText(path));
-            if (file != null && file.items != null)
-            {
-                // A repeated key keeps its last value.
-                for (int i = 0; i < file.items.Count; i++)
-                {
-                    if (file.items[i] != null && !string.IsNullOrEmpty(file.items[i].key))
-                    {
-                        _values[file.items[i].key] = file.items[i].value;
-                    }
-                }
-            }
-        }
-
-        Language = iso;
+        Load(iso);
 
         var settings = FileSaveManager.LoadSettings<SimpleUserSettingsClass>("SimpleUserSettings");
         if (settings == null)
@@ -125,6 +118,31 @@ public class LocalizationManager : MonoBehaviour
 
         settings.language = iso;
         settings.Save();
+    }
+
+    /// <summary>
+    /// Loads the language's downloaded file; a language not downloaded gives the shipped default.
+    /// </summary>
+    private void Load(string iso)
+    {
+        var path = GetLanguageFilePath(iso);
+        var downloaded = File.Exists(path);
+
+        _values.Clear();
+        var file = JsonUtility.FromJson<LocalizationFile>(downloaded ? File.ReadAllText(path) : defaultLanguageFile.text);
+        if (file != null && file.items != null)
+        {
+            // A repeated key keeps its last value.
+            for (int i = 0; i < file.items.Count; i++)
+            {
+                if (file.items[i] != null && !string.IsNullOrEmpty(file.items[i].key))
+                {
+                    _values[file.items[i].key] = file.items[i].value;
+                }
+            }
+        }
+
+        Language = downloaded ? iso : DefaultLanguage;
     }
 
     public static string GetLanguageFilePath(string iso)

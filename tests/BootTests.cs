@@ -14,7 +14,7 @@ public class BootTests : EngineTest
         Assert.Equal("alice", UIMain.Instance.username.text);
     }
 
-    /// <summary>Health: a disabled game, then (restarted) an outdated client; the restart asks no consent and fetches only changed files.</summary>
+    /// <summary>Health: the consent's text on a first run, a disabled game, then (restarted) an outdated client; the restart asks no consent and fetches only changed files.</summary>
     [Fact]
     public void HealthPopupsAndSecondRun()
     {
@@ -23,6 +23,7 @@ public class BootTests : EngineTest
         {
             var url = Boot();
             WaitFor(() => Shown("Accept"));
+            Assert.Contains("description: Please accept the privacy policy to continue.", Do("screen")); // shipped before the download
             Do("click Accept");
             WaitFor(() => Shown("Discord"));
             Assert.False(Shown("LoginButton"));

@@ -1,4 +1,5 @@
-// Stand-in for the game's file bucket: serves stubs/Server/files/ and an index.json computed from
+// Stand-in for the game's file bucket: serves stubs/Server/files/ (plus localization/en.json, the game's own
+// src/Data/en.json, which the build places there) and an index.json computed from
 // that folder at request time ({hash, size, files[{hash, file}]}, hash = lowercase hex SHA-1 of
 // each file's UTF-8 text, as LogicFileDownloader compares it).
 using System;
