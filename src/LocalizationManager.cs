@@ -60,7 +60,7 @@ public class LocalizationManager : MonoBehaviour
 
     /// <summary>
     /// A key missing from the language gives the key itself. With arguments the value is used as a
-    /// format string, e.g. "level {0}" with 3 gives "level 3"; a malformed format is shown unformatted.
+    /// format string, e.g. "level {0}" with 3 gives "level 3".
     /// </summary>
     public string GetLocalizedValue(string key, params object[] args)
     {
@@ -80,14 +80,7 @@ public class LocalizationManager : MonoBehaviour
             return value;
         }
 
-        try
-        {
-            return string.Format(value, args);
-        }
-        catch (FormatException)
-        {
-            return value;
-        }
+        return string.Format(value, args);
     }
 
     /// <summary>
