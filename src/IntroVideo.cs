@@ -53,6 +53,14 @@ public class IntroVideo : MonoBehaviour
     public void Play(Action onFinished)
     {
         _onFinished = onFinished;
+
+        // Not prepared in this run: it finishes at once.
+        if (player.clip == null)
+        {
+            OnLoopPointReached(player);
+            return;
+        }
+
         view.SetActive(true);
         player.Play();
     }
