@@ -13,6 +13,9 @@ public static class GameHost
 
     static bool s_OwnServer;
 
+    /// <summary>The lobby's walk-on objects' layer: the project's collision settings let only MyPlayer (7) meet it.</summary>
+    public const int WalkOnLayer = 8;
+
     /// <summary>
     /// Boots the game: serverUrl null starts the stand-in server on a free port; dataPath null keeps the engine's
     /// persistentDataPath (GAME_DATA_PATH or the default folder). Returns the server's base URL.
@@ -22,6 +25,7 @@ public static class GameHost
         if (!string.IsNullOrEmpty(dataPath)) Application.SetPersistentDataPath(dataPath);
 
         Assets.LoadAll();
+        for (int layer = 0; layer < 32; layer++) Physics.IgnoreLayerCollision(WalkOnLayer, layer, layer != 7);
 
         if (string.IsNullOrEmpty(serverUrl))
         {

@@ -147,7 +147,7 @@ public static partial class Scenes
         var input = Kit.Ui<UIChatInputItem>("ChatInputContainer", parent);
         input.Content = Kit.Ui("Content", input.transform);
         Kit.Set(input, "_inputField", Kit.Input("ChatInput", input.Content.transform));
-        Kit.Button("ChatSend", input.Content.transform, input, "OnEnterPressed", "Send");
+        Kit.Button("ChatSend", input.Content.transform, input, "OnEnterPressedUI", "Send");
         ((RectTransform)input.transform).anchoredPosition = new Vector2(-700f, -480f);
         ((RectTransform)ChatPanel(parent).transform).anchoredPosition = new Vector2(-700f, -300f);
         return input;
@@ -189,14 +189,14 @@ public static partial class Scenes
         return portal;
     }
 
-    /// <summary>A clickable world object; a trigger plate (0.2 high) when walkOn.</summary>
+    /// <summary>A clickable world object; a trigger plate (0.2 high) on the walk-on layer when walkOn.</summary>
     static T Thing<T>(string name, Vector3 position, bool walkOn) where T : Component
     {
         var go = Kit.Obj(name, null, typeof(BoxCollider), typeof(WorldClick));
         go.transform.position = position;
         var box = go.GetComponent<BoxCollider>();
         box.isTrigger = walkOn;
-        if (walkOn) box.size = new Vector3(2f, 0.2f, 2f);
+        if (walkOn) { box.size = new Vector3(2f, 0.2f, 2f); go.layer = GameHost.WalkOnLayer; }
         return go.AddComponent<T>();
     }
 

@@ -60,6 +60,7 @@ public class UIMain : UIManager
         GameManager.AnyUIButtonClick += AnyUIButtonClick;
         ConnectionManager.ContextUserNameChaned += OnPlayerUpdated;
         GlobalInputManager.OnKeyboardPressed += KeyboardKeyPress;
+        LobbyRoomManager.DuelInvite += OnDuelInvite;
     }
 
     private void OnDisable()
@@ -68,11 +69,23 @@ public class UIMain : UIManager
         GameManager.AnyUIButtonClick -= AnyUIButtonClick;
         ConnectionManager.ContextUserNameChaned -= OnPlayerUpdated;
         GlobalInputManager.OnKeyboardPressed -= KeyboardKeyPress;
+        LobbyRoomManager.DuelInvite -= OnDuelInvite;
     }
 
     private void OnPlayerUpdated(string obj)
     {
         username.SetText(obj);
+    }
+
+    void OnDuelInvite(LobbyRoomManager.ChallengeContract invite)
+    {
+        GameManager.PopupOpen<ControllerValidate>()
+            .Initialize(GameManager.Localization.GetLocalizedValue("duel_invitation_title"),
+            GameManager.Localization.GetLocalizedValue("duel_invitation", SessionData.GetUserMetadataInformationById(invite.from).username),
+            GameManager.Localization.GetLocalizedValue("validate_yes"),
+            GameManager.Localization.GetLocalizedValue("validate_no"),
+            () => GameManager.Connection.RespondToChallenge(invite.id, false),
+            () => GameManager.Connection.RespondToChallenge(invite.id, true));
     }
 
     /// <summary>

@@ -93,9 +93,11 @@ public class LobbyTests : EngineTest
         Do("click TeleportA");
         WaitFor(() => Vector3.Distance(seen(), new Vector3(-6f, 1f, -8f)) < 0.5f);
 
-        // the other player's moves and cart ride
-        bob.Send("ON_MOVE", new { x = 4f, y = 0f, z = -3f });
-        WaitFor(() => Vector3.Distance(Avatar(_bobId).transform.position, new Vector3(4f, 0f, -3f)) < 0.1f);
+        // the other player's moves (onto the plate: only alice's own avatar sets it off) and cart ride
+        bob.Send("ON_MOVE", new { x = 6f, y = 0f, z = 3f });
+        WaitFor(() => Vector3.Distance(Avatar(_bobId).transform.position, new Vector3(6f, 0f, 3f)) < 0.1f);
+        EngineLoop.RunFrames(60);
+        Assert.DoesNotContain("dungeonName", Screen());
         bob.Send("ON_ENTER_CART");
         WaitFor(() => Avatar(_bobId).AffectedBy is Cart);
 
@@ -136,8 +138,9 @@ public class LobbyTests : EngineTest
 
         ReEnableInput();
         Do("type ChatInput hello bob");
-        Do("key Enter");
+        Do("click ChatSend");
         WaitFor(() => bob.State.chat.items.Values.Any(m => m.message == "hello bob"));
+        Assert.Empty(GameObject.Find("ChatInput").GetComponent<TMPro.TMP_InputField>().text);
         bob.Send("CHAT_MESSAGE", "hi alice");
         WaitFor(() => Screen().Contains("bubble: hi alice") && Screen().Contains("bob: hi alice"));
 
@@ -195,11 +198,17 @@ public class LobbyTests : EngineTest
         WaitFor(() => Screen().Contains(declined));
         Assert.False(GameManager.Connection.Battle.IsConnected);
 
-        // bob challenges alice: she sees the invite and accepts; both join the duel room
+        // bob challenges alice: his invite in her yes/no popup, declined, then a second accepted; both join the duel room
+        var text = GameManager.Localization.GetLocalizedValue("duel_invitation", "bob");
         bob.Send("CHALLENGE_PLAYER", aliceId);
-        WaitFor(() => GameManager.LobbyRoomManager.Challenges.Count == 1);
-        GameManager.Connection.RespondToChallenge(GameManager.LobbyRoomManager.Challenges.Peek().id, true);
-        WaitFor(() => answer != null && answer.Accepted);
+        WaitFor(() => Screen().Contains(text));
+        answer = null;
+        Do("click Negative");
+        WaitFor(() => answer != null && !answer.Accepted);
+        bob.Send("CHALLENGE_PLAYER", aliceId);
+        WaitFor(() => Screen().Contains(text));
+        Do("click Positive");
+        WaitFor(() => answer.Accepted);
         var join = new ColyseusClient("ws://" + new Uri(GameHost.ServerUrl).Authority).JoinById<BattleState>(answer.roomId, new Dictionary<string, object> { { "access_token", _bobToken } });
         WaitFor(() => join.IsCompleted && GameManager.Connection.Battle.Current?.Id == answer.roomId);
         Assert.Equal(answer.roomId, join.Result.Id);

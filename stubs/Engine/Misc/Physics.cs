@@ -1,8 +1,9 @@
 // Stand-in for the Unity engine's physics API without a physics engine: UnityEngine.Physics (raycasts tested
 // against the world-space boxes of active, enabled colliders — exact spheres for SphereCollider — sorted by
 // distance, honouring layer masks, max distance and triggers; trigger enter/stay/exit messages from box
-// overlaps each frame), Collider/BoxCollider/SphereCollider/CapsuleCollider/MeshCollider, Rigidbody (values
-// only), RaycastHit, LayerMask, Collision, QueryTriggerInteraction, ForceMode, RigidbodyConstraints.
+// overlaps each frame, between layers that the layer collision settings let meet), Collider/BoxCollider/
+// SphereCollider/CapsuleCollider/MeshCollider, Rigidbody (values only), RaycastHit, LayerMask, Collision,
+// QueryTriggerInteraction, ForceMode, RigidbodyConstraints.
 using System;
 using System.Collections.Generic;
 
@@ -381,6 +382,15 @@ namespace UnityEngine
         public static bool queriesHitTriggers { get; set; }
         public static bool autoSimulation { get; set; }
 
+        private static readonly int[] s_IgnoredLayers = new int[32];
+
+        /// <summary>The layer collision settings: whether colliders of the two layers meet.</summary>
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore) { s_IgnoredLayers[layer1] |= 1 << layer2; s_IgnoredLayers[layer2] |= 1 << layer1; }
+            else { s_IgnoredLayers[layer1] &= ~(1 << layer2); s_IgnoredLayers[layer2] &= ~(1 << layer1); }
+        }
+
         // ---- raycasts ------------------------------------------------------------------------------
 
         private static List<RaycastHit> Cast(Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction q)
@@ -477,8 +487,9 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Pairs of live colliders, at least one a trigger and at least one with a Rigidbody, whose world boxes
-        /// overlap: OnTriggerEnter on the first overlapping frame, OnTriggerStay after, OnTriggerExit when they part.
+        /// Pairs of live colliders, at least one a trigger and at least one with a Rigidbody, on layers that meet,
+        /// whose world boxes overlap: OnTriggerEnter on the first overlapping frame, OnTriggerStay after,
+        /// OnTriggerExit when they part.
         /// </summary>
         private static void TriggerPass()
         {
@@ -498,6 +509,7 @@ namespace UnityEngine
                     if (!a.isTrigger && !b.isTrigger) continue;
                     if (!bodies[i] && !bodies[j]) continue;
                     if (a.gameObject == b.gameObject) continue;
+                    if ((s_IgnoredLayers[a.gameObject.layer] & (1 << b.gameObject.layer)) != 0) continue;
                     if (bodies[i] && bodies[j] && a.attachedRigidbody == b.attachedRigidbody) continue;
                     if (!boxes[i].Intersects(boxes[j])) continue;
                     long k = Key(a, b);
