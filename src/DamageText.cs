@@ -54,11 +54,8 @@ public class DamageText : MonoBehaviour
         gameObject.SetActive(true);
         LeanTween.moveLocalY(gameObject, transform.localPosition.y + riseDistance, lifetime).setEaseOutSine();
 
-        if (canvasGroup != null)
-        {
-            canvasGroup.alpha = 1f;
-            LeanTween.alphaCanvas(canvasGroup, 0f, lifetime * 0.5f).setDelay(lifetime * 0.5f);
-        }
+        canvasGroup.alpha = 1f;
+        LeanTween.alphaCanvas(canvasGroup, 0f, lifetime * 0.5f).setDelay(lifetime * 0.5f);
 
         LeanTween.delayedCall(gameObject, lifetime, () => Destroy(gameObject));
     }

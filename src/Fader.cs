@@ -43,10 +43,7 @@ public class Fader : MonoBehaviour
     /// </summary>
     public void FadeOutView(bool immediate, float duration = 0.25f, bool useBlackout = false)
     {
-        if (blackout != null)
-        {
-            blackout.SetActive(useBlackout);
-        }
+        blackout.SetActive(useBlackout);
 
         Fade(1f, immediate ? 0f : duration);
     }

@@ -19,10 +19,7 @@ public class UICombatResultRewardItem : MonoBehaviour
         if (data != null)
         {
             icon.sprite = data.GetIcon(item.id);
-            if (background != null)
-            {
-                background.color = data.backgroundColor;
-            }
+            background.color = data.backgroundColor;
         }
 
         amount.SetText("+" + item.amount);

@@ -30,15 +30,8 @@ public class UIKeyRebind : MonoBehaviour
 
     private void Awake()
     {
-        if (rebindButton != null)
-        {
-            rebindButton.onClick.AddListener(StartRebind);
-        }
-
-        if (resetButton != null)
-        {
-            resetButton.onClick.AddListener(ResetBinding);
-        }
+        rebindButton.onClick.AddListener(StartRebind);
+        resetButton.onClick.AddListener(ResetBinding);
     }
 
     private void OnEnable()
@@ -70,11 +63,6 @@ public class UIKeyRebind : MonoBehaviour
     /// </summary>
     public void Refresh()
     {
-        if (bindingText == null || string.IsNullOrEmpty(actionName))
-        {
-            return;
-        }
-
         bindingText.text = InputHandler.GetBindingName(actionName, bindingIndex);
     }
 }

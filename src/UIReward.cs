@@ -24,10 +24,7 @@ public class UIReward : MonoBehaviour
         if (data != null)
         {
             rewardImg.sprite = data.GetIcon(item.id);
-            if (background != null)
-            {
-                background.color = data.backgroundColor;
-            }
+            background.color = data.backgroundColor;
         }
 
         amount.SetText(item.amount > 0 ? item.amount.ToString() : string.Empty);
