@@ -19,7 +19,6 @@ namespace UnityEngine
 
         public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
         public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
-        public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
         public float scaleFactor { get { return m_ScaleFactor; } set { m_ScaleFactor = value; } }
 
         public int sortingOrder
@@ -47,8 +46,6 @@ namespace UnityEngine
                 return c;
             }
         }
-
-        public static void ForceUpdateCanvases() { }
     }
 
     [DisallowMultipleComponent]
@@ -63,8 +60,6 @@ namespace UnityEngine
         public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
         public bool blocksRaycasts { get { return m_BlocksRaycasts; } set { m_BlocksRaycasts = value; } }
         public bool ignoreParentGroups { get { return m_IgnoreParentGroups; } set { m_IgnoreParentGroups = value; } }
-
-        public bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return blocksRaycasts; }
     }
 
     /// <summary>Shared UI rules (stand-in helper, not engine API).</summary>

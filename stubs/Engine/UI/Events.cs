@@ -7,8 +7,6 @@ namespace UnityEngine.Events
 {
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -39,13 +37,6 @@ namespace UnityEngine.Events
             return m_Calls == null ? new Delegate[0] : m_Calls.ToArray();
         }
 
-        public void RemoveAllListeners()
-        {
-            if (m_Calls != null) m_Calls.Clear();
-        }
-
-        public int GetPersistentEventCount() { return 0; }
-
         public override string ToString() { return base.ToString() + " " + GetType().FullName; }
     }
 
@@ -74,20 +65,6 @@ namespace UnityEngine.Events
         public void Invoke(T0 arg0)
         {
             foreach (var d in Snapshot()) ((UnityAction<T0>)d)(arg0);
-        }
-    }
-
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public UnityEvent() { }
-
-        public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-        public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
-
-        public void Invoke(T0 arg0, T1 arg1)
-        {
-            foreach (var d in Snapshot()) ((UnityAction<T0, T1>)d)(arg0, arg1);
         }
     }
 }

@@ -24,7 +24,6 @@ namespace TMPro
         internal string m_Text;
 
         public string GetLinkID() { return m_Id ?? string.Empty; }
-        public string GetLinkText() { return m_Text ?? string.Empty; }
     }
 
     public class TMP_TextInfo
@@ -164,8 +163,6 @@ namespace TMPro
 
     public class TextMeshProUGUI : TMP_Text { }
 
-    public class TextMeshPro : TMP_Text { }
-
     public static class TMP_TextUtilities
     {
         /// <summary>Index of the link under the screen position, or -1. The text's rectangle is split into one row per
@@ -232,20 +229,9 @@ namespace TMPro
 
         public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
-        public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; } }
         public InputType inputType { get { return m_InputType; } set { m_InputType = value; } }
         public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
         public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
-
-        public int characterLimit
-        {
-            get { return m_CharacterLimit; }
-            set
-            {
-                m_CharacterLimit = Math.Max(0, value);
-                if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) SetText(m_Text.Substring(0, m_CharacterLimit), true);
-            }
-        }
 
         public SubmitEvent onEndEdit { get { return m_OnEndEdit ?? (m_OnEndEdit = new SubmitEvent()); } set { m_OnEndEdit = value; } }
         public SubmitEvent onSubmit { get { return m_OnSubmit ?? (m_OnSubmit = new SubmitEvent()); } set { m_OnSubmit = value; } }
@@ -379,8 +365,6 @@ namespace TMPro
 
             public OptionData() { }
             public OptionData(string text) { m_Text = text; }
-            public OptionData(Sprite image) { m_Image = image; }
-            public OptionData(string text, Sprite image) { m_Text = text; m_Image = image; }
         }
 
         [Serializable]
@@ -400,7 +384,6 @@ namespace TMPro
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
         public TMP_Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
 
         public List<OptionData> options
         {
@@ -442,27 +425,6 @@ namespace TMPro
                 m_CaptionImage.sprite = data != null ? data.image : null;
                 m_CaptionImage.enabled = m_CaptionImage.sprite != null;
             }
-        }
-
-        public void AddOptions(List<OptionData> options) { this.options.AddRange(options); RefreshShownValue(); }
-
-        public void AddOptions(List<string> options)
-        {
-            foreach (var s in options) this.options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void AddOptions(List<Sprite> options)
-        {
-            foreach (var s in options) this.options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
         }
 
         /// <summary>No list to open in the stand-in: the console's "type NAME OPTION" picks an option.</summary>
