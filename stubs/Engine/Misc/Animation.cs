@@ -51,43 +51,6 @@ namespace UnityEngine
 
         private void Sort() { Keys.Sort((a, b) => a.time.CompareTo(b.time)); }
 
-        public Keyframe[] keys
-        {
-            get { return Keys.ToArray(); }
-            set { Keys.Clear(); if (value != null) Keys.AddRange(value); Sort(); }
-        }
-
-        public int length { get { return Keys.Count; } }
-
-        public Keyframe this[int index] { get { return Keys[index]; } }
-
-        public WrapMode preWrapMode { get { return m_PreInfinity; } set { m_PreInfinity = value; } }
-        public WrapMode postWrapMode { get { return m_PostInfinity; } set { m_PostInfinity = value; } }
-
-        public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
-
-        /// <summary>Adds the key; -1 when a key already sits at that time.</summary>
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < Keys.Count; i++)
-                if (Keys[i].time == key.time) return -1;
-            Keys.Add(key);
-            Sort();
-            return Keys.IndexOf(key);
-        }
-
-        public int MoveKey(int index, Keyframe key)
-        {
-            Keys.RemoveAt(index);
-            Keys.Add(key);
-            Sort();
-            return Keys.IndexOf(key);
-        }
-
-        public void RemoveKey(int index) { Keys.RemoveAt(index); }
-
-        public void ClearKeys() { Keys.Clear(); }
-
         public float Evaluate(float time)
         {
             var k = Keys;
@@ -152,55 +115,10 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>An event placed on an AnimationClip (kept as data; the stand-in does not fire it).</summary>
-    [Serializable]
-    public class AnimationEvent
-    {
-        public float time;
-        public string functionName;
-        public string stringParameter;
-        public float floatParameter;
-        public int intParameter;
-        public Object objectReferenceParameter;
-
-        public AnimationEvent() { }
-    }
-
     /// <summary>An animation asset: a name, a length (the last key time of its curves), events.</summary>
     public class AnimationClip : Object
     {
-        [SerializeField] private float m_Length;
-        [SerializeField] private float m_FrameRate = 60f;
-        [SerializeField] private WrapMode m_WrapMode = WrapMode.Default;
-        [SerializeField] private bool m_Legacy;
-        [SerializeField] private List<AnimationEvent> m_Events = new List<AnimationEvent>();
-
         public AnimationClip() { }
-
-        public float length { get { return m_Length; } }
-        public float frameRate { get { return m_FrameRate; } set { m_FrameRate = value; } }
-        public WrapMode wrapMode { get { return m_WrapMode; } set { m_WrapMode = value; } }
-        public bool legacy { get { return m_Legacy; } set { m_Legacy = value; } }
-        public bool isLooping { get { return m_WrapMode == WrapMode.Loop; } }
-
-        public AnimationEvent[] events
-        {
-            get { return (m_Events ?? new List<AnimationEvent>()).ToArray(); }
-            set { m_Events = value == null ? new List<AnimationEvent>() : new List<AnimationEvent>(value); }
-        }
-
-        public void AddEvent(AnimationEvent evt)
-        {
-            if (m_Events == null) m_Events = new List<AnimationEvent>();
-            m_Events.Add(evt);
-        }
-
-        /// <summary>Keeps no curve data; the clip's length grows to the curve's last key time.</summary>
-        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
-        {
-            if (curve != null && curve.length > 0)
-                m_Length = Math.Max(m_Length, curve[curve.length - 1].time);
-        }
     }
 
     /// <summary>An animator controller asset: its clips (the first is the default state).</summary>
@@ -225,42 +143,6 @@ namespace UnityEngine
         internal AnimatorClipInfo(AnimationClip clip, float weight) { m_Clip = clip; m_Weight = weight; }
 
         public AnimationClip clip { get { return m_Clip; } }
-        public float weight { get { return m_Weight; } }
-    }
-
-    public struct AnimatorStateInfo
-    {
-        private int m_FullPath;
-        private int m_Name;
-        private int m_Tag;
-        private float m_NormalizedTime;
-        private float m_Length;
-        private float m_Speed;
-        private bool m_Loop;
-
-        internal AnimatorStateInfo(int fullPath, int shortName, float normalizedTime, float length, float speed, bool loop)
-        {
-            m_FullPath = fullPath; m_Name = shortName; m_Tag = 0;
-            m_NormalizedTime = normalizedTime; m_Length = length; m_Speed = speed; m_Loop = loop;
-        }
-
-        public int fullPathHash { get { return m_FullPath; } }
-        public int shortNameHash { get { return m_Name; } }
-        public int nameHash { get { return m_FullPath; } }
-        public int tagHash { get { return m_Tag; } }
-        public float normalizedTime { get { return m_NormalizedTime; } }
-        public float length { get { return m_Length; } }
-        public float speed { get { return m_Speed; } }
-        public float speedMultiplier { get { return 1f; } }
-        public bool loop { get { return m_Loop; } }
-
-        public bool IsName(string name)
-        {
-            int h = Animator.StringToHash(name);
-            return h == m_FullPath || h == m_Name;
-        }
-
-        public bool IsTag(string tag) { return Animator.StringToHash(tag) == m_Tag; }
     }
 
     /// <summary>
@@ -280,7 +162,6 @@ namespace UnityEngine
 
         [SerializeField] private RuntimeAnimatorController m_Controller;
         [SerializeField] private float m_Speed = 1f;
-        [SerializeField] private bool m_ApplyRootMotion;
         [SerializeField] private bool m_KeepAnimatorStateOnDisable;
 
         [NonSerialized] private Dictionary<int, float> m_Floats;
@@ -293,24 +174,11 @@ namespace UnityEngine
         // Engine callback: disabling resets the state and parameters unless keepAnimatorStateOnDisable.
         private void OnDisable() { if (!m_KeepAnimatorStateOnDisable) Rebind(); }
 
-        private Dictionary<int, float> Floats { get { return m_Floats ?? (m_Floats = new Dictionary<int, float>()); } }
-        private Dictionary<int, int> Ints { get { return m_Ints ?? (m_Ints = new Dictionary<int, int>()); } }
         private Dictionary<int, bool> Bools { get { return m_Bools ?? (m_Bools = new Dictionary<int, bool>()); } }
         private HashSet<int> Triggers { get { return m_Triggers ?? (m_Triggers = new HashSet<int>()); } }
         private Dictionary<int, LayerState> Layers { get { return m_Layers ?? (m_Layers = new Dictionary<int, LayerState>()); } }
 
-        public RuntimeAnimatorController runtimeAnimatorController
-        {
-            get { return m_Controller; }
-            set { m_Controller = value; m_Layers = null; }
-        }
-
         public float speed { get { return m_Speed; } set { m_Speed = value; } }
-        public bool applyRootMotion { get { return m_ApplyRootMotion; } set { m_ApplyRootMotion = value; } }
-        public bool keepAnimatorStateOnDisable { get { return m_KeepAnimatorStateOnDisable; } set { m_KeepAnimatorStateOnDisable = value; } }
-        public bool isInitialized { get { return m_Controller != null; } }
-        public bool hasBoundPlayables { get { return m_Controller != null; } }
-        public int layerCount { get { return 1; } }
 
         /// <summary>Names of the triggers set by name, oldest first (stand-in record, last 64).</summary>
         public IList<string> triggerLog { get { return (m_TriggerLog ?? (m_TriggerLog = new List<string>())).AsReadOnly(); } }
@@ -344,34 +212,6 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) { SetBool(StringToHash(name), value); }
         public void SetBool(int id, bool value) { Bools[id] = value; }
-        public bool GetBool(string name) { return GetBool(StringToHash(name)); }
-
-        /// <summary>A bool parameter's value; for a trigger, whether it is set.</summary>
-        public bool GetBool(int id)
-        {
-            bool v;
-            if (Bools.TryGetValue(id, out v)) return v;
-            return Triggers.Contains(id);
-        }
-
-        public void SetFloat(string name, float value) { SetFloat(StringToHash(name), value); }
-        public void SetFloat(int id, float value) { Floats[id] = value; }
-        public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(StringToHash(name), value, dampTime, deltaTime); }
-
-        public void SetFloat(int id, float value, float dampTime, float deltaTime)
-        {
-            float cur = GetFloat(id);
-            float k = dampTime <= 0f ? 1f : Math.Min(1f, deltaTime / dampTime);
-            Floats[id] = cur + (value - cur) * k;
-        }
-
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
-        public float GetFloat(int id) { float v; return Floats.TryGetValue(id, out v) ? v : 0f; }
-
-        public void SetInteger(string name, int value) { SetInteger(StringToHash(name), value); }
-        public void SetInteger(int id, int value) { Ints[id] = value; }
-        public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
-        public int GetInteger(int id) { int v; return Ints.TryGetValue(id, out v) ? v : 0; }
 
         // States ----------------------------------------------------------------------------------
 
@@ -399,13 +239,6 @@ namespace UnityEngine
             return s;
         }
 
-        private int ShortHash(LayerState s)
-        {
-            if (s.hash != 0) return s.hash;
-            var clip = ClipFor(s);
-            return clip != null ? StringToHash(clip.name) : 0;
-        }
-
         private void Enter(int hash, string name, int layer, float normalizedTime)
         {
             var s = State(layer);
@@ -420,26 +253,7 @@ namespace UnityEngine
             }
         }
 
-        public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
-        public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
         public void Play(string stateName, int layer, float normalizedTime) { Enter(StringToHash(ShortName(stateName)), ShortName(stateName), layer, normalizedTime); }
-        public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
-        public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
-        public void Play(int stateNameHash, int layer, float normalizedTime) { Enter(stateNameHash, null, layer, normalizedTime); }
-
-        public void PlayInFixedTime(string stateName, int layer = -1, float fixedTime = float.NegativeInfinity)
-        {
-            float len = 0f;
-            var clip = FindClip(StringToHash(ShortName(stateName)));
-            if (clip != null) len = clip.length;
-            Play(stateName, layer, float.IsNegativeInfinity(fixedTime) ? fixedTime : (len > 0f ? fixedTime / len : 0f));
-        }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration) { CrossFade(stateName, normalizedTransitionDuration, -1, float.NegativeInfinity); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { CrossFade(stateName, normalizedTransitionDuration, layer, float.NegativeInfinity); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Play(stateName, layer, normalizedTimeOffset); }
-        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { Play(stateHashName, layer, normalizedTimeOffset); }
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) { PlayInFixedTime(stateName, layer, fixedTimeOffset); }
 
         private static string ShortName(string stateName)
         {
@@ -448,50 +262,11 @@ namespace UnityEngine
             return dot >= 0 ? stateName.Substring(dot + 1) : stateName;
         }
 
-        private AnimationClip FindClip(int hash)
-        {
-            if (m_Controller == null) return null;
-            foreach (var c in m_Controller.animationClips)
-                if (c != null && StringToHash(c.name) == hash) return c;
-            return null;
-        }
-
-        /// <summary>True for a state named after one of the controller's clips or one already played.</summary>
-        public bool HasState(int layerIndex, int stateID)
-        {
-            if (FindClip(stateID) != null) return true;
-            foreach (var s in Layers.Values)
-                if (s.hash == stateID) return true;
-            return false;
-        }
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            var s = State(layerIndex);
-            var clip = ClipFor(s);
-            float len = clip != null && clip.length > 0f ? clip.length : 1f;
-            float elapsed = (float)(MiscClock.Now - s.startedAt) * m_Speed + s.manual;
-            float norm = s.startNorm + elapsed / len;
-            int shortHash = ShortHash(s);
-            string name = s.name ?? (clip != null ? clip.name : null);
-            int full = name != null ? StringToHash("Base Layer." + name) : shortHash;
-            bool loop = clip != null && clip.isLooping;
-            return new AnimatorStateInfo(full, shortHash, norm, len, m_Speed, loop);
-        }
-
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return default(AnimatorStateInfo); }
-
-        public bool IsInTransition(int layerIndex) { return false; }
-
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
             var clip = ClipFor(State(layerIndex));
             return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo(clip, 1f) };
         }
-
-        public int GetCurrentAnimatorClipInfoCount(int layerIndex) { return GetCurrentAnimatorClipInfo(layerIndex).Length; }
-
-        public AnimatorClipInfo[] GetNextAnimatorClipInfo(int layerIndex) { return new AnimatorClipInfo[0]; }
 
         /// <summary>Back to the default state with every parameter cleared.</summary>
         public void Rebind()
@@ -504,8 +279,5 @@ namespace UnityEngine
         {
             foreach (var s in Layers.Values) s.manual += deltaTime * m_Speed;
         }
-
-        public void StopPlayback() { }
-        public void WriteDefaultValues() { }
     }
 }

@@ -21,7 +21,6 @@ namespace UnityEngine
         [SerializeField] private int m_Channels = 1;
         [SerializeField] private int m_Frequency = 44100;
         [SerializeField] private bool m_PreloadAudioData = true;
-        [SerializeField] private bool m_LoadInBackground;
         [NonSerialized] private AudioDataLoadState m_LoadState = AudioDataLoadState.Loaded;
         [NonSerialized] private bool m_StateSet;
 
@@ -40,11 +39,6 @@ namespace UnityEngine
         }
 
         public float length { get { return m_Length; } }
-        public int samples { get { return m_Samples; } }
-        public int channels { get { return m_Channels; } }
-        public int frequency { get { return m_Frequency; } }
-        public bool preloadAudioData { get { return m_PreloadAudioData; } }
-        public bool loadInBackground { get { return m_LoadInBackground; } }
 
         public AudioDataLoadState loadState
         {
@@ -77,21 +71,14 @@ namespace UnityEngine
         [SerializeField] private float m_Volume = 1f;
         [SerializeField] private float m_Pitch = 1f;
         [SerializeField] private bool m_Loop;
-        [SerializeField] private bool m_Mute;
         [SerializeField] private float m_SpatialBlend;
         [SerializeField] private AudioMixerGroup m_OutputAudioMixerGroup;
         [SerializeField] private bool m_PlayOnAwake = true;
         [SerializeField] private AudioRolloffMode m_RolloffMode = AudioRolloffMode.Logarithmic;
         [SerializeField] private float m_MinDistance = 1f;
         [SerializeField] private float m_MaxDistance = 500f;
-        [SerializeField] private int m_Priority = 128;
-        [SerializeField] private float m_DopplerLevel = 1f;
         [SerializeField] private float m_Spread;
-        [SerializeField] private float m_PanStereo;
         [SerializeField] private float m_ReverbZoneMix = 1f;
-        [SerializeField] private bool m_IgnoreListenerPause;
-        [SerializeField] private bool m_IgnoreListenerVolume;
-        [SerializeField] private bool m_BypassEffects;
 
         [SerializeField] private AnimationCurve m_RolloffCurve;
         [SerializeField] private AnimationCurve m_SpatialBlendCurve;
@@ -114,12 +101,6 @@ namespace UnityEngine
 
         private void OnDisable() { Stop(); }
 
-        /// <summary>Number of PlayOneShot calls (stand-in record).</summary>
-        public int oneShotCount { get; private set; }
-
-        /// <summary>Last clip given to PlayOneShot (stand-in record).</summary>
-        public AudioClip lastOneShotClip { get; private set; }
-
         public AudioClip clip
         {
             get { return m_Clip; }
@@ -132,21 +113,12 @@ namespace UnityEngine
         public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
         public float pitch { get { return m_Pitch; } set { m_Pitch = Math.Max(-3f, Math.Min(3f, value)); } }
         public bool loop { get { return m_Loop; } set { m_Loop = value; } }
-        public bool mute { get { return m_Mute; } set { m_Mute = value; } }
         public float spatialBlend { get { return m_SpatialBlend; } set { m_SpatialBlend = Mathf.Clamp01(value); } }
         public AudioMixerGroup outputAudioMixerGroup { get { return m_OutputAudioMixerGroup; } set { m_OutputAudioMixerGroup = value; } }
         public bool playOnAwake { get { return m_PlayOnAwake; } set { m_PlayOnAwake = value; } }
         public AudioRolloffMode rolloffMode { get { return m_RolloffMode; } set { m_RolloffMode = value; } }
         public float minDistance { get { return m_MinDistance; } set { m_MinDistance = Math.Max(0f, value); } }
         public float maxDistance { get { return m_MaxDistance; } set { m_MaxDistance = Math.Max(0f, value); } }
-        public int priority { get { return m_Priority; } set { m_Priority = Math.Max(0, Math.Min(256, value)); } }
-        public float dopplerLevel { get { return m_DopplerLevel; } set { m_DopplerLevel = value; } }
-        public float spread { get { return m_Spread; } set { m_Spread = value; } }
-        public float panStereo { get { return m_PanStereo; } set { m_PanStereo = Math.Max(-1f, Math.Min(1f, value)); } }
-        public float reverbZoneMix { get { return m_ReverbZoneMix; } set { m_ReverbZoneMix = value; } }
-        public bool ignoreListenerPause { get { return m_IgnoreListenerPause; } set { m_IgnoreListenerPause = value; } }
-        public bool ignoreListenerVolume { get { return m_IgnoreListenerVolume; } set { m_IgnoreListenerVolume = value; } }
-        public bool bypassEffects { get { return m_BypassEffects; } set { m_BypassEffects = value; } }
 
         private float Rate { get { return Math.Abs(m_Pitch); } }
 
@@ -204,12 +176,6 @@ namespace UnityEngine
             }
         }
 
-        public int timeSamples
-        {
-            get { return (int)(time * (m_Clip != null ? m_Clip.frequency : 44100)); }
-            set { time = value / (float)(m_Clip != null ? m_Clip.frequency : 44100); }
-        }
-
         private void StartAt(double at)
         {
             MiscClock.Ensure();
@@ -225,16 +191,6 @@ namespace UnityEngine
 
         public void Play() { StartAt(-1); }
 
-        public void Play(ulong delay) { PlayDelayed(delay / 44100f); }
-
-        public void PlayDelayed(float delay) { StartAt(MiscClock.Now + Math.Max(0f, delay)); }
-
-        public void PlayScheduled(double time) { StartAt(Math.Max(MiscClock.Now, time)); }
-
-        public void SetScheduledStartTime(double time) { if (m_Playing) m_ScheduledAt = Math.Max(MiscClock.Now, time); }
-
-        public void SetScheduledEndTime(double time) { }
-
         public void Stop()
         {
             m_Playing = false;
@@ -242,34 +198,6 @@ namespace UnityEngine
             m_ScheduledAt = -1;
             m_SetTime = 0f;
         }
-
-        public void Pause()
-        {
-            if (!m_Playing || m_Paused) return;
-            m_PausedPosition = RawPosition();
-            m_Paused = true;
-        }
-
-        public void UnPause()
-        {
-            if (!m_Playing || !m_Paused) return;
-            m_Paused = false;
-            m_StartOffset = m_PausedPosition;
-            m_StartedAt = MiscClock.Now;
-            m_ScheduledAt = -1;
-        }
-
-        public void PlayOneShot(AudioClip clip) { PlayOneShot(clip, 1f); }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            oneShotCount++;
-            lastOneShotClip = clip;
-        }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { }
-
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume) { }
 
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve)
         {
@@ -302,17 +230,7 @@ namespace UnityEngine
 
         internal static void ResetState() { s_Volume = 1f; pause = false; }
 
-        public static float volume { get { return s_Volume; } set { s_Volume = Mathf.Clamp01(value); } }
-
         public static bool pause { get; set; }
-    }
-
-    public static class AudioSettings
-    {
-        /// <summary>Engine time in seconds (the stand-in's audio clock).</summary>
-        public static double dspTime { get { return MiscClock.Now; } }
-
-        public static int outputSampleRate { get { return 48000; } }
     }
 }
 
@@ -327,8 +245,6 @@ namespace UnityEngine.Audio
         [NonSerialized] private readonly List<AudioMixerGroup> m_Groups = new List<AudioMixerGroup>();
         [NonSerialized] private readonly List<AudioMixerSnapshot> m_Snapshots = new List<AudioMixerSnapshot>();
 
-        [SerializeField] private AudioMixerGroup m_OutputAudioMixerGroup;
-
         public AudioMixer() { }
 
         internal static void ResetState() { s_Shared = null; }
@@ -342,8 +258,6 @@ namespace UnityEngine.Audio
                 return s_Shared;
             }
         }
-
-        public AudioMixerGroup outputAudioMixerGroup { get { return m_OutputAudioMixerGroup; } set { m_OutputAudioMixerGroup = value; } }
 
         /// <summary>Snapshot given by the last TransitionTo on this mixer (null before any).</summary>
         public AudioMixerSnapshot currentSnapshot { get; internal set; }
@@ -366,38 +280,6 @@ namespace UnityEngine.Audio
             float v;
             if (m_Params.TryGetValue(name, out v)) value = v;
             return true;
-        }
-
-        public bool ClearFloat(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return false;
-            m_Params.Remove(name);
-            return true;
-        }
-
-        public AudioMixerSnapshot FindSnapshot(string name)
-        {
-            foreach (var s in m_Snapshots)
-                if (s != null && s.name == name) return s;
-            return null;
-        }
-
-        public AudioMixerGroup[] FindMatchingGroups(string subPath)
-        {
-            var result = new List<AudioMixerGroup>();
-            foreach (var g in m_Groups)
-                if (g != null && (string.IsNullOrEmpty(subPath) || (g.name ?? "").IndexOf(subPath, StringComparison.OrdinalIgnoreCase) >= 0))
-                    result.Add(g);
-            return result.ToArray();
-        }
-
-        public void TransitionToSnapshots(AudioMixerSnapshot[] snapshots, float[] weights, float timeToReach)
-        {
-            if (snapshots == null || snapshots.Length == 0) return;
-            int best = 0;
-            for (int i = 1; i < snapshots.Length && weights != null && i < weights.Length; i++)
-                if (weights[i] > weights[best]) best = i;
-            if (snapshots[best] != null) snapshots[best].TransitionTo(timeToReach);
         }
 
         internal void Register(AudioMixerGroup g) { if (!m_Groups.Contains(g)) m_Groups.Add(g); }

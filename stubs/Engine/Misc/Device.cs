@@ -18,21 +18,9 @@ namespace UnityEngine
 
     public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
 
-    public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
-
     public sealed class SleepTimeout
     {
-        public const int NeverSleep = -1;
         public const int SystemSetting = -2;
-    }
-
-    public struct Resolution
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-        public int refreshRate { get; set; }
-
-        public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
     }
 
     /// <summary>The screen: a size (default 1920x1080), orientation and safe area kept as values.</summary>
@@ -85,31 +73,6 @@ namespace UnityEngine
             get { return s_SafeArea ?? new Rect(0f, 0f, s_Width, s_Height); }
             set { s_SafeArea = value; }
         }
-
-        public static Resolution currentResolution
-        {
-            get { return new Resolution { width = s_Width, height = s_Height, refreshRate = 60 }; }
-        }
-
-        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
-        }
-
-        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
-        {
-            SetResolution(width, height, fullscreen);
-        }
-
-        public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
-        {
-            s_Width = Math.Max(1, width);
-            s_Height = Math.Max(1, height);
-            fullScreenMode = fullscreenMode;
-            fullScreen = fullscreenMode != FullScreenMode.Windowed;
-        }
     }
 
     /// <summary>The mouse cursor: the texture, hotspot and mode last set are kept.</summary>
@@ -151,8 +114,6 @@ namespace UnityEngine
     {
         private static string s_Id;
 
-        public const string unsupportedIdentifier = "n/a";
-
         /// <summary>Stable per machine and user: SHA-1 hex of the machine and user names.</summary>
         public static string deviceUniqueIdentifier
         {
@@ -171,16 +132,5 @@ namespace UnityEngine
                 return s_Id;
             }
         }
-
-        public static string deviceName { get { return Environment.MachineName; } }
-        public static string deviceModel { get { return "PC"; } }
-        public static DeviceType deviceType { get { return DeviceType.Desktop; } }
-        public static string operatingSystem { get { return System.Runtime.InteropServices.RuntimeInformation.OSDescription; } }
-        public static int processorCount { get { return Environment.ProcessorCount; } }
-        public static string processorType { get { return System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString(); } }
-        public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
-        public static string graphicsDeviceName { get { return "Null Device"; } }
-        public static int graphicsMemorySize { get { return 0; } }
-        public static bool supportsVibration { get { return false; } }
     }
 }

@@ -48,9 +48,6 @@ namespace UnityEngine
         /// <summary>Seconds of engine time since the clock was first used.</summary>
         public static double Now { get { return _now; } }
 
-        /// <summary>Frames run since the clock was first used.</summary>
-        public static int Frame { get { return _frame; } }
-
         /// <summary>Touch the clock so it starts counting.</summary>
         public static void Ensure() { }
     }

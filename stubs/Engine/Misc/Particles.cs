@@ -14,8 +14,6 @@ namespace UnityEngine
             [SerializeField] private Color m_Color;
 
             public MinMaxGradient(Color color) { m_Color = color; }
-
-            public Color color { get { return m_Color; } set { m_Color = value; } }
         }
 
         // ---- modules: views that read and write the system's settings ------------------------------
@@ -47,8 +45,6 @@ namespace UnityEngine
 
         public MainModule main { get { return new MainModule(this); } }
         public ColorOverLifetimeModule colorOverLifetime { get { return new ColorOverLifetimeModule(this); } }
-
-        public bool isPlaying { get { return m_Playing; } }
 
         public void Play() { m_Playing = true; }
 
