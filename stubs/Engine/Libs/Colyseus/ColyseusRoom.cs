@@ -84,16 +84,6 @@ namespace Colyseus
             Enqueue(JsonConvert.SerializeObject(type), message);
         }
 
-        public void Send(byte type)
-        {
-            Send(type, null);
-        }
-
-        public void Send(byte type, object message)
-        {
-            Enqueue(((int)type).ToString(), message);
-        }
-
         private void Enqueue(string typeJson, object message)
         {
             if (!colyseusConnection.IsOpen)

@@ -179,16 +179,6 @@ namespace Colyseus.Schema
 
         public int Count { get { return items.Count; } }
 
-        /// <summary>Missing keys give default(T).</summary>
-        public T this[string key]
-        {
-            get { T value; items.TryGetValue(key, out value); return value; }
-        }
-
-        public bool ContainsKey(string key) { return items.ContainsKey(key); }
-
-        public bool TryGetValue(string key, out T value) { return items.TryGetValue(key, out value); }
-
         public void ForEach(Action<string, T> action)
         {
             foreach (var pair in new List<KeyValuePair<string, T>>(items)) action(pair.Key, pair.Value);

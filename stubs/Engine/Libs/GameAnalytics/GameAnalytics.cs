@@ -40,11 +40,6 @@ namespace GameAnalyticsSDK
             Record("custom_id " + customId);
         }
 
-        public static void NewDesignEvent(string eventName)
-        {
-            Record("design " + eventName);
-        }
-
         public static void NewDesignEvent(string eventName, float eventValue)
         {
             Record("design " + eventName + " " + eventValue.ToString(System.Globalization.CultureInfo.InvariantCulture));

@@ -59,12 +59,6 @@ public class LTDescr
         return this;
     }
 
-    public LTDescr setOnComplete(Action<object> onComplete)
-    {
-        onCompleteObject = onComplete;
-        return this;
-    }
-
     public LTDescr setEase(LeanTweenType easeType)
     {
         ease = easeType == LeanTweenType.notUsed ? LeanTweenType.linear : easeType;

@@ -11,8 +11,6 @@ namespace Com.TheFallenGames.OSA.Core
     /// <summary>What SimpleDataHelper needs from an adapter.</summary>
     public interface IOSA
     {
-        bool IsInitialized { get; }
-        int GetItemsCount();
         void ResetItems(int itemsCount, bool contentPanEndEdgeStationary = false, bool keepVelocity = false);
         void InsertItems(int index, int itemsCount, bool contentPanEndEdgeStationary = false, bool keepVelocity = false);
         void RemoveItems(int index, int itemsCount, bool contentPanEndEdgeStationary = false, bool keepVelocity = false);
@@ -82,8 +80,6 @@ namespace Com.TheFallenGames.OSA.Core
         public TParams Parameters { get { return _Params; } }
 
         public bool IsInitialized { get; private set; }
-
-        public int VisibleItemsCount { get { return _VisibleItems.Count; } }
 
         /// <summary>No pointer drags on the list here.</summary>
         public bool IsDragging { get { return false; } }
@@ -161,15 +157,6 @@ namespace Com.TheFallenGames.OSA.Core
             return vhIndex >= 0 && vhIndex < _VisibleItems.Count ? _VisibleItems[vhIndex] : null;
         }
 
-        public TItemViewsHolder GetItemViewsHolderIfVisible(int withItemIndex)
-        {
-            foreach (var vh in _VisibleItems)
-            {
-                if (vh.ItemIndex == withItemIndex) return vh;
-            }
-            return null;
-        }
-
         public void ResetItems(int itemsCount, bool contentPanEndEdgeStationary = false, bool keepVelocity = false)
         {
             itemsCount = Math.Max(0, itemsCount);
@@ -207,23 +194,6 @@ namespace Com.TheFallenGames.OSA.Core
             AfterChange(index);
         }
 
-        /// <summary>Runs UpdateViewsHolder again for every item.</summary>
-        public void Refresh()
-        {
-            foreach (var vh in _VisibleItems) UpdateViewsHolder(vh);
-            Layout();
-        }
-
-        public void ForceUpdateViewsHolderIfVisible(int withItemIndex)
-        {
-            var vh = GetItemViewsHolderIfVisible(withItemIndex);
-            if (vh != null)
-            {
-                UpdateViewsHolder(vh);
-                Layout();
-            }
-        }
-
         /// <summary>Height of the visible area (the adapter's own rect).</summary>
         public float GetViewportSize()
         {
@@ -243,15 +213,6 @@ namespace Com.TheFallenGames.OSA.Core
             _animating = false;
             float max = MaxScroll();
             _scroll = (float)((1d - Math.Max(0d, Math.Min(1d, normalizedPosition))) * max);
-            ClampScroll();
-            Layout();
-        }
-
-        /// <summary>Puts the item at the top of the viewport (as far as the list allows).</summary>
-        public void ScrollTo(int itemIndex, float normalizedOffsetFromViewportStart = 0f, float normalizedPositionOfItemPivotToUse = 0f)
-        {
-            _animating = false;
-            _scroll = TargetScroll(itemIndex, normalizedOffsetFromViewportStart, normalizedPositionOfItemPivotToUse);
             ClampScroll();
             Layout();
         }
@@ -434,42 +395,16 @@ namespace Com.TheFallenGames.OSA.DataHelpers
             InsertItems(List.Count, models, freezeEndEdge);
         }
 
-        public void InsertOne(int index, T model, bool freezeEndEdge = false)
-        {
-            InsertItems(index, new[] { model }, freezeEndEdge);
-        }
-
         public void RemoveItems(int index, int count, bool freezeEndEdge = false)
         {
             List.RemoveRange(index, count);
             _adapter.RemoveItems(index, count, freezeEndEdge, _keepVelocityOnCountChange);
         }
 
-        public void RemoveItemsFromStart(int count, bool freezeEndEdge = false)
-        {
-            RemoveItems(0, count, freezeEndEdge);
-        }
-
-        public void RemoveItemsFromEnd(int count, bool freezeEndEdge = false)
-        {
-            RemoveItems(List.Count - count, count, freezeEndEdge);
-        }
-
-        public void RemoveOne(int index, bool freezeEndEdge = false)
-        {
-            RemoveItems(index, 1, freezeEndEdge);
-        }
-
         public void ResetItems(IList<T> models, bool freezeEndEdge = false)
         {
             List.Clear();
             if (models != null) List.AddRange(models);
-            _adapter.ResetItems(List.Count, freezeEndEdge, _keepVelocityOnCountChange);
-        }
-
-        /// <summary>For changes made to List directly: rebuilds the adapter's items from it.</summary>
-        public void NotifyListChangedExternally(bool freezeEndEdge = false)
-        {
             _adapter.ResetItems(List.Count, freezeEndEdge, _keepVelocityOnCountChange);
         }
     }
