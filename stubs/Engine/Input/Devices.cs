@@ -63,10 +63,6 @@ namespace UnityEngine.InputSystem
 
         public AnyKeyControl anyKey => m_AnyKey;
         public ReadOnlyArray<KeyControl> allKeys => new ReadOnlyArray<KeyControl>(m_KeyList.ToArray());
-        public KeyControl enterKey => m_Keys[Key.Enter];
-        public KeyControl escapeKey => m_Keys[Key.Escape];
-        public KeyControl spaceKey => m_Keys[Key.Space];
-        public KeyControl tabKey => m_Keys[Key.Tab];
 
         /// <summary>The control name the engine uses in binding paths, e.g. Key.W -> "w", Key.Digit1 -> "1".</summary>
         internal static string ControlName(Key key)
@@ -141,11 +137,7 @@ namespace UnityEngine.InputSystem
         internal Vector2Control m_Delta;
         internal ButtonControl m_Press;
 
-        public static Pointer current => InputRuntime.mouse;
-
         public Vector2Control position => m_Position;
-        public Vector2Control delta => m_Delta;
-        public ButtonControl press => m_Press;
     }
 
     public class Mouse : Pointer
@@ -174,9 +166,6 @@ namespace UnityEngine.InputSystem
         }
 
         public ButtonControl leftButton => m_LeftButton;
-        public ButtonControl rightButton => m_RightButton;
-        public ButtonControl middleButton => m_MiddleButton;
-        public Vector2Control scroll => m_Scroll;
     }
 
     public class Touchscreen : Pointer
@@ -208,8 +197,5 @@ namespace UnityEngine.InputSystem
             touch.m_Press = AddControl(new ButtonControl(), touch, "press", "Button", "Press");
             return touch;
         }
-
-        public TouchControl primaryTouch => m_PrimaryTouch;
-        public ReadOnlyArray<TouchControl> touches => new ReadOnlyArray<TouchControl>(m_Touches);
     }
 }

@@ -51,7 +51,6 @@ namespace UnityEngine.InputSystem
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }
         public string effectivePath => overridePath ?? path;
-        public bool hasOverrides => overridePath != null;
 
         public override string ToString()
         {
@@ -93,7 +92,6 @@ namespace UnityEngine.InputSystem
         }
 
         public string name => m_Name;
-        public InputActionType type => m_Type;
         public Guid id { get; internal set; }
         public string expectedControlType { get; set; }
         public string interactions { get; internal set; }
@@ -101,28 +99,7 @@ namespace UnityEngine.InputSystem
         public InputActionMap actionMap => m_ActionMap;
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
         public bool enabled => m_Enabled;
-        public InputActionPhase phase => m_Phase;
         public bool inProgress => m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed;
-        public InputControl activeControl => inProgress ? m_ActiveControl : null;
-        public bool triggered => m_PerformedFrame == InputRuntime.frame;
-
-        public ReadOnlyArray<InputControl> controls
-        {
-            get
-            {
-                var list = new List<InputControl>();
-                foreach (var binding in m_Bindings)
-                    foreach (var control in InputRuntime.Resolve(binding.effectivePath))
-                        if (!list.Contains(control))
-                            list.Add(control);
-                return new ReadOnlyArray<InputControl>(list.ToArray());
-            }
-        }
-
-        public bool IsPressed() => m_Enabled && Evaluate(out _, out _) >= PressPoint;
-        public bool WasPressedThisFrame() => m_PressedFrame == InputRuntime.frame;
-        public bool WasReleasedThisFrame() => m_ReleasedFrame == InputRuntime.frame;
-        public bool WasPerformedThisFrame() => m_PerformedFrame == InputRuntime.frame;
 
         public void Enable()
         {
@@ -175,13 +152,6 @@ namespace UnityEngine.InputSystem
             if (magnitude <= 0f || value == null)
                 return default;
             return Convert<TValue>(value, m_Name);
-        }
-
-        public object ReadValueAsObject()
-        {
-            if (!m_Enabled)
-                return null;
-            return Evaluate(out var value, out _) > 0f ? value : null;
         }
 
         internal static TValue Convert<TValue>(object value, string actionName) where TValue : struct
@@ -443,28 +413,14 @@ namespace UnityEngine.InputSystem
                 m_Value = value;
             }
 
-            public InputAction action => m_Action;
             public InputControl control => m_Control;
-            public InputActionPhase phase => m_Phase;
-            public bool started => m_Phase == InputActionPhase.Started;
             public bool performed => m_Phase == InputActionPhase.Performed;
-            public bool canceled => m_Phase == InputActionPhase.Canceled;
-            public Type valueType => m_Value?.GetType();
 
             public TValue ReadValue<TValue>() where TValue : struct
             {
                 if (m_Value == null)
                     return default;
                 return Convert<TValue>(m_Value, m_Action?.name);
-            }
-
-            public object ReadValueAsObject() => m_Value;
-
-            public bool ReadValueAsButton()
-            {
-                if (m_Value is float f) return f >= PressPoint;
-                if (m_Value is bool b) return b;
-                return false;
             }
 
             public override string ToString()

@@ -56,17 +56,6 @@ namespace UnityEngine.InputSystem
                 m_Action = action;
                 m_Index = index;
             }
-
-            public bool valid => m_Action != null && m_Index >= 0 && m_Index < m_Action.m_Bindings.Count;
-            public int bindingIndex => m_Index;
-
-            public BindingSyntax WithName(string name)
-            {
-                var binding = m_Action.m_Bindings[m_Index];
-                binding.name = name;
-                m_Action.m_Bindings[m_Index] = binding;
-                return this;
-            }
         }
 
         public struct CompositeSyntax
@@ -79,8 +68,6 @@ namespace UnityEngine.InputSystem
                 m_Action = action;
                 m_Index = index;
             }
-
-            public int bindingIndex => m_Index;
 
             /// <summary>Adds a part (e.g. "Up", "&lt;Keyboard&gt;/w") right after the composite's existing parts.</summary>
             public CompositeSyntax With(string name, string binding, string groups = null, string processors = null)
@@ -106,24 +93,12 @@ namespace UnityEngine.InputSystem
             action.m_Bindings[bindingIndex] = binding;
         }
 
-        public static void ApplyBindingOverride(this InputAction action, int bindingIndex, InputBinding bindingOverride)
-        {
-            action.ApplyBindingOverride(bindingIndex, bindingOverride.overridePath ?? bindingOverride.path);
-        }
-
         public static void RemoveBindingOverride(this InputAction action, int bindingIndex)
         {
             CheckIndex(action, bindingIndex);
             var binding = action.m_Bindings[bindingIndex];
             binding.overridePath = null;
             action.m_Bindings[bindingIndex] = binding;
-        }
-
-        public static void RemoveAllBindingOverrides(this InputAction action)
-        {
-            if (action == null) throw new ArgumentNullException(nameof(action));
-            for (var i = 0; i < action.m_Bindings.Count; i++)
-                action.RemoveBindingOverride(i);
         }
 
         /// <summary>"W" for "&lt;Keyboard&gt;/w", "LMB" for the left mouse button, "W/A/S/D" for a composite's parts.</summary>
@@ -187,19 +162,15 @@ namespace UnityEngine.InputSystem
             private int m_TargetBinding = -1;
             private readonly List<string> m_CancelPaths = new List<string>();
             private readonly List<string> m_ExcludedPaths = new List<string>();
-            private string m_ExpectedControlType;
             private float m_WaitForAnother;
             private Action<RebindingOperation> m_OnComplete;
             private Action<RebindingOperation> m_OnCancel;
             private bool m_Disposed;
 
-            public InputAction action => m_Action;
             public InputControl selectedControl { get; private set; }
             public bool started { get; private set; }
             public bool completed { get; private set; }
             public bool canceled { get; private set; }
-            public string expectedControlType => m_ExpectedControlType;
-            public float timeout => 0f;
 
             public RebindingOperation WithAction(InputAction action)
             {
@@ -224,12 +195,6 @@ namespace UnityEngine.InputSystem
             {
                 if (!string.IsNullOrEmpty(path))
                     m_ExcludedPaths.Add(path);
-                return this;
-            }
-
-            public RebindingOperation WithExpectedControlType(string layoutName)
-            {
-                m_ExpectedControlType = layoutName;
                 return this;
             }
 

@@ -23,30 +23,6 @@ namespace UnityEngine.InputSystem
 
         public string name => m_Name;
         public Guid id { get; internal set; }
-        public InputActionAsset asset => m_Asset;
-        public ReadOnlyArray<InputAction> actions => new ReadOnlyArray<InputAction>(m_Actions.ToArray());
-
-        public ReadOnlyArray<InputBinding> bindings
-        {
-            get
-            {
-                var list = new List<InputBinding>();
-                foreach (var action in m_Actions)
-                    list.AddRange(action.m_Bindings);
-                return new ReadOnlyArray<InputBinding>(list.ToArray());
-            }
-        }
-
-        public bool enabled
-        {
-            get
-            {
-                foreach (var action in m_Actions)
-                    if (action.enabled)
-                        return true;
-                return false;
-            }
-        }
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
         {
@@ -62,14 +38,6 @@ namespace UnityEngine.InputSystem
             if (throwIfNotFound)
                 throw new ArgumentException("No action '" + actionNameOrId + "' in map '" + m_Name + "'", nameof(actionNameOrId));
             return null;
-        }
-
-        public bool Contains(InputAction action) => action != null && m_Actions.Contains(action);
-
-        public void Enable()
-        {
-            foreach (var action in m_Actions.ToArray())
-                action.Enable();
         }
 
         public void Disable()
@@ -103,19 +71,6 @@ namespace UnityEngine.InputSystem
     public class InputActionAsset : ScriptableObject, IEnumerable<InputAction>
     {
         internal readonly List<InputActionMap> m_ActionMaps = new List<InputActionMap>();
-
-        public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(m_ActionMaps.ToArray());
-
-        public bool enabled
-        {
-            get
-            {
-                foreach (var map in m_ActionMaps)
-                    if (map.enabled)
-                        return true;
-                return false;
-            }
-        }
 
         public InputActionMap FindActionMap(string nameOrId, bool throwIfNotFound = false)
         {
@@ -159,20 +114,6 @@ namespace UnityEngine.InputSystem
             return found;
         }
 
-        public bool Contains(InputAction action)
-        {
-            foreach (var map in m_ActionMaps)
-                if (map.Contains(action))
-                    return true;
-            return false;
-        }
-
-        public void Enable()
-        {
-            foreach (var map in m_ActionMaps.ToArray())
-                map.Enable();
-        }
-
         public void Disable()
         {
             foreach (var map in m_ActionMaps.ToArray())
@@ -196,63 +137,5 @@ namespace UnityEngine.InputSystem
         }
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-        /// <summary>Reads the engine's .inputactions JSON: {"name", "maps":[{"name","actions":[...],"bindings":[...]}]}.</summary>
-        public static InputActionAsset FromJson(string json)
-        {
-            if (json == null)
-                throw new ArgumentNullException(nameof(json));
-            var root = JObject.Parse(json);
-            var asset = CreateInstance<InputActionAsset>();
-            asset.name = (string)root["name"] ?? string.Empty;
-            var maps = root["maps"] as JArray;
-            if (maps == null)
-                return asset;
-            foreach (var mapToken in maps)
-            {
-                var map = new InputActionMap((string)mapToken["name"]);
-                if (Guid.TryParse((string)mapToken["id"] ?? string.Empty, out var mapId))
-                    map.id = mapId;
-                asset.AddActionMapInternal(map);
-                if (mapToken["actions"] is JArray actionTokens)
-                {
-                    foreach (var actionToken in actionTokens)
-                    {
-                        var typeText = (string)actionToken["type"];
-                        var actionType = InputActionType.Value;
-                        if (!string.IsNullOrEmpty(typeText))
-                            Enum.TryParse(typeText, true, out actionType);
-                        var action = new InputAction((string)actionToken["name"], actionType,
-                            interactions: NullIfEmpty((string)actionToken["interactions"]),
-                            processors: NullIfEmpty((string)actionToken["processors"]),
-                            expectedControlType: NullIfEmpty((string)actionToken["expectedControlType"]));
-                        if (Guid.TryParse((string)actionToken["id"] ?? string.Empty, out var actionId))
-                            action.id = actionId;
-                        map.AddActionInternal(action);
-                    }
-                }
-                if (mapToken["bindings"] is JArray bindingTokens)
-                {
-                    foreach (var bindingToken in bindingTokens)
-                    {
-                        var actionName = (string)bindingToken["action"];
-                        var action = map.FindAction(actionName) ?? asset.FindAction(actionName);
-                        if (action == null)
-                            continue;
-                        var binding = new InputBinding((string)bindingToken["path"], action.name,
-                            NullIfEmpty((string)bindingToken["groups"]), NullIfEmpty((string)bindingToken["processors"]),
-                            NullIfEmpty((string)bindingToken["interactions"]), (string)bindingToken["name"] ?? string.Empty);
-                        binding.isComposite = (bool?)bindingToken["isComposite"] ?? false;
-                        binding.isPartOfComposite = (bool?)bindingToken["isPartOfComposite"] ?? false;
-                        if (Guid.TryParse((string)bindingToken["id"] ?? string.Empty, out var bindingId))
-                            binding.id = bindingId;
-                        action.m_Bindings.Add(binding);
-                    }
-                }
-            }
-            return asset;
-        }
-
-        private static string NullIfEmpty(string text) => string.IsNullOrEmpty(text) ? null : text;
     }
 }

@@ -23,11 +23,9 @@ namespace UnityEngine.InputSystem
         }
 
         public string name => m_Name;
-        public string displayName => m_DisplayName;
         public string shortDisplayName => m_ShortDisplayName ?? m_DisplayName;
         public string layout => m_Layout;
         public InputDevice device => m_Device;
-        public InputControl parent => m_Parent;
 
         /// <summary>Full path, e.g. "/Keyboard/w".</summary>
         public string path => m_Parent == null ? "/" + m_Name : m_Parent.path + "/" + m_Name;
@@ -46,8 +44,6 @@ namespace UnityEngine.InputSystem
     {
         internal TValue m_Value;
 
-        public TValue value => m_Value;
-
         public TValue ReadValue() => m_Value;
 
         public override object ReadValueAsObject() => m_Value;
@@ -62,11 +58,6 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<InputControl> m_AllControls = new List<InputControl>();
         internal string[] m_LayoutChain = new string[0];
-
-        public ReadOnlyArray<InputControl> allControls => new ReadOnlyArray<InputControl>(m_AllControls.ToArray());
-
-        public bool added => true;
-        public bool enabled => true;
 
         /// <summary>Every (path below the device, control) pair, aliases included, for binding path matching.</summary>
         internal readonly List<KeyValuePair<string, InputControl>> m_Paths = new List<KeyValuePair<string, InputControl>>();
@@ -110,10 +101,6 @@ namespace UnityEngine.InputSystem.Controls
         internal int m_ReleasedFrame = -1;
 
         public bool isPressed => m_Value >= pressPoint;
-        public bool wasPressedThisFrame => m_PressedFrame == InputRuntime.frame;
-        public bool wasReleasedThisFrame => m_ReleasedFrame == InputRuntime.frame;
-
-        public bool IsPressed(float buttonPressPoint = 0) => m_Value >= (buttonPressPoint > 0 ? buttonPressPoint : pressPoint);
 
         internal override void SetValue(float newValue)
         {
@@ -138,11 +125,6 @@ namespace UnityEngine.InputSystem.Controls
     {
     }
 
-    public class AxisControl : InputControl<float>
-    {
-        public override float EvaluateMagnitude() => Math.Abs(m_Value);
-    }
-
     public class Vector2Control : InputControl<Vector2>
     {
         public override float EvaluateMagnitude() => (float)Math.Sqrt(m_Value.x * m_Value.x + m_Value.y * m_Value.y);
@@ -157,7 +139,6 @@ namespace UnityEngine.InputSystem.Controls
         public Vector2Control position => m_Position;
         public Vector2Control delta => m_Delta;
         public ButtonControl press => m_Press;
-        public bool isInProgress => m_Press.isPressed;
 
         public override object ReadValueAsObject() => m_Position.ReadValue();
 

@@ -16,12 +16,6 @@ namespace UnityEngine.InputSystem.Utilities
             m_Length = array != null ? array.Length : 0;
         }
 
-        public ReadOnlyArray(TValue[] array, int length)
-        {
-            m_Array = array;
-            m_Length = array == null ? 0 : Math.Min(length, array.Length);
-        }
-
         public int Count => m_Length;
 
         public TValue this[int index]
@@ -32,14 +26,6 @@ namespace UnityEngine.InputSystem.Utilities
                     throw new ArgumentOutOfRangeException(nameof(index));
                 return m_Array[index];
             }
-        }
-
-        public TValue[] ToArray()
-        {
-            var result = new TValue[m_Length];
-            if (m_Length > 0)
-                Array.Copy(m_Array, result, m_Length);
-            return result;
         }
 
         public IEnumerator<TValue> GetEnumerator()
