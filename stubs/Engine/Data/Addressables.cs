@@ -28,7 +28,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public Exception OperationException;
         public bool IsDone;
         public bool Released => RefCount <= 0;
-        public Task<object> Task => tcs.Task;
 
         // Each wrapped handler, so that "-=" can find what "+=" added.
         static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, Action> wrappers =
@@ -94,17 +93,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsDone => IsValid() && m_Op.IsDone;
         public AsyncOperationStatus Status => Op.Status;
         public object Result => Op.Result;
-        public Exception OperationException => Op.OperationException;
-        public float PercentComplete => IsDone ? 1f : 0f;
-        public Task<object> Task => Op.Task;
-
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add { var self = this; var h = value; Op.AddHandler(value, () => h(self)); }
-            remove { m_Op?.RemoveHandler(value); }
-        }
-
-        public AsyncOperationHandle<T> Convert<T>() { return new AsyncOperationHandle<T>(m_Op); }
     }
 
     /// <summary>The typed handle: the plain one's members with the result cast.</summary>
@@ -115,18 +103,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal AsyncOperationHandle(AddressableOperation op) { m_Op = op; }
 
         AsyncOperationHandle Plain => new AsyncOperationHandle(m_Op);
-
-        public bool IsValid() { return Plain.IsValid(); }
-        public bool IsDone => Plain.IsDone;
-        public AsyncOperationStatus Status => Plain.Status;
-        public TObject Result => Plain.Result is TObject t ? t : default(TObject);
-        public Exception OperationException => Plain.OperationException;
-        public float PercentComplete => Plain.PercentComplete;
-
-        public Task<TObject> Task
-        {
-            get { return Plain.Task.ContinueWith(t => t.Result is TObject r ? r : default(TObject), TaskContinuationOptions.ExecuteSynchronously); }
-        }
 
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
@@ -180,11 +156,6 @@ namespace UnityEngine.AddressableAssets
                 }
             });
             return new AsyncOperationHandle<TObject>(op);
-        }
-
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
-        {
-            Release((AsyncOperationHandle)handle);
         }
 
         public static void Release(AsyncOperationHandle handle)

@@ -6,19 +6,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform
-    {
-        OSXEditor = 0,
-        OSXPlayer = 1,
-        WindowsPlayer = 2,
-        WindowsEditor = 7,
-        IPhonePlayer = 8,
-        Android = 11,
-        LinuxPlayer = 13,
-        LinuxEditor = 16,
-        WebGLPlayer = 17,
-    }
-
     public enum NetworkReachability
     {
         NotReachable = 0,
@@ -75,24 +62,7 @@ namespace UnityEngine
             return path.Replace('\\', '/').TrimEnd('/');
         }
 
-        public static string dataPath => Normalize(AppContext.BaseDirectory);
-
-        public static string version => "1.0.0";
-
-        public static RuntimePlatform platform
-        {
-            get
-            {
-                if (OperatingSystem.IsWindows()) return RuntimePlatform.WindowsPlayer;
-                if (OperatingSystem.IsMacOS()) return RuntimePlatform.OSXPlayer;
-                return RuntimePlatform.LinuxPlayer;
-            }
-        }
-
-        public static bool isMobilePlatform => false;
-        public static bool isEditor => false;
         public static bool isPlaying => true;
-        public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
 
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;

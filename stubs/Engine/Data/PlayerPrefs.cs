@@ -107,31 +107,9 @@ namespace UnityEngine
         public static int GetInt(string key) { return GetInt(key, 0); }
         public static int GetInt(string key, int defaultValue) { return Get(s => s.ints, key, defaultValue); }
 
-        public static void SetFloat(string key, float value) { Set(s => s.floats, key, value); }
-        public static float GetFloat(string key) { return GetFloat(key, 0f); }
-        public static float GetFloat(string key, float defaultValue) { return Get(s => s.floats, key, defaultValue); }
-
         public static void SetString(string key, string value) { Set(s => s.strings, key, value ?? ""); }
         public static string GetString(string key) { return GetString(key, ""); }
         public static string GetString(string key, string defaultValue) { return Get(s => s.strings, key, defaultValue); }
-
-        public static bool HasKey(string key)
-        {
-            lock (gate)
-            {
-                var s = Current();
-                return s.ints.ContainsKey(key) || s.floats.ContainsKey(key) || s.strings.ContainsKey(key);
-            }
-        }
-
-        public static void DeleteKey(string key)
-        {
-            lock (gate)
-            {
-                RemoveEverywhere(Current(), key);
-                dirty = true;
-            }
-        }
 
         public static void DeleteAll()
         {

@@ -62,8 +62,6 @@ namespace UnityEngine
 
         public void Apply() { }
 
-        public void Apply(bool updateMipmaps) { }
-
         /// <summary>Keeps the image bytes; width and height come from the PNG/JPEG header. On bytes that are
         /// not an image, returns false and the texture becomes the engine's 8x8 error image.</summary>
         public bool LoadImage(byte[] data)
@@ -106,10 +104,6 @@ namespace UnityEngine
             m_Height = height;
             this.depth = depth;
         }
-
-        public bool Create() { return true; }
-
-        public void Release() { }
     }
 
     public sealed class Sprite : Object

@@ -51,8 +51,6 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest() : this(null, "GET") { }
 
-        public UnityWebRequest(string url) : this(url, "GET") { }
-
         public UnityWebRequest(string url, string method)
         {
             this.url = url;
@@ -324,7 +322,6 @@ namespace UnityEngine.Networking
 
         public bool isDone { get; private set; }
         public string error { get; protected set; }
-        public byte[] data => m_Data;
 
         /// <summary>The body decoded with the response charset (UTF-8 by default); a byte-order mark is kept as
         /// U+FEFF, as the engine does.</summary>
