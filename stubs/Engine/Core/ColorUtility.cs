@@ -16,12 +16,6 @@ namespace UnityEngine
         };
 
 
-        public static string ToHtmlStringRGB(Color color)
-        {
-            Color32 c = color;
-            return c.r.ToString("X2") + c.g.ToString("X2") + c.b.ToString("X2");
-        }
-
         public static string ToHtmlStringRGBA(Color color)
         {
             Color32 c = color;

@@ -27,27 +27,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    // Measured in unscaled frame-loop time (Time.unscaledTime), so fixed-step runs behave like real time.
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_WaitUntil = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_WaitUntil < 0f) m_WaitUntil = Time.unscaledTime + waitTime;
-                bool wait = Time.unscaledTime < m_WaitUntil;
-                if (!wait) m_WaitUntil = -1f;
-                return wait;
-            }
-        }
-
-        public override void Reset() { m_WaitUntil = -1f; }
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> m_Predicate;
@@ -72,18 +51,7 @@ namespace UnityEngine
 
         public bool isDone { get { return m_IsDone; } }
         public virtual float progress { get { return m_IsDone ? 1f : m_Progress; } }
-        public int priority { get; set; }
         public virtual bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_IsDone) { Invoke(value); return; }
-                m_Completed += value;
-            }
-            remove { m_Completed -= value; }
-        }
 
         protected void SetProgress(float value) { m_Progress = value; }
 
@@ -223,7 +191,5 @@ namespace UnityEngine
                 Advance(co);
             }
         }
-
-        internal static int Count { get { return s_Active.Count; } }
     }
 }

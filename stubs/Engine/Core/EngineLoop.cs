@@ -58,10 +58,6 @@ namespace UnityEngine
         /// <summary>Raised at the start of each frame, before FixedUpdate (input devices and other stand-ins).</summary>
         public static event Action OnBeginFrame;
 
-        public static SynchronizationContext Context { get { return s_Context; } }
-
-        public static bool IsLoopThread { get { return Thread.CurrentThread.ManagedThreadId == s_LoopThreadId; } }
-
         /// <summary>Runs an action on the loop next frame (thread-safe).</summary>
         public static void Post(Action a) { Enqueue(a); }
 

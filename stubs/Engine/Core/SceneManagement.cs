@@ -18,11 +18,6 @@ namespace UnityEngine.SceneManagement
         internal int handle { get { return m_Handle; } }
 
         public string name { get { return SceneManager.NameOf(m_Handle); } }
-        public int buildIndex { get { return SceneManager.BuildIndexOf(m_Handle); } }
-        public bool isLoaded { get { return SceneManager.IsLoadedHandle(m_Handle); } }
-        public string path { get { return name == null ? "" : "Assets/Scenes/" + name + ".unity"; } }
-        public int rootCount { get { return GetRootGameObjects().Length; } }
-        public bool IsValid() { return m_Handle != 0 && SceneManager.NameOf(m_Handle) != null; }
 
         public GameObject[] GetRootGameObjects()
         {
@@ -32,14 +27,6 @@ namespace UnityEngine.SceneManagement
             return list.ToArray();
         }
 
-        public void GetRootGameObjects(List<GameObject> rootGameObjects)
-        {
-            rootGameObjects.Clear();
-            rootGameObjects.AddRange(GetRootGameObjects());
-        }
-
-        public static bool operator ==(Scene a, Scene b) { return a.m_Handle == b.m_Handle; }
-        public static bool operator !=(Scene a, Scene b) { return a.m_Handle != b.m_Handle; }
         public bool Equals(Scene other) { return m_Handle == other.m_Handle; }
         public override bool Equals(object other) { return other is Scene s && Equals(s); }
         public override int GetHashCode() { return m_Handle; }
@@ -95,8 +82,6 @@ namespace UnityEngine.SceneManagement
         internal static int ActiveHandleForNewObjects { get { return s_LoadingHandle != 0 ? s_LoadingHandle : s_Active; } }
 
         internal static string NameOf(int handle) { return s_Scenes.TryGetValue(handle, out var s) ? s.Name : null; }
-        internal static int BuildIndexOf(int handle) { return s_Scenes.TryGetValue(handle, out var s) ? s.BuildIndex : -1; }
-        internal static bool IsLoadedHandle(int handle) { return s_Scenes.TryGetValue(handle, out var s) && s.Loaded; }
 
         // ---- stand-in helpers ----
         /// <summary>Registers the builder of a scene (creates its root objects). The registration order gives
@@ -111,43 +96,9 @@ namespace UnityEngine.SceneManagement
         public static void ClearBuilders() { s_Builders.Clear(); s_BuildOrder.Clear(); }
 
         // ---- engine API ----
-        public static int sceneCount { get { return s_Loaded.Count; } }
-        public static int sceneCountInBuildSettings { get { return s_BuildOrder.Count; } }
-
         public static Scene GetActiveScene() { return new Scene(s_Active); }
 
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            var old = GetActiveScene();
-            s_Active = scene.handle;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
-
-        public static Scene GetSceneAt(int index) { return new Scene(s_Loaded[index]); }
-
-        public static Scene GetSceneByName(string name)
-        {
-            foreach (var h in s_Loaded) if (s_Scenes[h].Name == name) return new Scene(h);
-            return new Scene(0);
-        }
-
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            foreach (var h in s_Loaded) if (s_Scenes[h].BuildIndex == buildIndex) return new Scene(h);
-            return new Scene(0);
-        }
-
-        static string NameFromIndex(int index)
-        {
-            if (index < 0 || index >= s_BuildOrder.Count) throw new ArgumentException("Scene with build index " + index + " is not registered");
-            return s_BuildOrder[index];
-        }
-
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-        public static void LoadScene(int sceneBuildIndex) { LoadScene(NameFromIndex(sceneBuildIndex), LoadSceneMode.Single); }
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) { LoadScene(NameFromIndex(sceneBuildIndex), mode); }
 
         // Like the engine, LoadScene completes in the next frame.
         public static void LoadScene(string sceneName, LoadSceneMode mode)
@@ -157,26 +108,12 @@ namespace UnityEngine.SceneManagement
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) { return LoadSceneAsync(NameFromIndex(sceneBuildIndex), LoadSceneMode.Single); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode) { return LoadSceneAsync(NameFromIndex(sceneBuildIndex), mode); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             CheckKnown(sceneName);
             var op = new SceneLoadOperation(sceneName, mode);
             op.Begin();
-            return op;
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            return UnloadSceneAsync(GetSceneByName(sceneName));
-        }
-
-        public static AsyncOperation UnloadSceneAsync(Scene scene)
-        {
-            var op = new SimpleOperation();
-            EngineLoop.PostEarly(() => { Unload(scene.handle); op.Finish(); });
             return op;
         }
 
@@ -245,11 +182,6 @@ namespace UnityEngine.SceneManagement
                     catch (Exception e) { Debug.LogException(e); }
                 }
             }
-        }
-
-        sealed class SimpleOperation : AsyncOperation
-        {
-            public void Finish() { MarkDone(); }
         }
 
         sealed class SceneLoadOperation : AsyncOperation

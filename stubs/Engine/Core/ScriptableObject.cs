@@ -25,17 +25,6 @@ namespace UnityEngine
             return so;
         }
 
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type t = null;
-                try { t = asm.GetType(className); } catch (Exception) { }
-                if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            }
-            return null;
-        }
-
         internal static List<ScriptableObject> LiveInstances()
         {
             var list = new List<ScriptableObject>();
@@ -50,7 +39,5 @@ namespace UnityEngine
             list.Reverse();
             return list;
         }
-
-        public void SetDirty() { }
     }
 }
