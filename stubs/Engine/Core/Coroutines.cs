@@ -47,7 +47,6 @@ namespace UnityEngine
     {
         bool m_IsDone;
         float m_Progress;
-        Action<AsyncOperation> m_Completed;
 
         public bool isDone { get { return m_IsDone; } }
         public virtual float progress { get { return m_IsDone ? 1f : m_Progress; } }
@@ -60,33 +59,21 @@ namespace UnityEngine
             if (m_IsDone) return;
             m_IsDone = true;
             m_Progress = 1f;
-            var c = m_Completed;
-            m_Completed = null;
-            if (c != null) Invoke(c);
-        }
-
-        void Invoke(Action<AsyncOperation> a)
-        {
-            try { a(this); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Root;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
-        internal string m_MethodName;
         internal bool m_Done;
         internal object m_Wait;          // what the top routine yielded
         internal int m_YieldFrame;       // frame in which it yielded
         internal float m_WaitUntilTime;  // for WaitForSeconds
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Root = routine;
-            m_MethodName = methodName;
             m_Stack.Push(routine);
         }
 

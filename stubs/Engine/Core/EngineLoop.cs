@@ -138,11 +138,9 @@ namespace UnityEngine
                 {
                     Time.fixedTime += Time.fixedDeltaTime;
                     Time.fixedUnscaledTime += Time.fixedDeltaTime;
-                    Time.inFixedTimeStep = true;
                     Time.deltaTime = Time.fixedDeltaTime;
                     Lifecycle.Run(Lifecycle.Phase.FixedUpdate);
                     Coroutines.Run(CoroutinePhase.FixedUpdate);
-                    Time.inFixedTimeStep = false;
                     steps++;
                 }
                 if (steps == 10) Time.fixedTime = Time.time;

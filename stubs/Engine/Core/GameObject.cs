@@ -163,8 +163,8 @@ namespace UnityEngine
             {
                 foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
                 {
-                    foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                        if (req != null && GetComponent(req) == null && !req.IsAbstract && !m_Adding.Contains(req)) AddComponent(req);
+                    var req = rc.m_Type0;
+                    if (req != null && GetComponent(req) == null && !req.IsAbstract && !m_Adding.Contains(req)) AddComponent(req);
                 }
             }
             finally { m_Adding.Remove(componentType); }

@@ -40,8 +40,6 @@ namespace UnityEngine.SceneManagement
         sealed class SceneInfo
         {
             public string Name;
-            public int BuildIndex;
-            public bool Loaded;
         }
 
         static readonly Dictionary<int, SceneInfo> s_Scenes = new Dictionary<int, SceneInfo>();
@@ -71,8 +69,8 @@ namespace UnityEngine.SceneManagement
         {
             s_Scenes.Clear();
             s_Loaded.Clear();
-            s_Scenes[DontDestroyOnLoadHandle] = new SceneInfo { Name = "DontDestroyOnLoad", BuildIndex = -1, Loaded = true };
-            s_Scenes[DefaultSceneHandle] = new SceneInfo { Name = "Untitled", BuildIndex = -1, Loaded = true };
+            s_Scenes[DontDestroyOnLoadHandle] = new SceneInfo { Name = "DontDestroyOnLoad" };
+            s_Scenes[DefaultSceneHandle] = new SceneInfo { Name = "Untitled" };
             s_Loaded.Add(DefaultSceneHandle);
             s_Active = DefaultSceneHandle;
             s_LoadingHandle = 0;
@@ -128,14 +126,12 @@ namespace UnityEngine.SceneManagement
             if (!s_Loaded.Contains(handle)) return;
             foreach (var go in new Scene(handle).GetRootGameObjects()) Lifecycle.DestroyNow(go);
             s_Loaded.Remove(handle);
-            s_Scenes[handle].Loaded = false;
             sceneUnloaded?.Invoke(new Scene(handle));
             if (s_Active == handle)
             {
                 if (s_Loaded.Count > 0) s_Active = s_Loaded[0];
                 else
                 {
-                    s_Scenes[DefaultSceneHandle].Loaded = true;
                     s_Loaded.Add(DefaultSceneHandle);
                     s_Active = DefaultSceneHandle;
                 }
@@ -150,11 +146,9 @@ namespace UnityEngine.SceneManagement
                 foreach (var h in s_Loaded.ToArray()) Unload(h);
                 // the placeholder scene added by Unload is not needed
                 s_Loaded.Remove(DefaultSceneHandle);
-                s_Scenes[DefaultSceneHandle].Loaded = false;
-                Time.levelLoadTime = Time.time;
             }
             int handle = s_NextHandle++;
-            s_Scenes[handle] = new SceneInfo { Name = sceneName, BuildIndex = s_BuildOrder.IndexOf(sceneName), Loaded = true };
+            s_Scenes[handle] = new SceneInfo { Name = sceneName };
             s_Loaded.Add(handle);
             var old = GetActiveScene();
             if (mode == LoadSceneMode.Single) s_Active = handle;

@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine's UnityEngine.Time: values advanced by EngineLoop.Step (fixed 1/60 s per frame
 // unless EngineLoop.RealTime is set).
-using System.Diagnostics;
-
 namespace UnityEngine
 {
     public static class Time
@@ -17,8 +15,6 @@ namespace UnityEngine
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; internal set; }
-        internal static float levelLoadTime;
-        public static bool inFixedTimeStep { get; internal set; }
 
         public static float timeScale
         {
@@ -30,7 +26,7 @@ namespace UnityEngine
         {
             time = 0f; deltaTime = 0f; unscaledTime = 0f; unscaledDeltaTime = 0f;
             fixedTime = 0f; fixedUnscaledTime = 0f; fixedDeltaTime = 0.02f; frameCount = 0;
-            levelLoadTime = 0f; s_TimeScale = 1f; inFixedTimeStep = false;
+            s_TimeScale = 1f;
         }
     }
 }

@@ -16,8 +16,6 @@ namespace UnityEngine
         Quaternion m_LocalRotation = Quaternion.identity;
         Vector3 m_LocalScale = Vector3.one;
 
-        public bool hasChanged { get; set; }
-
         internal virtual void CopyFrom(Transform other)
         {
             m_LocalPosition = other.m_LocalPosition;
@@ -96,7 +94,6 @@ namespace UnityEngine
                 var ps = p != null ? p.lossyScale : Vector3.one;
                 m_LocalScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z));
             }
-            hasChanged = true;
             bool nowActive = go.activeInHierarchy;
             if (wasActive != nowActive) Lifecycle.HierarchyActiveChanged(go, nowActive);
         }
@@ -149,19 +146,19 @@ namespace UnityEngine
         public Vector3 localPosition
         {
             get { return m_LocalPosition; }
-            set { m_LocalPosition = value; hasChanged = true; }
+            set { m_LocalPosition = value; }
         }
 
         public Quaternion localRotation
         {
             get { return m_LocalRotation; }
-            set { m_LocalRotation = value.normalized; hasChanged = true; }
+            set { m_LocalRotation = value.normalized; }
         }
 
         public Vector3 localScale
         {
             get { return m_LocalScale; }
-            set { m_LocalScale = value; hasChanged = true; }
+            set { m_LocalScale = value; }
         }
 
         public Vector3 localEulerAngles

@@ -25,7 +25,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public object Result;
         public AsyncOperationStatus Status = AsyncOperationStatus.None;
-        public Exception OperationException;
         public bool IsDone;
         public bool Released => RefCount <= 0;
 
@@ -56,11 +55,10 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             callbacks.Remove(callback);
         }
 
-        public void Complete(object result, AsyncOperationStatus status, Exception error)
+        public void Complete(object result, AsyncOperationStatus status)
         {
             Result = result;
             Status = status;
-            OperationException = error;
             IsDone = true;
             tcs.TrySetResult(result);
             var list = callbacks.ToArray();
@@ -148,11 +146,11 @@ namespace UnityEngine.AddressableAssets
             {
                 object asset;
                 Exception error;
-                if (Resolve(k, typeof(TObject), out asset, out error)) op.Complete(asset, AsyncOperationStatus.Succeeded, null);
+                if (Resolve(k, typeof(TObject), out asset, out error)) op.Complete(asset, AsyncOperationStatus.Succeeded);
                 else
                 {
                     Debug.LogError(error.Message);
-                    op.Complete(null, AsyncOperationStatus.Failed, error);
+                    op.Complete(null, AsyncOperationStatus.Failed);
                 }
             });
             return new AsyncOperationHandle<TObject>(op);

@@ -37,8 +37,6 @@ namespace UnityEngine
         byte[] m_Encoded;     // bytes given to LoadImage (PNG/JPEG), kept as they are
         Color[] m_Pixels;     // pixels set with SetPixels (row by row from the bottom, as the engine)
 
-        public TextureFormat format { get; private set; }
-
         // Blank texture for the scene filler (serialized Texture2D fields nobody set).
         internal Texture2D() : this(8, 8, TextureFormat.RGBA32, false) { }
 
@@ -48,7 +46,6 @@ namespace UnityEngine
         {
             m_Width = width;
             m_Height = height;
-            format = textureFormat;
         }
 
         public void SetPixels(Color[] colors)
@@ -96,23 +93,16 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int depth { get; set; }
-
         public RenderTexture(int width, int height, int depth)
         {
             m_Width = width;
             m_Height = height;
-            this.depth = depth;
         }
     }
 
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        /// <summary>In pixels from the rect's bottom-left corner, as the engine gives it.</summary>
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
@@ -123,13 +113,7 @@ namespace UnityEngine
         {
             if (ReferenceEquals(texture, null) || texture == null)
                 throw new ArgumentException("Could not create sprite: texture is null.");
-            return new Sprite
-            {
-                texture = texture,
-                rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit,
-            };
+            return new Sprite { texture = texture };
         }
     }
 

@@ -76,7 +76,6 @@ namespace UnityEngine.Networking
         public bool disposeCertificateHandlerOnDispose { get; set; } = true;
 
         public Result result { get; private set; }
-        public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone { get; private set; }
 
@@ -243,7 +242,6 @@ namespace UnityEngine.Networking
 
         void Finish(Outcome outcome, UnityWebRequestAsyncOperation op)
         {
-            responseCode = outcome.code;
             responseHeaders = outcome.headers;
             result = outcome.result;
             error = outcome.error;
@@ -320,7 +318,6 @@ namespace UnityEngine.Networking
         string m_ContentType;
         internal bool disposed;
 
-        public bool isDone { get; private set; }
         public string error { get; protected set; }
 
         /// <summary>The body decoded with the response charset (UTF-8 by default); a byte-order mark is kept as
@@ -354,7 +351,6 @@ namespace UnityEngine.Networking
         {
             m_Data = body;
             m_ContentType = contentType;
-            isDone = true;
             error = Process(body, success);
             return error;
         }
@@ -374,14 +370,10 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandlerTexture : DownloadHandler
     {
         Texture2D m_Texture;
-        readonly bool readable;
 
         public DownloadHandlerTexture() : this(true) { }
 
-        public DownloadHandlerTexture(bool readable)
-        {
-            this.readable = readable;
-        }
+        public DownloadHandlerTexture(bool readable) { }
 
         public Texture2D texture => m_Texture;
 

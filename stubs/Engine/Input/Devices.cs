@@ -145,7 +145,6 @@ namespace UnityEngine.InputSystem
         private readonly ButtonControl m_LeftButton;
         private readonly ButtonControl m_RightButton;
         private readonly ButtonControl m_MiddleButton;
-        private readonly Vector2Control m_Scroll;
 
         public static new Mouse current => InputRuntime.mouse;
 
@@ -154,7 +153,7 @@ namespace UnityEngine.InputSystem
             SetupDevice("Mouse", "Mouse", "Pointer");
             m_Position = AddControl(new Vector2Control(), null, "position", "Vector2", "Position");
             m_Delta = AddControl(new Vector2Control(), null, "delta", "Vector2", "Delta");
-            m_Scroll = AddControl(new Vector2Control(), null, "scroll", "Vector2", "Scroll");
+            AddControl(new Vector2Control(), null, "scroll", "Vector2", "Scroll");
             m_LeftButton = AddControl(new ButtonControl(), null, "leftButton", "Button", "Left Button");
             m_LeftButton.m_ShortDisplayName = "LMB";
             m_RightButton = AddControl(new ButtonControl(), null, "rightButton", "Button", "Right Button");

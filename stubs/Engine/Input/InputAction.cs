@@ -69,10 +69,6 @@ namespace UnityEngine.InputSystem
         private bool m_Enabled;
         private InputActionPhase m_Phase = InputActionPhase.Disabled;
         private InputControl m_ActiveControl;
-        private int m_PerformedFrame = -1;
-        private int m_PressedFrame = -1;
-        private int m_ReleasedFrame = -1;
-        private bool m_WasPressed;
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
@@ -108,7 +104,6 @@ namespace UnityEngine.InputSystem
             m_Enabled = true;
             m_Phase = InputActionPhase.Waiting;
             m_ActiveControl = null;
-            m_WasPressed = false;
             if (!InputRuntime.enabledActions.Contains(this))
                 InputRuntime.enabledActions.Add(this);
         }
@@ -128,7 +123,6 @@ namespace UnityEngine.InputSystem
             }
             m_Phase = InputActionPhase.Disabled;
             m_ActiveControl = null;
-            m_WasPressed = false;
         }
 
         public void Dispose()
@@ -141,7 +135,6 @@ namespace UnityEngine.InputSystem
             m_Enabled = false;
             m_Phase = InputActionPhase.Disabled;
             m_ActiveControl = null;
-            m_WasPressed = false;
         }
 
         public TValue ReadValue<TValue>() where TValue : struct
@@ -294,9 +287,6 @@ namespace UnityEngine.InputSystem
             var magnitude = Evaluate(out var value, out var bestControl);
             var changedMagnitude = changed.EvaluateMagnitude();
             var pressed = magnitude >= PressPoint;
-            if (pressed && !m_WasPressed) m_PressedFrame = InputRuntime.frame;
-            if (!pressed && m_WasPressed) m_ReleasedFrame = InputRuntime.frame;
-            m_WasPressed = pressed;
 
             switch (m_Type)
             {
@@ -311,7 +301,6 @@ namespace UnityEngine.InputSystem
                             if (!m_Enabled || m_Phase != InputActionPhase.Started)
                                 return;
                             m_Phase = InputActionPhase.Performed;
-                            m_PerformedFrame = InputRuntime.frame;
                             Raise(performed, InputActionPhase.Performed, m_ActiveControl, value);
                         }
                         else if (changedMagnitude >= PressPoint && changed != m_ActiveControl)
@@ -319,7 +308,6 @@ namespace UnityEngine.InputSystem
                             // Another bound control pressed while the action is held: it is performed again for it.
                             m_ActiveControl = changed;
                             m_Phase = InputActionPhase.Performed;
-                            m_PerformedFrame = InputRuntime.frame;
                             Raise(performed, InputActionPhase.Performed, changed, changed.ReadValueAsObject());
                         }
                         else if (changedMagnitude < PressPoint && changed == m_ActiveControl)
@@ -347,7 +335,6 @@ namespace UnityEngine.InputSystem
                             if (!m_Enabled || m_Phase != InputActionPhase.Started)
                                 return;
                         }
-                        m_PerformedFrame = InputRuntime.frame;
                         Raise(performed, InputActionPhase.Performed, m_ActiveControl, value);
                     }
                     else if (inProgress)
@@ -362,7 +349,6 @@ namespace UnityEngine.InputSystem
                 default:
                     m_ActiveControl = changed;
                     m_Phase = InputActionPhase.Performed;
-                    m_PerformedFrame = InputRuntime.frame;
                     Raise(performed, InputActionPhase.Performed, changed, changed.ReadValueAsObject());
                     break;
             }

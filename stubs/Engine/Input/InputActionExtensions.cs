@@ -162,15 +162,11 @@ namespace UnityEngine.InputSystem
             private int m_TargetBinding = -1;
             private readonly List<string> m_CancelPaths = new List<string>();
             private readonly List<string> m_ExcludedPaths = new List<string>();
-            private float m_WaitForAnother;
             private Action<RebindingOperation> m_OnComplete;
             private Action<RebindingOperation> m_OnCancel;
             private bool m_Disposed;
 
-            public InputControl selectedControl { get; private set; }
             public bool started { get; private set; }
-            public bool completed { get; private set; }
-            public bool canceled { get; private set; }
 
             public RebindingOperation WithAction(InputAction action)
             {
@@ -200,7 +196,6 @@ namespace UnityEngine.InputSystem
 
             public RebindingOperation OnMatchWaitForAnother(float seconds)
             {
-                m_WaitForAnother = seconds;
                 return this;
             }
 
@@ -227,9 +222,6 @@ namespace UnityEngine.InputSystem
                 if (started)
                     return this;
                 started = true;
-                completed = false;
-                canceled = false;
-                selectedControl = null;
                 if (!InputRuntime.rebindings.Contains(this))
                     InputRuntime.rebindings.Add(this);
                 return this;
@@ -240,7 +232,6 @@ namespace UnityEngine.InputSystem
                 if (!started)
                     return;
                 Finish();
-                canceled = true;
                 Invoke(m_OnCancel);
             }
 
@@ -291,10 +282,8 @@ namespace UnityEngine.InputSystem
                 var index = m_TargetBinding >= 0 ? m_TargetBinding : 0;
                 if (index >= m_Action.m_Bindings.Count)
                     return;
-                selectedControl = control;
                 m_Action.ApplyBindingOverride(index, InputRuntime.PathFor(control));
                 Finish();
-                completed = true;
                 Invoke(m_OnComplete);
             }
 

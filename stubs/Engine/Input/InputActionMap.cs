@@ -13,7 +13,6 @@ namespace UnityEngine.InputSystem
     {
         private string m_Name;
         internal readonly List<InputAction> m_Actions = new List<InputAction>();
-        internal InputActionAsset m_Asset;
 
         public InputActionMap(string name = null)
         {
@@ -124,7 +123,6 @@ namespace UnityEngine.InputSystem
         {
             if (FindActionMap(map.name) != null)
                 throw new InvalidOperationException("Asset already has an action map named '" + map.name + "'");
-            map.m_Asset = this;
             m_ActionMaps.Add(map);
             return map;
         }

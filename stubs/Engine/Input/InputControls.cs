@@ -97,19 +97,8 @@ namespace UnityEngine.InputSystem.Controls
     public class ButtonControl : InputControl<float>
     {
         public float pressPoint = 0.5f;
-        internal int m_PressedFrame = -1;
-        internal int m_ReleasedFrame = -1;
 
         public bool isPressed => m_Value >= pressPoint;
-
-        internal override void SetValue(float newValue)
-        {
-            var was = isPressed;
-            base.SetValue(newValue);
-            var now = isPressed;
-            if (now && !was) m_PressedFrame = InputRuntime.frame;
-            if (!now && was) m_ReleasedFrame = InputRuntime.frame;
-        }
 
         public override float EvaluateMagnitude() => Math.Abs(m_Value);
     }

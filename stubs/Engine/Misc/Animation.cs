@@ -1,7 +1,6 @@
-// Stand-in for the Unity engine's animation API (UnityEngine.Animator, AnimatorStateInfo, AnimatorClipInfo,
-// RuntimeAnimatorController, AnimationClip, AnimationEvent, AnimationCurve, Keyframe, WrapMode),
-// no skeleton or state machine: the Animator keeps the parameters and the state it is told to play and reports
-// that state's clip and time; curves really evaluate between their keys.
+// Stand-in for the Unity engine's animation API (UnityEngine.Animator, AnimatorClipInfo, RuntimeAnimatorController,
+// AnimationClip, AnimationCurve, Keyframe, WrapMode), no skeleton or state machine: the Animator keeps the
+// parameters and the state it is told to play and reports that state's clip; curves really evaluate between their keys.
 using System;
 using System.Collections.Generic;
 
@@ -115,7 +114,7 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>An animation asset: a name, a length (the last key time of its curves), events.</summary>
+    /// <summary>An animation asset: a name.</summary>
     public class AnimationClip : Object
     {
         public AnimationClip() { }
@@ -138,34 +137,27 @@ namespace UnityEngine
     public struct AnimatorClipInfo
     {
         private AnimationClip m_Clip;
-        private float m_Weight;
 
-        internal AnimatorClipInfo(AnimationClip clip, float weight) { m_Clip = clip; m_Weight = weight; }
+        internal AnimatorClipInfo(AnimationClip clip) { m_Clip = clip; }
 
         public AnimationClip clip { get { return m_Clip; } }
     }
 
     /// <summary>
-    /// Keeps parameters (floats, ints, bools, triggers by name hash) and, per layer, the state last played
-    /// (Play/CrossFade; else the controller's first clip), whose time runs with engine time times speed.
+    /// Keeps parameters (bools, triggers by name hash) and, per layer, the state last played (Play; else the
+    /// controller's first clip).
     /// </summary>
     public class Animator : Behaviour
     {
         private class LayerState
         {
             public int hash;          // short name hash; 0 = default state
-            public string name;
-            public double startedAt;  // engine time at which normalized time was startNorm
-            public float startNorm;
-            public float manual;      // seconds added through Update(dt)
         }
 
         [SerializeField] private RuntimeAnimatorController m_Controller;
         [SerializeField] private float m_Speed = 1f;
         [SerializeField] private bool m_KeepAnimatorStateOnDisable;
 
-        [NonSerialized] private Dictionary<int, float> m_Floats;
-        [NonSerialized] private Dictionary<int, int> m_Ints;
         [NonSerialized] private Dictionary<int, bool> m_Bools;
         [NonSerialized] private HashSet<int> m_Triggers;
         [NonSerialized] private Dictionary<int, LayerState> m_Layers;
@@ -232,28 +224,13 @@ namespace UnityEngine
             LayerState s;
             if (!Layers.TryGetValue(layer, out s))
             {
-                MiscClock.Ensure();
-                s = new LayerState { hash = 0, startedAt = MiscClock.Now };
+                s = new LayerState();
                 Layers[layer] = s;
             }
             return s;
         }
 
-        private void Enter(int hash, string name, int layer, float normalizedTime)
-        {
-            var s = State(layer);
-            bool restart = !float.IsNegativeInfinity(normalizedTime) || s.hash != hash;
-            s.hash = hash;
-            if (name != null) s.name = name;
-            if (restart)
-            {
-                s.startedAt = MiscClock.Now;
-                s.startNorm = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
-                s.manual = 0f;
-            }
-        }
-
-        public void Play(string stateName, int layer, float normalizedTime) { Enter(StringToHash(ShortName(stateName)), ShortName(stateName), layer, normalizedTime); }
+        public void Play(string stateName, int layer, float normalizedTime) { State(layer).hash = StringToHash(ShortName(stateName)); }
 
         private static string ShortName(string stateName)
         {
@@ -265,19 +242,13 @@ namespace UnityEngine
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
             var clip = ClipFor(State(layerIndex));
-            return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo(clip, 1f) };
+            return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo(clip) };
         }
 
         /// <summary>Back to the default state with every parameter cleared.</summary>
         public void Rebind()
         {
-            m_Floats = null; m_Ints = null; m_Bools = null; m_Triggers = null; m_Layers = null;
-        }
-
-        /// <summary>Advances the current states by deltaTime times speed.</summary>
-        public void Update(float deltaTime)
-        {
-            foreach (var s in Layers.Values) s.manual += deltaTime * m_Speed;
+            m_Bools = null; m_Triggers = null; m_Layers = null;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's audio API (UnityEngine.AudioSource/AudioClip/AudioListener/AudioSettings and
+// Stand-in for the Unity engine's audio API (UnityEngine.AudioSource/AudioClip/AudioListener and
 // UnityEngine.Audio.AudioMixer/AudioMixerGroup/AudioMixerSnapshot), no audio output: values set are kept and
 // given back; a playing source reports isPlaying until Stop or until its clip's length has elapsed in engine time.
 using System;
@@ -18,7 +18,6 @@ namespace UnityEngine
     {
         [SerializeField] private float m_Length;
         [SerializeField] private int m_Samples;
-        [SerializeField] private int m_Channels = 1;
         [SerializeField] private int m_Frequency = 44100;
         [SerializeField] private bool m_PreloadAudioData = true;
         [NonSerialized] private AudioDataLoadState m_LoadState = AudioDataLoadState.Loaded;
@@ -32,7 +31,6 @@ namespace UnityEngine
             var clip = new AudioClip();
             clip.name = name;
             clip.m_Samples = Math.Max(0, lengthSamples);
-            clip.m_Channels = Math.Max(1, channels);
             clip.m_Frequency = Math.Max(1, frequency);
             clip.m_Length = (float)clip.m_Samples / clip.m_Frequency;
             return clip;
@@ -223,15 +221,8 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The listener: global volume and pause kept as values.</summary>
-    public class AudioListener : Behaviour
-    {
-        private static float s_Volume = 1f;
-
-        internal static void ResetState() { s_Volume = 1f; pause = false; }
-
-        public static bool pause { get; set; }
-    }
+    /// <summary>The listener (nothing to hear here).</summary>
+    public class AudioListener : Behaviour { }
 }
 
 namespace UnityEngine.Audio
@@ -261,9 +252,6 @@ namespace UnityEngine.Audio
 
         /// <summary>Snapshot given by the last TransitionTo on this mixer (null before any).</summary>
         public AudioMixerSnapshot currentSnapshot { get; internal set; }
-
-        /// <summary>Transition time of the last TransitionTo (stand-in record).</summary>
-        public float lastTransitionTime { get; internal set; }
 
         public bool SetFloat(string name, float value)
         {
@@ -332,7 +320,6 @@ namespace UnityEngine.Audio
             transitionCount++;
             var mixer = audioMixer;
             mixer.currentSnapshot = this;
-            mixer.lastTransitionTime = timeToReach;
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's device API: UnityEngine.Screen (1920x1080 landscape by default; size,
 // orientation and safe area kept as values), Cursor (the cursor set is recorded), SystemInfo (from the host
-// machine) and the enums ScreenOrientation, CursorMode, CursorLockMode, FullScreenMode, DeviceType, SleepTimeout.
+// machine) and the enums ScreenOrientation, CursorMode.
 using System;
 using System.Security.Cryptography;
 using System.Text;
@@ -12,16 +12,7 @@ namespace UnityEngine
         Portrait = 1, PortraitUpsideDown = 2, LandscapeLeft = 3, Landscape = 3, LandscapeRight = 4, AutoRotation = 5
     }
 
-    public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }
-
     public enum CursorMode { Auto = 0, ForceSoftware = 1 }
-
-    public enum CursorLockMode { None = 0, Locked = 1, Confined = 2 }
-
-    public sealed class SleepTimeout
-    {
-        public const int SystemSetting = -2;
-    }
 
     /// <summary>The screen: a size (default 1920x1080), orientation and safe area kept as values.</summary>
     public static class Screen
@@ -39,26 +30,10 @@ namespace UnityEngine
             s_Height = 1080;
             s_SafeArea = null;
             s_Orientation = ScreenOrientation.LandscapeLeft;
-            dpi = 96f;
-            fullScreen = true;
-            fullScreenMode = FullScreenMode.FullScreenWindow;
-            sleepTimeout = SleepTimeout.SystemSetting;
-            autorotateToPortrait = true;
-            autorotateToPortraitUpsideDown = true;
-            autorotateToLandscapeLeft = true;
-            autorotateToLandscapeRight = true;
         }
 
         public static int width { get { return s_Width; } }
         public static int height { get { return s_Height; } }
-        public static float dpi { get; set; }
-        public static bool fullScreen { get; set; }
-        public static FullScreenMode fullScreenMode { get; set; }
-        public static int sleepTimeout { get; set; }
-        public static bool autorotateToPortrait { get; set; }
-        public static bool autorotateToPortraitUpsideDown { get; set; }
-        public static bool autorotateToLandscapeLeft { get; set; }
-        public static bool autorotateToLandscapeRight { get; set; }
 
         /// <summary>Current orientation; setting AutoRotation keeps the current physical one.</summary>
         public static ScreenOrientation orientation
@@ -75,37 +50,22 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>The mouse cursor: the texture, hotspot and mode last set are kept.</summary>
+    /// <summary>The mouse cursor: the texture last set is kept.</summary>
     public static class Cursor
     {
         static Cursor() { ResetState(); }
 
         internal static void ResetState()
         {
-            visible = true;
-            lockState = CursorLockMode.None;
             currentTexture = null;
-            currentHotspot = Vector2.zero;
-            currentMode = CursorMode.Auto;
         }
-
-        public static bool visible { get; set; }
-        public static CursorLockMode lockState { get; set; }
 
         /// <summary>Texture of the last SetCursor (null = the system cursor). Stand-in record.</summary>
         public static Texture2D currentTexture { get; private set; }
 
-        /// <summary>Hotspot of the last SetCursor. Stand-in record.</summary>
-        public static Vector2 currentHotspot { get; private set; }
-
-        /// <summary>Mode of the last SetCursor. Stand-in record.</summary>
-        public static CursorMode currentMode { get; private set; }
-
         public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode)
         {
             currentTexture = texture;
-            currentHotspot = hotspot;
-            currentMode = cursorMode;
         }
     }
 

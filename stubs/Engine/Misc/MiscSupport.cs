@@ -19,10 +19,8 @@ namespace UnityEngine
         private static void ResetAll()
         {
             RenderSettings.ResetState();
-            QualitySettings.ResetState();
             Screen.ResetState();
             Cursor.ResetState();
-            AudioListener.ResetState();
             Audio.AudioMixer.ResetState();
             Physics.ResetState();
         }

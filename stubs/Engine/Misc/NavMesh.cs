@@ -37,7 +37,7 @@ namespace UnityEngine.AI
 
     /// <summary>
     /// A navigation agent: with a destination it walks its transform straight toward it at speed each frame
-    /// (stopping within stoppingDistance), turning to face its travel direction when updateRotation.
+    /// (stopping within stoppingDistance), turning to face its travel direction.
     /// </summary>
     public class NavMeshAgent : Behaviour
     {
@@ -45,18 +45,12 @@ namespace UnityEngine.AI
         [SerializeField] private float m_AngularSpeed = 120f;
         [SerializeField] private float m_StoppingDistance;
 
-        [NonSerialized] private bool m_UpdatePosition = true;
-        [NonSerialized] private bool m_UpdateRotation = true;
-        [NonSerialized] private bool m_IsStopped;
         [NonSerialized] private bool m_HasPath;
         [NonSerialized] private Vector3 m_Destination;
-        [NonSerialized] private Vector3 m_Velocity;
-        [NonSerialized] private Vector3 m_NextPosition;
-        [NonSerialized] private bool m_NextSet;
         [NonSerialized] private bool m_WasLive;
 
         // Engine callback: a disabled agent loses its path.
-        private void OnDisable() { m_HasPath = false; m_Velocity = Vector3.zero; }
+        private void OnDisable() { m_HasPath = false; }
 
         private static readonly List<NavMeshAgent> s_All = new List<NavMeshAgent>();
         private static bool s_Hooked;
@@ -76,14 +70,7 @@ namespace UnityEngine.AI
 
         public NavMeshPathStatus pathStatus { get { return NavMeshPathStatus.PathComplete; } }
 
-        private Vector3 Position
-        {
-            get
-            {
-                if (!m_UpdatePosition && m_NextSet) return m_NextPosition;
-                return transform != null ? transform.position : Vector3.zero;
-            }
-        }
+        private Vector3 Position { get { return transform != null ? transform.position : Vector3.zero; } }
 
         private bool RequireLive(string method)
         {
@@ -103,17 +90,13 @@ namespace UnityEngine.AI
         public void ResetPath()
         {
             m_HasPath = false;
-            m_Velocity = Vector3.zero;
         }
 
         /// <summary>Moves the agent to the position at once and drops its path.</summary>
         public bool Warp(Vector3 newPosition)
         {
             if (transform != null) transform.position = newPosition;
-            m_NextPosition = newPosition;
-            m_NextSet = false;
             m_HasPath = false;
-            m_Velocity = Vector3.zero;
             return true;
         }
 
@@ -121,8 +104,7 @@ namespace UnityEngine.AI
         public void Move(Vector3 offset)
         {
             if (!RequireLive("Move")) return;
-            if (m_UpdatePosition && transform != null) transform.position = transform.position + offset;
-            else { m_NextPosition = Position + offset; m_NextSet = true; }
+            if (transform != null) transform.position = transform.position + offset;
         }
 
         private void Tick(float dt)
@@ -130,12 +112,12 @@ namespace UnityEngine.AI
             bool live = Live;
             if (!live)
             {
-                if (m_WasLive) { m_HasPath = false; m_Velocity = Vector3.zero; }
+                if (m_WasLive) m_HasPath = false;
                 m_WasLive = false;
                 return;
             }
             m_WasLive = true;
-            if (!m_HasPath || m_IsStopped) { m_Velocity = Vector3.zero; return; }
+            if (!m_HasPath) return;
 
             var pos = Position;
             var to = m_Destination - pos;
@@ -144,7 +126,6 @@ namespace UnityEngine.AI
             {
                 // Arrived: the path is used up.
                 m_HasPath = false;
-                m_Velocity = Vector3.zero;
                 return;
             }
             var dir = to / dist;
@@ -152,12 +133,10 @@ namespace UnityEngine.AI
             float travel = Math.Min(step, dist - m_StoppingDistance);
             if (travel < 0f) travel = 0f;
             var next = pos + dir * travel;
-            m_Velocity = dt > 0f ? dir * (travel / dt) : Vector3.zero;
 
-            if (m_UpdatePosition) { if (transform != null) transform.position = next; m_NextSet = false; }
-            else { m_NextPosition = next; m_NextSet = true; }
+            if (transform != null) transform.position = next;
 
-            if (m_UpdateRotation && transform != null)
+            if (transform != null)
             {
                 var flat = new Vector3(dir.x, 0f, dir.z);
                 if (flat.sqrMagnitude > 1e-8f)
@@ -170,10 +149,7 @@ namespace UnityEngine.AI
             }
 
             if (Vector3.Distance(next, m_Destination) <= Math.Max(m_StoppingDistance, 1e-4f))
-            {
                 m_HasPath = false;
-                m_Velocity = Vector3.zero;
-            }
         }
 
         private static void TickAll()

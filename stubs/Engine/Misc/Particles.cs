@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's UnityEngine.ParticleSystem, no rendering or simulation: a system keeps the
-// settings the game reads and writes (the main module's duration and simulation speed, the color over lifetime)
-// and whether it plays.
+// settings the game reads and writes (the main module's duration and simulation speed, the color over lifetime).
 using System;
 
 namespace UnityEngine
@@ -41,13 +40,11 @@ namespace UnityEngine
         [SerializeField] internal float m_SimulationSpeed = 1f;
         [SerializeField] internal MinMaxGradient m_ColorOverLifetime = new MinMaxGradient(new Color(1f, 1f, 1f, 1f));
 
-        [NonSerialized] private bool m_Playing;
-
         public MainModule main { get { return new MainModule(this); } }
         public ColorOverLifetimeModule colorOverLifetime { get { return new ColorOverLifetimeModule(this); } }
 
-        public void Play() { m_Playing = true; }
+        public void Play() { }
 
-        public void Stop() { m_Playing = false; }
+        public void Stop() { }
     }
 }

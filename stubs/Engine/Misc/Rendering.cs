@@ -1,23 +1,12 @@
 // Stand-in for the Unity engine's rendering API without a renderer: UnityEngine.Light, RenderSettings,
-// QualitySettings, Renderer/MeshRenderer/SkinnedMeshRenderer/SpriteRenderer/LineRenderer,
-// Mesh, MeshFilter, Material, Shader, MaterialPropertyBlock, Gizmos and UnityEngine.Rendering enums. Values set
-// are kept and given back; renderer bounds come from the mesh bounds and the transform.
+// QualitySettings, Renderer/MeshRenderer/SkinnedMeshRenderer/LineRenderer, Mesh, MeshFilter, Material and
+// Shader. Values set are kept and given back; renderer bounds come from the mesh bounds and the transform.
 using System;
 using System.Collections.Generic;
-using UnityEngine.Rendering;
-
-namespace UnityEngine.Rendering
-{
-    public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
-}
 
 namespace UnityEngine
 {
     public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3, Rectangle = 3, Disc = 4 }
-
-    public enum FogMode { Linear = 1, Exponential = 2, ExponentialSquared = 3 }
-
-    public enum ShadowQuality { Disable = 0, HardOnly = 1, All = 2 }
 
     /// <summary>A light: its settings kept as values.</summary>
     public class Light : Behaviour
@@ -43,78 +32,17 @@ namespace UnityEngine
             ambientSkyColor = new Color(0.212f, 0.227f, 0.259f, 1f);
             ambientEquatorColor = new Color(0.114f, 0.125f, 0.133f, 1f);
             ambientGroundColor = new Color(0.047f, 0.043f, 0.035f, 1f);
-            ambientIntensity = 1f;
-            ambientMode = AmbientMode.Skybox;
-            skybox = null;
-            sun = null;
-            fog = false;
-            fogColor = new Color(0.5f, 0.5f, 0.5f, 1f);
-            fogMode = FogMode.ExponentialSquared;
-            fogDensity = 0.01f;
-            fogStartDistance = 0f;
-            fogEndDistance = 300f;
-            reflectionIntensity = 1f;
-            subtractiveShadowColor = new Color(0.42f, 0.478f, 0.627f, 1f);
         }
 
         public static Color ambientSkyColor { get; set; }
         public static Color ambientEquatorColor { get; set; }
         public static Color ambientGroundColor { get; set; }
-
-        public static float ambientIntensity { get; set; }
-        public static AmbientMode ambientMode { get; set; }
-        public static Material skybox { get; set; }
-        public static Light sun { get; set; }
-        public static bool fog { get; set; }
-        public static Color fogColor { get; set; }
-        public static FogMode fogMode { get; set; }
-        public static float fogDensity { get; set; }
-        public static float fogStartDistance { get; set; }
-        public static float fogEndDistance { get; set; }
-        public static float reflectionIntensity { get; set; }
-        public static Color subtractiveShadowColor { get; set; }
     }
 
-    /// <summary>Quality levels (the engine's default list) and settings, kept as values.</summary>
+    /// <summary>Quality levels: nothing is rendered here, so the level set changes nothing.</summary>
     public static class QualitySettings
     {
-        private static readonly string[] s_Names = { "Very Low", "Low", "Medium", "High", "Very High", "Ultra" };
-        private static int s_Level;
-
-        static QualitySettings() { ResetState(); }
-
-        internal static void ResetState()
-        {
-            s_Level = 3;
-            vSyncCount = 1;
-            antiAliasing = 0;
-            shadows = ShadowQuality.All;
-            shadowDistance = 150f;
-            lodBias = 1f;
-            pixelLightCount = 4;
-            masterTextureLimit = 0;
-            maxQueuedFrames = 2;
-            softParticles = false;
-            realtimeReflectionProbes = true;
-        }
-
-        public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
-
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges)
-        {
-            s_Level = Math.Max(0, Math.Min(s_Names.Length - 1, index));
-        }
-
-        public static int vSyncCount { get; set; }
-        public static int antiAliasing { get; set; }
-        public static ShadowQuality shadows { get; set; }
-        public static float shadowDistance { get; set; }
-        public static float lodBias { get; set; }
-        public static int pixelLightCount { get; set; }
-        public static int masterTextureLimit { get; set; }
-        public static int maxQueuedFrames { get; set; }
-        public static bool softParticles { get; set; }
-        public static bool realtimeReflectionProbes { get; set; }
+        public static void SetQualityLevel(int index) { }
     }
 
     /// <summary>A shader, identified by name.</summary>
@@ -143,8 +71,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Named shader properties (colours, floats, textures, vectors), shared by Material and MaterialPropertyBlock.
-    /// Kept in lists so that Instantiate copies them.
+    /// Named colour properties of a Material, kept in lists so that Instantiate copies them.
     /// </summary>
     [Serializable]
     internal class MiscPropertySet
@@ -184,43 +111,31 @@ namespace UnityEngine
         }
 
         [SerializeField] public Table<Color> colors = new Table<Color>();
-        [SerializeField] public Table<float> floats = new Table<float>();
-        [SerializeField] public Table<Texture> textures = new Table<Texture>();
-        [SerializeField] public Table<Vector4> vectors = new Table<Vector4>();
-
-        public void Clear() { colors.Clear(); floats.Clear(); textures.Clear(); vectors.Clear(); }
 
         public void CopyFrom(MiscPropertySet o)
         {
-            if (o == null) { Clear(); return; }
-            colors.CopyFrom(o.colors); floats.CopyFrom(o.floats); textures.CopyFrom(o.textures); vectors.CopyFrom(o.vectors);
+            if (o == null) { colors.Clear(); return; }
+            colors.CopyFrom(o.colors);
         }
     }
 
-    /// <summary>A material: a shader, a render queue, keywords and property values.</summary>
+    /// <summary>A material: colour property values.</summary>
     public class Material : Object
     {
-        [SerializeField] private Shader m_Shader;
-        [SerializeField] private int m_RenderQueue = -1;
         [SerializeField] private MiscPropertySet m_Props;
-        [SerializeField] private List<string> m_Keywords;
 
         public Material() { }
 
-        public Material(Shader shader) { m_Shader = shader; }
+        public Material(Shader shader) { }
 
         public Material(Material source)
         {
             if (source == null) return;
             name = source.name;
-            m_Shader = source.m_Shader;
-            m_RenderQueue = source.m_RenderQueue;
             Props.CopyFrom(source.Props);
-            m_Keywords = new List<string>(source.Keywords);
         }
 
         private MiscPropertySet Props { get { return m_Props ?? (m_Props = new MiscPropertySet()); } }
-        private List<string> Keywords { get { return m_Keywords ?? (m_Keywords = new List<string>()); } }
 
         public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 
@@ -230,13 +145,11 @@ namespace UnityEngine
         {
             Color c;
             if (Props.colors.TryGetValue(name, out c)) return c;
-            Vector4 v;
-            if (Props.vectors.TryGetValue(name, out v)) return new Color(v.x, v.y, v.z, v.w);
             return name == "_Color" || name == "_BaseColor" ? new Color(1f, 1f, 1f, 1f) : new Color(0f, 0f, 0f, 0f);
         }
     }
 
-    /// <summary>Mesh data: vertices, triangles, normals, uvs and bounds (recomputed when vertices are set).</summary>
+    /// <summary>Mesh data: its bounds.</summary>
     public class Mesh : Object
     {
         [SerializeField] private Bounds m_Bounds;
@@ -246,21 +159,17 @@ namespace UnityEngine
         public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
     }
 
-    /// <summary>Holds the mesh a MeshRenderer draws; mesh gives an own copy of the shared one.</summary>
+    /// <summary>Holds the mesh a MeshRenderer draws.</summary>
     public class MeshFilter : Component
     {
         [SerializeField] private Mesh m_Mesh;
-        [NonSerialized] private int m_InstancedId;
 
-        // Instanced by this very component (a clone made by Instantiate copies the field but has another id).
-        private bool Instanced { get { return m_InstancedId != 0 && m_InstancedId == GetInstanceID(); } set { m_InstancedId = value ? GetInstanceID() : 0; } }
-
-        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; Instanced = false; } }
+        public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
     }
 
     /// <summary>
     /// A renderer: enabled flag, materials (material/materials give per-renderer copies of the shared ones on first
-    /// use), property block, shadow and sorting settings, and world bounds.
+    /// use) and world bounds.
     /// </summary>
     public class Renderer : Component
     {
@@ -350,20 +259,17 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         [SerializeField] private Mesh m_Mesh;
-        [SerializeField] private bool m_HasLocalBounds;
-        [SerializeField] private Bounds m_LocalBounds;
 
         public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; } }
 
         internal override Bounds? LocalBox()
         {
-            if (m_HasLocalBounds) return m_LocalBounds;
             if (m_Mesh != null) return m_Mesh.bounds;
             return null;
         }
     }
 
-    /// <summary>A line through points (local or world space), kept as data.</summary>
+    /// <summary>A line through points, kept as data.</summary>
     public class LineRenderer : Renderer
     {
         [SerializeField] private Vector3[] m_Positions = new Vector3[0];

@@ -244,18 +244,10 @@ namespace UnityEngine
 
             var es = EventSystem.current;
             var pos = ScreenPoint(go);
-            var hit = new RaycastResult { gameObject = go, screenPosition = pos, module = FindRaycaster(go) };
             var ped = new PointerEventData(es)
             {
                 button = PointerEventData.InputButton.Left,
-                pointerId = -1,
                 position = pos,
-                pressPosition = pos,
-                clickCount = 1,
-                clickTime = Time.unscaledTime,
-                eligibleForClick = true,
-                pointerCurrentRaycast = hit,
-                pointerPressRaycast = hit,
             };
 
             Hover(go, ped);
@@ -275,7 +267,6 @@ namespace UnityEngine
             var clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
             if (pressed == null) pressed = clickHandler;
             ped.pointerPress = pressed;
-            ped.rawPointerPress = go;
 
             if (pressed != null) ExecuteEvents.Execute(pressed, ped, ExecuteEvents.pointerUpHandler);
             bool clicked = false;
@@ -283,7 +274,6 @@ namespace UnityEngine
             if (pressed != null && pressed == clickHandler)
                 clicked = ExecuteEvents.Execute(clickHandler, ped, ExecuteEvents.pointerClickHandler);
             ped.pointerPress = null;
-            ped.rawPointerPress = null;
 
             if (clicked)
             {
@@ -292,16 +282,6 @@ namespace UnityEngine
             }
             if (pressed != null) return "pressed " + name + " (no click handler took it)";
             return name + " has no click handler";
-        }
-
-        static BaseRaycaster FindRaycaster(GameObject go)
-        {
-            for (var t = go.transform; t != null; t = t.parent)
-            {
-                var r = t.GetComponent<BaseRaycaster>();
-                if (r != null) return r;
-            }
-            return null;
         }
 
         static void Hover(GameObject go, PointerEventData ped)

@@ -29,8 +29,6 @@ namespace TMPro
     public class TMP_TextInfo
     {
         public TMP_Text textComponent;
-        public int characterCount;
-        public int lineCount;
         public int linkCount;
         public TMP_LinkInfo[] linkInfo = new TMP_LinkInfo[0];
         internal string m_Parsed = string.Empty;
@@ -88,8 +86,6 @@ namespace TMPro
             }
             if (openLink >= 0) CloseLink(links, openLink, sb);
             m_Parsed = sb.ToString();
-            characterCount = m_Parsed.Length;
-            lineCount = characterCount == 0 ? 0 : m_Parsed.Split('\n').Length;
             linkInfo = links.ToArray();
             linkCount = linkInfo.Length;
         }

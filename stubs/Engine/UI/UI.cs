@@ -58,11 +58,6 @@ namespace UnityEngine.UI
         IPointerExitHandler, ISelectHandler, IDeselectHandler
     {
         [SerializeField] bool m_Interactable = true;
-
-        [NonSerialized] bool m_Hovered;
-        [NonSerialized] bool m_Pressed;
-        [NonSerialized] bool m_Selected;
-
         // selection when the scene holds no EventSystem (stand-in helper)
         internal static Selectable s_SelectedWithoutSystem;
 
@@ -107,19 +102,8 @@ namespace UnityEngine.UI
             if (old != null) old.OnDeselect(null);
         }
 
-        // runtime state is not part of a copy made by Instantiate
-        protected override void Awake()
-        {
-            base.Awake();
-            m_Pressed = false;
-            m_Hovered = false;
-            m_Selected = false;
-        }
-
         protected override void OnDisable()
         {
-            m_Pressed = false;
-            m_Hovered = false;
             if (s_SelectedWithoutSystem == this) s_SelectedWithoutSystem = null;
             base.OnDisable();
         }
@@ -128,19 +112,13 @@ namespace UnityEngine.UI
         {
             if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
             if (IsInteractable()) Select();
-            m_Pressed = true;
         }
 
-        public virtual void OnPointerUp(PointerEventData eventData)
-        {
-            if (eventData != null && eventData.button != PointerEventData.InputButton.Left) return;
-            m_Pressed = false;
-        }
-
-        public virtual void OnPointerEnter(PointerEventData eventData) { m_Hovered = true; }
-        public virtual void OnPointerExit(PointerEventData eventData) { m_Hovered = false; }
-        public virtual void OnSelect(BaseEventData eventData) { m_Selected = true; }
-        public virtual void OnDeselect(BaseEventData eventData) { m_Selected = false; }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
+        public virtual void OnPointerEnter(PointerEventData eventData) { }
+        public virtual void OnPointerExit(PointerEventData eventData) { }
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler

@@ -32,12 +32,7 @@ namespace Amazon.Translate
 {
     public class AmazonTranslateException : Exception
     {
-        public int StatusCode;
-
-        public AmazonTranslateException(string message, int statusCode = 0) : base(message)
-        {
-            StatusCode = statusCode;
-        }
+        public AmazonTranslateException(string message) : base(message) { }
     }
 
     public class AmazonTranslateClient
@@ -48,13 +43,11 @@ namespace Amazon.Translate
         private static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
 
         private readonly string _accessKeyId;
-        private readonly string _secretKey;
         private readonly RegionEndpoint _region;
 
         public AmazonTranslateClient(string awsAccessKeyId, string awsSecretAccessKey, RegionEndpoint region)
         {
             _accessKeyId = awsAccessKeyId;
-            _secretKey = awsSecretAccessKey;
             _region = region;
         }
 
@@ -63,7 +56,7 @@ namespace Amazon.Translate
             string url = ServiceUrl;
             if (string.IsNullOrEmpty(url))
             {
-                throw new AmazonTranslateException("The security token included in the request is invalid.", 400);
+                throw new AmazonTranslateException("The security token included in the request is invalid.");
             }
             var body = new JObject
             {
@@ -81,7 +74,7 @@ namespace Amazon.Translate
                     string text = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
                     if (!response.IsSuccessStatusCode)
                     {
-                        throw new AmazonTranslateException("Translate failed: HTTP " + (int)response.StatusCode + " " + text, (int)response.StatusCode);
+                        throw new AmazonTranslateException("Translate failed: HTTP " + (int)response.StatusCode + " " + text);
                     }
                     JObject json;
                     try
@@ -92,12 +85,7 @@ namespace Amazon.Translate
                     {
                         throw new AmazonTranslateException("Translate answer is not JSON: " + e.Message);
                     }
-                    return new TranslateTextResponse
-                    {
-                        TranslatedText = (string)json["translatedText"],
-                        SourceLanguageCode = request.SourceLanguageCode,
-                        TargetLanguageCode = request.TargetLanguageCode
-                    };
+                    return new TranslateTextResponse { TranslatedText = (string)json["translatedText"] };
                 }
             }
         }
@@ -116,7 +104,5 @@ namespace Amazon.Translate.Model
     public class TranslateTextResponse
     {
         public string TranslatedText { get; set; }
-        public string SourceLanguageCode { get; set; }
-        public string TargetLanguageCode { get; set; }
     }
 }

@@ -14,12 +14,7 @@ namespace Colyseus
     /// <summary>Thrown by the join calls when the server refuses the seat (non-2xx answer) or cannot be reached.</summary>
     public class MatchMakeException : Exception
     {
-        public int Code;
-
-        public MatchMakeException(int code, string message) : base(message)
-        {
-            Code = code;
-        }
+        public MatchMakeException(string message) : base(message) { }
     }
 
     public class ColyseusClient
@@ -82,7 +77,7 @@ namespace Colyseus
                 }
                 catch (Exception e)
                 {
-                    Exception error = e is MatchMakeException ? e : new MatchMakeException(0, e.Message);
+                    Exception error = e is MatchMakeException ? e : new MatchMakeException(e.Message);
                     EngineLoop.Post(() => tcs.TrySetException(error));
                 }
             });
@@ -106,11 +101,10 @@ namespace Colyseus
                 }
                 if (!response.IsSuccessStatusCode)
                 {
-                    int code = body != null && body["code"] != null && body["code"].Type == JTokenType.Integer ? (int)body["code"] : (int)response.StatusCode;
                     string message = body != null && body["message"] != null ? (string)body["message"] : ("HTTP " + (int)response.StatusCode);
-                    throw new MatchMakeException(code, message);
+                    throw new MatchMakeException(message);
                 }
-                if (body == null || body["roomId"] == null) throw new MatchMakeException(0, "bad matchmaking answer: " + text);
+                if (body == null || body["roomId"] == null) throw new MatchMakeException("bad matchmaking answer: " + text);
                 return body;
             }
         }

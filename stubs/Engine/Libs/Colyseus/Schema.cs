@@ -8,22 +8,17 @@ using Newtonsoft.Json.Linq;
 
 namespace Colyseus.Schema
 {
-    /// <summary>Marks a synchronised field: wire index, wire type ("ref", "array", "map", "string", "uint8", ...),
-    /// the child type for ref/array/map fields and the element primitive type for collections of primitives.</summary>
+    /// <summary>Marks a synchronised field: wire index and wire type ("ref", "array", "map", "string", "uint8", ...).</summary>
     [AttributeUsage(AttributeTargets.Field)]
     public class TypeAttribute : Attribute
     {
         public int Index;
         public string FieldType;
-        public System.Type ChildType;
-        public string ChildPrimitiveType;
 
         public TypeAttribute(int index, string type, System.Type childType = null, string childPrimitiveType = null)
         {
             Index = index;
             FieldType = type;
-            ChildType = childType;
-            ChildPrimitiveType = childPrimitiveType;
         }
     }
 
@@ -31,8 +26,6 @@ namespace Colyseus.Schema
     public class DataChange
     {
         public string Field;
-        public object Value;
-        public object PreviousValue;
     }
 
     /// <summary>Base of every synchronised state class. OnChange lists the fields that changed in one state frame
@@ -303,7 +296,7 @@ namespace Colyseus.Schema
                         if (previous != null || all)
                         {
                             field.SetValue(target, null);
-                            changes.Add(new DataChange { Field = field.Name, Value = null, PreviousValue = previous });
+                            changes.Add(new DataChange { Field = field.Name });
                         }
                         continue;
                     }
@@ -326,7 +319,7 @@ namespace Colyseus.Schema
                     }
                     if (all || created || childChanged)
                     {
-                        changes.Add(new DataChange { Field = field.Name, Value = child, PreviousValue = created ? null : previous });
+                        changes.Add(new DataChange { Field = field.Name });
                     }
                 }
                 else
@@ -335,7 +328,7 @@ namespace Colyseus.Schema
                     if (all || !Equals(previous, value))
                     {
                         field.SetValue(target, value);
-                        changes.Add(new DataChange { Field = field.Name, Value = value, PreviousValue = previous });
+                        changes.Add(new DataChange { Field = field.Name });
                     }
                 }
             }

@@ -25,18 +25,13 @@ namespace GameAnalyticsSDK
         /// <summary>Every call made, as a readable line ("design lobby_time 12", ...).</summary>
         public static readonly List<string> Events = new List<string>();
 
-        public static bool Initialized { get; private set; }
-        public static string CustomId { get; private set; }
-
         public static void Initialize()
         {
-            Initialized = true;
             Record("initialize");
         }
 
         public static void SetCustomId(string customId)
         {
-            CustomId = customId;
             Record("custom_id " + customId);
         }
 

@@ -45,7 +45,6 @@ public class LTDescr
     internal Action<float> apply;            // eased ratio -> property
     internal Action onComplete;
     internal Action<object> onCompleteObject;
-    internal object onCompleteParam;
 
     public LTDescr setDelay(float delay)
     {
@@ -451,7 +450,7 @@ public class LeanTween
     {
         t.done = true;
         if (t.onComplete != null) t.onComplete();
-        if (t.onCompleteObject != null) t.onCompleteObject(t.onCompleteParam);
+        if (t.onCompleteObject != null) t.onCompleteObject(null);
     }
 
     internal static float Ease(LeanTweenType type, float t)
