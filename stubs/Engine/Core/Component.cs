@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UnityEngine.Component, Behaviour and MonoBehaviour (no native side):
-// forwarding to the GameObject, enabled state, coroutines and Invoke; the callbacks themselves are driven by
+// forwarding to the GameObject, enabled state and coroutines; the callbacks themselves are driven by
 // Lifecycle.cs / EngineLoop.cs through reflection.
 using System;
 using System.Collections;

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's coroutine machinery: UnityEngine.YieldInstruction, Coroutine, WaitForSeconds,
-// WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, WaitWhile, CustomYieldInstruction and
+// WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, WaitWhile, CustomYieldInstruction and
 // AsyncOperation; the scheduler resumes coroutines from EngineLoop.Step in the engine's phases.
 using System;
 using System.Collections;

@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's UnityEngine.Debug (and ILogger bits): each Log* line is written to standard
 // output (the stand-in's console); a Logged event lets tests and the console watch the log.
 using System;
-using System.Diagnostics;
 
 namespace UnityEngine
 {

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UnityEngine.GameObject (no native side): component list, hierarchy activation,
-// layer/tag/scene, GetComponent(s)(InChildren/InParent), plus a registry of all live objects (stand-in helper).
+// layer/tag, GetComponent(s)(InChildren/InParent), plus a registry of all live objects (stand-in helper).
 using System;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's maths helpers UnityEngine.Mathf, Random, Color, Color32, Rect, Bounds, Ray and
-// Plane (plain maths).
+// Stand-in for the Unity engine's maths helpers UnityEngine.Mathf, Random, Color, Color32, Rect, Bounds and
+// Ray (plain maths).
 using System;
 using System.Globalization;
 

@@ -1,7 +1,5 @@
 // Stand-in for the Unity engine's UnityEngine.RectTransform (no layout engine): plain data for anchors, pivot,
 // sizeDelta and offsets with the engine's relations between them; anchoredPosition is the local x/y position.
-using System;
-
 namespace UnityEngine
 {
     public sealed class RectTransform : Transform

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's vector structs UnityEngine.Vector2/Vector3/Vector4/Vector2Int/Vector3Int
+// Stand-in for the Unity engine's vector structs UnityEngine.Vector2/Vector3/Vector4
 // (plain maths with the engine's conventions: left-handed, y up, z forward).
 using System;
 using System.Globalization;

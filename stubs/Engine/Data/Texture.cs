@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's textures and sprites (no GPU): UnityEngine.Texture, Texture2D, RenderTexture,
+// Stand-in for the Unity engine's textures and sprites (no GPU): UnityEngine.Texture, Texture2D,
 // TextureFormat and Sprite. Texture2D.LoadImage keeps the encoded bytes and reads width/height from the PNG IHDR
 // chunk or the JPEG SOF marker; EncodeToPNG gives those bytes back, or encodes the pixels set with SetPixels (blank
 // when none) as a real PNG (zlib via System.IO.Compression).
@@ -88,15 +88,6 @@ namespace UnityEngine
         {
             if (m_Encoded != null && ImageHeader.IsPng(m_Encoded)) return (byte[])m_Encoded.Clone();
             return ImageHeader.EncodePng(m_Width, m_Height, m_Pixels);
-        }
-    }
-
-    public class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth)
-        {
-            m_Width = width;
-            m_Height = height;
         }
     }
 

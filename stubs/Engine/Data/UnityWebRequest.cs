@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UnityEngine.Networking web requests over System.Net.Http.HttpClient:
-// UnityWebRequest (Get/Post/Put/Delete, headers, timeout, upload/download handlers, result/error/responseCode),
+// UnityWebRequest (Get/Post/Put/Delete, headers, timeout, upload/download handlers, result/error),
 // UnityWebRequestAsyncOperation (completes on the engine loop thread via EngineLoop.Post and can be awaited without
 // any extra using: it has its own GetAwaiter), UploadHandlerRaw, DownloadHandlerBuffer, DownloadHandlerTexture and
 // UnityWebRequestTexture. UnityWebRequest.HostMap (stand-in helper) rewrites URL prefixes, e.g. a fixed CDN host to

@@ -1,11 +1,9 @@
 // Stand-in for Unity's Input System UnityEngine.InputSystem.InputActionMap and InputActionAsset: named groups of
-// actions, found by name ("Action" or "Map/Action"), enabled and disabled together; assets can be read from the
-// engine's .inputactions JSON (FromJson) or built in code (InputActionSetupExtensions).
+// actions, found by name ("Action" or "Map/Action"), disabled together; assets are built in code
+// (InputActionSetupExtensions).
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Newtonsoft.Json.Linq;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {

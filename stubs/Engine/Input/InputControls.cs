@@ -2,7 +2,6 @@
 // UnityEngine.InputSystem.Controls button/key/vector/touch controls): plain value holders fed by InputSimulator.
 using System;
 using System.Collections.Generic;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {

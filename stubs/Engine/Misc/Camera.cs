@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's UnityEngine.Camera (no renderer): settings kept as values; Camera.main finds
 // the first enabled camera tagged MainCamera (else the first camera); screen/viewport/world conversions use real
-// perspective (or orthographic) maths from the transform, the vertical field of view and the Screen size.
+// perspective maths from the transform, the vertical field of view and the Screen size.
 using System;
 using System.Collections.Generic;
 
@@ -9,11 +9,8 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         [SerializeField] private float m_FieldOfView = 60f;
-        [SerializeField] private bool m_Orthographic;
-        [SerializeField] private float m_OrthographicSize = 5f;
         [SerializeField] private float m_NearClipPlane = 0.3f;
         [SerializeField] private Rect m_Rect = new Rect(0f, 0f, 1f, 1f);
-        [SerializeField] private RenderTexture m_TargetTexture;
         [NonSerialized] private float m_Aspect = -1f;
 
         /// <summary>The first enabled, active camera tagged "MainCamera"; else the first enabled, active camera.</summary>
@@ -30,8 +27,8 @@ namespace UnityEngine
 
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = Math.Max(1e-5f, Math.Min(179f, value)); } }
 
-        private float TargetWidth { get { return m_TargetTexture != null ? m_TargetTexture.width : Screen.width; } }
-        private float TargetHeight { get { return m_TargetTexture != null ? m_TargetTexture.height : Screen.height; } }
+        private float TargetWidth { get { return Screen.width; } }
+        private float TargetHeight { get { return Screen.height; } }
 
         public int pixelWidth { get { return Math.Max(1, (int)Math.Round(TargetWidth * m_Rect.width)); } }
         public int pixelHeight { get { return Math.Max(1, (int)Math.Round(TargetHeight * m_Rect.height)); } }
@@ -61,8 +58,6 @@ namespace UnityEngine
         private Vector3 ViewportToLocal(Vector3 v)
         {
             float nx = v.x * 2f - 1f, ny = v.y * 2f - 1f;
-            if (m_Orthographic)
-                return new Vector3(nx * m_OrthographicSize * aspect, ny * m_OrthographicSize, v.z);
             float th = TanHalf;
             return new Vector3(nx * th * aspect * v.z, ny * th * v.z, v.z);
         }
@@ -70,8 +65,6 @@ namespace UnityEngine
         /// <summary>Camera-local point to viewport (0..1, z = distance along forward).</summary>
         private Vector3 LocalToViewport(Vector3 l)
         {
-            if (m_Orthographic)
-                return new Vector3((l.x / (m_OrthographicSize * aspect) + 1f) * 0.5f, (l.y / m_OrthographicSize + 1f) * 0.5f, l.z);
             float th = TanHalf;
             float z = Math.Abs(l.z) < 1e-7f ? 1e-7f : l.z;
             return new Vector3((l.x / (z * th * aspect) + 1f) * 0.5f, (l.y / (z * th) + 1f) * 0.5f, l.z);
@@ -109,11 +102,6 @@ namespace UnityEngine
         public Ray ViewportPointToRay(Vector3 position)
         {
             var t = transform;
-            if (m_Orthographic)
-            {
-                var o = ViewportToLocal(new Vector3(position.x, position.y, m_NearClipPlane));
-                return new Ray(ToWorld(o), t.rotation * Vector3.forward);
-            }
             var onNear = ViewportToLocal(new Vector3(position.x, position.y, m_NearClipPlane));
             var dir = ViewportToLocal(new Vector3(position.x, position.y, 1f));
             return new Ray(ToWorld(onNear), t.rotation * dir);

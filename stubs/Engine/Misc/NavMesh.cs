@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's UnityEngine.AI (NavMeshAgent, NavMesh, NavMeshHit, NavMeshPath,
-// NavMeshPathStatus, ObstacleAvoidanceType) without a navigation mesh: the whole world is walkable; an agent with a
+// Stand-in for the Unity engine's UnityEngine.AI (NavMeshAgent, NavMesh, NavMeshHit,
+// NavMeshPathStatus) without a navigation mesh: the whole world is walkable; an agent with a
 // destination moves its transform in a straight line toward it at its speed each frame.
 using System;
 using System.Collections.Generic;

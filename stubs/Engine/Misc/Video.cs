@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's UnityEngine.Video (VideoPlayer, VideoClip, VideoSource, VideoRenderMode,
-// VideoAudioOutputMode) without decoding: Prepare completes on the next frame; a playing video's time runs with
+// Stand-in for the Unity engine's UnityEngine.Video (VideoPlayer, VideoClip, VideoSource) without decoding:
+// Prepare completes on the next frame; a playing video's time runs with
 // engine time and loopPointReached fires when the clip's length has elapsed (the frame after starting when the
 // length is 0).
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UnityEngine.Events (UnityAction delegates, UnityEvent with runtime listeners):
-// AddListener/RemoveListener/RemoveAllListeners/Invoke. Listeners are runtime-only (not cloned by Instantiate).
+// AddListener/RemoveListener/Invoke. Listeners are runtime-only (not cloned by Instantiate).
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stand-in for the TextMeshPro package (TMPro; no font rendering): TMP_Text/TextMeshProUGUI/TextMeshPro hold their
+// Stand-in for the TextMeshPro package (TMPro; no font rendering): TMP_Text/TextMeshProUGUI hold their
 // text and parse its <link> tags into textInfo.linkInfo; TMP_TextUtilities.FindIntersectingLink hit-tests the
 // text's rectangle with one row per text line and evenly spaced characters; TMP_InputField (focus, text and
 // events) and TMP_Dropdown (options, value and events) as data holders.
