@@ -32,7 +32,7 @@ namespace UnityEngine.InputSystem
         {
             if (action == null) throw new ArgumentNullException(nameof(action));
             action.m_Bindings.Add(new InputBinding(path, action.name, groups, processors, interactions));
-            return new BindingSyntax(action, action.m_Bindings.Count - 1);
+            return new BindingSyntax();
         }
 
         public static CompositeSyntax AddCompositeBinding(this InputAction action, string composite,
@@ -46,17 +46,7 @@ namespace UnityEngine.InputSystem
             return new CompositeSyntax(action, action.m_Bindings.Count - 1);
         }
 
-        public struct BindingSyntax
-        {
-            private readonly InputAction m_Action;
-            private readonly int m_Index;
-
-            internal BindingSyntax(InputAction action, int index)
-            {
-                m_Action = action;
-                m_Index = index;
-            }
-        }
+        public struct BindingSyntax { }
 
         public struct CompositeSyntax
         {
