@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's UnityEngine.UI (uGUI, no renderer and no layout engine): Graphic/Image/RawImage
 // as data holders, Selectable/Button/Toggle/ToggleGroup/Slider with their events and pointer handling, layout
-// components as plain settings, LayoutRebuilder (nothing to rebuild) and GraphicRaycaster (rectangle hit test of the
+// components as empty types, LayoutRebuilder (nothing to rebuild) and GraphicRaycaster (rectangle hit test of the
 // canvas' graphics).
 using System;
 using System.Collections.Generic;
@@ -31,9 +31,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic
     {
@@ -319,24 +317,18 @@ namespace UnityEngine.UI
         }
     }
 
-    // ------------------------------------------------------------------ layout (settings only; no layout engine)
+    // ------------------------------------------------------------------ layout (no layout engine)
 
-    public abstract class LayoutGroup : UIBehaviour
-    {
-    }
+    public abstract class LayoutGroup : UIBehaviour { }
 
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
-    {
-    }
+    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { }
 
     public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 
     [RequireComponent(typeof(RectTransform))]
-    public class ContentSizeFitter : UIBehaviour
-    {
-    }
+    public class ContentSizeFitter : UIBehaviour { }
 
     public static class LayoutRebuilder
     {
