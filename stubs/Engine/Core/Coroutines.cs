@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's coroutine machinery: UnityEngine.YieldInstruction, Coroutine, WaitForSeconds,
-// WaitForSecondsRealtime, WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, WaitWhile, CustomYieldInstruction and
+// WaitForEndOfFrame, WaitForFixedUpdate, WaitUntil, WaitWhile, CustomYieldInstruction and
 // AsyncOperation; the scheduler resumes coroutines from EngineLoop.Step in the engine's phases.
 using System;
 using System.Collections;
@@ -27,27 +27,6 @@ namespace UnityEngine
         public virtual void Reset() { }
     }
 
-    // Measured in unscaled frame-loop time (Time.unscaledTime), so fixed-step runs behave like real time.
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_WaitUntil = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_WaitUntil < 0f) m_WaitUntil = Time.unscaledTime + waitTime;
-                bool wait = Time.unscaledTime < m_WaitUntil;
-                if (!wait) m_WaitUntil = -1f;
-                return wait;
-            }
-        }
-
-        public override void Reset() { m_WaitUntil = -1f; }
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction
     {
         readonly Func<bool> m_Predicate;
@@ -68,22 +47,10 @@ namespace UnityEngine
     {
         bool m_IsDone;
         float m_Progress;
-        Action<AsyncOperation> m_Completed;
 
         public bool isDone { get { return m_IsDone; } }
         public virtual float progress { get { return m_IsDone ? 1f : m_Progress; } }
-        public int priority { get; set; }
         public virtual bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_IsDone) { Invoke(value); return; }
-                m_Completed += value;
-            }
-            remove { m_Completed -= value; }
-        }
 
         protected void SetProgress(float value) { m_Progress = value; }
 
@@ -92,33 +59,21 @@ namespace UnityEngine
             if (m_IsDone) return;
             m_IsDone = true;
             m_Progress = 1f;
-            var c = m_Completed;
-            m_Completed = null;
-            if (c != null) Invoke(c);
-        }
-
-        void Invoke(Action<AsyncOperation> a)
-        {
-            try { a(this); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour m_Owner;
-        internal readonly IEnumerator m_Root;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
-        internal string m_MethodName;
         internal bool m_Done;
         internal object m_Wait;          // what the top routine yielded
         internal int m_YieldFrame;       // frame in which it yielded
         internal float m_WaitUntilTime;  // for WaitForSeconds
 
-        internal Coroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
             m_Owner = owner;
-            m_Root = routine;
-            m_MethodName = methodName;
             m_Stack.Push(routine);
         }
 
@@ -223,7 +178,5 @@ namespace UnityEngine
                 Advance(co);
             }
         }
-
-        internal static int Count { get { return s_Active.Count; } }
     }
 }

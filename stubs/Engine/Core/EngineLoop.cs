@@ -58,10 +58,6 @@ namespace UnityEngine
         /// <summary>Raised at the start of each frame, before FixedUpdate (input devices and other stand-ins).</summary>
         public static event Action OnBeginFrame;
 
-        public static SynchronizationContext Context { get { return s_Context; } }
-
-        public static bool IsLoopThread { get { return Thread.CurrentThread.ManagedThreadId == s_LoopThreadId; } }
-
         /// <summary>Runs an action on the loop next frame (thread-safe).</summary>
         public static void Post(Action a) { Enqueue(a); }
 
@@ -142,11 +138,9 @@ namespace UnityEngine
                 {
                     Time.fixedTime += Time.fixedDeltaTime;
                     Time.fixedUnscaledTime += Time.fixedDeltaTime;
-                    Time.inFixedTimeStep = true;
                     Time.deltaTime = Time.fixedDeltaTime;
                     Lifecycle.Run(Lifecycle.Phase.FixedUpdate);
                     Coroutines.Run(CoroutinePhase.FixedUpdate);
-                    Time.inFixedTimeStep = false;
                     steps++;
                 }
                 if (steps == 10) Time.fixedTime = Time.time;

@@ -25,10 +25,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public object Result;
         public AsyncOperationStatus Status = AsyncOperationStatus.None;
-        public Exception OperationException;
         public bool IsDone;
         public bool Released => RefCount <= 0;
-        public Task<object> Task => tcs.Task;
 
         // Each wrapped handler, so that "-=" can find what "+=" added.
         static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Delegate, Action> wrappers =
@@ -57,11 +55,10 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             callbacks.Remove(callback);
         }
 
-        public void Complete(object result, AsyncOperationStatus status, Exception error)
+        public void Complete(object result, AsyncOperationStatus status)
         {
             Result = result;
             Status = status;
-            OperationException = error;
             IsDone = true;
             tcs.TrySetResult(result);
             var list = callbacks.ToArray();
@@ -94,17 +91,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public bool IsDone => IsValid() && m_Op.IsDone;
         public AsyncOperationStatus Status => Op.Status;
         public object Result => Op.Result;
-        public Exception OperationException => Op.OperationException;
-        public float PercentComplete => IsDone ? 1f : 0f;
-        public Task<object> Task => Op.Task;
-
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add { var self = this; var h = value; Op.AddHandler(value, () => h(self)); }
-            remove { m_Op?.RemoveHandler(value); }
-        }
-
-        public AsyncOperationHandle<T> Convert<T>() { return new AsyncOperationHandle<T>(m_Op); }
     }
 
     /// <summary>The typed handle: the plain one's members with the result cast.</summary>
@@ -115,18 +101,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         internal AsyncOperationHandle(AddressableOperation op) { m_Op = op; }
 
         AsyncOperationHandle Plain => new AsyncOperationHandle(m_Op);
-
-        public bool IsValid() { return Plain.IsValid(); }
-        public bool IsDone => Plain.IsDone;
-        public AsyncOperationStatus Status => Plain.Status;
-        public TObject Result => Plain.Result is TObject t ? t : default(TObject);
-        public Exception OperationException => Plain.OperationException;
-        public float PercentComplete => Plain.PercentComplete;
-
-        public Task<TObject> Task
-        {
-            get { return Plain.Task.ContinueWith(t => t.Result is TObject r ? r : default(TObject), TaskContinuationOptions.ExecuteSynchronously); }
-        }
 
         public event Action<AsyncOperationHandle<TObject>> Completed
         {
@@ -172,19 +146,14 @@ namespace UnityEngine.AddressableAssets
             {
                 object asset;
                 Exception error;
-                if (Resolve(k, typeof(TObject), out asset, out error)) op.Complete(asset, AsyncOperationStatus.Succeeded, null);
+                if (Resolve(k, typeof(TObject), out asset, out error)) op.Complete(asset, AsyncOperationStatus.Succeeded);
                 else
                 {
                     Debug.LogError(error.Message);
-                    op.Complete(null, AsyncOperationStatus.Failed, error);
+                    op.Complete(null, AsyncOperationStatus.Failed);
                 }
             });
             return new AsyncOperationHandle<TObject>(op);
-        }
-
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle)
-        {
-            Release((AsyncOperationHandle)handle);
         }
 
         public static void Release(AsyncOperationHandle handle)

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's textures and sprites (no GPU): UnityEngine.Texture, Texture2D, RenderTexture,
+// Stand-in for the Unity engine's textures and sprites (no GPU): UnityEngine.Texture, Texture2D,
 // TextureFormat and Sprite. Texture2D.LoadImage keeps the encoded bytes and reads width/height from the PNG IHDR
 // chunk or the JPEG SOF marker; EncodeToPNG gives those bytes back, or encodes the pixels set with SetPixels (blank
 // when none) as a real PNG (zlib via System.IO.Compression).
@@ -37,8 +37,6 @@ namespace UnityEngine
         byte[] m_Encoded;     // bytes given to LoadImage (PNG/JPEG), kept as they are
         Color[] m_Pixels;     // pixels set with SetPixels (row by row from the bottom, as the engine)
 
-        public TextureFormat format { get; private set; }
-
         // Blank texture for the scene filler (serialized Texture2D fields nobody set).
         internal Texture2D() : this(8, 8, TextureFormat.RGBA32, false) { }
 
@@ -48,7 +46,6 @@ namespace UnityEngine
         {
             m_Width = width;
             m_Height = height;
-            format = textureFormat;
         }
 
         public void SetPixels(Color[] colors)
@@ -61,8 +58,6 @@ namespace UnityEngine
         }
 
         public void Apply() { }
-
-        public void Apply(bool updateMipmaps) { }
 
         /// <summary>Keeps the image bytes; width and height come from the PNG/JPEG header. On bytes that are
         /// not an image, returns false and the texture becomes the engine's 8x8 error image.</summary>
@@ -96,29 +91,9 @@ namespace UnityEngine
         }
     }
 
-    public class RenderTexture : Texture
-    {
-        public int depth { get; set; }
-
-        public RenderTexture(int width, int height, int depth)
-        {
-            m_Width = width;
-            m_Height = height;
-            this.depth = depth;
-        }
-
-        public bool Create() { return true; }
-
-        public void Release() { }
-    }
-
     public sealed class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        /// <summary>In pixels from the rect's bottom-left corner, as the engine gives it.</summary>
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
@@ -129,13 +104,7 @@ namespace UnityEngine
         {
             if (ReferenceEquals(texture, null) || texture == null)
                 throw new ArgumentException("Could not create sprite: texture is null.");
-            return new Sprite
-            {
-                texture = texture,
-                rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-                pixelsPerUnit = pixelsPerUnit,
-            };
+            return new Sprite { texture = texture };
         }
     }
 

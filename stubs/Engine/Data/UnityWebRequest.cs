@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's UnityEngine.Networking web requests over System.Net.Http.HttpClient:
-// UnityWebRequest (Get/Post/Put/Delete, headers, timeout, upload/download handlers, result/error/responseCode),
+// UnityWebRequest (Get/Post/Put/Delete, headers, timeout, upload/download handlers, result/error),
 // UnityWebRequestAsyncOperation (completes on the engine loop thread via EngineLoop.Post and can be awaited without
 // any extra using: it has its own GetAwaiter), UploadHandlerRaw, DownloadHandlerBuffer, DownloadHandlerTexture and
 // UnityWebRequestTexture. UnityWebRequest.HostMap (stand-in helper) rewrites URL prefixes, e.g. a fixed CDN host to
@@ -51,8 +51,6 @@ namespace UnityEngine.Networking
 
         public UnityWebRequest() : this(null, "GET") { }
 
-        public UnityWebRequest(string url) : this(url, "GET") { }
-
         public UnityWebRequest(string url, string method)
         {
             this.url = url;
@@ -78,7 +76,6 @@ namespace UnityEngine.Networking
         public bool disposeCertificateHandlerOnDispose { get; set; } = true;
 
         public Result result { get; private set; }
-        public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone { get; private set; }
 
@@ -245,7 +242,6 @@ namespace UnityEngine.Networking
 
         void Finish(Outcome outcome, UnityWebRequestAsyncOperation op)
         {
-            responseCode = outcome.code;
             responseHeaders = outcome.headers;
             result = outcome.result;
             error = outcome.error;
@@ -322,9 +318,7 @@ namespace UnityEngine.Networking
         string m_ContentType;
         internal bool disposed;
 
-        public bool isDone { get; private set; }
         public string error { get; protected set; }
-        public byte[] data => m_Data;
 
         /// <summary>The body decoded with the response charset (UTF-8 by default); a byte-order mark is kept as
         /// U+FEFF, as the engine does.</summary>
@@ -357,7 +351,6 @@ namespace UnityEngine.Networking
         {
             m_Data = body;
             m_ContentType = contentType;
-            isDone = true;
             error = Process(body, success);
             return error;
         }
@@ -377,14 +370,10 @@ namespace UnityEngine.Networking
     public sealed class DownloadHandlerTexture : DownloadHandler
     {
         Texture2D m_Texture;
-        readonly bool readable;
 
         public DownloadHandlerTexture() : this(true) { }
 
-        public DownloadHandlerTexture(bool readable)
-        {
-            this.readable = readable;
-        }
+        public DownloadHandlerTexture(bool readable) { }
 
         public Texture2D texture => m_Texture;
 

@@ -51,7 +51,6 @@ namespace UnityEngine.InputSystem
         public bool isComposite { get; set; }
         public bool isPartOfComposite { get; set; }
         public string effectivePath => overridePath ?? path;
-        public bool hasOverrides => overridePath != null;
 
         public override string ToString()
         {
@@ -70,10 +69,6 @@ namespace UnityEngine.InputSystem
         private bool m_Enabled;
         private InputActionPhase m_Phase = InputActionPhase.Disabled;
         private InputControl m_ActiveControl;
-        private int m_PerformedFrame = -1;
-        private int m_PressedFrame = -1;
-        private int m_ReleasedFrame = -1;
-        private bool m_WasPressed;
 
         public event Action<CallbackContext> started;
         public event Action<CallbackContext> performed;
@@ -93,7 +88,6 @@ namespace UnityEngine.InputSystem
         }
 
         public string name => m_Name;
-        public InputActionType type => m_Type;
         public Guid id { get; internal set; }
         public string expectedControlType { get; set; }
         public string interactions { get; internal set; }
@@ -101,28 +95,7 @@ namespace UnityEngine.InputSystem
         public InputActionMap actionMap => m_ActionMap;
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
         public bool enabled => m_Enabled;
-        public InputActionPhase phase => m_Phase;
         public bool inProgress => m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed;
-        public InputControl activeControl => inProgress ? m_ActiveControl : null;
-        public bool triggered => m_PerformedFrame == InputRuntime.frame;
-
-        public ReadOnlyArray<InputControl> controls
-        {
-            get
-            {
-                var list = new List<InputControl>();
-                foreach (var binding in m_Bindings)
-                    foreach (var control in InputRuntime.Resolve(binding.effectivePath))
-                        if (!list.Contains(control))
-                            list.Add(control);
-                return new ReadOnlyArray<InputControl>(list.ToArray());
-            }
-        }
-
-        public bool IsPressed() => m_Enabled && Evaluate(out _, out _) >= PressPoint;
-        public bool WasPressedThisFrame() => m_PressedFrame == InputRuntime.frame;
-        public bool WasReleasedThisFrame() => m_ReleasedFrame == InputRuntime.frame;
-        public bool WasPerformedThisFrame() => m_PerformedFrame == InputRuntime.frame;
 
         public void Enable()
         {
@@ -131,7 +104,6 @@ namespace UnityEngine.InputSystem
             m_Enabled = true;
             m_Phase = InputActionPhase.Waiting;
             m_ActiveControl = null;
-            m_WasPressed = false;
             if (!InputRuntime.enabledActions.Contains(this))
                 InputRuntime.enabledActions.Add(this);
         }
@@ -151,7 +123,6 @@ namespace UnityEngine.InputSystem
             }
             m_Phase = InputActionPhase.Disabled;
             m_ActiveControl = null;
-            m_WasPressed = false;
         }
 
         public void Dispose()
@@ -164,7 +135,6 @@ namespace UnityEngine.InputSystem
             m_Enabled = false;
             m_Phase = InputActionPhase.Disabled;
             m_ActiveControl = null;
-            m_WasPressed = false;
         }
 
         public TValue ReadValue<TValue>() where TValue : struct
@@ -175,13 +145,6 @@ namespace UnityEngine.InputSystem
             if (magnitude <= 0f || value == null)
                 return default;
             return Convert<TValue>(value, m_Name);
-        }
-
-        public object ReadValueAsObject()
-        {
-            if (!m_Enabled)
-                return null;
-            return Evaluate(out var value, out _) > 0f ? value : null;
         }
 
         internal static TValue Convert<TValue>(object value, string actionName) where TValue : struct
@@ -324,9 +287,6 @@ namespace UnityEngine.InputSystem
             var magnitude = Evaluate(out var value, out var bestControl);
             var changedMagnitude = changed.EvaluateMagnitude();
             var pressed = magnitude >= PressPoint;
-            if (pressed && !m_WasPressed) m_PressedFrame = InputRuntime.frame;
-            if (!pressed && m_WasPressed) m_ReleasedFrame = InputRuntime.frame;
-            m_WasPressed = pressed;
 
             switch (m_Type)
             {
@@ -341,7 +301,6 @@ namespace UnityEngine.InputSystem
                             if (!m_Enabled || m_Phase != InputActionPhase.Started)
                                 return;
                             m_Phase = InputActionPhase.Performed;
-                            m_PerformedFrame = InputRuntime.frame;
                             Raise(performed, InputActionPhase.Performed, m_ActiveControl, value);
                         }
                         else if (changedMagnitude >= PressPoint && changed != m_ActiveControl)
@@ -349,7 +308,6 @@ namespace UnityEngine.InputSystem
                             // Another bound control pressed while the action is held: it is performed again for it.
                             m_ActiveControl = changed;
                             m_Phase = InputActionPhase.Performed;
-                            m_PerformedFrame = InputRuntime.frame;
                             Raise(performed, InputActionPhase.Performed, changed, changed.ReadValueAsObject());
                         }
                         else if (changedMagnitude < PressPoint && changed == m_ActiveControl)
@@ -377,7 +335,6 @@ namespace UnityEngine.InputSystem
                             if (!m_Enabled || m_Phase != InputActionPhase.Started)
                                 return;
                         }
-                        m_PerformedFrame = InputRuntime.frame;
                         Raise(performed, InputActionPhase.Performed, m_ActiveControl, value);
                     }
                     else if (inProgress)
@@ -392,7 +349,6 @@ namespace UnityEngine.InputSystem
                 default:
                     m_ActiveControl = changed;
                     m_Phase = InputActionPhase.Performed;
-                    m_PerformedFrame = InputRuntime.frame;
                     Raise(performed, InputActionPhase.Performed, changed, changed.ReadValueAsObject());
                     break;
             }
@@ -443,28 +399,14 @@ namespace UnityEngine.InputSystem
                 m_Value = value;
             }
 
-            public InputAction action => m_Action;
             public InputControl control => m_Control;
-            public InputActionPhase phase => m_Phase;
-            public bool started => m_Phase == InputActionPhase.Started;
             public bool performed => m_Phase == InputActionPhase.Performed;
-            public bool canceled => m_Phase == InputActionPhase.Canceled;
-            public Type valueType => m_Value?.GetType();
 
             public TValue ReadValue<TValue>() where TValue : struct
             {
                 if (m_Value == null)
                     return default;
                 return Convert<TValue>(m_Value, m_Action?.name);
-            }
-
-            public object ReadValueAsObject() => m_Value;
-
-            public bool ReadValueAsButton()
-            {
-                if (m_Value is float f) return f >= PressPoint;
-                if (m_Value is bool b) return b;
-                return false;
             }
 
             public override string ToString()

@@ -2,7 +2,6 @@
 // UnityEngine.InputSystem.Controls button/key/vector/touch controls): plain value holders fed by InputSimulator.
 using System;
 using System.Collections.Generic;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
@@ -23,11 +22,9 @@ namespace UnityEngine.InputSystem
         }
 
         public string name => m_Name;
-        public string displayName => m_DisplayName;
         public string shortDisplayName => m_ShortDisplayName ?? m_DisplayName;
         public string layout => m_Layout;
         public InputDevice device => m_Device;
-        public InputControl parent => m_Parent;
 
         /// <summary>Full path, e.g. "/Keyboard/w".</summary>
         public string path => m_Parent == null ? "/" + m_Name : m_Parent.path + "/" + m_Name;
@@ -46,8 +43,6 @@ namespace UnityEngine.InputSystem
     {
         internal TValue m_Value;
 
-        public TValue value => m_Value;
-
         public TValue ReadValue() => m_Value;
 
         public override object ReadValueAsObject() => m_Value;
@@ -62,11 +57,6 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<InputControl> m_AllControls = new List<InputControl>();
         internal string[] m_LayoutChain = new string[0];
-
-        public ReadOnlyArray<InputControl> allControls => new ReadOnlyArray<InputControl>(m_AllControls.ToArray());
-
-        public bool added => true;
-        public bool enabled => true;
 
         /// <summary>Every (path below the device, control) pair, aliases included, for binding path matching.</summary>
         internal readonly List<KeyValuePair<string, InputControl>> m_Paths = new List<KeyValuePair<string, InputControl>>();
@@ -106,23 +96,8 @@ namespace UnityEngine.InputSystem.Controls
     public class ButtonControl : InputControl<float>
     {
         public float pressPoint = 0.5f;
-        internal int m_PressedFrame = -1;
-        internal int m_ReleasedFrame = -1;
 
         public bool isPressed => m_Value >= pressPoint;
-        public bool wasPressedThisFrame => m_PressedFrame == InputRuntime.frame;
-        public bool wasReleasedThisFrame => m_ReleasedFrame == InputRuntime.frame;
-
-        public bool IsPressed(float buttonPressPoint = 0) => m_Value >= (buttonPressPoint > 0 ? buttonPressPoint : pressPoint);
-
-        internal override void SetValue(float newValue)
-        {
-            var was = isPressed;
-            base.SetValue(newValue);
-            var now = isPressed;
-            if (now && !was) m_PressedFrame = InputRuntime.frame;
-            if (!now && was) m_ReleasedFrame = InputRuntime.frame;
-        }
 
         public override float EvaluateMagnitude() => Math.Abs(m_Value);
     }
@@ -136,11 +111,6 @@ namespace UnityEngine.InputSystem.Controls
 
     public class AnyKeyControl : ButtonControl
     {
-    }
-
-    public class AxisControl : InputControl<float>
-    {
-        public override float EvaluateMagnitude() => Math.Abs(m_Value);
     }
 
     public class Vector2Control : InputControl<Vector2>
@@ -157,7 +127,6 @@ namespace UnityEngine.InputSystem.Controls
         public Vector2Control position => m_Position;
         public Vector2Control delta => m_Delta;
         public ButtonControl press => m_Press;
-        public bool isInProgress => m_Press.isPressed;
 
         public override object ReadValueAsObject() => m_Position.ReadValue();
 

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine's UnityEngine.ParticleSystem, no rendering or simulation: a system keeps the
-// settings the game reads and writes (the main module's duration and simulation speed, the color over lifetime)
-// and whether it plays.
+// settings the game reads and writes (the main module's duration and simulation speed, the color over lifetime).
 using System;
 
 namespace UnityEngine
@@ -14,8 +13,6 @@ namespace UnityEngine
             [SerializeField] private Color m_Color;
 
             public MinMaxGradient(Color color) { m_Color = color; }
-
-            public Color color { get { return m_Color; } set { m_Color = value; } }
         }
 
         // ---- modules: views that read and write the system's settings ------------------------------
@@ -43,15 +40,11 @@ namespace UnityEngine
         [SerializeField] internal float m_SimulationSpeed = 1f;
         [SerializeField] internal MinMaxGradient m_ColorOverLifetime = new MinMaxGradient(new Color(1f, 1f, 1f, 1f));
 
-        [NonSerialized] private bool m_Playing;
-
         public MainModule main { get { return new MainModule(this); } }
         public ColorOverLifetimeModule colorOverLifetime { get { return new ColorOverLifetimeModule(this); } }
 
-        public bool isPlaying { get { return m_Playing; } }
+        public void Play() { }
 
-        public void Play() { m_Playing = true; }
-
-        public void Stop() { m_Playing = false; }
+        public void Stop() { }
     }
 }
