@@ -214,19 +214,11 @@ namespace UnityEngine
 
         public void SetMinMax(Vector3 min, Vector3 max) { m_Extents = (max - min) * 0.5f; m_Center = min + m_Extents; }
 
-        public bool Contains(Vector3 p)
-        {
-            var mn = min; var mx = max;
-            return p.x >= mn.x && p.x <= mx.x && p.y >= mn.y && p.y <= mx.y && p.z >= mn.z && p.z <= mx.z;
-        }
-
         public bool Intersects(Bounds b)
         {
             var a0 = min; var a1 = max; var b0 = b.min; var b1 = b.max;
             return a0.x <= b1.x && a1.x >= b0.x && a0.y <= b1.y && a1.y >= b0.y && a0.z <= b1.z && a1.z >= b0.z;
         }
-
-        public Vector3 ClosestPoint(Vector3 p) { return Vector3.Max(min, Vector3.Min(max, p)); }
 
         // Slab test; distance is along the (normalized) ray direction.
         public bool IntersectRay(Ray ray, out float distance)

@@ -1,7 +1,6 @@
 // Stand-in device feeder (not engine API): plays the part of a person at the keyboard and mouse. PressKey holds a key
 // for about a quarter second (15 engine frames), SetPointer moves the mouse, Click presses the left mouse button for
 // two frames; every enabled InputAction bound to the control gets its started/performed/canceled events.
-using UnityEngine.InputSystem.Controls;
 
 namespace UnityEngine.InputSystem
 {

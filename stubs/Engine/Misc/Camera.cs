@@ -2,7 +2,6 @@
 // the first enabled camera tagged MainCamera (else the first camera); screen/viewport/world conversions use real
 // perspective maths from the transform, the vertical field of view and the Screen size.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {

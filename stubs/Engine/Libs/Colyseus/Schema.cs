@@ -1,7 +1,6 @@
 // Stand-in for the Colyseus Unity SDK's Colyseus.Schema (Schema, [Type], DataChange, ArraySchema<T>, MapSchema<T>):
 // the room state arrives as JSON (see the header of stubs/Server/Rooms.cs) and is written into the existing schema objects by C# field name.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
