@@ -322,7 +322,7 @@ public class ZeeVfxSystem : MonoBehaviour
                     
                     if (fxSettings.ControlParticleDirection)
                     {
-                        vfx.gameObject.transform.forward = targetPosition - parameters.invoker.Body.transform.position;
+                        vfx.gameObject.transform.LookAt(targetPosition);
                     }
                     
                     if (fxSettings.ControlDirection)
@@ -566,7 +566,7 @@ public class ZeeVfxSystem : MonoBehaviour
                     currentTarget.Body.TriggerAnimation(fxSettings.onHitAnimation); // Play the animation at the end
                 }
 
-                fxSettings.OnHitSound?.Play(currentTarget.Body.transform);
+                fxSettings.OnHitSound?.Play(parameters.invoker.Body.transform);
                 
                 if (fxSettings.onHitPunchEffect)
                 {
@@ -580,9 +580,7 @@ public class ZeeVfxSystem : MonoBehaviour
                 
                 if (currentTarget != null && fxSettings.targetType == ZeeVfxTargetType.target)
                 {
-                    // A dodge plays no Hurt.
-                    if (parameters.actionPassData.data?.GetLogDataItemByTargetId(currentTarget.GameData.Id)?.dodge != true)
-                        currentTarget.Body.TriggerAnimation(BodyBehaviour.AnimationType.Hurt);// Play the animation at the end
+                    currentTarget.Body.TriggerAnimation(BodyBehaviour.AnimationType.Hurt);// Play the animation at the end
 
                     if (currentTarget.GameData != null)
                     {
