@@ -265,7 +265,7 @@ public class ViewProfile : PopupView
             spawnedObj.Clear();
         }
 
-        List<AvatarItem> listToBeSpawned = controller.As<ControllerProfile>().AvailableAvatars.items;
+        List<AvatarItem> listToBeSpawned = controller.As<ControllerProfile>().AvailableAvatars?.items;
         if (listToBeSpawned != null)
         {
             for (int a = 0; a < listToBeSpawned.Count; a++)
