@@ -16,11 +16,7 @@ public class ProfileTests : EngineTest
         Do("click Settings");   // out and in again before the profile ever opened
         WaitFor(() => Shown("Logout"));
         Do("click Logout");
-        WaitFor(() => Shown("Email"));
-        Do("type Email amy@example.com");
-        Do("type Password secret123");
-        Do("click LoginButton");
-        WaitForLobby();
+        LogInOnForm("amy");
         StandInServer.GameServer.Accounts.GiveMask("amy@example.com");
         // masks cached by an earlier session: one was given away since
         FileSaveManager.SaveSettings("{\"userId\":\"" + GameManager.Data.profile.id + "\",\"items\":[{\"id\":\"gone\",\"tokenId\":7,\"image\":\"http://x/gone.png\"}]}", "Masks");

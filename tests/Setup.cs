@@ -78,6 +78,12 @@ public abstract class EngineTest : IDisposable
     {
         WaitFor(() => Shown("Accept"));
         Do("click Accept");
+        LogInOnForm(name);
+    }
+
+    /// <summary>The login form: email and password, then the lobby.</summary>
+    protected static void LogInOnForm(string name)
+    {
         WaitFor(() => Shown("Email"));
         Do("type Email " + name + "@example.com");
         Do("type Password secret123");
