@@ -50,7 +50,6 @@ public class CombatTests : EngineTest
     void Begin(bool strong = false)
     {
         BootAndRegister("alice");
-        Until(() => GameManager.Data.Team != null); // the team loads after the lobby
         if (strong)
             lock (Server.Gate)
                 foreach (var c in Acc(GameManager.Data.profile.id).Creatures)

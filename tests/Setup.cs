@@ -91,8 +91,9 @@ public abstract class EngineTest : IDisposable
         WaitForLobby();
     }
 
+    /// <summary>The lobby with the player joined and the team loaded (it comes after the lobby).</summary>
     protected static void WaitForLobby()
     {
-        WaitFor(() => UIMain.Instance != null && GameManager.LobbyRoomManager.ContextUserHasJoined, 60f);
+        WaitFor(() => UIMain.Instance != null && GameManager.LobbyRoomManager.ContextUserHasJoined && GameManager.Data.Team != null, 60f);
     }
 }
