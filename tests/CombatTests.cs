@@ -72,7 +72,10 @@ public class CombatTests : EngineTest
         Until(() => InCombat(), 60f);
     }
 
-    static void MyTurn() => Until(() => Cm.IsInputTime && !Cm.IsDoingAnimations && Cm.ContextUserIsToAct, 60f);
+    /// <summary>Loop seconds that cover a minute of the server's turns, played in real time, at the loop's full speed-up.</summary>
+    static float ServerMinute => 60f * EngineLoop.MaxSpeedup;
+
+    static void MyTurn() => Until(() => Cm.IsInputTime && !Cm.IsDoingAnimations && Cm.ContextUserIsToAct, ServerMinute);
 
     static void Shows(string text) => Until(() => Do("screen").Contains(text), 10f);
 
@@ -179,7 +182,7 @@ public class CombatTests : EngineTest
         Assert.False(Cm.IsInputTime);
         Until(() => Hp("Enemy1") < hp || Hp("Enemy1") == hp && Cm.Turn > 0); // a dodge leaves it whole
         Do("click Autoplay");
-        Until(() => CombatManager.Creatures.Any(c => c.Team == TeamType.TeamA && c.LocalHitpoints < c.Metadata.GetHitpoints(null)), 60f);
+        Until(() => CombatManager.Creatures.Any(c => c.Team == TeamType.TeamA && c.LocalHitpoints < c.Metadata.GetHitpoints(null)), ServerMinute);
         Assert.Empty(Errors);
     }
 
