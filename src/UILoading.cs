@@ -196,6 +196,7 @@ public class UILoading : UIManager
                 {
                     if (loadingRoutine != null)
                         StopCoroutine(loadingRoutine);
+                    StopTimeout();
                     GameManager.PopupOpen<ControllerGameDisabled>();
                 }
                 else
@@ -216,6 +217,7 @@ public class UILoading : UIManager
                     {
                         if (loadingRoutine != null)
                             StopCoroutine(loadingRoutine);
+                        StopTimeout();
                         GameManager.PopupOpen<ControllerValidate>().Initialize(
                             GameManager.Localization.GetLocalizedValue(VERSION_MISMATCH),
                             GameManager.Localization.GetLocalizedValue("version_mismatch_text"),
@@ -249,6 +251,7 @@ public class UILoading : UIManager
         {
             if (loadingRoutine != null)
                 StopCoroutine(loadingRoutine);
+            StopTimeout();
             ShowPopup(resp);
         }
     }
@@ -261,6 +264,7 @@ public class UILoading : UIManager
     {
         if (loadingRoutine != null)
             StopCoroutine(loadingRoutine);
+        StopTimeout();
         GameManager.PopupCloseAll();
         privacyPolicyAccepted = false;
         targetServerIsSelected = false;

@@ -27,6 +27,7 @@ public class BootTests : EngineTest
             Do("click Accept");
             WaitFor(() => Shown("Discord"));
             Assert.False(Shown("LoginButton"));
+            Assert.False(EngineLoop.RunUntil(() => !Shown("Discord"), 12f)); // past the health step's 10 s timeout: no restart
 
             var files = Directory.GetFiles(Path.Combine(DataPath, "Files"), "*", SearchOption.AllDirectories);
             var old = new DateTime(2000, 1, 1, 0, 0, 0, DateTimeKind.Utc);
@@ -38,6 +39,7 @@ public class BootTests : EngineTest
             Boot(url);
             WaitFor(() => Shown("Positive"));
             Assert.Contains(GameManager.Localization.GetLocalizedValue("version_mismatch"), Do("screen"));
+            Assert.False(EngineLoop.RunUntil(() => !Shown("Positive"), 12f));
             Assert.False(Shown("Accept") || Shown("LoginButton"));
             Assert.NotEqual("changed", File.ReadAllText(files[0]));
             Assert.All(files.Skip(1), f => Assert.Equal(old, File.GetLastWriteTimeUtc(f)));
