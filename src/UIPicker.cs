@@ -34,6 +34,10 @@ public class UIPicker : MonoBehaviour
         // The stored setting is used directly as an index into values, so it must lie in the same
         // range the picker produces.
         SimpleUserSettingsClass settings = FileSaveManager.LoadSettings<SimpleUserSettingsClass>("SimpleUserSettings");
+        if (settings == null)
+        {
+            settings = new SimpleUserSettingsClass();
+        }
 
         switch (settingType)
         {
@@ -154,8 +158,7 @@ public class UIPicker : MonoBehaviour
         }
 
         string typeName = GameManager.Localization.GetLocalizedValue(t);
-        // values[_pickerIndex] is read even when the index is -1, so allowNone depends on that
-        // index being handled before this line.
-        value.SetText(typeName + " : " + GameManager.Localization.GetLocalizedValue(values[_pickerIndex].ToLower()), true);
+        // The index -1 that allowNone gives shows as "none".
+        value.SetText(typeName + " : " + GameManager.Localization.GetLocalizedValue(_pickerIndex < 0 ? "none" : values[_pickerIndex].ToLower()), true);
     }
 }

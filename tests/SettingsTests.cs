@@ -57,6 +57,11 @@ public class SettingsTests : EngineTest
         Assert.False(Shown("Foliage"));
         Do("click FpsPicker/Previous");
         Assert.Equal(30, Application.targetFrameRate);
+        var fps = GameObject.Find("FpsPicker").GetComponent<UIPicker>();
+        fps.allowNone = true; // a picker that offers none before its first value
+        Do("click FpsPicker/Previous");
+        Assert.Equal("Frames per second : None", fps.value.text);
+        Do("click FpsPicker/Next");
 
         Directory.CreateDirectory(Path.Combine(DataPath, "Avatars", "s"));
         File.WriteAllBytes(Path.Combine(DataPath, "Avatars", "s", "a.png"), new byte[1500000]);
