@@ -48,6 +48,7 @@ public class AvatarAsyncLoader : MonoBehaviour
         picture.texture = sprite.texture;
         picture.gameObject.SetActive(true);
         spinner.SetActive(false);
+        error.gameObject.SetActive(false);
         if (DefaultAvatar != null)
         {
             DefaultAvatar.SetActive(false);

@@ -23,6 +23,10 @@ public class ProfileTests : EngineTest
         Do("click Profile");
         Do("click ToggleViews");
         WaitFor(() => Shown("Avatar/mask_1001") && Shown("Avatar/3"));   // the owned mask and the avatars
+        var gone = GameObject.Find("Avatar/gone").GetComponent<UIProfileViewAvatarItem>().avatarLoader;
+        WaitFor(() => gone.error.activeSelf);   // its picture failed to load
+        gone.Load(Sprite.Create(new Texture2D(2, 2), new Rect(0, 0, 2, 2), Vector2.zero));   // a ready picture
+        Assert.False(gone.error.activeSelf);
         Assert.Contains("avatar/3.png", FileSaveManager.LoadSettings("Avatars"));
         Assert.Contains("mask_1001", FileSaveManager.LoadSettings("Masks"));
 
