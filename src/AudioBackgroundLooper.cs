@@ -83,6 +83,8 @@ public class AudioBackgroundLooper : MonoBehaviour
         int i;
         if (_currentSource != null && _currentSource.clip != null)
         {
+            // Cleared while the old track fades, so Update does not restart it if it ends meanwhile.
+            _currentData = null;
             if (!instantFadeout && _currentSource.isPlaying)
                 for (i = 50; i >= 0; i--)
                 {
@@ -141,6 +143,7 @@ public class AudioBackgroundLooper : MonoBehaviour
 
         if (_currentSource != null)
         {
+            _currentData = null;
             for (int i = 50; i >= 0; i--)
             {
                 if(_currentSource!=null) _currentSource.volume = 0.02f * i;

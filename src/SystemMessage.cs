@@ -23,7 +23,7 @@ public class SystemMessage : MonoBehaviour
         cG.alpha = 0;
         LeanTween.alphaCanvas(cG, 1, animTime).setEaseInSine();
         LeanTween.scale(gameObject, Vector3.one, animTime).setEaseOutSine();
-        LeanTween.delayedCall(timeToShow, Hide);
+        LeanTween.delayedCall(gameObject, timeToShow, Hide);
     }
 
     private void Hide()

@@ -103,6 +103,7 @@ public class UIButton : MonoBehaviour, IPointerClickHandler, IPointerDownHandler
             return;
         }
 
+        didHoldToAction = false;
         if (CanHold)
         {
             // Only recorded when holding is enabled; startTime stays at its previous value
