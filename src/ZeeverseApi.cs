@@ -170,10 +170,14 @@ public static class ZeeverseApi
             var  response = new ZeeverseAPIResponse() { text = webRequest.downloadHandler.text, error = webRequest.downloadHandler.error, status = webRequest.result.ToString() };
             if (!response.Success && string.IsNullOrEmpty(response.error)) 
             {
-                // JsonUtility (not Newtonsoft) parses the body; if it is empty or not JSON, json
-                // may be null or throw, and the callback is then never called.
-                var json = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text);
-                response.error = json.message;
+                // JsonUtility (not Newtonsoft) parses the body; an empty or non-JSON body leaves the
+                // error empty and the callback is still called.
+                try
+                {
+                    var json = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text);
+                    response.error = json?.message;
+                }
+                catch (ArgumentException) { }
             }
             LogIncoming(webRequest);
             callback?.Invoke(response);
@@ -190,12 +194,17 @@ public static class ZeeverseApi
             LogOutgoing(api, "", secureLogs);
             await webRequest.SendWebRequest();
             // Unlike the other verbs, neither text nor error is read from the download handler, so
-            // error starts null and the fallback below always runs on failure.
+            // error starts null and the fallback below always runs on failure; as in Post, an empty
+            // or non-JSON body leaves the error empty.
             var response = new ZeeverseAPIResponse() { status = webRequest.result.ToString() };
             if (!response.Success && string.IsNullOrEmpty(response.error))
             {
-                var json = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text);
-                response.error = json.message;
+                try
+                {
+                    var json = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text);
+                    response.error = json?.message;
+                }
+                catch (ArgumentException) { }
             }
             LogIncoming(webRequest);
             callback?.Invoke(response);

@@ -65,6 +65,12 @@ public class LoginTests : EngineTest
         Assert.Equal(L("field_is_empty"), Text("errorPassword"));
         LogIn("bob", "wrongpass", false);
         WaitFor(() => Text("errorGlobal") == L("error_wrong_credentials"));
+        var profile = GameManager.Instance.connectionProfile;
+        var api = profile.mainUrlStage;
+        profile.mainUrlStage = profile.mainUrlProd = "http://127.0.0.1:1/api/";   // the server out of reach: the form comes back
+        LogIn("bob", "secret123", false);
+        WaitFor(() => Text("errorGlobal") == L("error_bad_response") && Shown("LoginButton"));
+        profile.mainUrlStage = profile.mainUrlProd = api;
         LogIn("bob", "secret123", false);
         WaitForLobby();
         // remember-me off: the tokens live in memory only

@@ -54,7 +54,15 @@ public class TeamTests : EngineTest
         Assert.Contains("The active team can't be deleted", Do("screen"));
         Assert.False(controller.locked);
 
+        var profile = GameManager.Instance.connectionProfile;
+        var api = profile.mainUrlStage;
+        profile.mainUrlStage = profile.mainUrlProd = "http://127.0.0.1:1/api/";   // the server out of reach
         Click("removeButton");        // only the inactive card shows it
+        WaitFor(() => !controller.locked);
+        Assert.Equal(2, Teams.Count);
+        profile.mainUrlStage = profile.mainUrlProd = api;
+
+        Click("removeButton");
         WaitFor(() => Teams.Count == 1 && ServerTeams().Count == 1);
         Assert.Equal(team.id, ServerTeams()[0].id);
 
