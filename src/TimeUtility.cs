@@ -51,7 +51,7 @@ public class TimeUtility : MonoBehaviour
 
     public static float TimePassedSinceLastLogin(double lastLong)
     {
-        return Mathf.Max((float)GetCurrentTimestamp() - (float)lastLong, 0f);
+        return Mathf.Max((float)(GetCurrentTimestamp() - lastLong), 0f);
     }
     
     

@@ -66,8 +66,8 @@ public class ZeeverseLogin : MonoBehaviour
     private bool eyeIsOn;
 
     /// <summary>
-    /// While a registration request is pending, neither tab switch runs, so the form can't be
-    /// swapped out from under the request.
+    /// While a registration request is pending, neither tab switch nor a second OnRegister runs, so
+    /// the form can't be swapped out from under the request.
     /// </summary>
     private bool isRegistering;
 
@@ -300,8 +300,8 @@ public class ZeeverseLogin : MonoBehaviour
                 case UnityEngine.InputSystem.Key.Enter:
                 case UnityEngine.InputSystem.Key.NumpadEnter:
                     {
-                        // Enter submits whichever page is showing. OnLogin ignores repeats while a
-                        // login is pending, but OnRegister has no such guard.
+                        // Enter submits whichever page is showing. OnLogin and OnRegister ignore
+                        // repeats while their request is pending.
                         if (isRegisterPage)
                         {
                             OnRegister();
@@ -650,14 +650,6 @@ public class ZeeverseLogin : MonoBehaviour
         {
             if (contract.item != null)
             {
-                // The callback runs before the session fields are stored and saved. Any code in it
-                // that reads ZeeverseApi.Session* still sees the values from before this login.
-                if (_onLoggedIn != null)
-                {
-                    _onLoggedIn();
-                    _onLoggedIn = null;
-                }
-
                 ZeeverseApi.SessionRememberMe = RememberMe.State;
                 ZeeverseApi.SessionId = contract.item.id;
                 ZeeverseApi.SessionAccessToken = contract.item.access_token;
@@ -666,6 +658,14 @@ public class ZeeverseLogin : MonoBehaviour
                 ZeeverseApi.SessionLastUsername = Email.text;
 
                 PlayerPrefs.Save();
+
+                // The callback runs after the session fields are stored and saved, so code in it
+                // reads the values of this login.
+                if (_onLoggedIn != null)
+                {
+                    _onLoggedIn();
+                    _onLoggedIn = null;
+                }
 
                 Hide();
             }
@@ -704,6 +704,11 @@ public class ZeeverseLogin : MonoBehaviour
 
     public void OnRegister()
     {
+        if (isRegistering)
+        {
+            return;
+        }
+
         string email = registerEmail.text.Trim();
         string password = registerPassword.text.Trim();
         string passwordRepeat = registerRepeatPassword.text.Trim();

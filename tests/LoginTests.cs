@@ -97,6 +97,24 @@ public class LoginTests : EngineTest
         WaitFor(() => Shown("LoginButton"));
         Assert.Equal("", SavedToken);
         Assert.Equal("", ZeeverseApi.SessionRefreshToken);
+
+        // Sign-up with Enter pressed twice: one request; the logged-in callback sees this login's token.
+        var login = UILoading.Instance.ZeeverLogin;
+        string seen = null;
+        login.TryLoginUsingSessionToken(() => seen = ZeeverseApi.SessionAccessToken);
+        Do("click RegisterTabButton");
+        WaitFor(() => Shown("registerEmail"));
+        Do("type registerEmail erin@example.com"); Do("type registerUsername erin");
+        Do("type registerPassword secret123"); Do("type registerRepeatPassword secret123");
+        Do("key Enter"); Do("key Enter");
+        WaitFor(() => seen != null);
+        Assert.NotEmpty(seen);
+        Assert.Equal(ZeeverseApi.SessionAccessToken, seen);
+        EngineLoop.RunUntil(() => login.registerErrorGlobal.text != "", 5f);
+        Assert.Equal("", login.registerErrorGlobal.text);
+
+        var lastLogin = TimeUtility.GetCurrentTimestamp() - 5000;
+        Assert.InRange(TimeUtility.TimePassedSinceLastLogin(lastLogin), 5000f, 6000f);
     }
 
     [Fact]
