@@ -32,12 +32,11 @@ public class ZeeData : ScriptableObject
         get
         {
             List<CombatAction> temp = new List<CombatAction>();
-            // An empty ability list puts null in the first slot but makes the next two lines throw
-            // when indexing abilities[0].
+            // An empty ability list puts null in the first slot, and the next two repeat it.
             temp.Add(serverStats.abilities.Length >= 1 ? Database.Characters.GetCombatAction(serverStats.abilities[0]) : null);
 
-            temp.Add(serverStats.abilities.Length >= 2 ? Database.Characters.GetCombatAction(serverStats.abilities[1]) : Database.Characters.GetCombatAction(serverStats.abilities[0]));
-            temp.Add(serverStats.abilities.Length >= 3 ? Database.Characters.GetCombatAction(serverStats.abilities[2]) : Database.Characters.GetCombatAction(serverStats.abilities[0]));
+            temp.Add(serverStats.abilities.Length >= 2 ? Database.Characters.GetCombatAction(serverStats.abilities[1]) : temp[0]);
+            temp.Add(serverStats.abilities.Length >= 3 ? Database.Characters.GetCombatAction(serverStats.abilities[2]) : temp[0]);
             return temp;
         }
     }
@@ -46,11 +45,10 @@ public class ZeeData : ScriptableObject
     /// </summary>
     public CombatAction GetAbility(int evolution)
     {
-        // With an empty ability list and evolution 1 or above this reads abilities[0] and throws
-        // before the null checks below.
+        // With an empty ability list and evolution 1 or above there is no ability to fall back to.
         if (evolution - 1 >= serverStats.abilities.Length)
         {
-            return Database.Characters.GetCombatAction(serverStats.abilities[0]);
+            return serverStats.abilities.Length > 0 ? Database.Characters.GetCombatAction(serverStats.abilities[0]) : null;
         }
         switch (evolution)
         {

@@ -45,6 +45,13 @@ public class InventoryTests : EngineTest
         Assert.Equal("LVL " + zees[3].level, Text("creatureLevel"));
         Click("Back");
         Assert.True(Slot(3).selection.activeSelf);
+
+        // A creature whose server stats list no abilities: three empty action slots, no ability.
+        var bare = ScriptableObject.CreateInstance<ZeeData>();
+        bare.serverStats = new FileManager.ZeeServerData { abilities = new string[0] };
+        Assert.Equal(new CombatAction[3], bare.AllActions);
+        Assert.Null(bare.GetAbility(1));
+        Assert.Null(bare.GetAbility(3));
     }
 
     static CreatureMetadata.Attribute Attr(string stat, int rarity) => new CreatureMetadata.Attribute { stat = stat, rarity = rarity };
