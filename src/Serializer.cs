@@ -12,10 +12,10 @@ public class TransactionDataContentMeta
     public int current_page;
     public int last_page;
     public int first_page;
-    public int first_page_url;
-    public int last_page_url;
-    public int next_page_url;
-    public int previous_page_url;
+    public string first_page_url;
+    public string last_page_url;
+    public string next_page_url;
+    public string previous_page_url;
 }
 
 [Serializable]
