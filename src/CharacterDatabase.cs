@@ -111,8 +111,7 @@ public class CharacterDatabase : ScriptableObject
     }
 
     /// <summary>
-    /// Each character gets an empty attributes array because the comma removal strips the opening
-    /// bracket instead.
+    /// Each character gets an empty attributes array.
     /// </summary>
     private void ExportCharacterAttributeMapping()
     {
@@ -126,7 +125,7 @@ public class CharacterDatabase : ScriptableObject
 
             b.Append("\"attributes\":[");
 
-            b.Remove(b.Length - 1, 1);
+            if (b[b.Length - 1] == ',') b.Remove(b.Length - 1, 1);
 
             b.Append("]},");
         }

@@ -199,7 +199,7 @@ public static class GameTextUtility
         for (int i = str.Length - 1; i >= 0; i--)
         {
             j++;
-            if (j >= 3)
+            if (j >= 3 && str[i] != '-')
             {
                 sB.Insert(0, " ");
                 j = 0;

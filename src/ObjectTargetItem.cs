@@ -31,7 +31,7 @@ public class ObjectTargetItem : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes whatever entry holds this Id, even when a different object registered it later.
+    /// Removes the entry under this Id only while it still holds this object.
     /// </summary>
     private void OnDestroy()
     {

@@ -45,12 +45,12 @@ public class ObjectTargetRegistry : MonoBehaviour
     /// </summary>
     public void RegisterElement(string id, ObjectTargetItem ob)
     {
-        if (!string.IsNullOrEmpty(id) && AllTargets.ContainsKey(id)) AllTargets.Remove(id);
+        if (id != null && AllTargets.ContainsKey(id)) AllTargets.Remove(id);
         AllTargets.Add(id, ob);
     }
 
     public void UnregisterElement(string id, ObjectTargetItem ob)
     {
-        if (!string.IsNullOrEmpty(id) && AllTargets.ContainsKey(id)) AllTargets.Remove(id);
+        if (!string.IsNullOrEmpty(id) && AllTargets.ContainsKey(id) && AllTargets[id] == ob) AllTargets.Remove(id);
     }
 }

@@ -28,7 +28,7 @@ public class ZeeverseAttributeLoader
 
         try
         {
-            var uwr = UnityWebRequestTexture.GetTexture(AWSBucket + "/" + name + ".png");
+            using var uwr = UnityWebRequestTexture.GetTexture(AWSBucket + "/" + name + ".png");
             await uwr.SendWebRequest();
             localFile = DownloadHandlerTexture.GetContent(uwr);
             // Saved again as PNG so the next call loads from disk.
