@@ -65,6 +65,12 @@ public class LoginTests : EngineTest
         Assert.Equal(L("field_is_empty"), Text("errorPassword"));
         LogIn("bob", "wrongpass", false);
         WaitFor(() => Text("errorGlobal") == L("error_wrong_credentials"));
+        var profile = GameManager.Instance.connectionProfile;
+        var api = profile.mainUrlStage;
+        profile.mainUrlStage = profile.mainUrlProd = "http://127.0.0.1:1/api/";   // the server out of reach: the form comes back
+        LogIn("bob", "secret123", false);
+        WaitFor(() => Text("errorGlobal") == L("error_bad_response") && Shown("LoginButton"));
+        profile.mainUrlStage = profile.mainUrlProd = api;
         LogIn("bob", "secret123", false);
         WaitForLobby();
         // remember-me off: the tokens live in memory only
@@ -91,6 +97,24 @@ public class LoginTests : EngineTest
         WaitFor(() => Shown("LoginButton"));
         Assert.Equal("", SavedToken);
         Assert.Equal("", ZeeverseApi.SessionRefreshToken);
+
+        // Sign-up with Enter pressed twice: one request; the logged-in callback sees this login's token.
+        var login = UILoading.Instance.ZeeverLogin;
+        string seen = null;
+        login.TryLoginUsingSessionToken(() => seen = ZeeverseApi.SessionAccessToken);
+        Do("click RegisterTabButton");
+        WaitFor(() => Shown("registerEmail"));
+        Do("type registerEmail erin@example.com"); Do("type registerUsername erin");
+        Do("type registerPassword secret123"); Do("type registerRepeatPassword secret123");
+        Do("key Enter"); Do("key Enter");
+        WaitFor(() => seen != null);
+        Assert.NotEmpty(seen);
+        Assert.Equal(ZeeverseApi.SessionAccessToken, seen);
+        EngineLoop.RunUntil(() => login.registerErrorGlobal.text != "", 5f);
+        Assert.Equal("", login.registerErrorGlobal.text);
+
+        var lastLogin = TimeUtility.GetCurrentTimestamp() - 5000;
+        Assert.InRange(TimeUtility.TimePassedSinceLastLogin(lastLogin), 5000f, 6000f);
     }
 
     [Fact]
