@@ -101,9 +101,9 @@ public class LeaderboardListAdapter : OSA<BaseParamsWithPrefab, LeaderboardListI
             else
             {
                 // The local player is off screen: if the first visible rank is better than the
-                // player's, they are further down and pinned to the bottom. An empty list fails
-                // here.
-                if (_VisibleItems[0].references.Rank < localPosition)
+                // player's, they are further down and pinned to the bottom. An empty list pins
+                // the row to the top.
+                if (_VisibleItems.Count > 0 && _VisibleItems[0].references.Rank < localPosition)
                 {
                     localItem.anchorMin = new Vector2(0,0);
                     localItem.anchorMax = new Vector2(1, 0);
@@ -167,11 +167,11 @@ public class LeaderboardListAdapter : OSA<BaseParamsWithPrefab, LeaderboardListI
 
     public void SetItems(IList<LeaderboardListItemModel> items)
     {
-        // SetItems can run before Start; it creates Data without setting didInit, so Start then
-        // builds a new helper over it.
+        // SetItems can run before Start; Start then keeps the helper it creates.
         if (Data == null)
         {
             Data = new SimpleDataHelper<LeaderboardListItemModel>(this, true);
+            didInit = true;
         }
         Data.ResetItems(items);
     }

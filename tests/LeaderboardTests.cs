@@ -49,5 +49,19 @@ public class LeaderboardTests : EngineTest
         Do("click Back");
         Do("click Leaderboard");
         WaitFor(() => Rows()[1].username.text == "a00");
+
+        // a list filled before its Start keeps its rows; a list reset to empty keeps its own row pinned, every frame
+        var list = Board.View.listAdapter;
+        var copy = Object.Instantiate(list, list.transform.parent);
+        copy.SetItems(Board.Data.list);
+        EngineLoop.RunFrames(3);
+        Assert.Equal(Board.Data.list.Count, copy.Data.Count);
+        var errors = new System.Collections.Generic.List<string>();
+        System.Action<LogType, string> onLog = (type, message) => { if (type == LogType.Exception) errors.Add(message); };
+        Debug.Logged += onLog;
+        list.SetItems(new System.Collections.Generic.List<LeaderboardListItemModel>());
+        EngineLoop.RunFrames(3);
+        Debug.Logged -= onLog;
+        Assert.Empty(errors);
     }
 }
