@@ -193,11 +193,15 @@ public class UIControllerTeamInventory : PopupController
     }
 
     /// <summary>
-    /// Runs without checking success; the response is parsed as given.
+    /// A refused request keeps the current primary team.
     /// </summary>
     void OnActivateTeam(ZeeverseAPIResponse obj)
     {
         this.locked = false;
+        if (!obj.Success)
+        {
+            return;
+        }
         var data = JsonUtility.FromJson<ActivateTeamContract>(obj.text);
         GameManager.Data.SetPrimaryTeam(data.id);
         UIMain.Instance.team.Init(GameManager.Data.Team, true);

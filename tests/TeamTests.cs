@@ -53,6 +53,10 @@ public class TeamTests : EngineTest
         EngineLoop.RunFrames(3);
         Assert.Contains("The active team can't be deleted", Do("screen"));
         Assert.False(controller.locked);
+        controller.ActivateTeam("no-such-team");   // refused: the active team stays
+        WaitFor(() => !controller.locked);
+        Assert.True(team.isActive);
+        Assert.Same(team, Teams.Single(t => t.isActive));
 
         Click("removeButton");        // only the inactive card shows it
         WaitFor(() => Teams.Count == 1 && ServerTeams().Count == 1);
