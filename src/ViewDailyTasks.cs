@@ -26,6 +26,10 @@ public class ViewDailyTasks : PopupView
     public override void OnOpen()
     {
         base.OnOpen();
+        if (GameManager.Data.dailyQuests == null)
+        {
+            return;
+        }
         
         // Countdown runs 5 seconds past the reset time reported by the quests manager.
         resetsInTimer.Initialize(GameManager.DailyQuestsManager.GetResetTime() + 5000);

@@ -79,5 +79,15 @@ public class QuestTests : EngineTest
         WaitFor(() => Shown("Claimed"));
         var again = GameManager.CommonUI.Popups.Get<ControllerDailyTasks>().view.GetComponentsInChildren<DailyTaskItem>().Single(i => i.progressBarTitle.text == "3/3");
         Assert.False(again.claimButton.gameObject.activeSelf);
+
+        // opened before the quests come in: the popup opens empty, without a failure
+        Do("click Back");
+        GameManager.Data.dailyQuests = null;
+        var errors = new List<string>();
+        System.Action<LogType, string> onLog = (type, message) => { if (type == LogType.Exception) errors.Add(message); };
+        Debug.Logged += onLog;
+        Do("click DailyTasks");
+        Debug.Logged -= onLog;
+        Assert.Empty(errors);
     }
 }
