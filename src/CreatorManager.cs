@@ -44,10 +44,8 @@ public class CreatorManager : MonoBehaviour
     public void Evolve(CreatureMetadata data)
     {
         data.evolution++;
-        // Range with int arguments excludes its upper bound, so the last attribute is never
-        // picked; with 3 attributes only index 0 or 1 is raised. A single-attribute creature
-        // always picks index 0.
-        data.attributes[UnityEngine.Random.Range(0, data.attributes.Length - 1)].rarity += 1;
+        // Range with int arguments excludes its upper bound, so any attribute can be picked.
+        data.attributes[UnityEngine.Random.Range(0, data.attributes.Length)].rarity += 1;
 
         GameManager.Data.SpendCurrency(Database.Dungeons.Settings.evolvePrice, ItemType.SecondaryCurrency, "unknown", "unknown");        
         creature.Init(data, string.Empty, 0);

@@ -10,6 +10,7 @@ using UnityEngine;
 public class CreatureMetadata
 {
     public string id;
+    public string name;
     public string visual;
     public string type;
     public int evolution;

@@ -63,6 +63,7 @@ public class UICreator : UIManager
                     SystemMessages.MessageType.error);
                 return;
             }
+            _data.name = input.text;
             if (!GameManager.Data.Creatures.Contains(_data)) GameManager.Data.Creatures.Add(_data);
         }
 

@@ -138,6 +138,11 @@ public class ViewItemInventory : PopupView
 
     public void OnHatchEgg()
     {
+        // Only a selected egg hatches.
+        if (_data == null || _data.Data.itemType != ItemType.ZeeEgg)
+        {
+            return;
+        }
         if (GameManager.Data.profile.SecondaryCurrency < Database.Dungeons.Settings.createPrice)
         {
             string path = Database.Items.GetItemByType(ItemType.SecondaryCurrency).GetName();

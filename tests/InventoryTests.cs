@@ -84,6 +84,10 @@ public class InventoryTests : EngineTest
         Click("Inventory");
         Assert.Equal("Gems", Text("creatureName"));  // currencies first
         Assert.DoesNotContain("hatchPrice", Do("screen"));  // hatching is hidden in the alpha build
+        int items = GameManager.Data.Inventory.Count;
+        GameManager.CommonUI.Popups.Get<ControllerItemInventory>().ItemInventoryView.OnHatchEgg();  // gems selected: nothing hatches
+        EngineLoop.RunFrames(3);
+        Assert.Equal(items, GameManager.Data.Inventory.Count);
         Click("Row 0/Slot3");
         Assert.Equal("Egg", Text("creatureName"));
         var view = GameManager.CommonUI.Popups.Get<ControllerItemInventory>().ItemInventoryView;
@@ -106,5 +110,19 @@ public class InventoryTests : EngineTest
         WaitForLobby();
         Assert.Equal(owned + 1, GameManager.Data.Creatures.Distinct().Count());
         Assert.Equal(owned + 1, GameManager.Data.Creatures.Count);
+        Assert.Equal("Sparky", GameManager.Data.Creatures.Last().name);
+
+        // an evolution raises one attribute, any of them
+        var zee = GameManager.Data.Creatures[0];
+        zee.attributes = new[] { Attr("speed", 0), Attr("karma", 0) };
+        bool evolved = false;
+        GameManager.LoadScene("Creator", () =>
+        {
+            for (int i = 0; i < 40; i++, zee.evolution = 1) CreatorManager.Instance.Evolve(zee);
+            evolved = true;
+        }, false, 0f);
+        WaitFor(() => evolved);
+        Assert.Equal(40, zee.attributes.Sum(a => a.rarity));
+        Assert.NotEqual(0, zee.attributes[1].rarity);
     }
 }
