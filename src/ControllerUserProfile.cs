@@ -69,13 +69,18 @@ public class ControllerUserProfile : PopupController
     }
 
     /// <summary>
-    /// The server's creature list replaces the team worked out locally.
+    /// The server's creature list replaces the team worked out locally; a late answer for a player
+    /// no longer shown is dropped.
     /// </summary>
     void OnGetProfile(ZeeverseAPIResponse api)
     {
         if (api.Success)
         {
             var item = JsonUtility.FromJson<ProfileContract>(api.text);
+            if (item.item.id != userId)
+            {
+                return;
+            }
             extendedProfile = item.item;
             team = extendedProfile.creatures;
             if (view != null)
