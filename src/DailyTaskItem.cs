@@ -93,6 +93,8 @@ public class DailyTaskItem : MonoBehaviour
         }
         else
         {
+            claimButton.SetInteractionState(true);
+            notif.gameObject.SetActive(true);
             GameManager.AddSystemMessage(obj.error, SystemMessages.MessageType.error);
         }
     }
@@ -101,7 +103,11 @@ public class DailyTaskItem : MonoBehaviour
 
     private void RunFloatingResources()
     {
-        // Requires at least one reward. The floating icons use the first reward's item type.
+        // The floating icons use the first reward's item type; a quest without rewards shows none.
+        if (_questData.rewards.Count == 0)
+        {
+            return;
+        }
         ItemData itemData = Database.Items.GetItemById(_questData.rewards[0].itemId);
 
         UIFloatingResources.FloatingAnimationConstructor animationConstructor = new UIFloatingResources.FloatingAnimationConstructor() {
