@@ -156,7 +156,7 @@ public class ViewCharacterInventory : PopupView
 
     public void OnAbilityClick(int ability)
     {
-        if (ability > 1)
+        if (ability > _data.evolution)
         {
             GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("ability_locked"), SystemMessages.MessageType.info);
             return;
