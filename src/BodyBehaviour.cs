@@ -39,7 +39,7 @@ public class BodyBehaviour : MonoBehaviour
 		{
 			for (int i = 0; i < 4; i++)
 			{
-				if (data == null || data.attributes == null || data.attributes.Length == 0 || data.attributes[i] == null)
+				if (data == null || data.attributes == null || data.attributes.Length <= i || data.attributes[i] == null)
 				{
 					continue;
 				}

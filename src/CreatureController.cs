@@ -105,8 +105,11 @@ public class CreatureController : MonoBehaviour
     {
         if (MetaData != null && MetaData != data)
         {
-            Destroy(Body.gameObject);
-            AddressableAssets.UnloadCharacter(_bodyAssetReference);
+            if (Body != null)
+                Destroy(Body.gameObject);
+            if (usedAddressables)
+                AddressableAssets.UnloadCharacter(_bodyAssetReference);
+            usedAddressables = false;
         }
         return MetaData == data;
     }

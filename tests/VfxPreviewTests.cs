@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -13,6 +14,19 @@ public class VfxPreviewTests : EngineTest
         WaitFor(() => Shown("Accept"));
         Do("click Accept");
         WaitFor(() => Shown("RegisterTabButton")); // data downloaded; nothing in the game loads the preview
+
+        // a creature given new metadata after metadata that loads no body (level 0) takes the new body
+        var none = new GameObject("none").AddComponent<CreatureController>();
+        none.Init(new CreatureMetadata(), "", 0);
+        none.Init(new CreatureMetadata(new CreatureMetadata.CreatureBuildSettings { prefferedCreatureId = "zee_grass", uniqueId = "z" }), "", 0);
+        EngineLoop.RunFrames(2);
+        Assert.True(none.CreatureIsReady);
+        // a body whose creature has fewer than four attributes still takes its animator
+        var body = none.Body;
+        body.Animator = null;
+        body.Init(new CreatureMetadata { attributes = none.MetaData.attributes.Take(2).ToArray() }, (Body)Database.Characters.GetCharacter("zee_grass").bodyAssets[0].OperationHandle.Result);
+        Assert.NotNull(body.Animator);
+
         SceneManager.LoadScene("VfxPreview");
         EngineLoop.RunFrames(3);
         var field = Object.FindObjectOfType<ZeeVfxPlayingField>();
