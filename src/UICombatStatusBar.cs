@@ -269,8 +269,7 @@ public class UICombatStatusBar : MonoBehaviour
         Design.levelText.SetText($"{Data.level}", true);
         typeBanner.sprite = data.CharacterTypeData.banner;
         MaxHitpoints = data.GetHitpoints(null);
-        // Instant mode shows the stored local hitpoints; the server value passed here is only
-        // assigned afterwards.
+        // Instant mode stores the server value and shows it without the animation.
         SetHitpoints((int)GameData.ServerData.hp, true);
         
         Selection.gameObject.SetActive(false);
@@ -428,6 +427,7 @@ public class UICombatStatusBar : MonoBehaviour
     {
         if (instant)
         {
+            Hitpoints = hitpoints;
             SetHitpointText(Hitpoints);
             return;
         }

@@ -10,6 +10,7 @@ using static ZeeverseContracts;
 public class UICombatUser : MonoBehaviour
 {
     UserGameData _gameData;
+    Player _schema;
 
     public AvatarAsyncLoader avatar;
     public TMP_Text title;
@@ -34,6 +35,7 @@ public class UICombatUser : MonoBehaviour
     /// </summary>
     public void Initialize(UserGameData gameData)
     {
+        if (_schema != null) _schema.OnChange -= CombatServerOnOnChange;
         _gameData = gameData;
         Id = gameData.Id;
         title.SetText("");
@@ -42,7 +44,8 @@ public class UICombatUser : MonoBehaviour
         GameManager.Connection.GetProfile(gameData.Metadata.id, OnGetProfile);
         if (CombatManager.Instance.PlayerSchemas.ContainsKey(gameData.Id))
         {
-            CombatManager.Instance.PlayerSchemas[gameData.Id].OnChange += CombatServerOnOnChange;
+            _schema = CombatManager.Instance.PlayerSchemas[gameData.Id];
+            _schema.OnChange += CombatServerOnOnChange;
         }
         RefreshBetting();
 
@@ -58,6 +61,11 @@ public class UICombatUser : MonoBehaviour
         ItemData stakingCurrencyItemData = Database.Items.GetItemById(Database.Config.config.PVP_STAKING_CURRENCY.ToString());
         stakingCurrency.sprite = stakingCurrencyItemData.Icon;
         stakingCurrencyBg.color = stakingCurrencyItemData.backgroundColor;
+    }
+
+    private void OnDestroy()
+    {
+        if (_schema != null) _schema.OnChange -= CombatServerOnOnChange;
     }
 
     public void HideStakingContainer()

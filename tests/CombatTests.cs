@@ -193,6 +193,9 @@ public class CombatTests : EngineTest
         int coins = Coins;
         OpenSelect();
         Play();
+        var bar = GameObject.Find("Enemy1").GetComponent<UICombatStatusBar>();
+        bar.SetHitpoints(bar.MaxHitpoints - 5, true); // as the bar's Init sets the server's hitpoints
+        Assert.Equal(bar.MaxHitpoints - 5, Hp("Enemy1"));
         Do("click LeaveMatch");
         Until(() => Shown("Positive"));
         Do("click Positive"); // FORCE_LEAVE
@@ -267,6 +270,16 @@ public class CombatTests : EngineTest
         bobRoom.Leave(true); // bob gives up: alice wins his stake
         Result("Victory");
         Assert.Equal(stake + 30, GameManager.Data.profile.GetCurrecy(ItemType.TemporaryCurrency));
+
+        // alice's card listens to her schema once, however often it is set up, and not after it goes
+        var card = UICombat.Instance.user1;
+        var schema = Cm.PlayerSchemas[card.Id];
+        Func<int> listeners = () => ((Delegate)typeof(Colyseus.Schema.Schema).GetField("OnChange", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(schema))?.GetInvocationList().Length ?? 0;
+        int n = listeners();
+        card.Initialize(CombatManager.Users.First(u => u.Id == card.Id));
+        Assert.Equal(n, listeners());
+        UnityEngine.Object.DestroyImmediate(card.gameObject);
+        Assert.Equal(n - 1, listeners());
         Assert.Empty(Errors);
     }
 }
