@@ -195,6 +195,8 @@ public class CombatCreatureController : CreatureController
         // changes before then are not mirrored to the status bar.
         _pendingEffectAdditions.Add(() =>
         {
+            // An effect the server removed before this runs is not shown.
+            if (!GameData.ServerData.effects.items.ContainsValue(value)) return;
             Statusbar.Effects.Add(value);
 
             value.OnChange += (List<Colyseus.Schema.DataChange> changes) =>
