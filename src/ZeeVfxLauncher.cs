@@ -83,6 +83,8 @@ public class ZeeVfxLauncher : MonoBehaviour
     public void OnStopRecord()
     {
         StopTimer();
+        if (currentCombatAction == null)
+            return;
         var recordedTime = (int)(time * 1000);
         timer.SetText(string.Format("Recorded <b>{0}</b> over {1}", recordedTime, currentCombatAction.TotalTime));
 
@@ -216,7 +218,8 @@ public class ZeeVfxLauncher : MonoBehaviour
 
     public void Run()
     {
-        RunFX(ItemList[vfxIndex].GetAbility(1));
+        if (ItemList[vfxIndex].GetAbility(1) != null)
+            RunFX(ItemList[vfxIndex].GetAbility(1));
     }
 
     public void SelectEnvironmentSettings()

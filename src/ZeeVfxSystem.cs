@@ -254,6 +254,7 @@ public class ZeeVfxSystem : MonoBehaviour
                 // A projectileCount of zero or less still fires one volley; each volley covers
                 // every target.
                 int repeatAmount = fxSettings.projectileCount > 0 ? fxSettings.projectileCount : 1;
+                CombatCreatureController caster = parameters.invoker;
                 for (int repetition = 0; repetition < repeatAmount; repetition++)
                 {
                     for (int target = 0; target < parameters.targets.Count; target++)
@@ -266,9 +267,8 @@ public class ZeeVfxSystem : MonoBehaviour
                                 if (target > 0)
                                 {
                                     // For this ability each projectile after the first starts from
-                                    // the previous target, chaining the hits. This overwrites
-                                    // parameters.invoker, so later items and the end-of-sequence
-                                    // team lookup see the last chained creature.
+                                    // the previous target, chaining the hits; the caster is put
+                                    // back after each volley.
                                     parameters.invoker = parameters.targets[target - 1];
                                 }
                                 waitTime = LaunchProjectile(parameters, worldTile, fxSettings, target);
@@ -295,6 +295,7 @@ public class ZeeVfxSystem : MonoBehaviour
                         
                         yield return new WaitForSeconds(fxSettings.projectileDelay);
                     }
+                    parameters.invoker = caster;
                 }
             }
             else
@@ -322,7 +323,7 @@ public class ZeeVfxSystem : MonoBehaviour
                     
                     if (fxSettings.ControlParticleDirection)
                     {
-                        vfx.gameObject.transform.LookAt(targetPosition);
+                        vfx.gameObject.transform.LookAt(targetPosition + (targetPosition - parameters.invoker.Body.transform.position));
                     }
                     
                     if (fxSettings.ControlDirection)
