@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -33,11 +34,31 @@ public class VfxPreviewTests : EngineTest
         Assert.Equal(4f, field.ecombatCreatures[1].transform.position.x - field.ecombatCreatures[0].transform.position.x);
 
         Do("click SwitchToRight"); // the water creature, with a low-HP heal
+        // the creatures coming in load their ability's sounds
+        var sound = ScriptableObject.CreateInstance<AudioData>();
+        sound.clips = new List<AudioClip> { AudioClip.Create("cast", 44100, 1, 44100, false) };
+        sound.clips[0].UnloadAudioData();
+        var items = Database.Characters.Abilities.SelectMany(a => a.abilityEffects.Values).SelectMany(fx => fx.FxList).ToList();
+        items.ForEach(i => i.EffectSound = sound);
         Do("click ChangeEnvironmentForward");
+        Assert.Equal(AudioDataLoadState.Loaded, sound.clips[0].loadState);
+        items.ForEach(i => i.EffectSound = null);
         Do("type friendlySizeDd 1"); // a team of one casts too
         Assert.Equal("desert", ZeeVfxLauncher.Instance.mapName.text);
         Assert.Single(field.fcombatCreatures);
         EngineLoop.RunFrames(5); // the bodies load
+        // a creature's size follows the camera's distance, also when the camera moves a little each frame
+        var zee = field.fcombatCreatures[0].transform;
+        var cam = field.cameraGame.camera.transform;
+        cam.position = zee.position + new Vector3(0, 0, -20);
+        EngineLoop.RunFrames(1);
+        Assert.Equal(1.25f, zee.localScale.x, 3);
+        for (int i = 0; i < 30; i++)
+        {
+            cam.position += new Vector3(0, 0, -0.1f); // 0.003 larger each frame
+            EngineLoop.RunFrames(1);
+        }
+        Assert.InRange(zee.localScale.x, 1.33f, 1.345f); // 1.34375 at 23
         Do("click RecordTime");
         Do("click Run");
         Assert.Equal(1, Playing());
