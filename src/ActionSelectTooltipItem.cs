@@ -90,9 +90,9 @@ public class ActionSelectTooltipItem : MonoBehaviour, IPointerClickHandler
         }
 
         var action = Database.Characters.GetCombatAction(actionId);
-        // Reads the invoker from the round input rather than the container, so both must name the
-        // same creature.
-        if (action.TurnsCost > 0 && !IsSelected && CombatManager.GetCreatureById(lockedInputs.invokerId).turnsAmount < action.TurnsCost)
+        // Reads the invoker from the container, as Initialize does, so a click before any round
+        // input still finds the creature.
+        if (action.TurnsCost > 0 && !IsSelected && CombatManager.GetCreatureById(_context.Invoker.id).turnsAmount < action.TurnsCost)
         {
             if (showErrors)
             {

@@ -126,7 +126,7 @@ public class BattleInstance : MonoBehaviour
         loadFromLoading = false;
         
         // Only one matchmaking attempt runs at a time. isFindingMatch goes back to false in
-        // OnSuccess, OnMatchmakingFail or GameRestarted.
+        // OnSuccess, OnMatchmakingFail, a failed join or GameRestarted.
         if (isFindingMatch)
         {
             GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("already_looking_for_match"), SystemMessages.MessageType.warning);
@@ -241,13 +241,13 @@ public class BattleInstance : MonoBehaviour
         }
         catch (Exception e)
         {
+            isFindingMatch = false;
             _onLoadingFailResponse?.Invoke(new ZeeverseAPIResponse()
             {
                 text = e.Message,
                 error = e.Message
             });
-            // The fail callback is cleared so it runs once. isFindingMatch stays true here, and
-            // only GameRestarted or a later success clears it.
+            // The fail callback is cleared so it runs once; matchmaking is free for another try.
             _onLoadingFailResponse = null;
             
             ZeeLogger.LogEditor($"Exception thorwn: {e}", true);

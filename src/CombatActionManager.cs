@@ -8,8 +8,8 @@ using UnityEngine.InputSystem;
 public class CombatActionManager : MonoBehaviour
 {
     /// <summary>
-    /// Static, so it is shared across instances; cleared only when a valid creature target is
-    /// accepted.
+    /// Static, so it is shared across instances; cleared when a valid creature target is accepted
+    /// or the selection is cancelled.
     /// </summary>
     public static bool IsSelectingTarget { get; set; }
 
@@ -116,7 +116,11 @@ public class CombatActionManager : MonoBehaviour
 
     public void OnCancel()
     {
-        // An empty id passes no guard, so this call changes no state.
-        OnWorldTargetSelected(string.Empty);
+        if (!IsSelectingTarget)
+            return;
+
+        IsSelectingTarget = false;
+        _pendingInput = null;
+        OnTargetDeselected?.Invoke();
     }
 }

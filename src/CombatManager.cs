@@ -991,7 +991,7 @@ public class CombatManager : MonoBehaviour
                         {
                             var reward = (type.rewards[ei].amount);
                             Instance.coinsEarned += (reward);
-                            if (reward > 0)
+                            if (reward > 0 && controller != null)
                                 controller.ShowFloatingSecodaryCurrency(reward, type.rewards[ei].Data.itemType);
                         }
 

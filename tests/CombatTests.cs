@@ -131,6 +131,20 @@ public class CombatTests : EngineTest
         Sees("difficultyText: Lvl 1 - 5");
         Do("click playButton");
         Toast("Not enough energy");
+
+        // a join that the server refuses (its energy was spent elsewhere) leaves matchmaking free for another try
+        lock (Server.Gate) Acc(GameManager.Data.profile.id).Energy.energy = 0;
+        int refused = 0;
+        Battle.PlayDungeon(0, 0, 0f, null, r => refused++);
+        Until(() => refused == 1);
+        Battle.PlayDungeon(0, 0, 0f, null, r => refused++);
+        Until(() => refused == 2);
+
+        // a victory shown before any combat manager exists reports its progress and offers no next dungeon
+        GameManager.Data.profile.energy.energy = 100;
+        GameManager.PopupOpen<ControllerCombatResult>().Initialize(new GameResultContract { didWin = true, rewards = new List<Item>(), creatures = new List<GameResultCreature>() });
+        Shows("returnButton");
+        Assert.False(Shown("NextDungeon"));
         Assert.Equal("Main", Scene);
         Assert.Empty(Errors);
     }
@@ -174,15 +188,32 @@ public class CombatTests : EngineTest
         Sees("stageNumber: 1");
         Do("click ability");
         Toast("This ability is recharging");
+        var input = Cm.roundInput;
+        Cm.SetDecisions(null); // a click before the round input exists reads the row's own creature
+        Do("click ability");
+        Toast("This ability is recharging");
+        Cm.SetDecisions(input);
         Do("click basic");
         Do("click Ally2"); // not a target of an attack
         Assert.True(Cm.IsInputTime);
+        Cm.combatActionManager.OnCancel(); // the selection closes: nothing stays marked and a click picks no target
+        Assert.False(CombatActionManager.IsSelectingTarget || CombatManager.CreatureControllers.Any(c => c.IsMarkedForSelection));
+        Do("click Enemy1");
+        Assert.True(Cm.IsInputTime);
+        Do("click basic");
         int hp = Hp("Enemy1");
         Do("click Enemy1"); // PERFORM_ATTACK
         Assert.False(Cm.IsInputTime);
         Until(() => Hp("Enemy1") < hp || Hp("Enemy1") == hp && Cm.Turn > 0); // a dodge leaves it whole
         Do("click Autoplay");
         Until(() => CombatManager.Creatures.Any(c => c.Team == TeamType.TeamA && c.LocalHitpoints < c.Metadata.GetHitpoints(null)), ServerMinute);
+
+        // coins for a target that has no creature on the field are counted without a floating text
+        int coins = Cm.coinsEarned;
+        var reward = new TurnData { target = "gone", rewards = new List<Item> { new Item(Database.Config.config.DUNGEON_REWARDS_CURRENCY_ID.ToString(), "", 5) } };
+        typeof(CombatManager).GetMethod("ShowRewards", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Cm, new object[]
+            { new ActionPassData { data = new AttackDataLogsWrapper { invoker = CombatManager.Creatures.First(c => c.Team == TeamType.TeamA).Id, items = new List<TurnData> { reward } } } });
+        Assert.Equal(coins + 5, Cm.coinsEarned);
         Assert.Empty(Errors);
     }
 
