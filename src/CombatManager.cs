@@ -153,7 +153,7 @@ public class CombatManager : MonoBehaviour
 
         // OnTimerChanged fires only when the server's turn time changes. The cache starts at -1 so
         // the first value is always sent.
-        if (Room != null && Room.Current != null)
+        if (Room != null && Room.Current != null && Room.Current.State != null)
             if (Room.Current.State.currentTurnTime != turnTimeTimerCachedSeconds)
             {
                 turnTimeTimerCachedSeconds = Room.Current.State.currentTurnTime;
@@ -212,6 +212,7 @@ public class CombatManager : MonoBehaviour
         CreatureSchemas = new Dictionary<string, Creature>();
 
         var totalUsers = 0;
+        coinsEarned = 0;
 
         var containsBoss = false;
 
@@ -271,9 +272,6 @@ public class CombatManager : MonoBehaviour
         }
 
         Round = Room.Current.State.round;
-        // This resets the coins that were summed from player rewards above. OnCoinsChanged has
-        // already fired with the summed value before the reset.
-        coinsEarned = 0;
         // Turn -1 can never equal a server turn index, so the first StartUserActions always starts
         // a turn.
         Turn = -1;
