@@ -92,13 +92,10 @@ public class ChatPlayersAdapter : OSA<BaseParamsWithPrefab, MyListItemViewsHolde
         // Join and leave events that arrive before the refill coroutine finishes are ignored,
         // because the full rebuild will include those players anyway.
         isReady = false;
-        // Unsubscribes under the same lobby condition as OnEnable. If that condition changes in
-        // between, the handlers stay attached.
-        if (GameManager.Instance.UserIsInLobby)
-        {
-            LobbyRoomManager.JoinedWorldChatRoom -= JoinedWorldChatRoom;
-            LobbyRoomManager.LeftWorldChatRoom -= LeftWorldChatRoom;
-        }
+        // Unsubscribes whatever the scene is now, since the user may have left the lobby since
+        // OnEnable.
+        LobbyRoomManager.JoinedWorldChatRoom -= JoinedWorldChatRoom;
+        LobbyRoomManager.LeftWorldChatRoom -= LeftWorldChatRoom;
     }
 
     //Relevant lobby events added to update list for this window.

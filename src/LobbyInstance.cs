@@ -51,7 +51,7 @@ public class LobbyInstance : MonoBehaviour
                 GameManager.Data.profile.z = (int)own.z;
             }
 
-            if (GameManager.LobbyRoomManager.UserReferences != null)
+            if (GameManager.LobbyRoomManager != null && GameManager.LobbyRoomManager.UserReferences != null)
                 GameManager.LobbyRoomManager.UserReferences.Clear();
 
             // Handlers are removed before leaving so the intentional leave does not trigger the
@@ -97,9 +97,8 @@ public class LobbyInstance : MonoBehaviour
         }
         catch(Exception e)
         {
-            // Throws if the error callback was already cleared by an earlier failure or was never
-            // set.
-            this._onLoadingErrorResponse.Invoke(new ZeeverseAPIResponse()
+            // The error callback is empty once an earlier failure used it, or when it was never set.
+            this._onLoadingErrorResponse?.Invoke(new ZeeverseAPIResponse()
             {
                 text = e.Message,
                 error = e.Message

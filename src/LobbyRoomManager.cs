@@ -465,7 +465,7 @@ public class LobbyRoomManager : MonoBehaviour
     private void OnShowAnimation(ValueContract value)
     {
         ZeeLogger.LogLobbyMessage($"IN: Player animation id: {value.id}  value:{value.value}");
-        if (UserReferences.ContainsKey(value.id))
+        if (UserReferences.ContainsKey(value.id) && UserReferences[value.id].controller != null)
         {
             UserReferences[value.id].controller.Body.TriggerAnimation(value.value);
         }

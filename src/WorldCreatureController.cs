@@ -22,14 +22,15 @@ public class WorldCreatureController : CreatureController
     private bool firstInitDone = false;
 
     /// <summary>
-    /// Throws when the user has no entry in UserReferences, which is why callers test ContainsKey
-    /// first or guard for that case.
+    /// Null while the user has no entry in UserReferences, e.g. on preview screens that start the
+    /// world before the lobby is connected.
     /// </summary>
     public LobbyPlayer LobbySchema
     {
         get
         {
-            return GameManager.LobbyRoomManager.UserReferences[User.id].schema;
+            GameManager.LobbyRoomManager.UserReferences.TryGetValue(User.id, out var entry);
+            return entry?.schema;
         }
     }
     public UserMetadata User
