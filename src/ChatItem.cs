@@ -133,8 +133,13 @@ public class ChatItem : MonoBehaviour, IPointerClickHandler
     {
         _isBusy = true;
 
+        string message = _message;
         content.text = _time + " " + _sender + ": ...";
-        _translatedMessage = await AWSTranslator.Translate(_message, LocalizationManager.Language);
+        string translatedMessage = await AWSTranslator.Translate(message, LocalizationManager.Language);
+        // The item may have been reused for another message meanwhile; that one keeps its own state.
+        if (message != _message) return;
+
+        _translatedMessage = translatedMessage;
         _isBusy = false;
 
         SwitchTranslation();

@@ -51,7 +51,7 @@ public class UIChatInputItem : MonoBehaviour
 
         if (input.StartsWith("/"))
         {
-            if (input.StartsWith("/anim"))
+            if (input.StartsWith("/anim "))
             {
                 int charactersBeforeArgument = "/anim ".Length;
                 // Requires at least one character after "/anim ", so "/anim" and "/anim " send

@@ -235,14 +235,14 @@ public class UIChatroom : MonoBehaviour
         pendingItems.Clear();
 
         
-        // Appending after existing rows keeps earlier items and avoids inserting past the end.
+        // The room's history holds the rows shown before the panel was disabled, so it replaces them.
         if (history.Count > 0)
         {
             int index = 0;
             
             if (!(chatAdapter.Data == null || chatAdapter.Data.Count == 0))
             {
-                index = chatAdapter.Data.Count;
+                chatAdapter.Data.RemoveItems(0, chatAdapter.Data.Count);
             }
             
             chatAdapter.AddItemsAt(index, history);
