@@ -74,6 +74,8 @@ public class NavigationController : MonoBehaviour
         GlobalInputManager.OnSecondTouchStarted -= OnSecondTouchStarted;
         GlobalInputManager.OnSecondTouchEnded -= OnSecondTouchEnded;
         canSelect = true;
+        // The end of a pinch is no longer heard, so zooming stops here.
+        isZooming = false;
     }
 
     /// <summary>
@@ -158,7 +160,8 @@ public class NavigationController : MonoBehaviour
     {
         isZooming = false;
         // zoomCoroutine is null when the start was skipped because a popup was open.
-        StopCoroutine(zoomCoroutine);
+        if (zoomCoroutine != null)
+            StopCoroutine(zoomCoroutine);
     }
 
     private void OnSecondTouchStarted(InputAction.CallbackContext ctx)
