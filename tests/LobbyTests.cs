@@ -12,6 +12,14 @@ using Xunit;
 public class LobbyTests : EngineTest
 {
     string _bobId, _bobToken;
+    readonly List<string> _errors = new List<string>();
+
+    public LobbyTests() => Debug.Logged += OnLog;
+
+    void OnLog(LogType type, string message)
+    {
+        if (type == LogType.Exception) _errors.Add(message);
+    }
 
     /// <summary>A second player: registers and logs in over REST, then joins the lobby room.</summary>
     ColyseusRoom<LobbyState> JoinBob()
@@ -37,6 +45,7 @@ public class LobbyTests : EngineTest
 
     public override void Dispose()
     {
+        Debug.Logged -= OnLog;
         GlobalInputManager.IsMouseMovement = true;
         base.Dispose();
     }
@@ -107,6 +116,11 @@ public class LobbyTests : EngineTest
         WaitFor(() => skin.IsDone);
         bob.Leave();
         WaitFor(() => Avatar(_bobId) == null && !skin.IsValid());
+
+        // a lobby join refused (a stale token) with no error callback set: back to the loading screen
+        ZeeverseApi.SessionAccessToken = "expired";
+        new GameObject("Rejoin").AddComponent<LobbyInstance>().ReJoinLobby();
+        WaitFor(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Loading");
     }
 
     /// <summary>The input handler disabled and enabled again (its callbacks must neither be lost nor doubled).</summary>
@@ -133,8 +147,23 @@ public class LobbyTests : EngineTest
         WaitFor(() => Shown("registerEmail"));
         foreach (var f in new[] { "registerEmail a@example.com", "registerUsername alice", "registerPassword secret123", "registerRepeatPassword secret123" }) Do("type " + f);
         Do("click RegisterButton");
+        // bob known before his avatar is spawned: his animation is skipped (his move comes after it)
+        WaitFor(() => GameManager.LobbyRoomManager.GetUserById(_bobId) != null);
+        Assert.Null(MainManager.Instance);
+        _errors.Clear();
+        bob.Send("SHOW_ANIMATION", "Jump");
+        bob.Send("ON_MOVE", new { x = 2f, y = 0f, z = 1f });
+        WaitFor(() => GameManager.LobbyRoomManager.GetUserById(_bobId).schema.x == 2f);
+        Assert.Empty(_errors);
         WaitForLobby();
         WaitFor(() => Screen().Contains("bob: early bird"));
+
+        // the panel disabled and enabled again shows the history once
+        var chat = UnityEngine.Object.FindObjectOfType<UIChatroom>();
+        chat.gameObject.SetActive(false);
+        chat.gameObject.SetActive(true);
+        EngineLoop.RunFrames(10);
+        Assert.Equal(1, chat.chatAdapter.Data.Count);
 
         ReEnableInput();
         Do("type ChatInput hello bob");
@@ -150,6 +179,16 @@ public class LobbyTests : EngineTest
         WaitFor(() => row.content.GetParsedText().EndsWith("bob: [en] hi alice"));
         Do("click \"ChatItem 2\"");
         Assert.EndsWith("bob: hi alice", row.content.GetParsedText());
+
+        // a row reused for another line while its translation is pending: the new line's own translation
+        row = Named("ChatItem 1");
+        Do("click \"ChatItem 1\"");
+        row.Init("12:00", "carol", "second line", Color.white, false, null, null);
+        EngineLoop.RunUntil(() => row.content.GetParsedText().Contains("[en]"), 5f); // time for the first reply
+        Assert.EndsWith("carol: second line", row.content.GetParsedText());
+        Do("click \"ChatItem 1\"");
+        WaitFor(() => row.content.GetParsedText().Contains("[en]"));
+        Assert.EndsWith("carol: [en] second line", row.content.GetParsedText());
 
         // a link in a line: a click on it opens that player's profile
         bob.Send("CHAT_MESSAGE", "<link=\"user_info:'" + _bobId + "'\">see my profile please</link>");
