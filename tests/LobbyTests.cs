@@ -147,14 +147,6 @@ public class LobbyTests : EngineTest
         WaitFor(() => Shown("registerEmail"));
         foreach (var f in new[] { "registerEmail a@example.com", "registerUsername alice", "registerPassword secret123", "registerRepeatPassword secret123" }) Do("type " + f);
         Do("click RegisterButton");
-        // bob known before his avatar is spawned: his animation is skipped (his move comes after it)
-        WaitFor(() => GameManager.LobbyRoomManager.GetUserById(_bobId) != null);
-        Assert.Null(MainManager.Instance);
-        _errors.Clear();
-        bob.Send("SHOW_ANIMATION", "Jump");
-        bob.Send("ON_MOVE", new { x = 2f, y = 0f, z = 1f });
-        WaitFor(() => GameManager.LobbyRoomManager.GetUserById(_bobId).schema.x == 2f);
-        Assert.Empty(_errors);
         WaitForLobby();
         WaitFor(() => Screen().Contains("bob: early bird"));
 
@@ -211,6 +203,20 @@ public class LobbyTests : EngineTest
         Do("type ChatInput /anim Jump");
         Do("key Enter");
         WaitFor(() => anim == "Jump");
+
+        // bob comes back while alice is outside the lobby scene: his avatar is not spawned, his animation is skipped
+        // (his move comes after it)
+        GameManager.LoadScene("Creator");
+        WaitFor(() => UICreator.Instance != null);
+        bob.Leave(true);
+        WaitFor(() => GameManager.LobbyRoomManager.GetUserById(_bobId) == null);
+        bob = JoinBob();
+        WaitFor(() => GameManager.LobbyRoomManager.GetUserById(_bobId) != null);
+        _errors.Clear();
+        bob.Send("SHOW_ANIMATION", "Jump");
+        bob.Send("ON_MOVE", new { x = 2f, y = 0f, z = 1f });
+        WaitFor(() => GameManager.LobbyRoomManager.GetUserById(_bobId).schema.x == 2f);
+        Assert.Empty(_errors);
     }
 
     [Fact]
