@@ -218,8 +218,9 @@ public class ZeeVfxLauncher : MonoBehaviour
 
     public void Run()
     {
-        if (ItemList[vfxIndex].GetAbility(1) != null)
-            RunFX(ItemList[vfxIndex].GetAbility(1));
+        var ability = ItemList[vfxIndex].GetAbility(1);
+        if (ability != null)
+            RunFX(ability);
     }
 
     public void SelectEnvironmentSettings()
