@@ -238,7 +238,7 @@ public static class ZeeverseApi
         }
     }
 
-    public static async void LoadAvatar(string imgUrl, Action<Texture2D> textureCallback,Action<string, Texture2D,AvatarAsyncLoader.AvatarSize> textureCallback2, AvatarAsyncLoader.AvatarSize size)
+    public static async void LoadAvatar(string imgUrl, Action<Texture2D> textureCallback,Action<string, Texture2D,AvatarAsyncLoader.AvatarSize> cacheCallback, AvatarAsyncLoader.AvatarSize size)
     {
         // Only the default enum value maps to small (50 px); every other size requests 200 px,
         // e.g. imgUrl + "?width=200&height=200".
@@ -262,7 +262,7 @@ public static class ZeeverseApi
                 textureCallback.Invoke(texture);
                 // The second callback gets the original imgUrl, without the size query, so both
                 // sizes of the same image share one cache key.
-                textureCallback2.Invoke(imgUrl, texture, size);
+                cacheCallback.Invoke(imgUrl, texture, size);
             }
         }
     }

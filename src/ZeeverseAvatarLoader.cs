@@ -14,19 +14,19 @@ public static class ZeeverseAvatarLoader
     {
         // The cache key is a hex SHA-1 of the link, 40 characters; an empty link gives an empty
         // key.
-        var inFile = LoadFile(GetStringSha256Hash(imageLink), size);
+        var inFile = LoadFile(GetStringSha1Hash(imageLink), size);
         if (inFile == null)
         {
-            // On a cache miss, TextureCallback2 is passed in so a successful download is written
+            // On a cache miss, SaveDownloadedTexture is passed in so a successful download is written
             // to disk for the next call.
-            ZeeverseApi.LoadAvatar(imageLink,textureCallback,TextureCallback2, size);
+            ZeeverseApi.LoadAvatar(imageLink,textureCallback,SaveDownloadedTexture, size);
             return;
         }
         
         textureCallback.Invoke(inFile);
     }
 
-    private static string GetStringSha256Hash(string text)
+    private static string GetStringSha1Hash(string text)
     {
         if (String.IsNullOrEmpty(text))
             return String.Empty;
@@ -35,14 +35,13 @@ public static class ZeeverseAvatarLoader
         {
             var textData = Encoding.UTF8.GetBytes(text);
             var hash = sha1.ComputeHash(textData);
-            var hexadecimal = BitConverter.ToString(hash).Replace("-", String.Empty);
-            return hexadecimal;
+            return BitConverter.ToString(hash).Replace("-", String.Empty);
         }
     }
 
-    private static void TextureCallback2(string imageLink, Texture2D texutre, AvatarAsyncLoader.AvatarSize size)
+    private static void SaveDownloadedTexture(string imageLink, Texture2D texture, AvatarAsyncLoader.AvatarSize size)
     {
-        SaveFile(GetStringSha256Hash(imageLink) +".png",texutre.EncodeToPNG(), size);
+        SaveFile(GetStringSha1Hash(imageLink) +".png",texture.EncodeToPNG(), size);
     } 
 
     private static void SaveFile(string name, byte[] bytes, AvatarAsyncLoader.AvatarSize size)
@@ -78,47 +77,47 @@ public static class ZeeverseAvatarLoader
     public static void CheckSize()
     {
         // Get File Size
-        float fileSize = 0;
-        string inFolder = RootDirectoryPath + "/"+largeFolder+"/";
+        float largeSize = 0;
+        string largeFolderPath = RootDirectoryPath + "/"+largeFolder+"/";
         // Creates the folders first, so GetFiles does not throw before any avatar has been saved.
-        if (!Directory.Exists(inFolder)){
-            Directory.CreateDirectory(inFolder);
+        if (!Directory.Exists(largeFolderPath)){
+            Directory.CreateDirectory(largeFolderPath);
         }
-        DirectoryInfo inDirectory = new DirectoryInfo(inFolder);
-        FileInfo[] files = inDirectory.GetFiles();
-        for (int i = 0; i < files.Length; i++){
-            fileSize = fileSize + files[i].Length;
+        DirectoryInfo largeDirectory = new DirectoryInfo(largeFolderPath);
+        FileInfo[] largeFiles = largeDirectory.GetFiles();
+        for (int i = 0; i < largeFiles.Length; i++){
+            largeSize = largeSize + largeFiles[i].Length;
         }
 
         // Get File Size
-        float fileSize2 = 0;
-        string inFolder2 = RootDirectoryPath + "/"+smallFolder+"/";
-        if (!Directory.Exists(inFolder2)){
-            Directory.CreateDirectory(inFolder2);
+        float smallSize = 0;
+        string smallFolderPath = RootDirectoryPath + "/"+smallFolder+"/";
+        if (!Directory.Exists(smallFolderPath)){
+            Directory.CreateDirectory(smallFolderPath);
         }
-        DirectoryInfo inDirectory2 =  new DirectoryInfo (inFolder2);
-        FileInfo[] files2 = inDirectory2.GetFiles();
-        for (int i = 0; i < files2.Length; i++){
-            fileSize2 = fileSize2 + files2[i].Length;
+        DirectoryInfo smallDirectory =  new DirectoryInfo (smallFolderPath);
+        FileInfo[] smallFiles = smallDirectory.GetFiles();
+        for (int i = 0; i < smallFiles.Length; i++){
+            smallSize = smallSize + smallFiles[i].Length;
         }
 
-        size = fileSize+fileSize2;
+        size = largeSize+smallSize;
     }
     public static void ClearFiles()
     {
         size = 0;
         // Folders are not created here; if CheckSize or SaveFile has not run yet, GetFiles throws
         // DirectoryNotFoundException.
-        DirectoryInfo inDirectory = new DirectoryInfo(RootDirectoryPath + "/"+largeFolder+"/");
-        FileInfo[] files = inDirectory.GetFiles();
-        for (int i = files.Length - 1; i >= 0; i--){
-            files[i].Delete();
+        DirectoryInfo largeDirectory = new DirectoryInfo(RootDirectoryPath + "/"+largeFolder+"/");
+        FileInfo[] largeFiles = largeDirectory.GetFiles();
+        for (int i = largeFiles.Length - 1; i >= 0; i--){
+            largeFiles[i].Delete();
         }
 
-        DirectoryInfo inDirectory2 = new DirectoryInfo(RootDirectoryPath + "/"+smallFolder+"/");
-        FileInfo[] files2 = inDirectory2.GetFiles();
-        for (int i = files2.Length - 1; i >= 0; i--){
-            files2[i].Delete();
+        DirectoryInfo smallDirectory = new DirectoryInfo(RootDirectoryPath + "/"+smallFolder+"/");
+        FileInfo[] smallFiles = smallDirectory.GetFiles();
+        for (int i = smallFiles.Length - 1; i >= 0; i--){
+            smallFiles[i].Delete();
         }
     }
 
