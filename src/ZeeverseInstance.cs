@@ -67,7 +67,7 @@ public class ZeeverseInstance : MonoBehaviour
     /// A mask avatar is set by token through its own endpoint. Any other avatar is set by name on
     /// the account. The callback gets the result.
     /// </summary>
-    public void SendUpdateAvatarProfile(string token, string av, bool isMask, Action<ZeeverseContracts.ZeeverseAPIResponse> callback)
+    public void SendUpdateAvatarProfile(string token, string avatar, bool isMask, Action<ZeeverseContracts.ZeeverseAPIResponse> callback)
     {
         if (isMask)
         {
@@ -83,7 +83,7 @@ public class ZeeverseInstance : MonoBehaviour
         {
             ZeeverseContracts.UpdateAvatar data = new ZeeverseContracts.UpdateAvatar()
             {
-                avatar = av,
+                avatar = avatar,
             };
 
             string js = JsonUtility.ToJson(data);
@@ -154,7 +154,7 @@ public class ZeeverseInstance : MonoBehaviour
     /// <summary>
     /// Fire-and-forget sink. Failures of calls routed here are not reported.
     /// </summary>
-    private void OnResponse(ZeeverseContracts.ZeeverseAPIResponse request)
+    private void OnResponse(ZeeverseContracts.ZeeverseAPIResponse response)
     {
     }
 

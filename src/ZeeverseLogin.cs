@@ -753,16 +753,16 @@ public class ZeeverseLogin : MonoBehaviour
         };
 
         string contract = JsonUtility.ToJson(register);
-        ZeeverseApi.Post("account/register", null, contract, Callback);
+        ZeeverseApi.Post("account/register", null, contract, OnRegisterResponse);
     }
 
     /// <summary>
-    /// Reads obj without a null check, unlike OnLogin.
+    /// Reads resp without a null check, unlike OnLogin.
     /// </summary>
-    private void Callback(ZeeverseContracts.ZeeverseAPIResponse obj)
+    private void OnRegisterResponse(ZeeverseContracts.ZeeverseAPIResponse resp)
     {
         isRegistering = false;
-        if (obj.Success)
+        if (resp.Success)
         {
             RegisterButton.SetActive(false);
             RegisterWait.SetActive(false);
@@ -778,7 +778,7 @@ public class ZeeverseLogin : MonoBehaviour
         }
         else
         {
-            registerErrorGlobal.SetText(obj.error);
+            registerErrorGlobal.SetText(resp.error);
             RegisterWait.SetActive(false);
             RegisterButton.SetActive(true);
 
