@@ -67,11 +67,11 @@ public class Item
     /// <summary>
     /// The first argument becomes itemId and the second becomes id.
     /// </summary>
-    public Item(string _id, string id, int _amount)
+    public Item(string itemId, string id, int amount)
     {
-        itemId = _id;
+        this.itemId = itemId;
         this.id = id;
-        amount = _amount;
+        this.amount = amount;
     }
     
     public Item(Item item)
