@@ -115,25 +115,25 @@ public class CharacterDatabase : ScriptableObject
     /// </summary>
     private void ExportCharacterAttributeMapping()
     {
-        StringBuilder b = new StringBuilder();
+        StringBuilder json = new StringBuilder();
 
-        b.Append("{\"characters\":[");
+        json.Append("{\"characters\":[");
 
         foreach (var item in characters)
         {
-            b.Append("{\"id\":\"" + item.id + "\",");
+            json.Append("{\"id\":\"" + item.id + "\",");
 
-            b.Append("\"attributes\":[");
+            json.Append("\"attributes\":[");
 
-            if (b[b.Length - 1] == ',') b.Remove(b.Length - 1, 1);
+            if (json[json.Length - 1] == ',') json.Remove(json.Length - 1, 1);
 
-            b.Append("]},");
+            json.Append("]},");
         }
 
-        b.Remove(b.Length - 1, 1);
-        b.Append("]}");
+        json.Remove(json.Length - 1, 1);
+        json.Append("]}");
 
-        SaveData.SaveJson("Character attributes", b.ToString());
+        SaveData.SaveJson("Character attributes", json.ToString());
     }
 
     /// <summary>

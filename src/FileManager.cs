@@ -82,8 +82,8 @@ public class FileManager : MonoBehaviour
     {
         // Every file in the folder is parsed as JSON; entries whose id has no matching character
         // are ignored.
-        var directoryInfo = GetFiles<ZeeServerData>(RootDirectory+$"/{ZeesDirectory}");
-        foreach (var info in directoryInfo)
+        var fileData = GetFiles<ZeeServerData>(RootDirectory+$"/{ZeesDirectory}");
+        foreach (var info in fileData)
         {
             var zee = Database.Characters.GetCharacter(info.id);
             if (zee != null)
@@ -101,22 +101,22 @@ public class FileManager : MonoBehaviour
 
     private void SerializeTypes()
     {
-        var directoryInfo = GetFiles<ZeeTypesData>(RootDirectory+$"/{TypesDirectory}");
-        foreach (var info in directoryInfo)
+        var fileData = GetFiles<ZeeTypesData>(RootDirectory+$"/{TypesDirectory}");
+        foreach (var info in fileData)
         {
-            var zee = Database.Characters.GetCharacterType(info.id);
-            if (zee != null)
+            var characterType = Database.Characters.GetCharacterType(info.id);
+            if (characterType != null)
             {
-                zee.serverStats = info;
-                SetDirty(zee);
+                characterType.serverStats = info;
+                SetDirty(characterType);
             }
         }
     }
     
     private void SerializeAbilities()
     {
-        var directoryInfo = GetFiles<ZeeAbilityData>(RootDirectory + $"/{AbilitiesDirectory}");
-        foreach (var info in directoryInfo)
+        var fileData = GetFiles<ZeeAbilityData>(RootDirectory + $"/{AbilitiesDirectory}");
+        foreach (var info in fileData)
         {
             var ability = Database.Characters.GetCombatAction(info.id);
             if(ability == null) continue;

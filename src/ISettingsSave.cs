@@ -97,7 +97,7 @@ public class KeyBindingsSettingsClass
     
     public void Save()
     {
-        var debug = JsonUtility.ToJson(this);
-        FileSaveManager.SaveSettings(debug, "KeyBindingsSettings");
+        var json = JsonUtility.ToJson(this);
+        FileSaveManager.SaveSettings(json, "KeyBindingsSettings");
     }
 }

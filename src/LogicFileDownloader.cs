@@ -88,9 +88,9 @@ public class LogicFileDownloader
         string path = Application.persistentDataPath + "/Files";
         Directory.CreateDirectory(path);
 
-        var fpj = JsonUtility.FromJson<Fingerprint>(data);
+        var fingerprint = JsonUtility.FromJson<Fingerprint>(data);
 
-        foreach (var item in fpj.files)
+        foreach (var item in fingerprint.files)
         {
             var filePath = path + "/" + item.file;
 

@@ -76,11 +76,11 @@ public class ZeeverseAttributeLoader
             Directory.CreateDirectory(parentDir);
         }
         DirectoryInfo directory = new DirectoryInfo(parentDir);
-        var dirInfo = directory.GetFiles();
+        var files = directory.GetFiles();
 
-        for (int i = 0; i < dirInfo.Length; i++)
+        for (int i = 0; i < files.Length; i++)
         {
-            bytes += dirInfo[i].Length;
+            bytes += files[i].Length;
         }
 
         size = bytes;
@@ -93,11 +93,11 @@ public class ZeeverseAttributeLoader
     {
         size = 0;
         DirectoryInfo directory = new DirectoryInfo(RootDirectoryPath ?? "");
-        var dirInfo = directory.GetFiles();
+        var files = directory.GetFiles();
 
-        for (int i = dirInfo.Length - 1; i >= 0; i--)
+        for (int i = files.Length - 1; i >= 0; i--)
         {
-            dirInfo[i].Delete();
+            files[i].Delete();
         }
     }
 
