@@ -36,10 +36,10 @@ public class GameElementPool : MonoBehaviour
                 for (int j = 0; j < _database.Objects[i].initialAmount; j++)
                 {
                     var go = Instantiate(_database.Objects[i].Prefab.gameObject);
-                    var prefType = go.GetComponent<PrefabId>();
-                    if (prefType == null)
+                    var prefabId = go.GetComponent<PrefabId>();
+                    if (prefabId == null)
                     {
-                        prefType = go.AddComponent<PrefabId>();
+                        prefabId = go.AddComponent<PrefabId>();
                     }
                     go.transform.SetParent(transform);
                     
@@ -48,7 +48,7 @@ public class GameElementPool : MonoBehaviour
                     go.transform.position = new Vector3(10000, 10000, 10000);
                     go.SetActive(false);
 
-                    prefType.AsignId(_database.Objects[i].Id);
+                    prefabId.AsignId(_database.Objects[i].Id);
                     go.name = $"[{go.GetInstanceID()}]{_database.Objects[i].Prefab.name}";
                     
                     queue.Enqueue(go);
@@ -75,10 +75,10 @@ public class GameElementPool : MonoBehaviour
 
     public void ReturnWorldObject(GameObject ob)
     {
-        var prefType = ob != null ? ob.GetComponent<PrefabId>() : null;
+        var prefabId = ob != null ? ob.GetComponent<PrefabId>() : null;
 
         // Objects without a PrefabId are not pooled and stay as they are.
-        if (prefType == null || ob == null || ob.transform == null || gameObject == null || gameObject.transform == null)
+        if (prefabId == null || ob == null || ob.transform == null || gameObject == null || gameObject.transform == null)
         {
             return;
         }
@@ -89,11 +89,11 @@ public class GameElementPool : MonoBehaviour
             return;
         }
 
-        if (prefType != null && !string.IsNullOrEmpty(prefType.Id))
+        if (prefabId != null && !string.IsNullOrEmpty(prefabId.Id))
         {
             // Assumes a queue already exists for this id; an id not registered in Awake throws
             // here.
-            PoolDictionary[prefType.Id].Enqueue(ob);
+            PoolDictionary[prefabId.Id].Enqueue(ob);
         }
         
         ob.transform.SetParent (gameObject.transform);
@@ -128,18 +128,18 @@ public class GameElementPool : MonoBehaviour
             if (_database.Objects[i].Id == id)
             {
                 var go = Instantiate(_database.Objects[i].Prefab);
-                var prefType = go.GetComponent<PrefabId>();
-                if (prefType == null)
+                var prefabId = go.GetComponent<PrefabId>();
+                if (prefabId == null)
                 {
-                    prefType = go.AddComponent<PrefabId>();
+                    prefabId = go.AddComponent<PrefabId>();
                 }
 
-                if (prefType != null)
+                if (prefabId != null)
                 {
-                    prefType.gameObject.SetActive(false);
-                    prefType.transform.SetParent(transform);
+                    prefabId.gameObject.SetActive(false);
+                    prefabId.transform.SetParent(transform);
                     var newId = _database.Objects[i].Id;
-                    prefType.AsignId(newId);
+                    prefabId.AsignId(newId);
                     return go;
                 }
             }
