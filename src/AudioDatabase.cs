@@ -50,9 +50,9 @@ public class AudioDatabase : ScriptableObject
     /// <summary>
     /// The position argument is not used; every footstep plays as a non-positional sound.
     /// </summary>
-    public void PlaySurfaceSound(NavMeshAgentBehaviour.WorldSurfaceType typeOfSurace, Vector3 position)
+    public void PlaySurfaceSound(NavMeshAgentBehaviour.WorldSurfaceType surfaceType, Vector3 position)
     {
-        switch (typeOfSurace)
+        switch (surfaceType)
         {
             case NavMeshAgentBehaviour.WorldSurfaceType.Water:
                 Database.Audio.FootWater.Play();

@@ -63,7 +63,7 @@ public class SaveData
             {
                 // A creature id missing from the profile adds a null entry, which keeps team slots
                 // in step with the id list.
-                primaryTeamCreatures.Add(Creatures.Where(where => where.id == teams[i].creatures[j]).FirstOrDefault());
+                primaryTeamCreatures.Add(Creatures.Where(find => find.id == teams[i].creatures[j]).FirstOrDefault());
             }
         }
     }

@@ -49,9 +49,9 @@ public class TimeUtility : MonoBehaviour
         return (long)Mathf.Abs((timestamp - current) / 1000f);
     }
 
-    public static float TimePassedSinceLastLogin(double lastLong)
+    public static float TimePassedSinceLastLogin(double lastLogin)
     {
-        return Mathf.Max((float)(GetCurrentTimestamp() - lastLong), 0f);
+        return Mathf.Max((float)(GetCurrentTimestamp() - lastLogin), 0f);
     }
     
     

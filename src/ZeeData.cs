@@ -31,13 +31,13 @@ public class ZeeData : ScriptableObject
     {
         get
         {
-            List<CombatAction> temp = new List<CombatAction>();
+            List<CombatAction> actions = new List<CombatAction>();
             // An empty ability list puts null in the first slot, and the next two repeat it.
-            temp.Add(serverStats.abilities.Length >= 1 ? Database.Characters.GetCombatAction(serverStats.abilities[0]) : null);
+            actions.Add(serverStats.abilities.Length >= 1 ? Database.Characters.GetCombatAction(serverStats.abilities[0]) : null);
 
-            temp.Add(serverStats.abilities.Length >= 2 ? Database.Characters.GetCombatAction(serverStats.abilities[1]) : temp[0]);
-            temp.Add(serverStats.abilities.Length >= 3 ? Database.Characters.GetCombatAction(serverStats.abilities[2]) : temp[0]);
-            return temp;
+            actions.Add(serverStats.abilities.Length >= 2 ? Database.Characters.GetCombatAction(serverStats.abilities[1]) : actions[0]);
+            actions.Add(serverStats.abilities.Length >= 3 ? Database.Characters.GetCombatAction(serverStats.abilities[2]) : actions[0]);
+            return actions;
         }
     }
     /// <summary>
