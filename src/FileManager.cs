@@ -148,7 +148,7 @@ public class FileManager : MonoBehaviour
             .Select(i=> JsonUtility.FromJson<T>(File.ReadAllText(i)));
     }
     
-    private void SetDirty(UnityEngine.Object some)
+    private void SetDirty(UnityEngine.Object asset)
     {
     }
 
@@ -156,9 +156,9 @@ public class FileManager : MonoBehaviour
     {
         // Opens in append mode, so exporting the same id twice adds a second JSON object to one
         // file.
-        var f = new StreamWriter(GetJsonPath(folder, filename), true);
-        f.WriteLine(json);
-        f.Close();
+        var writer = new StreamWriter(GetJsonPath(folder, filename), true);
+        writer.WriteLine(json);
+        writer.Close();
     }
     
     private static string GetJsonPath(string folder, string fileName)

@@ -39,10 +39,10 @@ public static class ZeeverseApi
 
     public static void Get(string api, Dictionary<string, string> headers, Action<ZeeverseAPIResponse> callback)
     { 
-        var l = new List<Action<ZeeverseAPIResponse>>(); 
-        l.Add(callback);
+        var callbacks = new List<Action<ZeeverseAPIResponse>>(); 
+        callbacks.Add(callback);
          
-        Get(api, headers, l);   
+        Get(api, headers, callbacks);   
     }
 
 
@@ -50,7 +50,7 @@ public static class ZeeverseApi
     /// Async void: the caller cannot await or catch, and an exception from a callback escapes here
     /// after the request has been sent.
     /// </summary>
-    public static async void Get(string api, Dictionary<string, string> headers, List<Action<ZeeverseAPIResponse>>  callback)
+    public static async void Get(string api, Dictionary<string, string> headers, List<Action<ZeeverseAPIResponse>>  callbacks)
     {
         using (var webRequest = UnityWebRequest.Get(GetUrl(api)))
         {
@@ -63,9 +63,9 @@ public static class ZeeverseApi
             LogIncoming(webRequest);
             // Every callback gets the same response object, in list order; a change one callback
             // makes to it is seen by the ones after it.
-            for (int i = 0; i < callback.Count; i++)
+            for (int i = 0; i < callbacks.Count; i++)
             {
-                callback[i].Invoke(response);
+                callbacks[i].Invoke(response);
             }
 
             DisposeWebRequest(webRequest);
