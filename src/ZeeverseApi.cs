@@ -39,10 +39,10 @@ public static class ZeeverseApi
 
     public static void Get(string api, Dictionary<string, string> headers, Action<ZeeverseAPIResponse> callback)
     { 
-        var l = new List<Action<ZeeverseAPIResponse>>(); 
-        l.Add(callback);
+        var callbacks = new List<Action<ZeeverseAPIResponse>>(); 
+        callbacks.Add(callback);
          
-        Get(api, headers, l);   
+        Get(api, headers, callbacks);   
     }
 
 
@@ -50,7 +50,7 @@ public static class ZeeverseApi
     /// Async void: the caller cannot await or catch, and an exception from a callback escapes here
     /// after the request has been sent.
     /// </summary>
-    public static async void Get(string api, Dictionary<string, string> headers, List<Action<ZeeverseAPIResponse>>  callback)
+    public static async void Get(string api, Dictionary<string, string> headers, List<Action<ZeeverseAPIResponse>>  callbacks)
     {
         using (var webRequest = UnityWebRequest.Get(GetUrl(api)))
         {
@@ -63,9 +63,9 @@ public static class ZeeverseApi
             LogIncoming(webRequest);
             // Every callback gets the same response object, in list order; a change one callback
             // makes to it is seen by the ones after it.
-            for (int i = 0; i < callback.Count; i++)
+            for (int i = 0; i < callbacks.Count; i++)
             {
-                callback[i].Invoke(response);
+                callbacks[i].Invoke(response);
             }
 
             DisposeWebRequest(webRequest);
@@ -238,7 +238,7 @@ public static class ZeeverseApi
         }
     }
 
-    public static async void LoadAvatar(string imgUrl, Action<Texture2D> textureCallback,Action<string, Texture2D,AvatarAsyncLoader.AvatarSize> textureCallback2, AvatarAsyncLoader.AvatarSize size)
+    public static async void LoadAvatar(string imgUrl, Action<Texture2D> textureCallback,Action<string, Texture2D,AvatarAsyncLoader.AvatarSize> cacheCallback, AvatarAsyncLoader.AvatarSize size)
     {
         // Only the default enum value maps to small (50 px); every other size requests 200 px,
         // e.g. imgUrl + "?width=200&height=200".
@@ -262,7 +262,7 @@ public static class ZeeverseApi
                 textureCallback.Invoke(texture);
                 // The second callback gets the original imgUrl, without the size query, so both
                 // sizes of the same image share one cache key.
-                textureCallback2.Invoke(imgUrl, texture, size);
+                cacheCallback.Invoke(imgUrl, texture, size);
             }
         }
     }
