@@ -12,7 +12,7 @@ public class ControllerUserProfile : PopupController
     public UICharacter.OpenType OpenType;
     public string LastSelection;
 
-    public ViewUserProfile CharacterInventoryView { get { return view.As<ViewUserProfile>(); } }
+    public ViewUserProfile UserProfileView { get { return view.As<ViewUserProfile>(); } }
 
     public ProfileItem extendedProfile;
     public UserMetadata userMeta;
@@ -65,7 +65,7 @@ public class ControllerUserProfile : PopupController
             GameManager.Connection.GetProfile(id, OnGetProfile);
         }
 
-        CharacterInventoryView.Initialize();
+        UserProfileView.Initialize();
     }
 
     /// <summary>
@@ -93,6 +93,6 @@ public class ControllerUserProfile : PopupController
     public override void OnFocus()
     {
         base.OnFocus();
-        CharacterInventoryView.Initialize();
+        UserProfileView.Initialize();
     }
 }

@@ -121,8 +121,8 @@ public class ProfileTests : EngineTest
         WaitFor(() => popup.extendedProfile != null);
         Assert.Contains("usernameFull: ben", Do("screen"));
         Assert.Equal(popup.team[0].Name, Text("creatureName"));
-        Assert.True(popup.CharacterInventoryView.stats.gameObject.activeSelf);
-        Assert.False(popup.CharacterInventoryView.CombatButton.gameObject.activeSelf);   // ben is not in the lobby
+        Assert.True(popup.UserProfileView.stats.gameObject.activeSelf);
+        Assert.False(popup.UserProfileView.CombatButton.gameObject.activeSelf);   // ben is not in the lobby
         Do("click ViewButton");
         Assert.True(GameManager.CommonUI.Popups.Get<ControllerCharacterInfo>().isOpen);
         Do("click Back");
