@@ -184,7 +184,7 @@ public class ViewCharacterInfo : PopupView
 
         // Captures which attribute parts are selected before the new creature is drawn; the same
         // array drives both the render and the stats.
-        var disabled = this.parts.Select(find => find.IsSelected).ToArray();
+        var selected = this.parts.Select(find => find.IsSelected).ToArray();
         creatureName.SetText(data.Name);
         creatureLevel.SetText($"{GameManager.Localization.GetLocalizedValue("lvl_abbr").ToUpper()} {data.level}");
         creatureType.sprite = data.CharacterTypeData.icon;
@@ -199,7 +199,7 @@ public class ViewCharacterInfo : PopupView
         // reopen.
         if (lastRenderId != data.id)
         {
-            var renderTexture = PhotoStudio.Instance.GetRenderer(data, disabled);
+            var renderTexture = PhotoStudio.Instance.GetRenderer(data, selected);
             creatureFace.texture = renderTexture;
             lastRenderId = data.id;
         }
@@ -240,7 +240,7 @@ public class ViewCharacterInfo : PopupView
             parts[i].Initialize(data.attributes[i], data.Body.attributeNames[i], hasOpenedBefore);
         }
 
-        stats.Init(disabled, data);
+        stats.Init(selected, data);
         notifTargetLevelUp.gameObject.SetActive((data.EnoughExperienceToLevelUp) & owned);
         notifTargetEvolve.gameObject.SetActive((data.CanEvolve) & owned);
         // Both currency icons use the upgrade price currency; the local upgradeCurrency item hides
@@ -363,8 +363,8 @@ public class ViewCharacterInfo : PopupView
             parts[i].Refresh(hasOpenedBefore);
         }
 
-        var disabled = this.parts.Select(find => find.IsSelected).ToArray();
-        stats.Init(disabled, _data);
+        var selected = this.parts.Select(find => find.IsSelected).ToArray();
+        stats.Init(selected, _data);
     }
 
     private int MaxCreature => GameManager.Data.Creatures.Count - 1;
