@@ -40,7 +40,7 @@ public class ViewCharacterInventory : PopupView
         _selectionChanged = selectionChanged;
 
         charGridAdapter.Init();
-        var tti = true;
+        var isWide = true;
         int insertCounter = 0;
         var row = new List<CreatureMetadata>();
         for (int i = 0; i < GameManager.Data.Creatures.Count; i++)
@@ -49,7 +49,7 @@ public class ViewCharacterInventory : PopupView
 
             // Rows alternate between four and three creatures, starting with four; the last
             // creature always closes the final, possibly shorter, row.
-            if (row.Count >= (tti ? 4 : 3) || i == (GameManager.Data.Creatures.Count - 1))
+            if (row.Count >= (isWide ? 4 : 3) || i == (GameManager.Data.Creatures.Count - 1))
             {
                 var batch = new List<CharacterGridListItemData>();
                 var p = new CharacterGridListItemData(row);
@@ -60,7 +60,7 @@ public class ViewCharacterInventory : PopupView
                 charGridAdapter.AddItemsAt(before, batch);
                 insertCounter++;
                 row = new List<CreatureMetadata>();
-                tti = !tti;
+                isWide = !isWide;
             }
         }
 

@@ -53,35 +53,35 @@ public class ViewItemInventory : PopupView
 
         charGridAdapter.Init();
 
-        bool addInverse = true;
+        bool isWide = true;
         int row = 0;
-        List<Item> goUp = new List<Item>();
+        List<Item> rowItems = new List<Item>();
         // Currency items come first, then the rest grouped by itemType. The first entry of this
         // order is what gets preselected below.
         List<Item> result = GameManager.Data.Inventory.OrderByDescending(o => o.Data.IsCurrency).ThenBy(o => o.Data.itemType).ToList();
         for (int i = 0; i < result.Count; i++)
         {
-            goUp.Add(result[i]);
+            rowItems.Add(result[i]);
             // Rows alternate between 4 and 3 items, starting with 4. The last item always closes
             // the current row, even if it is short. Example: 10 items give rows of 4, 3 and 3.
-            if (goUp.Count >= (addInverse ? 4 : 3) || i == result.Count - 1)
+            if (rowItems.Count >= (isWide ? 4 : 3) || i == result.Count - 1)
             {
                 List<CharacterGridListItemData> data = new List<CharacterGridListItemData>();
-                CharacterGridListItemData item = new CharacterGridListItemData(goUp);
+                CharacterGridListItemData item = new CharacterGridListItemData(rowItems);
                 data.Add(item);
                 // Appending at the current count adds the row at the end. A null list counts as 0.
                 var count = charGridAdapter.Data == null || charGridAdapter.Data.Count == 0 ? 0 : charGridAdapter.Data.Count;
                 charGridAdapter.AddItemsAt(count, data);
                 row++;
-                goUp = new List<Item>();
-                addInverse = !addInverse;
+                rowItems = new List<Item>();
+                isWide = !isWide;
             }
         }
 
         // Empty rows pad the grid to at least 8 rows. With 3 filled rows, 5 blank rows are added.
         // With 8 or more, the count is zero or negative and nothing is added.
-        int clampRows = 8 - row;
-        for (int i = 0; i < clampRows; i++)
+        int emptyRows = 8 - row;
+        for (int i = 0; i < emptyRows; i++)
         {
             List<CharacterGridListItemData> data = new List<CharacterGridListItemData>();
             CharacterGridListItemData item = new CharacterGridListItemData();
@@ -107,7 +107,7 @@ public class ViewItemInventory : PopupView
         EmptyInventory.gameObject.SetActive(result.Count <= 0);
     }
     
-    void InitSelectedChar()
+    void InitSelectedItem()
     {
         // Reads _data, so callers must set it first.
         ItemData itemDatabase = Database.Items.GetItemById(_data.itemId);
@@ -131,9 +131,9 @@ public class ViewItemInventory : PopupView
     {
         rightSide.SetActive(true);
         ItemSelected?.Invoke(meta.ObjectId);
-        // Must be set before InitSelectedChar, which reads _data.
+        // Must be set before InitSelectedItem, which reads _data.
         _data = meta;
-        InitSelectedChar();
+        InitSelectedItem();
     }
 
     public void OnHatchEgg()
@@ -145,8 +145,8 @@ public class ViewItemInventory : PopupView
         }
         if (GameManager.Data.profile.SecondaryCurrency < Database.Dungeons.Settings.createPrice)
         {
-            string path = Database.Items.GetItemByType(ItemType.SecondaryCurrency).GetName();
-            GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("not_enough") + " " + path, SystemMessages.MessageType.info);
+            string currencyName = Database.Items.GetItemByType(ItemType.SecondaryCurrency).GetName();
+            GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("not_enough") + " " + currencyName, SystemMessages.MessageType.info);
             return;
         }
         // The item is removed locally before the scene switch. Popups are closed first so none
