@@ -80,13 +80,13 @@ public class TransactionListAdapter : Com.TheFallenGames.OSA.Core.OSA<Com.TheFal
 	{
 		yield return new WaitForSeconds(0.5f);
 
-		var item = new List<TransactionDataContent>();
+		var items = new List<TransactionDataContent>();
 		for (int i = 0; i < count; i++)
 		{
-			item.Add(new TransactionDataContent());
+			items.Add(new TransactionDataContent());
 		}
 		
-		OnDataRetrieved(item.ToArray());
+		OnDataRetrieved(items.ToArray());
 	}
 
 	// Called by FetchMoreItemsFromDataSourceAndUpdate (above)

@@ -42,10 +42,10 @@ public class TransactionReferenceScript : MonoBehaviour
        // becomes 6 + "...." + 6.
        if (fullString.Length >= 14)
        {
-           var postfix = fullString.Substring(0, 6);
-           var prefix = fullString.Substring(fullString.Length - 6, 6);
+           var prefix = fullString.Substring(0, 6);
+           var postfix = fullString.Substring(fullString.Length - 6, 6);
            
-           fullString = $"{postfix}....{prefix}";
+           fullString = $"{prefix}....{postfix}";
        }
        
        fullString = GameTextUtility.GetStringInColor(fullString, tintColor);

@@ -37,9 +37,9 @@ public class ViewWithdrawalInfo : PopupView
         // "...." + 6 = 16.
         if (wallet.Length >= 14)
         {
-            var frag1 = wallet.Substring(0, 6);
-            var frag2 = wallet.Substring(wallet.Length - 6, 6);
-            wallet = frag1 + "...." + frag2;
+            var prefix = wallet.Substring(0, 6);
+            var postfix = wallet.Substring(wallet.Length - 6, 6);
+            wallet = prefix + "...." + postfix;
         }
 
         walletAdress.SetText(wallet);
