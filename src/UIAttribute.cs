@@ -12,19 +12,19 @@ public class UIAttribute : MonoBehaviour
     // Methods
     public void Init(CreatureMetadata.Attribute data, string nameKey) 
     {
-        string temp = GameManager.Localization.GetLocalizedValue(nameKey).Replace("Attribute ", "");
-        string tempName = "";
-        if (temp.Length > 1)
+        string localizedName = GameManager.Localization.GetLocalizedValue(nameKey).Replace("Attribute ", "");
+        string displayName = "";
+        if (localizedName.Length > 1)
         {
-            tempName = char.ToUpper(temp[0]) + temp.Substring(1);
-            tempName += " (" + data.stat + ")";
+            displayName = char.ToUpper(localizedName[0]) + localizedName.Substring(1);
+            displayName += " (" + data.stat + ")";
         }
         else
         {
-            tempName = temp;
+            displayName = localizedName;
         }
             
-        name.SetText(tempName);
+        name.SetText(displayName);
         value.text = "+" + data.Amount.ToString();
         value.color = Database.Colors.rarities.GetColor(data.rarity);
         icon.sprite = Database.Sprites.stats.GetSpriteById(data.stat);

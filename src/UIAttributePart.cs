@@ -36,9 +36,9 @@ public class UIAttributePart : MonoBehaviour
 
     public void Refresh(bool hasOpenedBefore)
     {
-        string miniType = GameManager.Localization.GetLocalizedValue(_nameKey).Replace("Attribute ", "");
+        string attributeName = GameManager.Localization.GetLocalizedValue(_nameKey).Replace("Attribute ", "");
         // Capitalises the first letter; an empty localized name would throw here.
-        string displayName = char.ToUpper(miniType[0]) + miniType.Substring(1);
+        string displayName = char.ToUpper(attributeName[0]) + attributeName.Substring(1);
         displayName += " (" + GameManager.Localization.GetLocalizedValue($"att_type_{_attribute.stat}") + ")";
         
         Color32 rarityColor = Database.Colors.rarities.GetColor(_attribute.rarity);

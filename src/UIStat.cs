@@ -46,18 +46,18 @@ public class UIStat : MonoBehaviour
         
         // An all-false mask gives the baseline stat. The mask always has four entries.
         int original = meta.GetStat(statType, new bool[4] {false, false, false, false});
-        int value_ = meta.GetStat(statType, selected);
+        int total = meta.GetStat(statType, selected);
         
         // The value is always overwritten by one of the two branches below.
-        value.SetText(value_);
+        value.SetText(total);
 
-        if (original == value_)
+        if (original == total)
         {
-            value.SetText(value_);
+            value.SetText(total);
         }
         else
         {
-            value.SetText($"{value_} (+{(value_-original).ToString().GetStringInColor("72db2e")})");
+            value.SetText($"{total} (+{(total-original).ToString().GetStringInColor("72db2e")})");
         }
     }
 
