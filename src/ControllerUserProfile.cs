@@ -46,7 +46,7 @@ public class ControllerUserProfile : PopupController
             {
                 if (this.userMeta.creatures != null)
                 {
-                    team = this.userMeta.creatures.Where(where => userMeta.team.Contains(where.id)).ToList();
+                    team = this.userMeta.creatures.Where(creature => userMeta.team.Contains(creature.id)).ToList();
                 }
             }
             else

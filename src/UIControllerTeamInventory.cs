@@ -115,7 +115,7 @@ public class UIControllerTeamInventory : PopupController
     /// </summary>
     public void DeleteTeam(string id)
     {
-        var team = GameManager.Data.teams.FirstOrDefault(@where => @where.id == id);
+        var team = GameManager.Data.teams.FirstOrDefault(candidate => candidate.id == id);
         this.locked = true;
         if (team != null && !team.isActive)
         {

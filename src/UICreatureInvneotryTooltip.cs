@@ -24,10 +24,10 @@ public class UICreatureInvneotryTooltip : UITooltip
         
         _onSelect = onSelect;
 
-        TeamData selctedTeam = GameManager.Data.GetTeamData(teamId);
+        TeamData selectedTeam = GameManager.Data.GetTeamData(teamId);
         
         // Creatures already in the team are left out so they can't be picked twice.
-        _filteredCreatureData = GameManager.Data.Creatures.FindAll(i => !selctedTeam.creatures.Contains(i.id)).ToList();
+        _filteredCreatureData = GameManager.Data.Creatures.FindAll(i => !selectedTeam.creatures.Contains(i.id)).ToList();
 
         _items = new List<GameObject>();
         
@@ -42,9 +42,9 @@ public class UICreatureInvneotryTooltip : UITooltip
 
         foreach (CreatureMetadata creatureData in items)
         {
-            var puppetItem = Instantiate(scrollItem, parentRect);
-            puppetItem.Init(creatureData, _onSelect);
-            _items.Add(puppetItem.gameObject);
+            var item = Instantiate(scrollItem, parentRect);
+            item.Init(creatureData, _onSelect);
+            _items.Add(item.gameObject);
         }
 
         // A section with no creatures of its type is hidden rather than shown empty.

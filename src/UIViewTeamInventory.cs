@@ -48,7 +48,7 @@ public class UIViewTeamInventory : PopupView
 
     public void Initialize()
     {
-        var primaryTeam = GameManager.Data.teams.FirstOrDefault(@where => @where.isActive);
+        var primaryTeam = GameManager.Data.teams.FirstOrDefault(team => team.isActive);
         if (primaryTeam != null)
             SelectedTeam = primaryTeam.id;
         else if (GameManager.Data.teams.Count > 0)
@@ -72,9 +72,9 @@ public class UIViewTeamInventory : PopupView
 
     public void CreateItem(TeamData data)
     {
-        var body = Instantiate(scrollItem, scrollRect);
-        body.Init(data.id, OnSelectionChange, OnEditStateChange, OnRemoveItem, OnSetPrimaryTeam, this);
-        _teams.Add(body);
+        var item = Instantiate(scrollItem, scrollRect);
+        item.Init(data.id, OnSelectionChange, OnEditStateChange, OnRemoveItem, OnSetPrimaryTeam, this);
+        _teams.Add(item);
     }
 
     void OnRemoveItem(UITeamInventoryItem item)
@@ -85,7 +85,7 @@ public class UIViewTeamInventory : PopupView
     public void RemoveItem(string idToRemove)
     {
         Destroy(_teams.FirstOrDefault(find => find.Data.id == idToRemove).gameObject);
-        _teams.RemoveAll(where => where.Data.id == idToRemove || where == null);
+        _teams.RemoveAll(team => team.Data.id == idToRemove || team == null);
     }
 
     /// <summary>
@@ -156,7 +156,7 @@ public class UIViewTeamInventory : PopupView
     /// </summary>
     public string[] GetRosterByTeam(string id)
     {
-        var result = new string[3];
+        var result = new string[UITeamInventoryItem.SlotCount];
 
         for (int i = 0; i < _teams.Count; i++)
         {

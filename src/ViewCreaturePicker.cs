@@ -26,7 +26,7 @@ public class ViewCreaturePicker : PopupView
         int currentRowIndex = 0;
         List<CreatureMetadata> zeeDatasToInit = new List<CreatureMetadata>();
         
-        List<CreatureMetadata> creaturesToInit = GameManager.Data.Creatures.Where(where => !ignoreZees.Contains(where.id)).ToList();
+        List<CreatureMetadata> creaturesToInit = GameManager.Data.Creatures.Where(creature => !ignoreZees.Contains(creature.id)).ToList();
 
         // With every creature excluded, an error message is shown and the grid stays empty.
         if (creaturesToInit.Count <= 0)
