@@ -125,12 +125,12 @@ public class ControllerLeaderboard : PopupController
             {
                 for (int i = 0; i < Data.list.Count; i++)
                 {
-                    var it = Data.list[i];
-                    it.localRank = i + 1;
-                    it.localScore = GameTextUtility.ToNumberWithWhiteSpaces(it.earnings);
+                    var entry = Data.list[i];
+                    entry.localRank = i + 1;
+                    entry.localScore = GameTextUtility.ToNumberWithWhiteSpaces(entry.earnings);
 
-                    if (it.id == GameManager.Data.profile.id)
-                        localUser = it;
+                    if (entry.id == GameManager.Data.profile.id)
+                        localUser = entry;
                 }
 
                 if (localUser == null)

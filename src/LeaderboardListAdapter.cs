@@ -55,12 +55,12 @@ public class LeaderboardListAdapter : OSA<BaseParamsWithPrefab, LeaderboardListI
             {
                 // The row's centre must stay at least half a row below the viewport top; with
                 // 100-high rows the limit is -50.
-                float margin = -(visibleItem.root.sizeDelta.y / 2f);
+                float max = -(visibleItem.root.sizeDelta.y / 2f);
                 // The bottom limit is half a row above the viewport bottom; a 600 viewport with
                 // 100 rows gives -550.
                 float min = -GetViewportSize() +  visibleItem.root.sizeDelta.y / 2f;
                 // we scrolled up
-                if (visibleItem.root.anchoredPosition.y > margin)
+                if (visibleItem.root.anchoredPosition.y > max)
                 {
                     localItem.anchorMin = new Vector2(0,1);
                     localItem.anchorMax = new Vector2(1,1);
@@ -70,7 +70,7 @@ public class LeaderboardListAdapter : OSA<BaseParamsWithPrefab, LeaderboardListI
                     omin.x = 0;
                     localItem.offsetMax = omax;
                     localItem.offsetMin = omin;
-                    localItem.anchoredPosition = new Vector2(0, margin);
+                    localItem.anchoredPosition = new Vector2(0, max);
                 }
                 // we scrolled down
                 else if (visibleItem.root.anchoredPosition.y < min)

@@ -38,11 +38,11 @@ public class ViewDailyTasks : PopupView
         // clears.
         foreach (var quest in GameManager.Data.dailyQuests.quests)
         {
-            DailyTaskItem i = Instantiate(task, taskParent);
+            DailyTaskItem item = Instantiate(task, taskParent);
             
-            i.Init(quest);
+            item.Init(quest);
             
-            _tasks.Add(i);
+            _tasks.Add(item);
         }
 
         if (GameManager.Data.dailyQuests != null)

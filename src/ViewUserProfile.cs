@@ -142,8 +142,8 @@ public class ViewUserProfile : PopupView
             }
             else
             {
-                var find = teamData.Exists(find => find.id == Controller.LastSelection);
-                if (!find)
+                var isInTeam = teamData.Exists(find => find.id == Controller.LastSelection);
+                if (!isInTeam)
                 {
                     Controller.LastSelection = teamData[0].id;
                 }
