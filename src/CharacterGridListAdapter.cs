@@ -33,7 +33,7 @@ public class CharacterGridListAdapter : OSA<BaseParamsWithPrefab, CharacterGridL
 	{
 		// Odd rows are shifted further left (-140 against -45), giving the staggered look, and use
 		// the decoration layout.
-		bool isOnOddIndex = newOrRecycled.ItemIndex % 2 == 0 ? false : true;
+		bool isOnOddIndex = newOrRecycled.ItemIndex % 2 != 0;
 
 		if (isOnOddIndex)
 		{

@@ -47,7 +47,7 @@ public class DailyTaskItem : MonoBehaviour
 
         // Fraction of the goal reached, so progress 3 of goal 5 gives 0.6.
         progressBar.value = (1f / questData.goal) * questData.progress;
-        progressBarTitle.SetText(string.Format($"{questData.progress}/{questData.goal}"));
+        progressBarTitle.SetText($"{questData.progress}/{questData.goal}");
 
         // Claim is clickable only when the goal is met and the quest is unclaimed. Claimed quests
         // hide the button and show the checkbox.

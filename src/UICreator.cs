@@ -39,7 +39,7 @@ public class UICreator : UIManager
     {
         _data = data;
         background.sprite = data.CharacterTypeData.iconBackground;
-        typeTitle.text = $"Zee evolved!";
+        typeTitle.text = "Zee evolved!";
         _isNewCharacter = false;
         // Evolution skips naming, so ReturnHome does not need input text here.
         input.gameObject.SetActive(false);
