@@ -17,7 +17,7 @@ public class ControllerProfile : PopupController
     public bool MasksFetched { get; set; }
     public bool WithdrawalsFetched { get; set; }
 
-    private List<TransactionDataContent> items;
+    private List<TransactionDataContent> withdrawals;
 
     public ViewProfile.AvatarContainer AvailableAvatars;
 
@@ -37,7 +37,7 @@ public class ControllerProfile : PopupController
         AvatarsFetched = false;
         this.MasksFetched = false;
         this.AvailableAvatars = null;
-        this.items = null;
+        this.withdrawals = null;
     }
 
     /// <summary>
@@ -45,12 +45,12 @@ public class ControllerProfile : PopupController
     /// </summary>
     public void RemoveWithdrawal(string id)
     {
-        items.RemoveAll((TransactionDataContent find) =>
+        withdrawals.RemoveAll((TransactionDataContent find) =>
         {
             return find.id == id;
         });
 
-        View.transactionList.SetItems(items);
+        View.transactionList.SetItems(withdrawals);
     }
 
     public override void OnOpen(PopupController previous = null, int layer = 0)
@@ -90,7 +90,7 @@ public class ControllerProfile : PopupController
         else
         {
             View.loader.SetActive(false);
-            if (items == null || items.Count == 0)
+            if (withdrawals == null || withdrawals.Count == 0)
             {
                 this.View.ShowInfoContainer("history_is_empty");
             }
@@ -99,13 +99,13 @@ public class ControllerProfile : PopupController
                 View.HideInfoContainer();
             }
 
-            if (items != null)
+            if (withdrawals != null)
             {
                 // The short delay lets the freshly instantiated view finish setting up before the
                 // list is filled.
                 LeanTween.delayedCall(0.1f, () =>
                 {
-                    View.transactionList.SetItems(items);
+                    View.transactionList.SetItems(withdrawals);
                 });
             }            
         }
@@ -122,10 +122,10 @@ public class ControllerProfile : PopupController
         {
             // Results are appended, so the list grows by whatever the server returns on each
             // successful response.
-            if (items == null)
-                items = new List<TransactionDataContent>();
+            if (withdrawals == null)
+                withdrawals = new List<TransactionDataContent>();
             var data = JsonUtility.FromJson<TransactionDataContentItems>(obj.text);
-            items.AddRange(data.data);
+            withdrawals.AddRange(data.data);
             if (View != null)
             {
                 View.transactionList.SetItems(data.data);
@@ -207,11 +207,11 @@ public class ControllerProfile : PopupController
         if (obj.Success)
         {
             var item = JsonUtility.FromJson<TransactionDataContent>(obj.text);
-            if (items == null)
-                items = new List<TransactionDataContent>();
+            if (withdrawals == null)
+                withdrawals = new List<TransactionDataContent>();
             // Currency is deducted locally only after the server confirms the request.
             GameManager.Data.SpendCurrency(item.amount, ItemType.TemporaryCurrency, "withdrawal", "unknown");
-            items.Add(item);
+            withdrawals.Add(item);
             View.transactionList.AddItemsAt(0, new List<TransactionDataContent>() { item });
             View.HideInfoContainer();            
             GameManager.AddSystemMessage(GameManager.Localization.GetLocalizedValue("withdrawal_requested"), SystemMessages.MessageType.info);            

@@ -76,12 +76,12 @@ public class ControllerUserProfile : PopupController
     {
         if (api.Success)
         {
-            var item = JsonUtility.FromJson<ProfileContract>(api.text);
-            if (item.item.id != userId)
+            var response = JsonUtility.FromJson<ProfileContract>(api.text);
+            if (response.item.id != userId)
             {
                 return;
             }
-            extendedProfile = item.item;
+            extendedProfile = response.item;
             team = extendedProfile.creatures;
             if (view != null)
             {

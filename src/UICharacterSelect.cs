@@ -12,7 +12,7 @@ public class UICharacterSelect : MonoBehaviour
     public UICharacter character;
     public CreatureMetadata Data { get; private set; }
 
-    private Action<string> _Action;
+    private Action<string> _onSelect;
 
     /// <summary>
     /// Subscribed only while enabled, so disabled entries never receive lobby-creature changes.
@@ -29,7 +29,7 @@ public class UICharacterSelect : MonoBehaviour
 
     public UICharacterSelect Init(CreatureMetadata data, Action<string> onSelect)
     {
-        _Action = onSelect;
+        _onSelect = onSelect;
         
         Data = data;
         character.Init(data);
@@ -66,9 +66,9 @@ public class UICharacterSelect : MonoBehaviour
 
     public void OnSelect()
     {
-        if (_Action != null)
+        if (_onSelect != null)
         {
-            _Action.Invoke(Data.id);
+            _onSelect.Invoke(Data.id);
         }
         else
         {

@@ -225,8 +225,8 @@ public class ViewProfile : PopupView
     {
         TransationsParent.SetActive(!isAvatarsView);
         AvatarsParent.SetActive(isAvatarsView);
-        var key = !isAvatarsView ? GameManager.Localization.GetLocalizedValue("change_avatar") : GameManager.Localization.GetLocalizedValue("view_transactions");
-        UseNftButton.Title.SetText(key);
+        var title = !isAvatarsView ? GameManager.Localization.GetLocalizedValue("change_avatar") : GameManager.Localization.GetLocalizedValue("view_transactions");
+        UseNftButton.Title.SetText(title);
     }
 
     public void ParseAvatars(AvatarContainer avatars, bool setAsFirstSibling = false)
