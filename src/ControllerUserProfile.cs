@@ -12,7 +12,7 @@ public class ControllerUserProfile : PopupController
     public UICharacter.OpenType OpenType;
     public string LastSelection;
 
-    public ViewUserProfile CharacterInventoryView { get { return view.As<ViewUserProfile>(); } }
+    public ViewUserProfile UserProfileView { get { return view.As<ViewUserProfile>(); } }
 
     public ProfileItem extendedProfile;
     public UserMetadata userMeta;
@@ -46,7 +46,7 @@ public class ControllerUserProfile : PopupController
             {
                 if (this.userMeta.creatures != null)
                 {
-                    team = this.userMeta.creatures.Where(where => userMeta.team.Contains(where.id)).ToList();
+                    team = this.userMeta.creatures.Where(creature => userMeta.team.Contains(creature.id)).ToList();
                 }
             }
             else
@@ -65,7 +65,7 @@ public class ControllerUserProfile : PopupController
             GameManager.Connection.GetProfile(id, OnGetProfile);
         }
 
-        CharacterInventoryView.Initialize();
+        UserProfileView.Initialize();
     }
 
     /// <summary>
@@ -76,12 +76,12 @@ public class ControllerUserProfile : PopupController
     {
         if (api.Success)
         {
-            var item = JsonUtility.FromJson<ProfileContract>(api.text);
-            if (item.item.id != userId)
+            var response = JsonUtility.FromJson<ProfileContract>(api.text);
+            if (response.item.id != userId)
             {
                 return;
             }
-            extendedProfile = item.item;
+            extendedProfile = response.item;
             team = extendedProfile.creatures;
             if (view != null)
             {
@@ -93,6 +93,6 @@ public class ControllerUserProfile : PopupController
     public override void OnFocus()
     {
         base.OnFocus();
-        CharacterInventoryView.Initialize();
+        UserProfileView.Initialize();
     }
 }
