@@ -8,7 +8,7 @@ public class AudioBackgroundLooper : MonoBehaviour
     private AudioData _currentData;
     private AudioSource _currentSource;
     public bool logsEnabled = false;
-    Coroutine c = null;
+    Coroutine fadeRoutine = null;
     LTDescr volumeFader;
     /// <summary>
     /// Only does work for tracks flagged randomizeOnEnd; ChangeMusic disables this component
@@ -50,25 +50,25 @@ public class AudioBackgroundLooper : MonoBehaviour
             {
                 // Only one fade coroutine runs at a time; a half-finished fade is abandoned and
                 // the new one starts from the current source.
-                if (c != null)
+                if (fadeRoutine != null)
                 {
-                    StopCoroutine(c);
-                    c = null;
+                    StopCoroutine(fadeRoutine);
+                    fadeRoutine = null;
                 }
-                c= StartCoroutine(ChangeMusic(data, randomTime, instantFadeout, instantFadein));
+                fadeRoutine= StartCoroutine(ChangeMusic(data, randomTime, instantFadeout, instantFadein));
             }
         }
         else
         {
             if (_currentSource != null)
             {
-                if (c != null)
+                if (fadeRoutine != null)
                 {
-                    StopCoroutine(c);
-                    c = null;
+                    StopCoroutine(fadeRoutine);
+                    fadeRoutine = null;
                 }
 
-                c= StartCoroutine(SlowlyTurnOffMusic());
+                fadeRoutine= StartCoroutine(SlowlyTurnOffMusic());
             }
         }
     }

@@ -48,17 +48,17 @@ public class AudioData : ScriptableObject
         // last 2 -> randomIndex 0..2 maps to indices 0,1,3.
         int randomIndex = Random.Range(0, lastPlayedIdx == -1 ? clips.Count : clips.Count-1);
 
-        int countr = 0;
+        int eligibleIndex = 0;
         for (int i = 0; i < clips.Count; i++)
         {
             if (i != lastPlayedIdx)
             {
-                if (countr == randomIndex)
+                if (eligibleIndex == randomIndex)
                 {
                     lastPlayedIdx = i;
                     return clips[i];
                 }
-                countr++;
+                eligibleIndex++;
             }
         }
         return null;
@@ -154,7 +154,7 @@ public class AudioData : ScriptableObject
     }
 
 
-    public AudioEvent Play(Transform wolrdTransform)
+    public AudioEvent Play(Transform worldTransform)
     {
         if (clips == null || clips.Count == 0)
         {
@@ -162,7 +162,7 @@ public class AudioData : ScriptableObject
             return null;
         }
 
-        return Play(true, wolrdTransform.position);
+        return Play(true, worldTransform.position);
     }
 
     public AudioEvent Play(Vector3 worldPosition)

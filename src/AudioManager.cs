@@ -69,9 +69,9 @@ public class AudioManager : MonoBehaviour
     /// <summary>
     /// Level 0 clears clips so that raising the level again refills them through PlayLobbyAmbience.
     /// </summary>
-    private void OnAmbianceVolumeChanged(int obj)
+    private void OnAmbianceVolumeChanged(int level)
     {
-        ambianceLevel = obj;
+        ambianceLevel = level;
         if (ambianceLevel > 0)
         {
             foreach (var amb in Ambiences)
@@ -93,9 +93,9 @@ public class AudioManager : MonoBehaviour
         }
     }
 
-    private void OnBackgroundVolumeChanged(int obj)
+    private void OnBackgroundVolumeChanged(int level)
     {
-        musicLevel = obj;
+        musicLevel = level;
     }
 
     private void Startup()
@@ -308,29 +308,29 @@ public class AudioManager : MonoBehaviour
         }
 
         // The pool is keyed per AudioData, so maxVoices limits copies of one sound only.
-        AudioEvent evemt = GetEvent(id, data.maxVoices);
+        AudioEvent audioEvent = GetEvent(id, data.maxVoices);
 
-        if (!evemt)
+        if (!audioEvent)
         {
             return  null;
         }
-        evemt.SetAudioData(data);
-        evemt.Source.Play();
+        audioEvent.SetAudioData(data);
+        audioEvent.Source.Play();
 
         if (useWorldPosition)
         {
-            evemt.transform.position = position;
+            audioEvent.transform.position = position;
             // Positional plays copy their 3D falloff settings from the combat template source.
-            evemt.Source.SetCustomCurve(AudioSourceCurveType.CustomRolloff,combatSourceTemplate.GetCustomCurve(AudioSourceCurveType.CustomRolloff));
-            evemt.Source.SetCustomCurve(AudioSourceCurveType.ReverbZoneMix, combatSourceTemplate.GetCustomCurve(AudioSourceCurveType.ReverbZoneMix));
-            evemt.Source.SetCustomCurve(AudioSourceCurveType.SpatialBlend, combatSourceTemplate.GetCustomCurve(AudioSourceCurveType.SpatialBlend));
-            evemt.Source.SetCustomCurve(AudioSourceCurveType.Spread, combatSourceTemplate.GetCustomCurve(AudioSourceCurveType.Spread));
-            evemt.Source.minDistance = combatSourceTemplate.minDistance;
-            evemt.Source.maxDistance = combatSourceTemplate.maxDistance;
-            evemt.Source.rolloffMode = combatSourceTemplate.rolloffMode;
+            audioEvent.Source.SetCustomCurve(AudioSourceCurveType.CustomRolloff,combatSourceTemplate.GetCustomCurve(AudioSourceCurveType.CustomRolloff));
+            audioEvent.Source.SetCustomCurve(AudioSourceCurveType.ReverbZoneMix, combatSourceTemplate.GetCustomCurve(AudioSourceCurveType.ReverbZoneMix));
+            audioEvent.Source.SetCustomCurve(AudioSourceCurveType.SpatialBlend, combatSourceTemplate.GetCustomCurve(AudioSourceCurveType.SpatialBlend));
+            audioEvent.Source.SetCustomCurve(AudioSourceCurveType.Spread, combatSourceTemplate.GetCustomCurve(AudioSourceCurveType.Spread));
+            audioEvent.Source.minDistance = combatSourceTemplate.minDistance;
+            audioEvent.Source.maxDistance = combatSourceTemplate.maxDistance;
+            audioEvent.Source.rolloffMode = combatSourceTemplate.rolloffMode;
         }
-        evemt.Source.spatialBlend = useWorldPosition ? 1 : 0;
-        return evemt;
+        audioEvent.Source.spatialBlend = useWorldPosition ? 1 : 0;
+        return audioEvent;
     }
 
     private bool IsSilance(float volume)
@@ -433,11 +433,11 @@ public class AudioManager : MonoBehaviour
     {
         if (_audioEventDict.ContainsKey(key))
         {
-            List<AudioEvent> evemts = _audioEventDict[key];
+            List<AudioEvent> audioEvents = _audioEventDict[key];
 
-            for (int i = 0; i < evemts.Count; i++)
+            for (int i = 0; i < audioEvents.Count; i++)
             {
-                Destroy(evemts[i].gameObject);
+                Destroy(audioEvents[i].gameObject);
             }
 
             _audioEventDict.Remove(key);
