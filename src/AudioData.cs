@@ -146,8 +146,7 @@ public class AudioData : ScriptableObject
                     clips[i].UnloadAudioData();
                     // Pooled events are keyed by this asset's instance id, so unloading clips also
                     // destroys its pooled players.
-                    int instanceID = GetInstanceID();
-                    AudioManager.Instance.RemoveAudioEvent(instanceID);
+                    AudioManager.Instance.RemoveAudioEvent(GetInstanceID());
                 }
             }
         }

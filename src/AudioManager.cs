@@ -197,7 +197,7 @@ public class AudioManager : MonoBehaviour
         }
         else
         {
-            SetMixerVolumeLevel(UISettingsSlider.SettingType.AudioMaster,-80f);
+            SetMixerVolumeLevel(UISettingsSlider.SettingType.AudioMaster,UISettingsSlider.MinVolume);
         }
     }
 

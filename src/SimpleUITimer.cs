@@ -75,10 +75,10 @@ public class SimpleUITimer : MonoBehaviour
             if (useFuturisticTimer)
             {
                 // Example: 3725 s shows as 01:02:05. Hours are not capped at 24.
-                var hours = Mathf.FloorToInt((float)seconds / 3600f);
-                var minutes = Mathf.FloorToInt((float)(seconds % 3600) / 60f);
-                var seconds1 = Mathf.FloorToInt((float)(seconds % 60));
-                refreshTime.text = string.Format(template, hours, minutes, seconds1);
+                var hours = Mathf.FloorToInt(seconds / 3600f);
+                var minutes = Mathf.FloorToInt((seconds % 3600) / 60f);
+                var secs = Mathf.FloorToInt(seconds % 60);
+                refreshTime.text = string.Format(template, hours, minutes, secs);
             }
             else if(compactTimeFormat)
                 refreshTime.SetText(TimeUtility.SecondsToReadableTimeCompact(seconds));

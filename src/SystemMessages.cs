@@ -142,7 +142,7 @@ public class SystemMessages : MonoBehaviour
     {
         // The colour is looked up by the enum name, so colour entries must be named success,
         // error, warning and info.
-        Color c = (Color)Database.Colors.systemMessages.GetColor(msg.messageType.ToString());
+        Color c = Database.Colors.systemMessages.GetColor(msg.messageType.ToString());
         var go = Instantiate(SystemMessagePrefab);
         go.transform.SetParent(messagesParent);
         go.transform.localScale = Vector3.one;
