@@ -70,14 +70,14 @@ public class UILoading : UIManager
     {
         if(customServer != null) 
         {
-            string cs = PlayerPrefs.GetString("CUSTOM_SERVER", "").Trim();
+            string savedServer = PlayerPrefs.GetString("CUSTOM_SERVER", "").Trim();
             // The value is already trimmed, so the second check adds nothing. Blank and
             // whitespace-only entries both get the default label.
-            if(string.IsNullOrEmpty(cs) || cs == " ")
+            if(string.IsNullOrEmpty(savedServer) || savedServer == " ")
             {
-                cs = "Custom Server";
+                savedServer = "Custom Server";
             }
-            customServer.SetText(cs);
+            customServer.SetText(savedServer);
         }
     }
 
@@ -100,12 +100,12 @@ public class UILoading : UIManager
                 targetServer = CombatServerEnum.Prod;
                 break;
             case 3:
-                var cs3 = PlayerPrefs.GetString("CUSTOM_SERVER").Trim();
+                var savedServer = PlayerPrefs.GetString("CUSTOM_SERVER").Trim();
                 // With no custom server stored, the selection panel is shown again and the flag
                 // stays false, so StartSequence keeps waiting.
-                if(String.IsNullOrEmpty(cs3)) 
+                if(String.IsNullOrEmpty(savedServer)) 
                 {
-                    var popup = GameManager.PopupOpen<ControllerValidate>().Initialize(
+                    GameManager.PopupOpen<ControllerValidate>().Initialize(
                         "Choose Custom Server", 
                         "open console and write: set cs xx.xx.xx.xx", 
                         GameManager.Localization.GetLocalizedValue("ok"), 
@@ -156,7 +156,7 @@ public class UILoading : UIManager
 
     void ShowPopup(ZeeverseAPIResponse errorData)
     {
-        var popup = GameManager.PopupOpen<ControllerValidate>()
+        GameManager.PopupOpen<ControllerValidate>()
         .Initialize(
             GameManager.Localization.GetLocalizedValue("error"),
             GameManager.Localization.GetLocalizedValue("communication_error"),
@@ -364,7 +364,7 @@ public class UILoading : UIManager
 
         // try to setup locale before scripts
         var localSettings = FileSaveManager.LoadSettings<SimpleUserSettingsClass>("SimpleUserSettings");
-        LocalizationManager.Instance.ChangeLanguage(localSettings == null ? "en" : localSettings.language);
+        LocalizationManager.Instance.ChangeLanguage(localSettings == null ? LocalizationManager.DefaultLanguage : localSettings.language);
 
         // try to connect game server
         if (targetServer == CombatServerEnum.Prod || targetServer == CombatServerEnum.Stage)
