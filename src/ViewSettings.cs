@@ -91,7 +91,7 @@ public class ViewSettings : PopupView
 
     private void InitLanguagePanel()
     {
-        var dir = new DirectoryInfo(FileManager.RootDirectory + "/localization");
+        var dir = new DirectoryInfo(FileManager.RootDirectory + "/" + LocalizationManager.LocalizationDirectory);
         FileInfo[] info = dir.GetFiles();
         foreach (FileInfo f in info)
         {
@@ -118,7 +118,7 @@ public class ViewSettings : PopupView
         for (int a = 0; a < tabsData.Count; a++)
         {
             tabsData[a].content.SetActive(tabsData[a].id == tab);
-            tabsData[a].selection.color = tabsData[a].id == tab ? tabsData[a].selection.color = Selected : Default;
+            tabsData[a].selection.color = tabsData[a].id == tab ? Selected : Default;
         }
         Refresh();
 
