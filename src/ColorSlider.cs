@@ -53,11 +53,11 @@ public class ColorSlider : MonoBehaviour
         _slider.fillRect.GetComponent<Image>().enabled = false;
     }
 
-    private void OnColorSliderValueChanged(float _value)
+    private void OnColorSliderValueChanged(float value)
     {
-        Hue = _value;
+        Hue = value;
         // Only hue varies; saturation and value stay at 1, so 0.5 gives pure cyan.
-        _handle.color = Color.HSVToRGB(_value, 1f, 1f);
+        _handle.color = Color.HSVToRGB(value, 1f, 1f);
     }
     
     public void AddListener(UnityEngine.Events.UnityAction<float> action)

@@ -297,8 +297,8 @@ public class GameManager : MonoBehaviour
 
         for (var i = 0; i < global::Database.Config.config.disable_panels.Count; i++)
         {
-            var p = global::Database.Config.config.disable_panels[i];
-            SessionData.DisabledPanels.Add(p.id, p.state);
+            var panel = global::Database.Config.config.disable_panels[i];
+            SessionData.DisabledPanels.Add(panel.id, panel.state);
         }
     }
 

@@ -69,7 +69,7 @@ public class NotificationRegistry : MonoBehaviour
 
     public string GetAddress(string key, string id)
     {
-        var entry = paths.Find(find => find.key == key);
+        var entry = paths.Find(keyPath => keyPath.key == key);
         var path = entry != null && !string.IsNullOrEmpty(entry.path) ? entry.path : key;
         return string.IsNullOrEmpty(id) ? path : path + "/" + id;
     }

@@ -54,20 +54,20 @@ public class TMP_LinkOpener: MonoBehaviour
         // Link types are matched by substring, and user_info is checked first.
         if (linkId.Contains("user_info"))
         {
-            var cretureId = GameTextUtility.GetCreatureId(linkId);
-            if (!string.IsNullOrEmpty(cretureId))
+            var userId = GameTextUtility.GetCreatureId(linkId);
+            if (!string.IsNullOrEmpty(userId))
             {
                 // In Combat the profile opens directly, with no lobby metadata check.
                 if (GameManager.Instance.sceneLoading.ActiveScene() == "Combat")
                 {
-                    GameManager.PopupOpen<ControllerUserProfile>().Initialize(cretureId, UICharacter.OpenType.ViewWithOptions);
+                    GameManager.PopupOpen<ControllerUserProfile>().Initialize(userId, UICharacter.OpenType.ViewWithOptions);
             
                     return;
                 }
                 
                 // Outside combat the user must still be in session metadata; otherwise a "left the
                 // lobby" message is shown.
-                var player = SessionData.GetUserMetadataInformationById(cretureId);
+                var player = SessionData.GetUserMetadataInformationById(userId);
             
                 if (player != null)
                 {

@@ -72,9 +72,9 @@ public class UIMain : UIManager
         LobbyRoomManager.DuelInvite -= OnDuelInvite;
     }
 
-    private void OnPlayerUpdated(string obj)
+    private void OnPlayerUpdated(string newName)
     {
-        username.SetText(obj);
+        username.SetText(newName);
     }
 
     void OnDuelInvite(LobbyRoomManager.ChallengeContract invite)

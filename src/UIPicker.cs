@@ -142,22 +142,22 @@ public class UIPicker : MonoBehaviour
 
     private void AssignText()
     {
-        string t = "";
+        string titleKey = "";
         
         switch (settingType)
         {
             case UISettingsSlider.SettingType.Fps:
-                t = "frames_per_second";
+                titleKey = "frames_per_second";
                 break;
             case UISettingsSlider.SettingType.Graphics:
-                t = "quality";
+                titleKey = "quality";
                 break;
             case UISettingsSlider.SettingType.LobbyMovement:
-                t = "lobby_movement";
+                titleKey = "lobby_movement";
                 break;
         }
 
-        string typeName = GameManager.Localization.GetLocalizedValue(t);
+        string typeName = GameManager.Localization.GetLocalizedValue(titleKey);
         // The index -1 that allowNone gives shows as "none".
         value.SetText(typeName + " : " + GameManager.Localization.GetLocalizedValue(_pickerIndex < 0 ? "none" : values[_pickerIndex].ToLower()), true);
     }

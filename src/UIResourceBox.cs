@@ -63,9 +63,9 @@ public class UIResourceBox : MonoBehaviour
         }
     }
     
-    private void ResourceChanged(ItemType arg1, int arg2)
+    private void ResourceChanged(ItemType type, int amount)
     {
-        if (Current == arg1)
+        if (Current == type)
         {
             // Other item types are ignored; the amount is read again from the item data, not taken
             // from the event.
