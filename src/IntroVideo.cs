@@ -54,7 +54,7 @@ public class IntroVideo : MonoBehaviour
     {
         _onFinished = onFinished;
 
-        // Not prepared in this run: it finishes at once.
+        // No clip to play: it finishes at once.
         if (player.clip == null)
         {
             OnLoopPointReached(player);
