@@ -348,7 +348,7 @@ public class GameManager : MonoBehaviour
     }
 
     [ContextMenu("Test open valiadte version modal")]
-    private void TestOpenVMM()
+    private void TestOpenVersionMismatch()
     {
         var controller = PopupOpen<ControllerValidate>();
 
@@ -370,7 +370,7 @@ public class GameManager : MonoBehaviour
     }
 
     [ContextMenu("Test open game disabled message modal")]
-    private void TestOpenGD()
+    private void TestOpenGameDisabled()
     {
         var twitterLink = GameTextUtility.GetApplicationOpenLink(Instance.connectionProfile.twitterUrl);
         var discordlink = GameTextUtility.GetApplicationOpenLink(Instance.connectionProfile.discoordUrl);
