@@ -7,10 +7,10 @@ public class UIODContainer : MonoBehaviour
 {
     void Start()
     {
-        SomethingChanged();
+        ApplySafeArea();
     }
 
-    void SomethingChanged()
+    void ApplySafeArea()
     {
         // Safe-area left inset as a fraction of width, halved; e.g. 100 px on a 2000 px screen
         // gives 0.05, then 0.025.
@@ -22,7 +22,7 @@ public class UIODContainer : MonoBehaviour
         // any other orientation fills the parent.
         if (Screen.orientation == ScreenOrientation.Landscape)
         {
-            var min = new Vector2((float)offset, 0);
+            var min = new Vector2(offset, 0);
             var max = new Vector2(1, 1f);
 
             rect.anchorMin = min;
@@ -31,7 +31,7 @@ public class UIODContainer : MonoBehaviour
         else if (Screen.orientation == ScreenOrientation.LandscapeRight)
         {
             var min = new Vector2(0, 0);
-            var max = new Vector2(1f - (float)offset, 1);
+            var max = new Vector2(1f - offset, 1);
 
             rect.anchorMin = min;
             rect.anchorMax = max;
@@ -46,9 +46,9 @@ public class UIODContainer : MonoBehaviour
         }
     }
 
-    private void OnChangedOrientation(ScreenOrientation origin)
+    private void OnChangedOrientation(ScreenOrientation orientation)
     {
-        SomethingChanged();
+        ApplySafeArea();
     }
 
     /// <summary>
