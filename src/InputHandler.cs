@@ -35,8 +35,8 @@ public class InputHandler : MonoBehaviour
         mouseMovementAction.canceled += OnMovementClickCanceled;
         mouseMovementAction.Enable();
         keyboardMovement = zeeActions.ZeeActionMap.KeyboardMovement;
-        keyboardMovement.performed += MouseMovementActionWASD;
-        keyboardMovement.canceled += MouseMovementActionWASDCanceled;
+        keyboardMovement.performed += OnKeyboardMovement;
+        keyboardMovement.canceled += OnKeyboardMovementCanceled;
         keyboardMovement.Enable();
         // Exposed so other code can read the WASD value directly instead of waiting for callbacks.
         GlobalInputManager.wasd = keyboardMovement;
@@ -85,12 +85,12 @@ public class InputHandler : MonoBehaviour
         }
     }
 
-    private void MouseMovementActionWASD(InputAction.CallbackContext ctx)
+    private void OnKeyboardMovement(InputAction.CallbackContext ctx)
     {
         GlobalInputManager.MovementWASD?.Invoke(ctx);
     }
 
-    private void MouseMovementActionWASDCanceled(InputAction.CallbackContext ctx)
+    private void OnKeyboardMovementCanceled(InputAction.CallbackContext ctx)
     {
         GlobalInputManager.MovementWASDCanceled?.Invoke(ctx);
     }
@@ -110,8 +110,8 @@ public class InputHandler : MonoBehaviour
             var map = zeeActions.ZeeActionMap;
             map.MouseMovement.performed -= OnMovementClick;
             map.MouseMovement.canceled -= OnMovementClickCanceled;
-            map.KeyboardMovement.performed -= MouseMovementActionWASD;
-            map.KeyboardMovement.canceled -= MouseMovementActionWASDCanceled;
+            map.KeyboardMovement.performed -= OnKeyboardMovement;
+            map.KeyboardMovement.canceled -= OnKeyboardMovementCanceled;
             map.WorldClick.performed -= OnWorldClick;
             map.MouseScrollAction.performed -= MouseScrollPerformed;
             map.MouseScrollAction.canceled -= MouseScrollCancelPerformed;
