@@ -73,8 +73,8 @@ public class WorldCreatureController : CreatureController
         {
             base.Init(data, worldAvatarSkin, statusbarIndex);
 
-            ZeeData c = Database.Characters.GetCharacter(data.visual);
-            navMeshBehaviour.Agent.speed = c.Speed;
+            ZeeData character = Database.Characters.GetCharacter(data.visual);
+            navMeshBehaviour.Agent.speed = character.Speed;
         }
 
         // Seeds the cached lobby creature and avatar from the server state so that the first
@@ -113,7 +113,7 @@ public class WorldCreatureController : CreatureController
             if (lastPos != transform.position)
             {
                 lastPos = transform.position;
-                timer = 0.35f;
+                timer = ActivatableObject.acceptTime;
             }
 
             timer -= Time.deltaTime;
@@ -130,17 +130,17 @@ public class WorldCreatureController : CreatureController
 
     void OnTriggerEnter(Collider other)
     {
-        var testi = other.gameObject.GetComponent<ActivatableObject>();
+        var touched = other.gameObject.GetComponent<ActivatableObject>();
         // The object set through SetIgnoreObject is skipped until the creature has left its
         // trigger once.
-        if (testi == _ignore)
+        if (touched == _ignore)
             return;
 
-        _object = testi;
+        _object = touched;
         if (_object != null)
         {
             isCollided = true;
-            timer = 0.35f;
+            timer = ActivatableObject.acceptTime;
             lastPos = _object.transform.position;
 
             _object.OnTriggerEntered();
@@ -149,19 +149,19 @@ public class WorldCreatureController : CreatureController
 
     void OnTriggerExit(Collider other)
     {
-        var testi = other.gameObject.GetComponent<ActivatableObject>();
+        var touched = other.gameObject.GetComponent<ActivatableObject>();
         // Leaving the ignored object's trigger clears the ignore, so it can be activated again on
         // the next entry.
-        if (testi == _ignore)
+        if (touched == _ignore)
         {
             _ignore = null;
             return;
         }
 
 
-        if (testi != null)
+        if (touched != null)
         {
-            testi.OnTriggerExited();
+            touched.OnTriggerExited();
         }
 
         _object = null;
@@ -175,7 +175,7 @@ public class WorldCreatureController : CreatureController
 
         // Layer 7 marks the locally owned player.
         if (isOwnedByLocalUser)
-            gameObject.layer = 7; // MyPlayer
+            gameObject.layer = GameManager.LayerLobbyMainCharacter;
 
         if(LobbySchema != null) //some preview screens start the world before lobby is connected. This allows the preview to function while we fix the lobby work.
             LobbySchema.OnChange += ServerOnOnChange;
