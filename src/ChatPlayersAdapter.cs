@@ -103,22 +103,22 @@ public class ChatPlayersAdapter : OSA<BaseParamsWithPrefab, MyListItemViewsHolde
     {
         if (isReady) //dev platform is laggy as bad due how many players/processes happen.
         {
-            string localUser = owner.id;
-            int lastValid = -1;
+            string leftUserId = owner.id;
+            int lastMatch = -1;
 
             // Keeps the last matching row, so only one entry is removed even if the id appears
             // more than once.
             for (int i = 0; i < Data.List.Count; i++)
             {
-                if (Data.List[i].id == localUser)
+                if (Data.List[i].id == leftUserId)
                 {
-                    lastValid = i;
+                    lastMatch = i;
                 }
             }
 
-            if (lastValid != -1)
+            if (lastMatch != -1)
             {
-                RemoveItemsFrom(lastValid, 1);
+                RemoveItemsFrom(lastMatch, 1);
             }
         }
     }
@@ -152,9 +152,7 @@ public class ChatPlayersAdapter : OSA<BaseParamsWithPrefab, MyListItemViewsHolde
             int i = 0;
             foreach (var item in GameManager.LobbyRoomManager.UserReferences)
             {
-                ChatUserListItem newChatListMessage = new ChatUserListItem { id = item.Value.schema.id };
-
-                newItems[i] = newChatListMessage;
+                newItems[i] = new ChatUserListItem { id = item.Value.schema.id };
 
                 i++;
             }
@@ -164,14 +162,13 @@ public class ChatPlayersAdapter : OSA<BaseParamsWithPrefab, MyListItemViewsHolde
             List<ChatUserListItem> userChat = new List<ChatUserListItem>(); 
 
             // Combat players whose metadata is not cached are left out.
-            foreach (var i in CombatManager.Instance.PlayerSchemas)
+            foreach (var player in CombatManager.Instance.PlayerSchemas)
             {
-                UserMetadata user = SessionData.GetUserMetadataInformationById(i.Value.id);
+                UserMetadata user = SessionData.GetUserMetadataInformationById(player.Value.id);
 
                 if (user != null)
                 {
-                    ChatUserListItem cui = new ChatUserListItem() { id = i.Value.id };
-                    userChat.Add(cui);
+                    userChat.Add(new ChatUserListItem() { id = player.Value.id });
                 }
             }
             newItems = userChat.ToArray();

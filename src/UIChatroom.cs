@@ -177,8 +177,8 @@ public class UIChatroom : MonoBehaviour
         yield return new WaitForEndOfFrame();
         yield return new WaitForEndOfFrame();
 
-        var c = GameManager.Connection;
-        yield return new WaitWhile(() => GameManager.Instance.UserIsInLobby ? c.Lobby.Current?.State == null : c.Battle.Current?.State == null);
+        var connection = GameManager.Connection;
+        yield return new WaitWhile(() => GameManager.Instance.UserIsInLobby ? connection.Lobby.Current?.State == null : connection.Battle.Current?.State == null);
 
         
         // Build the history, since adding single items will trigger the scroll indicator.
@@ -238,14 +238,12 @@ public class UIChatroom : MonoBehaviour
         // The room's history holds the rows shown before the panel was disabled, so it replaces them.
         if (history.Count > 0)
         {
-            int index = 0;
-            
             if (!(chatAdapter.Data == null || chatAdapter.Data.Count == 0))
             {
                 chatAdapter.Data.RemoveItems(0, chatAdapter.Data.Count);
             }
             
-            chatAdapter.AddItemsAt(index, history);
+            chatAdapter.AddItemsAt(0, history);
         }
         
         // Data is only created by AddItemsAt, so with empty history and no earlier rows an empty

@@ -119,9 +119,9 @@ public class WorldChatController : MonoBehaviour
             {
                 // The balloon sits 0.5 above the model bounds' height, plus another 0.5 for flying
                 // bodies. With a bounds height of 1.2 that is 1.7, or 2.2 when flying.
-                var veritcalOffset = creatureComponent.bodyReferences.modelBounds.y + 0.5f + (creatureComponent.isFlying ? 0.5f : 0);
-                var positionCrea = controller.WorldTransform.position + new Vector3(0, veritcalOffset, 0);
-                position = MainManager.Instance.MainCamera.WorldToScreenPoint(positionCrea) / UIMain.Instance.RootRect.localScale.x;
+                var verticalOffset = creatureComponent.bodyReferences.modelBounds.y + 0.5f + (creatureComponent.isFlying ? 0.5f : 0);
+                var headPosition = controller.WorldTransform.position + new Vector3(0, verticalOffset, 0);
+                position = MainManager.Instance.MainCamera.WorldToScreenPoint(headPosition) / UIMain.Instance.RootRect.localScale.x;
 
             }
             else
@@ -189,7 +189,6 @@ public class WorldChatController : MonoBehaviour
         if (GameManager.LobbyRoomManager.UserReferences.ContainsKey(msg.sender.id))
         {
             var metadata = SessionData.GetUserMetadataInformationById(msg.sender.id);
-            var userRef = GameManager.LobbyRoomManager.UserReferences[msg.sender.id];
             var controller = CreateController(metadata);
 
             controller.AddMessage(msg.message);

@@ -54,8 +54,7 @@ public class WorldChatRoomItem : MonoBehaviour, IPointerEnterHandler, IPointerEx
         
         var user = Owner;
         // Owner is looked up by userId each time; Init needs metadata for this id to be present.
-        string isSelfLocal = user.FullUsername;
-        this.header.SetText(GameTextUtility.GetStringInColor(isSelfLocal, user.ChatColor));
+        this.header.SetText(GameTextUtility.GetStringInColor(user.FullUsername, user.ChatColor));
         
         this.WorldTransform = worldTransform;
         this.CreatureCtrl = worldTransform.GetComponent<CreatureController>();
@@ -83,7 +82,7 @@ public class WorldChatRoomItem : MonoBehaviour, IPointerEnterHandler, IPointerEx
         // replaces the text.
         LeanTween.cancel(chatBubble.gameObject);
 
-        var txtObj = ((TextMeshProUGUI) chatBubble.transform.GetChild(0).GetComponent<TextMeshProUGUI>());
+        var txtObj = chatBubble.transform.GetChild(0).GetComponent<TextMeshProUGUI>();
         txtObj.text = message;
         
         chatBubble.chatText.SetText(message);
