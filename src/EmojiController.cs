@@ -54,7 +54,7 @@ public class EmojiController : MonoBehaviour
         var emojis = Database.Sprites.Emojis.Items;
 
         for (int i = 0; i < emojis.Count; i++) {
-            UIEmojiItem item = (UIEmojiItem)Instantiate(template);
+            UIEmojiItem item = Instantiate(template);
 
             items.Add(item);
 

@@ -11,7 +11,7 @@ public class EmojiVisualizer : MonoBehaviour
     public RectTransform emojiParent;
     public Image emojiSprite;
 
-    private Coroutine _c;
+    private Coroutine _hideRoutine;
     private bool hideable;
 
     /// <summary>
@@ -54,9 +54,9 @@ public class EmojiVisualizer : MonoBehaviour
             LeanTween.cancel(emojiParent);
         }
 
-        if (_c != null) {
-            StopCoroutine(_c);
-            _c = null;
+        if (_hideRoutine != null) {
+            StopCoroutine(_hideRoutine);
+            _hideRoutine = null;
         }
 
         emojiSprite.sprite = Database.Sprites.Emojis.GetSpriteById(id);
@@ -74,6 +74,6 @@ public class EmojiVisualizer : MonoBehaviour
                 LeanTween.scale(emojiSprite.gameObject, new Vector3(1.2f, 1.2f, 1.2f), 0.75f).setEasePunch();
             });
 
-        _c = StartCoroutine(DelayedHide());
+        _hideRoutine = StartCoroutine(DelayedHide());
     }
 }
