@@ -131,9 +131,9 @@ public class LobbyInstance : MonoBehaviour
         GameManager.LobbyRoomManager.InjectRoom(Current);
     }
 
-    private void CurrentOnOnStateChange(LobbyState state, bool isfirststate)
+    private void CurrentOnOnStateChange(LobbyState state, bool isFirstState)
     {
-        if (isfirststate)
+        if (isFirstState)
         {
             FirstStateReceived = true;
         }
@@ -277,8 +277,8 @@ public class LobbyInstance : MonoBehaviour
             lobbyCreatureId = creatureId
         };
 
-        var asdf = JsonUtility.ToJson(data);
-        ZeeLogger.LogLobbyMessage("OUT: UPDATE_PROFILE   message: " + asdf, true);
+        var json = JsonUtility.ToJson(data);
+        ZeeLogger.LogLobbyMessage("OUT: UPDATE_PROFILE   message: " + json, true);
         // Logs and sends the same JSON; both serialize the one data object.
         Current.Send("UPDATE_PROFILE", JsonUtility.ToJson(data));
     }
@@ -299,8 +299,8 @@ public class LobbyInstance : MonoBehaviour
             lobbyAvatar = lobbyAvatar
         };
 
-        var str = JsonUtility.ToJson(data);
-        ZeeLogger.LogLobbyMessage("OUT: UPDATE_PROFILE   message: " + str, true);
+        var json = JsonUtility.ToJson(data);
+        ZeeLogger.LogLobbyMessage("OUT: UPDATE_PROFILE   message: " + json, true);
         // Sent as UPDATE_LOBBY_AVATAR although the log line says UPDATE_PROFILE.
         Current.Send("UPDATE_LOBBY_AVATAR", JsonUtility.ToJson(data));
     }
