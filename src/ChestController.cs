@@ -37,14 +37,14 @@ public class ChestController : MonoBehaviour
         openSystem.gameObject.SetActive(false);
 
         var trans = transform;
-        var endPos = trans.localPosition;
-        var startPos = trans.localPosition;
+        var raisedPos = trans.localPosition;
+        var restPos = trans.localPosition;
         // The chest starts 4 units above its resting place and falls back over 2.99 seconds. It
         // opens at 3 seconds, just after landing.
-        endPos += new Vector3(0, 4, 0);
-        trans.localPosition = endPos;
+        raisedPos += new Vector3(0, 4, 0);
+        trans.localPosition = raisedPos;
         chestFall?.Play();
-        LeanTween.moveLocal(this.gameObject, startPos, 2.99f).setEaseInOutSine();
+        LeanTween.moveLocal(this.gameObject, restPos, 2.99f).setEaseInOutSine();
         LeanTween.delayedCall(3, Open);
     }
 

@@ -50,15 +50,15 @@ public class HoveringController : MonoBehaviour
             }
         }
 
-        WorldObject ray = null;
+        WorldObject hovered = null;
         if (nearestObj != null && nearestObj.transform != null)
         {
-            ray = nearestObj.transform.GetComponent<WorldObject>();
+            hovered = nearestObj.transform.GetComponent<WorldObject>();
         }
 
         // Exit and enter are both passed the range of the newly hovered object, not the range of
         // the old one.
-        bool isInInteractableRange = ray != null && navigation.IsInInteractionRange(ray);
+        bool isInInteractableRange = hovered != null && navigation.IsInInteractionRange(hovered);
 
         if (nearestObj == null)
         {
@@ -73,34 +73,34 @@ public class HoveringController : MonoBehaviour
 
         // Exit always runs before the enter of the new object, so at most one object is in a
         // hovered state at a time.
-        if (_lastHoverObj != null && _lastHoverObj != ray)
+        if (_lastHoverObj != null && _lastHoverObj != hovered)
         {
             _lastHoverObj.OnHoverExit(isInInteractableRange);
             _lastHoverObj = null;
         }
 
-        if (ray != null && _lastHoverObj != ray)
+        if (hovered != null && _lastHoverObj != hovered)
         {
-            ray.OnHoverEnter(isInInteractableRange);
-            _lastHoverObj = ray;
+            hovered.OnHoverEnter(isInInteractableRange);
+            _lastHoverObj = hovered;
         }
 
-        if (ray != null)
+        if (hovered != null)
         {
             // Only carts and portals switch to the alternate cursor when out of range.
             // IsAlwaysInRange overrides the distance check.
-            if (ray is Cart || ray is Portal)
+            if (hovered is Cart || hovered is Portal)
             {
-                if (ray is InteractableObject interactableObject && interactableObject.IsAlwaysInRange)
+                if (hovered is InteractableObject interactableObject && interactableObject.IsAlwaysInRange)
                 {
                     isInInteractableRange = true;
                 }
 
-                SetCursorIcon(ray.CursorType, isInInteractableRange);
+                SetCursorIcon(hovered.CursorType, isInInteractableRange);
             }
             else
             {
-                SetCursorIcon(ray.CursorType);
+                SetCursorIcon(hovered.CursorType);
             }
         }
         else

@@ -27,16 +27,14 @@ public class Pipe : ActivatableObject
 	        posList.Add(points.GetPosition(i+1) + points.transform.position);
         }
         
-        var target = controller;
-        
         // A live agent would fight the tween for the transform.
-        target.GetComponent<NavMeshAgent>().enabled = false;
-        target.GetComponent<WorldCreatureController>().isUsedByWorldObject = true;
+        controller.GetComponent<NavMeshAgent>().enabled = false;
+        controller.GetComponent<WorldCreatureController>().isUsedByWorldObject = true;
 
-        LeanTween.move(target.gameObject, posList.ToArray(), 2f).setOnComplete(() =>
+        LeanTween.move(controller.gameObject, posList.ToArray(), 2f).setOnComplete(() =>
         {
          
-            var agent = target.GetComponent<NavMeshAgent>();
+            var agent = controller.GetComponent<NavMeshAgent>();
             var finalPos = points.GetPosition(points.positionCount-1);
         
             agent.enabled = true;
@@ -45,7 +43,7 @@ public class Pipe : ActivatableObject
             agent.SetDestination(finalPos + points.transform.position + new Vector3(0,1,0));
             agent.Warp(finalPos + points.transform.position + new Vector3(0,1,0));
             
-            target.GetComponent<WorldCreatureController>().isUsedByWorldObject = false;
+            controller.GetComponent<WorldCreatureController>().isUsedByWorldObject = false;
         });
     }
 }

@@ -11,7 +11,7 @@ public class Portal : InteractableObject
 	public Light PointLightPortal;
 	public List<GameObject> visuals;
 
-	private float[] originalSpeeed;
+	private float[] originalSpeeds;
 	private bool isModified = false;
 
 	/// <summary>
@@ -27,13 +27,13 @@ public class Portal : InteractableObject
 
 		isModified = true;
 
-		originalSpeeed = new float[items.Count];
+		originalSpeeds = new float[items.Count];
 
 		for (int i = 0; i < items.Count; i++)
 		{
 			var desc = items[i].main;
-			originalSpeeed[i] = desc.simulationSpeed;
-			desc.simulationSpeed = originalSpeeed[i] * 2;
+			originalSpeeds[i] = desc.simulationSpeed;
+			desc.simulationSpeed = originalSpeeds[i] * 2;
 		}
 	}
 
@@ -59,7 +59,7 @@ public class Portal : InteractableObject
 		for (int i = 0; i < items.Count; i++)
 		{
 			var desc = items[i].main;
-			desc.simulationSpeed = originalSpeeed[i];
+			desc.simulationSpeed = originalSpeeds[i];
 		}
 	}
 

@@ -101,11 +101,11 @@ public class WorldTileManager : MonoBehaviour
     /// </summary>
     public WorldTile GetTile(string id)
     {
-        WorldTileReference refe = GetTileReference(id);
-        if (refe == null)
+        WorldTileReference reference = GetTileReference(id);
+        if (reference == null)
             return null;
 
-        var obj = Pooling.GetObject(refe.poolingId).GetComponent<WorldTile>();
+        var obj = Pooling.GetObject(reference.poolingId).GetComponent<WorldTile>();
         obj.ResetOnEnterObjects();
         obj.ResetOnLeaveObjects();
         obj.Gates.ResetTrigger("Open");
@@ -317,7 +317,6 @@ public class WorldTileManager : MonoBehaviour
         if (Tiles == null)
             Tiles = new List<WorldTile>();
 
-        var count = Tiles.Count;
         pvpTile.transform.position =  startingPosition;
 
         Tiles.Add(pvpTile);
@@ -380,7 +379,6 @@ public class WorldTileManager : MonoBehaviour
     void InitializeTile(WorldTile tile)
     {
         tile.transform.SetParent(transform);
-        var count = Tiles.Count;
         tile.transform.position = endPosition + new Vector3(0, 0, tile.MapSize / 2);
         endPosition = tile.positions.MapEnd.transform.position;
         tile.Initialize();
@@ -396,9 +394,9 @@ public class WorldTileManager : MonoBehaviour
         DungeonInfo dg = Database.Dungeons.ActiveDungeon.config.dungeonsList[dungeonIndex];
         if (stageIndex < dg.predefinedTiles.Count)
         {
-            string tileVsual = dg.predefinedTiles[stageIndex].tileVisual;
-            if (!string.IsNullOrEmpty(tileVsual))
-                newTileInstance = GetTile(tileVsual);
+            string tileVisual = dg.predefinedTiles[stageIndex].tileVisual;
+            if (!string.IsNullOrEmpty(tileVisual))
+                newTileInstance = GetTile(tileVisual);
             else
             {
                 if (isBoss)
