@@ -285,13 +285,11 @@ public class LobbyRoomManager : MonoBehaviour
         }
 
         var userLobby = UserReferences[data.id];
-        var userMeta = SessionData.GetUserMetadataInformationById(data.id);
 
         // The entry leaves the map before its object is destroyed, so Update stops ticking it.
         UserReferences.Remove(data.id);
         if (userLobby.controller != null)
         {
-            var meta = userLobby.controller.MetaData;
             Destroy(userLobby.controller.gameObject);
             LeftWorldChatRoom?.Invoke(userLobby.controller.User);
         }

@@ -76,10 +76,9 @@ public class NavMeshAgentBehaviour : MonoBehaviour
         isWalking = true;
         Agent.Move(direction);
 
-        Vector3 dirToTravel = direction;
-        if (dirToTravel != Vector3.zero)
+        if (direction != Vector3.zero)
         {
-            Agent.transform.rotation = Quaternion.LookRotation(dirToTravel);
+            Agent.transform.rotation = Quaternion.LookRotation(direction);
         }
 
         // Trigger is only set on a change of state, so calling this every frame does not restart

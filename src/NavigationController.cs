@@ -565,8 +565,7 @@ public class NavigationController : MonoBehaviour
         // fixed point (1, 0, 5), not at zero.
         if (NavMesh.SamplePosition(position, out NavMeshHit hit, 1f, 1))
         {
-            Vector3 setPos = hit.position;
-            creature.navMeshBehaviour.InstantTeleport(setPos);
+            creature.navMeshBehaviour.InstantTeleport(hit.position);
         }
         else
         {
