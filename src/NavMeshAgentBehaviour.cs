@@ -28,7 +28,7 @@ public class NavMeshAgentBehaviour : MonoBehaviour
     private float timer = 0f;
     public NavMeshAgent Agent { get; private set; }
 
-    private BodyBehaviour.AnimationType last = BodyBehaviour.AnimationType.Idle;
+    private BodyBehaviour.AnimationType lastAnimation = BodyBehaviour.AnimationType.Idle;
     private void Awake()
     {
         Agent = GetComponentInParent<NavMeshAgent>();
@@ -83,10 +83,10 @@ public class NavMeshAgentBehaviour : MonoBehaviour
 
         // Trigger is only set on a change of state, so calling this every frame does not restart
         // the Move animation.
-        if (last != BodyBehaviour.AnimationType.Move)
+        if (lastAnimation != BodyBehaviour.AnimationType.Move)
         {
             creatureController.Body.Animator.SetTrigger(BodyBehaviour.AnimationType.Move.ToString());
-            last = BodyBehaviour.AnimationType.Move;
+            lastAnimation = BodyBehaviour.AnimationType.Move;
         }
         
         PerformSurfaceLogic();
@@ -94,10 +94,10 @@ public class NavMeshAgentBehaviour : MonoBehaviour
 
     public void OnStopMoving()
     {
-        if (last != BodyBehaviour.AnimationType.Idle)
+        if (lastAnimation != BodyBehaviour.AnimationType.Idle)
         {
             creatureController.Body.Animator.SetTrigger(BodyBehaviour.AnimationType.Idle.ToString());
-            last = BodyBehaviour.AnimationType.Idle;
+            lastAnimation = BodyBehaviour.AnimationType.Idle;
         }
     }
 
@@ -156,10 +156,10 @@ public class NavMeshAgentBehaviour : MonoBehaviour
         if (isVisiblyMoving)
         {
             cooldown = 0f;
-            if (last != BodyBehaviour.AnimationType.Move)
+            if (lastAnimation != BodyBehaviour.AnimationType.Move)
             {
                 creatureController.Body.Animator.SetTrigger(BodyBehaviour.AnimationType.Move.ToString());
-                last = BodyBehaviour.AnimationType.Move;
+                lastAnimation = BodyBehaviour.AnimationType.Move;
             }
             PerformSurfaceLogic(); // performing surface visual updates
         }
