@@ -121,12 +121,12 @@ public class GameCamera : MonoBehaviour
         }
 
         // Shake output replaces the camera's local pose only on frames that process a shake.
-        ShakeResult r = ShakeManager.I.UpdateAndGetShakeResult();
+        ShakeResult shake = ShakeManager.I.UpdateAndGetShakeResult();
         
-        if ( r.DoProcessShake )
+        if ( shake.DoProcessShake )
         {
-            camera.transform.localPosition = r.ShakeLocalPos;
-            camera.transform.localRotation = r.ShakeLocalRot;
+            camera.transform.localPosition = shake.ShakeLocalPos;
+            camera.transform.localRotation = shake.ShakeLocalRot;
         }
     }
 }
