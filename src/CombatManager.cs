@@ -138,7 +138,7 @@ public class CombatManager : MonoBehaviour
     {
         // Reports the whole seconds spent in the scene. The fractional part is cut off, so 12.9 s
         // is sent as 12.
-        GameAnalytics.NewDesignEvent("combat_time", (float)(int)playedTimeTimer);
+        GameAnalytics.NewDesignEvent("combat_time", (int)playedTimeTimer);
         tileManager.DestroyTiles();
     }
     public void UnsetRoom()
@@ -250,8 +250,8 @@ public class CombatManager : MonoBehaviour
             player.creatures.ForEach((creatureItem) =>
             {
                 CreatureSchemas.Add(creatureItem.id, creatureItem);
-                var godot = new CreatureGameData(creatureItem.id, user.TeamType, meta.creatures[index], user, creatureItem);
-                Creatures.Add(godot);
+                var creatureData = new CreatureGameData(creatureItem.id, user.TeamType, meta.creatures[index], user, creatureItem);
+                Creatures.Add(creatureData);
 
                 if (Database.Characters.GetCharacter(creatureItem.visual).isBoss)
                 {
@@ -708,8 +708,8 @@ public class CombatManager : MonoBehaviour
                 // Opponent creatures are tied to Users[1]. This assumes the opponent's
                 // UserGameData is the second entry, in the same order the state players were
                 // added.
-                var godot = new CreatureGameData(c1.id, TeamType.TeamB, metaData, Users[1], c1);
-                Creatures.Add(godot);
+                var creatureData = new CreatureGameData(c1.id, TeamType.TeamB, metaData, Users[1], c1);
+                Creatures.Add(creatureData);
                 added.Add(metaData);
             }
         });
@@ -771,8 +771,8 @@ public class CombatManager : MonoBehaviour
             if (creatures.Contains(c1.id))
             {
                 var metaData = new CreatureMetadata(c1);
-                var godot = new CreatureGameData(c1.id, TeamType.TeamB, metaData, Users[1], c1);
-                Creatures.Add(godot);
+                var creatureData = new CreatureGameData(c1.id, TeamType.TeamB, metaData, Users[1], c1);
+                Creatures.Add(creatureData);
                 added.Add(metaData);
             }
         });
@@ -870,8 +870,8 @@ public class CombatManager : MonoBehaviour
         // First throws if the current turn id has no CreatureGameData. Every id in the server turn
         // queue must have been added through OnReceivedInitData, OnMoveToNextStage or
         // AddNewControllers.
-        var myHat = Creatures.First((find) => find.Id == currentTurn);
-        UserToAct = myHat.OwnerId;
+        var actingCreature = Creatures.First((find) => find.Id == currentTurn);
+        UserToAct = actingCreature.OwnerId;
 
         UICombat.Instance.turnQueue.RecheckQueue();
 
