@@ -556,22 +556,22 @@ public class BattleInstance : MonoBehaviour
 
         ZeeLogger.LogCombatMessage("LEAVE: Websocket closed with code : " + code, false);
         // Any other close code starts a soft reconnect with the saved session. If it fails,
-        // OnFail2 ends the connection and forces the loading screen.
-        ReconnectToBattleRoom(OnSuccess2, OnFail2, true);
+        // OnReconnectFail ends the connection and forces the loading screen.
+        ReconnectToBattleRoom(OnReconnectSuccess, OnReconnectFail, true);
         
         
 
       
     }
 
-    private void OnFail2(ZeeverseAPIResponse obj)
+    private void OnReconnectFail(ZeeverseAPIResponse obj)
     {
         ZeeLogger.LogEditor("Reconnection failed. Forcing loading screen", true);
         GameManager.Connection.Terminate();
         GameManager.Instance.ForceLoadingScreen();
     }
 
-    private void OnSuccess2()
+    private void OnReconnectSuccess()
     {
         ZeeLogger.LogEditor("Reconnection successful", true);
         CombatManager.Instance.FullStateSync(this);
