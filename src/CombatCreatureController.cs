@@ -19,7 +19,7 @@ public class CombatCreatureController : CreatureController
     public Vector3 OffsetPosition { get; set; }
     public bool IsMarkedForSelection { get; set; }
 
-    private BoxCollider _cldr;
+    private BoxCollider _collider;
 
     private UICombatStatusBar _statusBar;
 
@@ -39,10 +39,10 @@ public class CombatCreatureController : CreatureController
 
     private void Awake()
     {
-        _cldr = GetComponent<BoxCollider>();
+        _collider = GetComponent<BoxCollider>();
         // Captured once so Init can resize relative to the prefab collider even if Init runs more
         // than once.
-        originalSize = _cldr.size;
+        originalSize = _collider.size;
     }
 
     private void OnEnable()
@@ -72,13 +72,13 @@ public class CombatCreatureController : CreatureController
     public void Select(CreatureGameData creatureGameData)
     {
         IsMarkedForSelection = true;
-        _cldr.enabled = true;
+        _collider.enabled = true;
         _statusBar.SetForActionSelection(creatureGameData);
     }
     
     public void SelectOnlyContainer()
     {
-        _cldr.enabled = true;
+        _collider.enabled = true;
     }
 
     public void Deselect()
@@ -86,7 +86,7 @@ public class CombatCreatureController : CreatureController
         IsMarkedForSelection = false;
         // The this != null checks cover calls arriving after Unity has destroyed the component,
         // where the C# reference still exists.
-        if (this != null && _cldr != null) _cldr.enabled = false;
+        if (this != null && _collider != null) _collider.enabled = false;
         if (this != null && _statusBar != null) _statusBar.HideActionSelect();
     }
 
@@ -111,8 +111,8 @@ public class CombatCreatureController : CreatureController
         {
             // Player creatures get half the collider height, with the center raised so the box
             // still rests on the ground: height 4 gives size 2 and center y 1.
-            _cldr.size = new Vector3(originalSize.x, originalSize.y / 2, originalSize.z);
-            _cldr.center = new Vector3(_cldr.center.x, _cldr.size.y / 2, _cldr.center.z);
+            _collider.size = new Vector3(originalSize.x, originalSize.y / 2, originalSize.z);
+            _collider.center = new Vector3(_collider.center.x, _collider.size.y / 2, _collider.center.z);
         }
         else
         {
@@ -120,8 +120,8 @@ public class CombatCreatureController : CreatureController
             {
                 // Boss colliders are doubled in width and depth with a fixed height of 13,
                 // centered at y 6.5.
-                _cldr.size = new Vector3(originalSize.x*2, 13, originalSize.z*2);
-                _cldr.center = new Vector3(_cldr.center.x, _cldr.size.y / 2, _cldr.center.z);
+                _collider.size = new Vector3(originalSize.x*2, 13, originalSize.z*2);
+                _collider.center = new Vector3(_collider.center.x, _collider.size.y / 2, _collider.center.z);
             }
         }
 
@@ -278,10 +278,10 @@ public class CombatCreatureController : CreatureController
         
         if(action.abilityEffects != null)
             foreach (var abilityEffect in action.abilityEffects.Values)
-            foreach (var torvonoVfxSequenceItem in abilityEffect.FxList)
+            foreach (var fxItem in abilityEffect.FxList)
             {
-                torvonoVfxSequenceItem.EffectSound?.PreloadAll();
-                torvonoVfxSequenceItem.OnHitSound?.PreloadAll();
+                fxItem.EffectSound?.PreloadAll();
+                fxItem.OnHitSound?.PreloadAll();
             }
     }
 
@@ -379,8 +379,8 @@ public class CombatCreatureController : CreatureController
             {
                 foreach (var item in actionList.Value)
                 {
-                    var tCharacter = CombatManager.GetCharacterControllerById(item.target);
-                    tCharacter.ProcessActionResult(item, actionPassData.data.invoker);
+                    var target = CombatManager.GetCharacterControllerById(item.target);
+                    target.ProcessActionResult(item, actionPassData.data.invoker);
                 }
             }
         }
@@ -409,8 +409,8 @@ public class CombatCreatureController : CreatureController
 
         // When any boss is in the fight, dead creatures are lowered out of view after a 3 second
         // delay over 2 seconds.
-        bool miniNeeded = CombatManager.Creatures.Find(i => i.IsBoss) != null;
-        if (GameData.LocalHitpoints <= 0 && miniNeeded)
+        bool bossInFight = CombatManager.Creatures.Find(i => i.IsBoss) != null;
+        if (GameData.LocalHitpoints <= 0 && bossInFight)
         {
             Hide(2f, 3f);
         }
@@ -541,13 +541,13 @@ public class CombatCreatureController : CreatureController
 
         if (turnData.effectId == EffectType.Reflect.ToString().ToLower())
         {
-            var stunnedMessage = new UICombatStatusBar.PendingMessage
+            var reflectedMessage = new UICombatStatusBar.PendingMessage
             {
                 message = GameManager.Localization.GetLocalizedValue("ingame_reflected"),
                 colorId = "kill"
             };
 
-            Statusbar.InstantiateNewMessage(stunnedMessage);
+            Statusbar.InstantiateNewMessage(reflectedMessage);
         }
 
         if (turnData.blocked)
