@@ -257,39 +257,39 @@ public class ZeeVfxSystem : MonoBehaviour
                 CombatCreatureController caster = parameters.invoker;
                 for (int repetition = 0; repetition < repeatAmount; repetition++)
                 {
-                    for (int target = 0; target < parameters.targets.Count; target++)
+                    for (int targetIndex = 0; targetIndex < parameters.targets.Count; targetIndex++)
                     {
                         fxSettings.EffectSound?.Play(parameters.invoker.Body.transform);
 
                         switch (parameters.actionPassData.action.serverData.id)
                         {
                             case "chomp_evo_1":
-                                if (target > 0)
+                                if (targetIndex > 0)
                                 {
                                     // For this ability each projectile after the first starts from
                                     // the previous target, chaining the hits; the caster is put
                                     // back after each volley.
-                                    parameters.invoker = parameters.targets[target - 1];
+                                    parameters.invoker = parameters.targets[targetIndex - 1];
                                 }
-                                waitTime = LaunchProjectile(parameters, worldTile, fxSettings, target);
+                                waitTime = LaunchProjectile(parameters, worldTile, fxSettings, targetIndex);
                                 yield return new WaitForSeconds(waitTime);
                                 break;
                             case "taka_evo_1":
                                 // Only the first target gets a projectile and a wait; every
                                 // target, the first included, then plays onHitAnimation at once.
-                                if (target == 0)
+                                if (targetIndex == 0)
                                 {//spins over them
-                                    waitTime = LaunchProjectile(parameters, worldTile, fxSettings, target);
+                                    waitTime = LaunchProjectile(parameters, worldTile, fxSettings, targetIndex);
                                     yield return new WaitForSeconds(waitTime);
                                 }
                                 
-                                parameters.targets[target].Body.TriggerAnimation(fxSettings.onHitAnimation); // Play the animation at the end
+                                parameters.targets[targetIndex].Body.TriggerAnimation(fxSettings.onHitAnimation); // Play the animation at the end
                                 break;
                             // The default case does not wait for the flight time, so all targets
                             // are launched one projectileDelay apart. The returned waitTime is
                             // used only by the wait at the end of the item.
                             default:
-                                waitTime = LaunchProjectile(parameters, worldTile, fxSettings, target);
+                                waitTime = LaunchProjectile(parameters, worldTile, fxSettings, targetIndex);
                                 break;
                         }
                         
@@ -509,12 +509,12 @@ public class ZeeVfxSystem : MonoBehaviour
         KillFx();
     }
 
-    private float LaunchProjectile(ZeeVfxParams parameters, WorldTile worldTile, ZeeVfxSequenceItem fxSettings, int target)
+    private float LaunchProjectile(ZeeVfxParams parameters, WorldTile worldTile, ZeeVfxSequenceItem fxSettings, int targetIndex)
     {
         // Who is the caster for finding the enemy position.
         TeamType teamType = parameters.invoker.GameData?.Team ?? TeamType.TeamA;
 
-        CombatCreatureController currentTarget = parameters.targets[target];
+        CombatCreatureController currentTarget = parameters.targets[targetIndex];
         Vector3 targetPosition = GetTargetPosition(fxSettings, parameters, currentTarget, worldTile, teamType);
 
         // Add the particlegameobject to the scene, however give it no final position yet.
@@ -530,7 +530,7 @@ public class ZeeVfxSystem : MonoBehaviour
         vfx.transform.position = parameters.invoker.Body.bodyReferences.Ability1Spawn.transform.position + fxSettings.positionOffset + (fxSettings.randomizeStartPosition ? Random.insideUnitSphere * fxSettings.randomizeStartPositionMultiplier : Vector3.zero);
         // Only the first target's projectile can trigger the on-hit camera shake, so a
         // multi-target volley shakes once.
-        bool addCameraShake = target == 0 ? true : false;
+        bool addCameraShake = targetIndex == 0;
         // Always false, so the death sound is never played from the projectile hit.
         bool playSingleSound = false;
 
@@ -683,11 +683,11 @@ public class ZeeVfxSystem : MonoBehaviour
             start.Body.TriggerAnimation(BodyBehaviour.AnimationType.Attack);
             yield return new WaitForSeconds(attackTimeSecondtPart);           
 
-            ZeeData footstep = Database.Characters.GetCharacter(start.MetaData.BodyId);
+            ZeeData zeeData = Database.Characters.GetCharacter(start.MetaData.BodyId);
 
-            if (footstep != null && footstep.OnHit != null)
+            if (zeeData != null && zeeData.OnHit != null)
             {
-                footstep.OnHit.Play(parameters.invoker.Body.transform);
+                zeeData.OnHit.Play(parameters.invoker.Body.transform);
             }
 
             yield return new WaitForSeconds(0.5f);
