@@ -180,7 +180,7 @@ public class ZeeVfxLauncher : MonoBehaviour
     /// </summary>
     private void SetActiveVFX()
     {
-        var ItemID = ItemList[vfxIndex];
+        var zeeData = ItemList[vfxIndex];
 
         StopTimer();
 
@@ -198,7 +198,7 @@ public class ZeeVfxLauncher : MonoBehaviour
 
         lowHpAbilityButton.gameObject.SetActive(ItemList[vfxIndex].serverStats.beforeTurn != null && ItemList[vfxIndex].serverStats.beforeTurn.Count > 0 && !string.IsNullOrEmpty(ItemList[vfxIndex].serverStats.beforeTurn[0].ability));
 
-        _playingField.Regenerate(friendlySize, enemySize, ItemID.id, addBoss);
+        _playingField.Regenerate(friendlySize, enemySize, zeeData.id, addBoss);
         // Map label is the settings name without "WorldChunkSettings".
         mapName.SetText(_playingField.GetCuurentPrefab().settings.name.Replace("WorldChunkSettings", " ").Trim());
     }
@@ -279,16 +279,15 @@ public class ZeeVfxLauncher : MonoBehaviour
         {
             var instance = Instantiate(ability.Value);
             var vfxPlayingField = FindObjectOfType<ZeeVfxPlayingField>();
-            var action = combatAction;
             var actionData = new ActionPassData
             {
-                action = action
+                action = combatAction
             };
             var launchData = new ZeeVfxSystem.ZeeVfxParams
             {
                 effectId = ability.Key,
                 invoker = vfxPlayingField.fcombatCreatures[invokerIndex],
-                targets = vfxPlayingField.GetTargetsForAction(vfxPlayingField.fcombatCreatures[invokerIndex].GameData.Id, action),
+                targets = vfxPlayingField.GetTargetsForAction(vfxPlayingField.fcombatCreatures[invokerIndex].GameData.Id, combatAction),
                 actionPassData = actionData
             };
             instance.LaunchFx(launchData, _playingField.currentTile);

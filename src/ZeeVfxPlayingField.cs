@@ -159,7 +159,7 @@ public class ZeeVfxPlayingField : MonoBehaviour
     public List<CombatCreatureController> Add(List<CreatureMetadata> creatures, WorldTile tile,
         TeamType team, AnimationCurve positionCurve)
     {
-        var cctrls = new List<CombatCreatureController>();
+        var added = new List<CombatCreatureController>();
         if (combatCreatures == null)
         {
             combatCreatures = new List<CombatCreatureController>();
@@ -169,12 +169,12 @@ public class ZeeVfxPlayingField : MonoBehaviour
         {
             if (creatures[i].Body.isBoss && team == TeamType.TeamB)
             {
-                var ctrll = Instantiate(CombatCreaturePrefab, CombatCreatureParent);
-                ctrll.transform.localEulerAngles = new Vector3(0, 180, 0);
-                ctrll.transform.position = tile.positions.TeamBBossSpawn.position;
-                ctrll.CustomInit(creatures[i], team, cameraGame.camera);
-                combatCreatures.Add(ctrll);
-                cctrls.Add(ctrll);
+                var bossCtrl = Instantiate(CombatCreaturePrefab, CombatCreatureParent);
+                bossCtrl.transform.localEulerAngles = new Vector3(0, 180, 0);
+                bossCtrl.transform.position = tile.positions.TeamBBossSpawn.position;
+                bossCtrl.CustomInit(creatures[i], team, cameraGame.camera);
+                combatCreatures.Add(bossCtrl);
+                added.Add(bossCtrl);
                 creatures.Remove(creatures[i]);
                 break;
             }
@@ -183,7 +183,7 @@ public class ZeeVfxPlayingField : MonoBehaviour
         // from a zero count.
         if (creatures.Count <= 0)
         {
-            return cctrls;
+            return added;
         }
         bool isFriendly = team == TeamType.TeamA;
         Vector3 tilePosition = team == TeamType.TeamA ?
@@ -198,14 +198,14 @@ public class ZeeVfxPlayingField : MonoBehaviour
         // With 4 creatures the count is even, so spawnCounter = 4 and gap = 5, giving x offsets of
         // -7.5, -2.5, 2.5 and 7.5. Either way the row is centred on the spawn point, as in combat.
         var gap = isOdd ? friendlyGap : friendlyGap + 1;
-        var countered = tilePosition
+        var firstPos = tilePosition
             - new Vector3(spawnCounter * gap / 2, 0, 0)
             + new Vector3(isOdd ? 0 : gap / 2, 0, 0);
         for (int i = 0; i < creatures.Count; i++)
         {
             var ctrl = Instantiate(CombatCreaturePrefab, CombatCreatureParent);
             ctrl.transform.localEulerAngles = friendlyRot;
-            var pos = countered + new Vector3(gap * i, 0, 0);
+            var pos = firstPos + new Vector3(gap * i, 0, 0);
             float timeval = 0f;
             if (creatures.Count == 1)
             {
@@ -227,9 +227,9 @@ public class ZeeVfxPlayingField : MonoBehaviour
             ctrl.transform.position = pos;
             ctrl.CustomInit(creatures[i], team, cameraGame.camera);
             combatCreatures.Add(ctrl);
-            cctrls.Add(ctrl);
+            added.Add(ctrl);
         }
-        return cctrls;
+        return added;
     }
 
 
