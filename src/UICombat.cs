@@ -22,7 +22,7 @@ public class UICombat : UIManager
         Instance = this;
         // Seeded as "off" so the first RefreshAutoplayText posts a system message only if autoplay
         // already starts on.
-        lastState = false;
+        lastAutoplayState = false;
         // Betting, emoji and autoplay controls start hidden. OnCombatInit, StartBetting and the
         // bets-locked state change decide when they appear.
         pvpBetting.gameObject.SetActive(false);
@@ -48,7 +48,7 @@ public class UICombat : UIManager
         GameFinishReceived.gameObject.SetActive(false);
     }
 
-    private bool lastState;
+    private bool lastAutoplayState;
 
     public UICombatPvpBetting pvpBetting;
     public EmojiController emojiCtrl;
@@ -534,14 +534,14 @@ public class UICombat : UIManager
     {
         string toggle = GameManager.Localization.GetLocalizedValue("autoplay");
         string delimiter = "\n";
-        Player playersCreature = CombatManager.Instance.PlayerSchemas[CombatManager.GetContextUser().Id];
-        bool state = playersCreature.autoBattle;
+        Player contextPlayer = CombatManager.Instance.PlayerSchemas[CombatManager.GetContextUser().Id];
+        bool state = contextPlayer.autoBattle;
         string loc = state ? GameManager.Localization.GetLocalizedValue("on") : GameManager.Localization.GetLocalizedValue("off");
         autoplay.Title.SetText(toggle + delimiter + loc);
 
         // A system message is posted only when the flag actually changes, not on every player
         // update.
-        if (state != lastState)
+        if (state != lastAutoplayState)
         {
             GameManager.AddSystemMessage($"{toggle} : { loc}",
             SystemMessages.MessageType.info);
@@ -551,7 +551,7 @@ public class UICombat : UIManager
             // CompareState runs on every refresh while autoplay is off, not just on the switch.
             CombatManager.Instance.CompareState();
         }
-        lastState = state;
+        lastAutoplayState = state;
     }
 
     public void ToggleEmojiTab()
