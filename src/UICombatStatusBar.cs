@@ -254,16 +254,16 @@ public class UICombatStatusBar : MonoBehaviour
         {
             normalDesign.gameObject.SetActive(true);
             bossDesign.gameObject.SetActive(false);
-            Vector3 othPos = normalEffectHolderPosition;
+            Vector3 holderPosition = normalEffectHolderPosition;
 
             if (CreatureController.GameData.Team == TeamType.TeamB)
             {
                 // Shifts opponent effects by half the width difference; with 200 and 150 that is
                 // 25 units to the right.
-                othPos.x += (ownWidth - opponentWidth) / 2;
+                holderPosition.x += (ownWidth - opponentWidth) / 2;
             }
 
-            effectHolder.anchoredPosition = othPos;
+            effectHolder.anchoredPosition = holderPosition;
         }
 
         Design.levelText.SetText($"{Data.level}", true);
@@ -468,7 +468,7 @@ public class UICombatStatusBar : MonoBehaviour
 
     private void SetHitpointText(int hitpoints)
     {
-        float percent = (float)hitpoints / (float)this.MaxHitpoints;
+        float percent = (float)hitpoints / this.MaxHitpoints;
         Design.slider.value = percent;
         Design.amount.text = $"{hitpoints}/{this.MaxHitpoints}";
 
