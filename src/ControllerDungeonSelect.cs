@@ -28,8 +28,8 @@ public class ControllerDungeonSelect : PopupController
         var defaultArrow_texture = Database.Sprites.cursorTextures.GetTextureById("Default", true);
         // The cursor hotspot is the texture size times a 0-1 offset. For example, a 32x32 texture
         // with offset (0.5, 0.5) gives a hotspot at (16, 16).
-        Cursor.SetCursor(defaultArrow_texture.texture, new Vector2((float)defaultArrow_texture.texture.width * defaultArrow_texture.offset.x,
-            (float)defaultArrow_texture.texture.height * defaultArrow_texture.offset.y), CursorMode.Auto);
+        Cursor.SetCursor(defaultArrow_texture.texture, new Vector2(defaultArrow_texture.texture.width * defaultArrow_texture.offset.x,
+            defaultArrow_texture.texture.height * defaultArrow_texture.offset.y), CursorMode.Auto);
 
         Camera dungeonCamera = MainManager.Instance.DungeonCamera;
         MainManager.Instance.DungeonView.gameObject.SetActive(true);
@@ -82,24 +82,24 @@ public class ControllerDungeonSelect : PopupController
         // This local hides the selectedDungeon field; the view's selection picks the visuals, and
         // the field is what gets sent to the server.
         var selectedDungeon = this.ViewInstance<ViewDungeonSelect>().SelectedDungeon;
-        var d = Database.Dungeons.ActiveDungeon.config.dungeonsList[selectedDungeon];
-        bool containsBoss = d.ContainsBoss();
-        string f = d.FirstTileVisual();
+        var dungeon = Database.Dungeons.ActiveDungeon.config.dungeonsList[selectedDungeon];
+        bool containsBoss = dungeon.ContainsBoss();
+        string visual = dungeon.FirstTileVisual();
 
         // A boss dungeon always uses the "dungeon" effect, even when the first tile has a visual;
         // an empty visual falls back to "default".
         if (containsBoss)
-            f = "dungeon";
+            visual = "dungeon";
 
-        if (string.IsNullOrEmpty(f))
-            f = "default";
+        if (string.IsNullOrEmpty(visual))
+            visual = "default";
 
         for (int i = 0; i < items.Count; i++)
         {
             GameObject animTarget = items[i].gameObject;
-            var part = Instantiate(Database.Prefabs.DungeonSpinFxes[f]);
-            part.transform.SetParent(animTarget.transform);
-            part.transform.localPosition = new Vector3(0, 1.2f, 0);
+            var spinFx = Instantiate(Database.Prefabs.DungeonSpinFxes[visual]);
+            spinFx.transform.SetParent(animTarget.transform);
+            spinFx.transform.localPosition = new Vector3(0, 1.2f, 0);
             LeanTween.rotateAround(animTarget, Vector3.up, 360, 0.5f).setLoopCount(-1);
             LeanTween.move(animTarget, animTarget.transform.position + new Vector3(0, 1, 0), 1);
             Database.Audio.DungeonPlayFly.Play();
