@@ -119,7 +119,7 @@ public class CreatureController : MonoBehaviour
         if (handle.Status == AsyncOperationStatus.Succeeded)
         {
             var body = handle.Result as Body;
-            var newBody = Instantiate(body.prefab, transform) as GameObject;
+            var newBody = Instantiate(body.prefab, transform);
 
             Body = newBody.GetComponent<BodyBehaviour>();
             Body.Init(MetaData, handle.Result as Body, null);
