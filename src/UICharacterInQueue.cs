@@ -44,7 +44,7 @@ public class UICharacterInQueue : MonoBehaviour
     public void SetTurn(bool state)
     {
         _rectTransform.sizeDelta = Vector2.one * (state ? activeWidth : classicWith);
-        _rectTransform.transform.localScale = state ? new Vector3(activeScale, activeScale, activeScale) : new Vector3(1f, 1f, 1f);
+        _rectTransform.transform.localScale = state ? new Vector3(activeScale, activeScale, activeScale) : new Vector3(classicScale, classicScale, classicScale);
         // The selection ring shows only while a turn is running (Turn != -1), the client is not
         // ready and this creature is the current one.
         character.Selection.gameObject.SetActive(!CombatManager.Instance.ClientIsReady && CombatManager.Instance.Turn != -1 && Data.id == CombatManager.Instance.CurrentTurn);
