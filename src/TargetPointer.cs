@@ -29,10 +29,10 @@ public class TargetPointer : MonoBehaviour
     {
         if (_lastCtrl == null) return;
 
-        Vector3 ctrl = _lastCtrl.transform.position;
+        Vector3 targetPosition = _lastCtrl.transform.position;
         Vector3 pos = this.transform.position;
 
-        float distance = Vector3.Distance(ctrl, pos);
+        float distance = Vector3.Distance(targetPosition, pos);
 
         // Within 0.5 units the eye tweens back to centre once; isPlaced stops restarting that
         // tween every frame.
