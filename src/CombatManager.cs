@@ -682,24 +682,24 @@ public class CombatManager : MonoBehaviour
 
         // The opponent is the last player whose id is not the local profile. If no such player
         // exists, pBot stays null and the following ForEach throws.
-        Room.Current.State.players.ForEach((p, p2) =>
+        Room.Current.State.players.ForEach((key, player) =>
         {
-            if (p2.id != GameManager.Data.profile.id)
+            if (player.id != GameManager.Data.profile.id)
             {
-                pBot = p2;
+                pBot = player;
             }
         });
 
         var added = new List<CreatureMetadata>();
 
-        pBot.creatures.ForEach(c1 =>
+        pBot.creatures.ForEach(creature =>
         {
-            if (c1.hp > 0)
+            if (creature.hp > 0)
             {
-                var metaData = new CreatureMetadata(c1);
+                var metaData = new CreatureMetadata(creature);
                 spawnCreatures.Add(metaData);
 
-                if (Database.Characters.GetCharacter(c1.visual).isBoss)
+                if (Database.Characters.GetCharacter(creature.visual).isBoss)
                 {
                     containsBoss = true;
                 }
@@ -708,7 +708,7 @@ public class CombatManager : MonoBehaviour
                 // Opponent creatures are tied to Users[1]. This assumes the opponent's
                 // UserGameData is the second entry, in the same order the state players were
                 // added.
-                var creatureData = new CreatureGameData(c1.id, TeamType.TeamB, metaData, Users[1], c1);
+                var creatureData = new CreatureGameData(creature.id, TeamType.TeamB, metaData, Users[1], creature);
                 Creatures.Add(creatureData);
                 added.Add(metaData);
             }
@@ -756,22 +756,22 @@ public class CombatManager : MonoBehaviour
 
         Player pBot = null;
 
-        Room.Current.State.players.ForEach((p, p2) =>
+        Room.Current.State.players.ForEach((key, player) =>
         {
-            if (p2.id != GameManager.Data.profile.id)
+            if (player.id != GameManager.Data.profile.id)
             {
-                pBot = p2;
+                pBot = player;
             }
         });
 
         var added = new List<CreatureMetadata>();
 
-        pBot.creatures.ForEach(c1 =>
+        pBot.creatures.ForEach(creature =>
         {
-            if (creatures.Contains(c1.id))
+            if (creatures.Contains(creature.id))
             {
-                var metaData = new CreatureMetadata(c1);
-                var creatureData = new CreatureGameData(c1.id, TeamType.TeamB, metaData, Users[1], c1);
+                var metaData = new CreatureMetadata(creature);
+                var creatureData = new CreatureGameData(creature.id, TeamType.TeamB, metaData, Users[1], creature);
                 Creatures.Add(creatureData);
                 added.Add(metaData);
             }
