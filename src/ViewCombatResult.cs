@@ -70,11 +70,11 @@ public class ViewCombatResult : PopupView
         
         GameManager.Audio.EnableLowpass(true);
         
-        bool result = contract.didWin;
+        bool won = contract.didWin;
 
         // Dungeon completion is sent before any UI work, so it is reported even if the reveal is
         // never watched.
-        if (result && SessionData.playContext.isDungeon)
+        if (won && SessionData.playContext.isDungeon)
         {
             GameManager.Connection.CompleteDungeon(SessionData.playContext.bracketIndex, SessionData.playContext.dungeonIndex);
         }
@@ -85,7 +85,7 @@ public class ViewCombatResult : PopupView
         }
         else
         {
-            title.text = title2.text = result ? GameManager.Localization.GetLocalizedValue("victory") : 
+            title.text = title2.text = won ? GameManager.Localization.GetLocalizedValue("victory") : 
                 GameManager.Localization.GetLocalizedValue("defeat");
         }
         
@@ -95,7 +95,7 @@ public class ViewCombatResult : PopupView
         returnButton.gameObject.SetActive(false);
         
         
-        if (result)
+        if (won)
         {
             VictoryOpenSound?.Play();
         }
@@ -106,7 +106,7 @@ public class ViewCombatResult : PopupView
 
         if (!SessionData.playContext.isDungeon)
         {
-            if (result)
+            if (won)
             {
                 rewards.SetText(GameManager.Localization.GetLocalizedValue("rewards") + ":");
             }
@@ -147,7 +147,7 @@ public class ViewCombatResult : PopupView
         {
             // Every reward is collected here, once per Initialize call, tagged by mode and
             // outcome; calling Initialize twice with the same contract collects twice.
-            _contract.rewards[i].Collect(SessionData.playContext.isDungeon ? "dungeon_reward" : "multiplayer_reward", result ? "victory" : "defeat");
+            _contract.rewards[i].Collect(SessionData.playContext.isDungeon ? "dungeon_reward" : "multiplayer_reward", won ? "victory" : "defeat");
         }
 
         int expGained = 0;
@@ -193,12 +193,12 @@ public class ViewCombatResult : PopupView
             
             // Fraction of tiles cleared: stages before the current one, plus the current one on a
             // win. Example: stage 3 of 5 won gives (2 + 1) / 5 = 0.6, sent as 60.
-            float progress = (float)(((CombatManager.Instance?.Stage ?? 1) - 1) + (result ? 1 : 0)) / Database.Dungeons.ActiveDungeon.config.dungeonsList[SessionData.playContext.dungeonIndex].TotalTiles;
+            float progress = (float)(((CombatManager.Instance?.Stage ?? 1) - 1) + (won ? 1 : 0)) / Database.Dungeons.ActiveDungeon.config.dungeonsList[SessionData.playContext.dungeonIndex].TotalTiles;
             // Bracket and dungeon indices are zero-based, so 1 is added for readable event names.
             string bracket = $"difficulty_{SessionData.playContext.bracketIndex + 1}";
             string dungeon = $"dungeon_{SessionData.playContext.dungeonIndex + 1}";
             
-            if (result)
+            if (won)
             {
                 GameAnalytics.NewProgressionEvent(GAProgressionStatus.Complete, bracket, dungeon, (int)(progress * 100));
             }
