@@ -290,10 +290,10 @@ public class UICombatStatusBar : MonoBehaviour
         if (CombatManager.Instance.IsDungeon)
         {
             Vector2 size = GetComponent<RectTransform>().sizeDelta;
-            CreatureGameData o = CombatManager.GetCreatureById(data.id);
-            size.x = o.Team == TeamType.TeamA ? ownWidth : opponentWidth;
+            CreatureGameData creature = CombatManager.GetCreatureById(data.id);
+            size.x = creature.Team == TeamType.TeamA ? ownWidth : opponentWidth;
 
-            if (o.Team == TeamType.TeamA)
+            if (creature.Team == TeamType.TeamA)
             {
                 transform.localScale = new Vector3(1f, 1f, 1f);
             }
@@ -316,8 +316,8 @@ public class UICombatStatusBar : MonoBehaviour
         else
         {
             Vector2 size = GetComponent<RectTransform>().sizeDelta;
-            CreatureGameData o = CombatManager.GetCreatureById(data.id);
-            size.x = o.Team == TeamType.TeamA ? ownWidth : opponentWidth;
+            CreatureGameData creature = CombatManager.GetCreatureById(data.id);
+            size.x = creature.Team == TeamType.TeamA ? ownWidth : opponentWidth;
             GetComponent<RectTransform>().sizeDelta = size;
 
             transform.localScale = new Vector3(1f, 1f, 1f);
