@@ -385,7 +385,7 @@ public class ZeeVfxSystem : MonoBehaviour
                                     ? Vector3.left * Random.Range(1.3f, 1.5f)
                                     : Vector3.right * Random.Range(1.3f, 1.5f);
                                 float dodgeZRot = side == 1 ? Random.Range(5f, 10f) : Random.Range(-5f, -10f);
-                                float dogdgeYRot = side == 1 ? Random.Range(15f, 20f) : Random.Range(-15f, -20f);
+                                float dodgeYRot = side == 1 ? Random.Range(15f, 20f) : Random.Range(-15f, -20f);
 
                                 // Running tweens on the body are cancelled and its local position
                                 // is reset, so the dodge always starts from the rest pose.
@@ -395,7 +395,7 @@ public class ZeeVfxSystem : MonoBehaviour
                                 currentTarget.Body.transform.localPosition = Vector3.zero;
                                 LeanTween.moveLocal(currentTarget.Body.gameObject, targetLocalPos, 0.25f)
                                     .setLoopPingPong(1).setEaseOutExpo();
-                                LeanTween.rotateLocal(currentTarget.Body.gameObject, new Vector3(0, dogdgeYRot, dodgeZRot),
+                                LeanTween.rotateLocal(currentTarget.Body.gameObject, new Vector3(0, dodgeYRot, dodgeZRot),
                                     0.25f).setLoopPingPong(1).setEaseOutExpo();
                             }
                         }
@@ -554,8 +554,8 @@ public class ZeeVfxSystem : MonoBehaviour
             // OnHitEffect prefab is set.
             if (fxSettings.OnHitEffect != null)
             {
-                GameObject OnHitEffect = Instantiate(fxSettings.OnHitEffect, targetPosition + fxSettings.projectileHitOffset, Quaternion.identity);
-                _effects.Add(OnHitEffect);
+                GameObject onHitEffect = Instantiate(fxSettings.OnHitEffect, targetPosition + fxSettings.projectileHitOffset, Quaternion.identity);
+                _effects.Add(onHitEffect);
 
                 if (fxSettings.OnHitShakeEffect && addCameraShake == true)
                 {
