@@ -954,13 +954,13 @@ public class CombatManager : MonoBehaviour
             for (var i = 0; i < action.data.items.Count; i++)
             {
                 var type = action.data.items[i];
-                var targetIdentiticationName = type.target;
+                var targetId = type.target;
 
                 if (type.experience != null && type.experience.Count > 0)
                 {
                     for (var ei = 0; ei < type.experience.Count; ei++)
                     {
-                        var controller = GetCharacterControllerById(targetIdentiticationName);
+                        var controller = GetCharacterControllerById(targetId);
                         var experienceReceiver = GetCharacterControllerById(type.experience[ei].id);
                         var exp = type.experience[ei].exp;
 
@@ -984,7 +984,7 @@ public class CombatManager : MonoBehaviour
                 {
                     for (var ei = 0; ei < type.rewards.Count; ei++)
                     {
-                        var controller = GetCharacterControllerById(targetIdentiticationName);
+                        var controller = GetCharacterControllerById(targetId);
                         if (type.rewards[ei].Data.IsCurrency)
                         {
                             var reward = (type.rewards[ei].amount);
