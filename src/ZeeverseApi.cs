@@ -170,14 +170,7 @@ public static class ZeeverseApi
             var  response = new ZeeverseAPIResponse() { text = webRequest.downloadHandler.text, error = webRequest.downloadHandler.error, status = webRequest.result.ToString() };
             if (!response.Success && string.IsNullOrEmpty(response.error)) 
             {
-                // JsonUtility (not Newtonsoft) parses the body; an empty or non-JSON body leaves the
-                // error empty and the callback is still called.
-                try
-                {
-                    var json = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text);
-                    response.error = json?.message;
-                }
-                catch (ArgumentException) { }
+                ReadErrorBody(webRequest, response);
             }
             LogIncoming(webRequest);
             callback?.Invoke(response);
@@ -199,17 +192,24 @@ public static class ZeeverseApi
             var response = new ZeeverseAPIResponse() { status = webRequest.result.ToString() };
             if (!response.Success && string.IsNullOrEmpty(response.error))
             {
-                try
-                {
-                    var json = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text);
-                    response.error = json?.message;
-                }
-                catch (ArgumentException) { }
+                ReadErrorBody(webRequest, response);
             }
             LogIncoming(webRequest);
             callback?.Invoke(response);
             DisposeWebRequest(webRequest);
         }
+    }
+
+    // JsonUtility (not Newtonsoft) parses the body; an empty or non-JSON body leaves the error as it
+    // was and the callback is still called.
+    private static void ReadErrorBody(UnityWebRequest webRequest, ZeeverseAPIResponse response)
+    {
+        try
+        {
+            var json = JsonUtility.FromJson<ErrorJson>(webRequest.downloadHandler.text);
+            response.error = json?.message;
+        }
+        catch (ArgumentException) { }
     }
 
 
